@@ -1,0 +1,241 @@
+using VelviBex.Model;
+using VelviBex.Model.BrinotiaFileSystem;
+using VelviBex.Utils;
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace VelviBex.ViewModel.Dialogs
+{
+    public abstract class FlashOperationsBaseViewModel : ViewModelBase
+    {
+        protected readonly IArrayPartitioner ArrayPartitioner;
+
+        protected readonly BrinotiaFileSystem BrinotiaFileSystemForCloudFile;
+        protected readonly BrinotiaFileSystem BrinotiaFileSystemForILFile;
+        protected readonly BrinotiaFileSystem BrinotiaFileSystemForSecurityFile;
+
+        public class GetFlashInfoData
+        {
+            public int FirmwareMajorVersion { get; set; }
+            public int FirmwareMinorVersion { get; set; }
+            public int FirmwareBuildVersion { get; set; }
+
+            public int ComMajorVersion { get; set; }
+            public int ComMinorVersion { get; set; }
+            public int ComBuildVersion { get; set; }
+
+            public int RouterMajorVersion { get; set; }
+            public int RouterMinorVersion { get; set; }
+            public int RouterBuildVersion { get; set; }
+
+            public int ROMVectorTableSize { get; set; }
+            public int RAMVectorTableSize { get; set; }
+
+            public int ObjectCount { get; set; }
+            public int ROMBytesUsed { get; set; }
+            public int RAMBytesUsed { get; set; }
+
+            public int ObjectUsage { get; set; }
+            public int FileSystemCapacity { get; set; }
+
+            public int FileSize { get; set; }
+            public int URAMSize { get; set; }
+
+            public Byte ServerType { get; set; }
+        }
+
+        protected class ServerVersion
+        {
+            public ServerVersion(byte[] versionInfoBytes, int startIndex)
+            {
+                this.Major = BitConverter.ToInt16(versionInfoBytes, startIndex);
+                this.Minor = BitConverter.ToInt16(versionInfoBytes, startIndex + 2);
+                this.Build = BitConverter.ToInt16(versionInfoBytes, startIndex + 4);
+            }
+
+            public int Major { get; set; }
+            public int Minor { get; set; }
+            public int Build { get; set; }
+        }
+
+        protected ServerVersion comVersion;
+        protected ServerVersion routerVersion;
+
+        protected ApplicationMainViewModel ApplicationMainViewModel { get; }
+
+        protected FlashOperationsBaseViewModel(ApplicationMainViewModel amvm)
+        {
+            ApplicationMainViewModel = amvm;
+            ArrayPartitioner = new StandardArrayPartitioner();
+            BrinotiaFileSystemForILFile = new BrinotiaFileSystem("prjx");
+            BrinotiaFileSystemForSecurityFile = new BrinotiaFileSystem("urom");
+
+            BrinotiaFileSystemForCloudFile = new BrinotiaFileSystem(Consts.BrinotiaFileSystem_CloudFileName);
+
+        }
+
+
+
+        public void GetFlashInfo(Action<bool> nextAction)
+        {
+            var sync = false;
+            CommandHandler timeout = new CommandHandler()
+            {
+                Timeout = TimeSpan.FromSeconds(60),
+                MyEvent = RecCommandsEvents.GetFlashInfo,
+                Callback = (q) =>
+                {
+                    var tuple = (Tuple<bool, byte[]>)q;
+                    if (tuple.Item1)
+                    {
+                        var packetDataRobe = tuple.Item2;
+                        if (packetDataRobe != null)
+                        {
+                            var retData = new GetFlashInfoData
+                            {
+                                FirmwareMajorVersion = BitConverter.ToUInt16(packetDataRobe, 0),
+                                FirmwareMinorVersion = BitConverter.ToUInt16(packetDataRobe, 2),
+                                FirmwareBuildVersion = BitConverter.ToUInt16(packetDataRobe, 4),
+
+                                ROMVectorTableSize = BitConverter.ToUInt16(packetDataRobe, 6),
+                                RAMVectorTableSize = BitConverter.ToUInt16(packetDataRobe, 8),
+
+                                ObjectCount = BitConverter.ToUInt16(packetDataRobe, 10),
+                                ROMBytesUsed = BitConverter.ToUInt16(packetDataRobe, 12),
+                                RAMBytesUsed = BitConverter.ToUInt16(packetDataRobe, 14),
+
+                                ObjectUsage = BitConverter.ToUInt16(packetDataRobe, 16),
+                                FileSystemCapacity = BitConverter.ToInt32(packetDataRobe, 18),
+
+                                FileSize = BitConverter.ToInt32(packetDataRobe, 22),
+                                URAMSize = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5)) ? 0 : BitConverter.ToInt32(packetDataRobe, 26),
+                                ServerType = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5) || (BitConverter.ToUInt16(packetDataRobe, 4) < 2)) ? (Byte)0 : packetDataRobe[30]
+                            };
+                            if (retData.ObjectCount != 2048)
+                            {
+                                sync = true;
+                                throw new Exception(FlashOperationsBaseViewModel_Res.ErrorMessage_PCBAndVelviBexAreNotConfiguredCorrectly);
+                            }
+
+                            Action<object> nxt = p =>
+                            {
+                                retData.ComMajorVersion = comVersion.Major;
+                                retData.ComMinorVersion = comVersion.Minor;
+                                retData.ComBuildVersion = comVersion.Build;
+
+                                ReadRouterVersion(z =>
+                                {
+                                    retData.RouterMajorVersion = routerVersion.Major;
+                                    retData.RouterMinorVersion = routerVersion.Minor;
+                                    retData.RouterBuildVersion = routerVersion.Build;
+
+                                    FlashInfo = retData;
+                                    ApplicationMainViewModel.FlashInfo = retData;
+                                    nextAction(true);
+                                });
+                            };
+
+                            ReadComVersion(nxt);
+
+
+                        }
+                        else
+                        {
+                            sync = true;
+                            nextAction(false);
+                        }
+                    }
+                    else
+                    {
+                        nextAction(false);
+                    }
+                    sync = true;
+                }
+
+            };
+            ConToPcb.Singleton.SendGetFlashInfo(timeout);
+        }
+
+        internal void ReadComVersion(Action<object> callback)
+        {
+            try
+            {
+                CommandHandler timeout = new CommandHandler()
+                {
+                    Timeout = TimeSpan.FromSeconds(10),
+                    MyEvent = RecCommandsEvents.GetComInfo,
+                    Callback = (q) =>
+                    {
+                        var tuple = (Tuple<bool, byte[]>)q;
+                        if (tuple.Item1)
+                        {
+                            this.comVersion = new ServerVersion(tuple.Item2, 0);
+
+
+                        }
+                        callback(q);
+                    }
+                };
+                ConToPcb.Singleton.SendGetComVersion(timeout);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("ConToPcbConWizardViewModel:Exception during reading ComInfo." + ex);
+            }
+        }
+        internal bool ReadRouterVersion(Action<object> callback)
+        {
+            CommandHandler timeout = null;
+            try
+            {
+
+                timeout = new CommandHandler()
+                {
+                    Timeout = TimeSpan.FromSeconds(10),
+                    MyEvent = RecCommandsEvents.GetRouterInfo,
+                    Callback = (q) =>
+                    {
+                        var tuple = (Tuple<bool, byte[]>)q;
+                        if (tuple.Item1)
+                        {
+                            var t = tuple.Item2;
+                            if (t != null)
+                                this.routerVersion = new ServerVersion(t, 0);
+
+                        }
+                        callback(q);
+                    }
+                };
+                ConToPcb.Singleton.SendGetRouterVersion(timeout);
+
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("ConToPcbConWizardViewModel:Exception during reading ComInfo." + ex);
+                return false;
+            }
+            return true;
+
+        }
+
+        public byte[] ReadCloud(Action<int> progressCallback)
+        {
+            if (FlashInfo.FirmwareMajorVersion != 2 || FlashInfo.FirmwareMinorVersion < 5)
+                return null;
+
+            byte[] cloudBuf = new byte[FlashInfo.URAMSize];
+            BrinotiaFileSystemForCloudFile.Read(cloudBuf, ArrayPartitioner, progressCallback, true);
+            return cloudBuf;
+        }
+
+        public GetFlashInfoData FlashInfo { get; private set; }
+
+        public virtual int CalcPartitionsCount()
+        {
+            return 0;
+        }
+
+    }
+}
