@@ -1,4 +1,5 @@
 using System;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection {
     abstract class BasePCBCommandsFormatter : IBasePCBCommandsFormatter {

@@ -1,5 +1,6 @@
 using System;
 using PCBConnection;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {

@@ -15,7 +15,8 @@ namespace PCBConnection
 
 	public enum ConnectionDecorators
 	{
-		TEA_Encryption = 0
+		TEA_Encryption = 0,
+		TEA = TEA_Encryption
 	}
 
 	public enum DefaultPCBCommandsFormatters

@@ -1,4 +1,5 @@
 using System;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {

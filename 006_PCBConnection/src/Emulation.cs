@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection {
     internal class Emulation : PCBConnectionBase, IEmulator {

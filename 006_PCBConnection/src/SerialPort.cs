@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using log4net;
 using System.Reflection;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {
@@ -73,7 +74,7 @@ namespace PCBConnection
             if (iCommHandle == new IntPtr(-1))
             {
                 int errorCode = Marshal.GetLastWin32Error();
-                switch (errorCode)
+                switch ((uint)errorCode)
                 {
                     case WinAPISerialPort.ERROR_ACCESS_DENIED:
                         throw new ConnectionOpeningException(

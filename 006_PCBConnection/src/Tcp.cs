@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using log4net;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {

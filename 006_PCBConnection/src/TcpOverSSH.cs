@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Tamir.SharpSsh;
 using log4net;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using PCBConnection.Exceptions;
 
 namespace PCBConnection
 {

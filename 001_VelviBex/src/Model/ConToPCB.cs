@@ -9,7 +9,6 @@ using log4net;
 using PCBConnection;
 using System.Net;
 using PCBConnection.Exceptions;
-using PCBConnection.Formatters;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
@@ -286,7 +285,7 @@ namespace VelviBex.Model
             };
 
 
-            this.CreateFormatter(ConnectionTypes.USB, config);
+            this.CreateFormatter(ConnectionTypes.CP210x_USB, config);
             Log.Info("Opening connection by USB");
             Open(ConnectedByType.USB);
         }
@@ -317,7 +316,7 @@ namespace VelviBex.Model
                 { "IP", ipEndPoint.Address.ToString()}
             };
 
-            this.CreateFormatter(ConnectionTypes.LAN, config);
+            this.CreateFormatter(ConnectionTypes.Tcp, config);
             // The subscription manager is created only on the LAN and WebSocket paths.
             // SendReadRamForId depends on it.
             this.RamReadManager = new RamReadSubscriptionManager();
@@ -608,7 +607,7 @@ namespace VelviBex.Model
             try {
                 ConnectionTypes? conType = this.CommandsFormatter.PCBConnection.ConnectionType();
                 string conDesc = this.CommandsFormatter.PCBConnection.ConnectionDescription();
-                if(conType.HasValue && (conType.Value == ConnectionTypes.LAN || conType.Value == ConnectionTypes.SecureLAN))
+                if(conType.HasValue && (conType.Value == ConnectionTypes.Tcp || conType.Value == ConnectionTypes.TcpOverSSH))
                     return conDesc;
             } catch { }
             return "";
@@ -646,11 +645,11 @@ namespace VelviBex.Model
                             return ConToPcb_Res.ConStatus_Emulation + conDesc;
                         case ConnectionTypes.SerialPort:
                             return ConToPcb_Res.ConStatus_SerialPort + conDesc;
-                        case ConnectionTypes.USB:
+                        case ConnectionTypes.CP210x_USB:
                             return ConToPcb_Res.ConStatus_USB + conDesc;
-                        case ConnectionTypes.LAN:
+                        case ConnectionTypes.Tcp:
                             return ConToPcb_Res.ConStatus_TCP + conDesc;
-                        case ConnectionTypes.SecureLAN:
+                        case ConnectionTypes.TcpOverSSH:
                             return ConToPcb_Res.ConStatus_TCP_SSH + conDesc;
                         case ConnectionTypes.WebSocket:
                             return ConToPcb_Res.ConStatus_WebSocket + conDesc;
@@ -702,7 +701,7 @@ namespace VelviBex.Model
         }
 
         /// <summary>
-        /// WebSocket links use their own formatter, and every other type uses SimpleFormatter2.
+        /// WebSocket links use their own formatter, and every other type uses ExtendedAddressing_16BitsCount.
         /// Both events are hooked here, so each new formatter reports replies and link loss to this
         /// instance.
         /// </summary>
@@ -711,9 +710,9 @@ namespace VelviBex.Model
             IByteSenderReceiver connection = ConnectionFactory.CreateConnection(conType, conConfig);
 
             if (conType==ConnectionTypes.WebSocket)
-                this.CommandsFormatter = DefaultPCBCommandsFormatterFactory.CreateDefaultPCBCommandsFormatter(DefaultPCBCommandsFormatters.SimpleWebSocketFormatter, connection);
+                this.CommandsFormatter = DefaultPCBCommandsFormatterFactory.CreateDefaultPCBCommandsFormatter(DefaultPCBCommandsFormatters.WebSockets, connection);
             else
-                this.CommandsFormatter = DefaultPCBCommandsFormatterFactory.CreateDefaultPCBCommandsFormatter(DefaultPCBCommandsFormatters.SimpleFormatter2, connection);
+                this.CommandsFormatter = DefaultPCBCommandsFormatterFactory.CreateDefaultPCBCommandsFormatter(DefaultPCBCommandsFormatters.ExtendedAddressing_16BitsCount, connection);
 
             this.CommandsFormatter.CommandReceived += this.CommandsFormatter_CommandReceived;
             this.CommandsFormatter.PCBConnection.ConnectionLost += this.PCBConnection_ConnectionLost;

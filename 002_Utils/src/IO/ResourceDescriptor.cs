@@ -8,7 +8,8 @@ using System.Collections.Generic;
 namespace Utils.IO
 {
     // Describes which directories should be used to lookup resources
-    public enum ResourceLookupType { RelativeResourceOrFile, AbsoluteFileOnly, RelativeFileOnly, RelativeResourceOnly };
+    public enum ResourceLookupType { RelativeResourceOrFile, AbsoluteFileOnly, RelativeFileOnly, RelativeResourceOnly,
+        Resource = RelativeResourceOnly, FileSystem = RelativeFileOnly, FileSystemCurrentDir = RelativeResourceOrFile, LibraryRelative = RelativeFileOnly };
 
     /// <summary>
     /// Named group of descriptors; the Bag property on a descriptor is not set by this class.
@@ -40,6 +41,12 @@ namespace Utils.IO
             AssemblyWithResources = assembly;
             LookupType = lookupType;
             FilesBeforeResources = filesBeforeResources;
+        }
+
+        // A file under rootDir, without an assembly to look up resources in
+        public ResourceDescriptor(string path, ResourceLookupType lookupType, string rootDir)
+            : this(path, lookupType, rootDir, null, null, true)
+        {
         }
 
         /// <summary>

@@ -255,8 +255,8 @@ namespace VelviBex.Model.ILMappers
                                                   CellSize =  MEMCellSize.CS_11,
                                                   Value = Encoding.Unicode.GetBytes(" "),
                                                   MemCellValueEditor = MemCellValueEditorTypes.Combobox,
-                                                  MemCellValueEditorParameter = {DefaultPhrase = "Description", Type = XmlLocalStringType.Text},
-                                                  Description = {DefaultPhrase = "Description", Id = "elementDesc", Type = XmlLocalStringType.String},
+                                                  MemCellValueEditorParameter = {DefaultPhrase = "Description", Type = XmlLocalStringType.LongText},
+                                                  Description = {DefaultPhrase = "Description", Id = "elementDesc", Type = XmlLocalStringType.ShortText},
                                                   IsDisplayable = false
                                               };
             return descriptionCell;
@@ -280,8 +280,8 @@ namespace VelviBex.Model.ILMappers
                                                   CellSize = MEMCellSize.CS_8,
                                                   Value = Encoding.Unicode.GetBytes(" "),
                                                   MemCellValueEditor = MemCellValueEditorTypes.Combobox,
-                                                  MemCellValueEditorParameter = { DefaultPhrase = "Name:", Type = XmlLocalStringType.String },
-                                                  Description = { DefaultPhrase = "Name:", Id = "elementName", Type = XmlLocalStringType.String },
+                                                  MemCellValueEditorParameter = { DefaultPhrase = "Name:", Type = XmlLocalStringType.ShortText },
+                                                  Description = { DefaultPhrase = "Name:", Id = "elementName", Type = XmlLocalStringType.ShortText },
                                                   IsDisplayable = false
                                               };
             return nameCell;
