@@ -12,7 +12,7 @@ namespace CefSharp {
     }
 
     /// <summary>
-    /// Options of the browser engine; the WebBrowser control neither logs nor loads packs, so both are kept only.
+    /// Options of the browser engine; the WebBrowser control keeps no log and loads no resource packs, so they change nothing.
     /// </summary>
     public class Settings {
         public LogSeverity LogSeverity { get; set; }

@@ -79,8 +79,9 @@ namespace CefSharp.Wpf {
         /// Starts a new browser in place of the current one, as the WebBrowser control cannot forget its history.
         /// </summary>
         public void ClearHistory() {
-            browser.Dispose();
+            WebBrowser used = browser;
             this.CreateBrowser();
+            used.Dispose();
         }
 
         /// <summary>
