@@ -28,8 +28,6 @@ using ALDADEX.Canvas;
 using ALDADEX.Temporal;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
-using WELLERO.Visuals.Interactive;
-using WELLERO.Visuals.Abstract;
 
 namespace ALDADEX.TELBENIA
 {

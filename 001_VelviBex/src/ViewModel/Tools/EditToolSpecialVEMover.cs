@@ -5,7 +5,6 @@ using HVDL;
 using WELLERO.Model;
 using System.Windows;
 using HVDL.Utils;
-using WELLERO.Visuals.Static;
 using VelviBex.Utils;
 
 namespace VelviBex.ViewModel.Tools

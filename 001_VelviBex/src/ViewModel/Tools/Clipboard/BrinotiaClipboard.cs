@@ -7,7 +7,6 @@ using VelviBex.Model;
 using VelviBex.Model.InnerObjectProperties;
 using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
-using WELLERO.Model.BasicProperties;
 
 namespace VelviBex.ViewModel.Tools.Clipboard
 {
