@@ -489,7 +489,10 @@ namespace WELLERO.PropertiesOfVisuals
 		{
 			get
 			{
-				return new Pen(Pen.Brush, ActualPenThickness);
+				// A copy of the pen, so dashes, caps and joins are kept at the drawn thickness.
+				Pen actualPen = Pen.CloneCurrentValue();
+				actualPen.Thickness = ActualPenThickness;
+				return actualPen;
 			}
 		}
 
@@ -630,6 +633,51 @@ namespace WELLERO.PropertiesOfVisuals
 			// The id is set on the properties of the new visual.
 			dov.Properties.ID = id;
 			return dov;
+		}
+
+		/// <summary>
+		/// Gives a visual built from this object's geometry the names, visibility, transforms and
+		/// shared names of this object, then draws it. Freezed is not passed on.
+		/// </summary>
+		protected TVisual CompleteVisual<TVisual>(TVisual visual) where TVisual : DisplayOnlyVisual
+		{
+			CopyNamesAndTransformsTo(visual.Properties);
+			visual.RefreshDrawing(false);
+			return visual;
+		}
+
+		/// <summary>
+		/// Gives a clone built from this object's geometry the names, visibility, transforms and
+		/// shared names of this object, and Freezed last, because the setters throw once it is set.
+		/// </summary>
+		protected TProperties CompleteClone<TProperties>(TProperties clone) where TProperties : PropertiesOfVisual
+		{
+			CopyNamesAndTransformsTo(clone);
+			clone.Freezed = Freezed;
+			return clone;
+		}
+
+		private void CopyNamesAndTransformsTo(PropertiesOfVisual target)
+		{
+			target.ShapeName = ShapeName;
+			target.GroupName = GroupName;
+			target.Visible = Visible;
+			target.Scale = Scale;
+			target.TranslateVector = TranslateVector;
+			target.SetRotate(RotateAngle, RotateOrigin);
+			target.SetMirror(MirrorType, MirrorOrigin);
+			target.IsAntiAliased = IsAntiAliased;
+			target.SharedBrushName = SharedBrushName;
+			target.SharedPenName = SharedPenName;
+		}
+
+		/// <summary>
+		/// A point of the shape as drawn: through TransformGroup when any transform is set,
+		/// otherwise unchanged.
+		/// </summary>
+		protected Point ToActualPoint(Point point)
+		{
+			return IsAnyTransformSet ? TransformGroup.Transform(point) : point;
 		}
 
 		public void ScalePenThickness(double scale)

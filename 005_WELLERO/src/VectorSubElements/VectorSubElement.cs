@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -23,7 +24,7 @@ namespace WELLERO.VectorSubElements
     /// A group of shapes of type T that is moved, scaled, rotated and mirrored as one unit; the
     /// shapes live in a WPF VisualCollection owned by the parent visual passed to the constructor.
     /// </summary>
-    public class VectorSubElement<T> : IVectorSubElement where T : DisplayOnlyVisual
+    public class VectorSubElement<T> : IVectorSubElement, IEnumerable<T> where T : DisplayOnlyVisual
     {
         private readonly VisualCollection iVisualCollection;
 
@@ -229,6 +230,17 @@ namespace WELLERO.VectorSubElements
         public Visual VisualAtIndex(int index)
         {
             return this[index];
+        }
+        /// <summary>
+        /// The shapes in drawing order; a stored visual that is not a T throws on the cast.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()
+        {
+            return iVisualCollection.Cast<T>().GetEnumerator();
+        }
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
         Visual IVectorSubElement.GetNamedVisual(string visualName)
         {
