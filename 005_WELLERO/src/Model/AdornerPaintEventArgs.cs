@@ -6,13 +6,9 @@ using WELLERO.Visuals.DisplayOnly;
 using System.Collections.Generic;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals;
-using DiagramDesigner;
-using WELLERO.Connections;
-using WELLERO.History;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
-using WELLERO.Controls;
 namespace WELLERO.Model
 {
     /// <summary>

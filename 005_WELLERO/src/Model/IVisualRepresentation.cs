@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WELLERO.Manager;
 using WELLERO.Visuals.DisplayOnly;
 
 namespace WELLERO.Model

@@ -1,10 +1,176 @@
 using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
 using Utils;
-using WELLERO.Manager;
+using Utils.Localisation;
 using WELLERO.Helpers;
 
 namespace WELLERO.Model
 {
+    /// <summary>
+    /// A ROM or RAM cell of a vector element: its identity, size and subtype, raw bytes, value
+    /// editor with its parameter, grouping and the configuration of the cells that depend on it.
+    /// </summary>
+    [Serializable]
+    public class MEMCellData : ICloneable, INotifyPropertyChanged
+    {
+        private byte[] fValue;
+        private MEMCellSize fCellSize;
+        private MemCellSubType fSubType;
+        private bool fCheckboxState;
+
+        [NonSerialized]
+        private DepedendentCellConfig fDependendencyConfig;
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public MEMCellData() : this(MEMCellSize.Byte)
+        {
+        }
+
+        /// <summary>
+        /// The value is a zeroed array of the simple size of cellSize, e.g. 6 bytes for Array4.
+        /// </summary>
+        public MEMCellData(MEMCellSize cellSize)
+        {
+            fCellSize = cellSize;
+            fValue = new byte[MemCellHelper.CalcMemCellSizeInBytesForSimpleCells(cellSize)];
+            Name = new XmlLocalString();
+            Description = new XmlLocalString();
+            MemCellValueEditorParameter = new XmlLocalString();
+            IsDisplayable = true;
+            JoinWithIndex = -1;
+        }
+
+        #region Properties
+        public int Id { get; set; }
+
+        public XmlLocalString Name { get; set; }
+
+        public XmlLocalString Description { get; set; }
+
+        public MEMCellSize CellSize
+        {
+            get { return fCellSize; }
+            set { fCellSize = value; OnPropertyChanged("CellSize"); }
+        }
+
+        public MemCellSubType SubType
+        {
+            get { return fSubType; }
+            set { fSubType = value; OnPropertyChanged("SubType"); }
+        }
+
+        public byte[] Value
+        {
+            get { return fValue; }
+            set { fValue = value; OnPropertyChanged("Value"); }
+        }
+
+        public bool IsDisplayable { get; set; }
+
+        public bool IsQuickUpdateable { get; set; }
+
+        /// <summary>
+        /// Index of the cell in the same ROM or RAM list that shares this cell's editor; -1 when
+        /// the cell is not joined.
+        /// </summary>
+        public int JoinWithIndex { get; set; }
+
+        public int MemCellOrder { get; set; }
+
+        /// <summary>
+        /// Cells with the same non-zero group id are edited together.
+        /// </summary>
+        public int CellGroupId { get; set; }
+
+        public MemCellValueEditorTypes MemCellValueEditor { get; set; }
+
+        public XmlLocalString MemCellValueEditorParameter { get; set; }
+
+        /// <summary>
+        /// "all", or the names of the presets in which the cell is offered for editing.
+        /// </summary>
+        public string VisibleInPreset { get; set; }
+
+        /// <summary>
+        /// The text parsed by ParseDependentCellsConfig.
+        /// </summary>
+        public string DependentCellsConfig { get; set; }
+
+        [XmlIgnore]
+        public DepedendentCellConfig DependendencyConfig
+        {
+            get { return fDependendencyConfig; }
+            set { fDependendencyConfig = value; }
+        }
+
+        [XmlIgnore]
+        public bool CheckboxState
+        {
+            get { return fCheckboxState; }
+            set { fCheckboxState = value; OnPropertyChanged("CheckboxState"); }
+        }
+        #endregion
+
+        public void ParseDependentCellsConfig()
+        {
+            DependendencyConfig = new DepedendentCellConfig(DependentCellsConfig);
+        }
+
+        public byte[] MemCellValueAsByteArray()
+        {
+            return MemCellHelper.MemCellValueAsByteArray(this);
+        }
+
+        public byte CalcMemCellMaskSize()
+        {
+            return MemCellHelper.CalcMemCellMaskSize(this);
+        }
+
+        /// <summary>
+        /// Copies every field of source into this cell. The value bytes are copied into a new
+        /// array; the localised strings and the dependency configuration are shared.
+        /// </summary>
+        public void CopyFrom(MEMCellData source)
+        {
+            Id = source.Id;
+            Name = source.Name;
+            Description = source.Description;
+            fCellSize = source.CellSize;
+            fSubType = source.SubType;
+            fValue = (byte[])source.Value?.Clone();
+            IsDisplayable = source.IsDisplayable;
+            IsQuickUpdateable = source.IsQuickUpdateable;
+            JoinWithIndex = source.JoinWithIndex;
+            MemCellOrder = source.MemCellOrder;
+            CellGroupId = source.CellGroupId;
+            MemCellValueEditor = source.MemCellValueEditor;
+            MemCellValueEditorParameter = source.MemCellValueEditorParameter;
+            VisibleInPreset = source.VisibleInPreset;
+            DependentCellsConfig = source.DependentCellsConfig;
+            fDependendencyConfig = source.DependendencyConfig;
+            fCheckboxState = source.CheckboxState;
+        }
+
+        /// <summary>
+        /// A copy with its own value bytes, so changing one cell's value leaves the other as it is.
+        /// Handlers attached to this cell are not carried over.
+        /// </summary>
+        public object Clone()
+        {
+            var clone = new MEMCellData();
+            clone.CopyFrom(this);
+            return clone;
+        }
+    }
+
     /// <summary>
     /// Order matters: the size helpers switch on these names, and serialized data may hold the
     /// underlying values.

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using HConvLib;
-using WELLERO.Displays;
 using WELLERO.Helpers;
 using WELLERO.PropertiesOfVisuals;
-using WELLERO.VectorElement;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO_Res = WELLERO.Properties.Resources;
 

@@ -1,7 +1,6 @@
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals;
 using Utils;
-using HVDL.LogSystem;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using HVDL.LogSystem;
 using WELLERO.Visuals;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using WELLERO.Model.Input;
 
 namespace WELLERO.Model
 {

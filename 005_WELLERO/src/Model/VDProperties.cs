@@ -9,7 +9,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using HConvLib.Visual.DPVisual;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.VectorSubElements;
 using Utils.Extensions;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using HVDL;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
 namespace WELLERO.Model

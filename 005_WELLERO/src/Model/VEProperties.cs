@@ -910,7 +910,7 @@ namespace WELLERO.Model
 
 		public Preset GetDefaultPreset()
 		{
-			return Presets[(int)ComposePreset.Normal];
+			return Presets[(int)ComposePreset.Default];
 		}
 
         public Preset GetCurrentPreset()

@@ -5,11 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using WELLERO.Stores;
 using WELLERO.Visuals.Editable;
 using WELLERO.Visuals.DisplayOnly;
 using Utils.Extensions;
-using Utils.Wpf.Extensions;
 
 namespace WELLERO.PropertiesOfVisuals
 {

@@ -9,12 +9,9 @@ using System.Windows.Media;
 
 using Utils;
 using Utils.Localisation;
-using Utils.WindowsUtils;
-using Utils.WindowsUtils.Math3D;
 using Utils.IO;
 using log4net;
 
-using HConvLib.HConversionsInternal;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.Visuals.Editable;
 

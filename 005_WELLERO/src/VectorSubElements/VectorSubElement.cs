@@ -13,7 +13,6 @@ using Utils.Localisation;
 using Utils.IO;
 using log4net;
 
-using HConvLib.HConversionsInternal;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.PropertiesOfVisuals;
 
