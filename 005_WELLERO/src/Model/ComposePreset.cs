@@ -104,6 +104,16 @@ namespace WELLERO.Model
         Preset46_90,
         Preset47_90,
         PresetLast_90,
-        PresetLast
+        PresetLast,
+        /// <summary>
+        /// No slot in VEProperties.Presets: Configuration draws an element for its configuration
+        /// view, Unknown stands for no chosen preset.
+        /// </summary>
+        Configuration,
+        Unknown,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        PrDefault = Default
     }
 }

@@ -165,7 +165,9 @@ namespace WELLERO.Model
         {
             PWMControl,
             ModbusConst,
-            TimerControl
+            TimerControl,
+            Cell,
+            CellVEClass
         }
 
         public interface IDependencyType

@@ -192,7 +192,57 @@ namespace WELLERO.Model
         Array512,
         Array1024,
         Array2000,
-        InputOutput
+        InputOutput,
+        /// <summary>
+        /// Sizes without their own byte count: the size helpers give 4 bytes for them, or throw
+        /// where a cell is needed.
+        /// </summary>
+        None,
+        HalfByte,
+        Qword,
+        U13,
+        String,
+        Dynamic,
+        CS_8,
+        CS_11,
+        d2x4,
+        d3x4,
+        d4x4,
+        d8x4,
+        d16x4,
+        d32x4,
+        d64x4,
+        d128x4,
+        d250x8,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        STRING4 = Array4,
+        STRING8 = Array8,
+        STRING16 = Array16,
+        STRING24 = Array24,
+        STRING32 = Array32,
+        STRING64 = Array64,
+        STRING128 = Array128,
+        STRING256 = Array256,
+        STRING512 = Array512,
+        STRING1024 = Array1024,
+        STRING2000 = Array2000,
+        ByteSize = Byte,
+        U8 = Byte,
+        BrinotiaByteSize = Byte,
+        Short = Word,
+        BrinotiaWordSize = Word,
+        Dword = DWord,
+        U32 = DWord,
+        RichInput = InputOutput,
+        RichInputtedString = InputOutput,
+        CS_Variable = InputOutput,
+        /// <summary>
+        /// The 4-byte reference that stands for a string held apart; the string sizes Array4 to
+        /// Array2000 lie between it and RichInputtedString.
+        /// </summary>
+        NullTerminatedString = DWord
     }
 
     /// <summary>
@@ -205,7 +255,20 @@ namespace WELLERO.Model
         U32,
         S16,
         S32,
-        FLOAT
+        FLOAT,
+        Undefined,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        UINT16 = U16,
+        Short = U16,
+        UINT32 = U32,
+        Int = U32,
+        INT16 = S16,
+        SShort = S16,
+        INT32 = S32,
+        SInt = S32,
+        Float = FLOAT
     }
 
     public enum MemCellValueEditorTypes
@@ -233,13 +296,58 @@ namespace WELLERO.Model
         ModbusSubTypeSelector,
         ModbusConstValue,
         ModbusAddressValue,
-        TextBlockUnicode
+        TextBlockUnicode,
+        Any_Modbus,
+        BitEditorIsOnWord,
+        CellHexLabel,
+        ConstIndexByValue,
+        ConstValue,
+        Custom,
+        DateInBrinotiaFormat,
+        DayOfWeekMask,
+        HandledByCustomControl,
+        HannoverProCurve,
+        InBoardIntegerOptionList,
+        InBoardIntegerReadOnly,
+        NoGroups,
+        PA,
+        PhoneList,
+        PhoneListSmall,
+        ToReadMemCell,
+        TransparentSoftwareConstant,
+        Unknown,
+        WordEditorIsOnWord,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        Combobox = OptionListCombo,
+        ConstInteger = ConstIntegerValue,
+        FloatSlider = FloatSliderValue,
+        HexInteger = HexMaskInteger,
+        ModBusAddress = ModbusAddressValue,
+        ModBusConst = ModbusConstValue,
+        ModBusSubType = ModbusSubTypeSelector,
+        Slider = SliderValue,
+        SliderWithCheckBoxValueEditor = SliderAndCheckBox,
+        SliderWithDoubleCheckBoxValueEditor = SliderAndDoubleCheckBox,
+        TimeSelector = TimePicker
     }
 
     public enum MemCellType
     {
         ROM,
         RAM,
-        ProjectOnly
+        ProjectOnly,
+        EEPCell,
+        EditableByUser,
+        EditableByInstaller,
+        RamValue,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        Rom = ROM,
+        ROMCell = ROM,
+        Ram = RAM,
+        RAMCell = RAM
     }
 }

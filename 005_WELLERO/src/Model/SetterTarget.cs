@@ -6,6 +6,7 @@ namespace WELLERO.Model
     public enum SetterTarget
     {
         Group,
-        Visual
+        Visual,
+        VisualSet
     }
 }

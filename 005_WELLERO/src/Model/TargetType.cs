@@ -9,6 +9,11 @@ namespace WELLERO.Model
         Max,
         None,
         From,
-        To
+        To,
+        /// <summary>
+        /// A time that stays after (TimeMax) or before (TimeMin) the linked cell's time.
+        /// </summary>
+        TimeMax,
+        TimeMin
     }
 }

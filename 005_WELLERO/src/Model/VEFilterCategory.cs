@@ -9,6 +9,18 @@ namespace WELLERO.Model
 		Drivers,
 		Shapes,
 		Displays,
-		Others
+		Others,
+		CommonIndicators,
+		Electro,
+		FireSystem,
+		Water,
+		Jungi,
+		/// <summary>
+		/// Other names of the members above, with the same values.
+		/// </summary>
+		Display = Displays,
+		Driver = Drivers,
+		RFUnit = RFUnits,
+		Shape = Shapes
 	}
 }

@@ -534,7 +534,7 @@ namespace WELLERO.Model
 			var defaultPreset = VE.GetDefaultPreset();
 			// The preset enum value is used as an index into the Presets list, so the two must
 			// keep the same order.
-			var selectedPreset = VE.Presets[(int)preset];
+			var selectedPreset = (int)preset < VE.Presets.Length ? VE.Presets[(int)preset] : null;
 
 		    var veCenter = addVETranslation ? FixedBoundingRect.GetCenterPoint() : VE.BoundingRect.GetCenterPoint();
 			foreach (var vse in VE.VectorSubElements)

@@ -916,6 +916,9 @@ namespace WELLERO.Model
         public Preset GetCurrentPreset()
         {
             Int32 i = (Int32)Preset;
+            // Configuration and Unknown have no slot: no preset applies.
+            if (i >= Presets.Length)
+                return null;
             if (mRotate == 90 || mRotate == 270)
             {
                 string rpn = Preset.ToString();

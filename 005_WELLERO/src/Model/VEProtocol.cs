@@ -50,6 +50,50 @@ namespace WELLERO.Model
         /// <summary>
         /// Modbus protocol
         /// </summary>
-		Modbus
+		Modbus,
+		/// <summary>
+		/// Protocols of other element families; MemCellHelper has no wire id for them.
+		/// </summary>
+		AHLcoP,
+		Aldadex,
+		Bacnet,
+		BidirectionalUart,
+		BrinotiaGeneric,
+		ConstantsProtocol,
+		DigitalIPProtocol,
+		EnOceanGeneric,
+		FSR,
+		Feedback,
+		HC_p2_IR,
+		HC_p8_URC,
+		HC_p9_ESH,
+		HHARM,
+		HMI_IS55,
+		HRF,
+		HVACProtocol,
+		IP,
+		Klf200,
+		LAN,
+		LAN9IN1,
+		MCP,
+		MCP62,
+		MCPs,
+		MCPx,
+		MiscellaneousProtocol,
+		PCB,
+		RF,
+		RFM2,
+		RS485,
+		RS485a,
+		VVNetwork_IS60,
+		Velux,
+		WLS,
+		ZigBee,
+		/// <summary>
+		/// Other names of the members above, with the same values.
+		/// </summary>
+		BRINOTIA = Brinotia,
+		ENOCEAN = EnOcean,
+		ModBusMaster = Modbus
 	}
 }

@@ -99,7 +99,21 @@ namespace WELLERO.Model
         /// <summary>
         /// A group containing as sub-groups the different kinds of modbus elements added to a project.
         /// </summary>
-		Modbus
+		Modbus,
+		All,
+		ArithmeticOperations,
+		Beeper,
+		ChangingTable,
+		FrontEnd,
+		Function,
+		LogicAndComparisonExpressions,
+		Procon,
+		Protocols,
+		RemoteControl,
+		Special,
+		TOH,
+		Triggers,
+		WSN
 
 	}
 }

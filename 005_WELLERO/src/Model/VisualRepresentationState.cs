@@ -42,5 +42,24 @@ namespace WELLERO.Model
 		/// Refresh is the only state without its own summary.
 		/// </summary>
 		Refresh,
+		/// <summary>
+		/// The states below are single bits, so they can be combined with | and added to a state.
+		/// </summary>
+		NotCreated = 0x8,
+		JustMoved = 0x10,
+		MovedSolid = 0x20,
+		ExistsButNotVisible = 0x40,
+		Invalidated = 0x80,
+		MarkedForRefresh = 0x100,
+		New = 0x200,
+		/// <summary>
+		/// Other names of the members above, with the same values.
+		/// </summary>
+		None = Unchanged,
+		PersistentState = Unchanged,
+		Added = AddedToCurrentFloor,
+		Hide = Hidden,
+		Show = Shown,
+		Refreshed = Refresh
 	}
 }

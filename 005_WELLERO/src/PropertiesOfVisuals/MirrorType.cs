@@ -12,6 +12,7 @@ namespace WELLERO.PropertiesOfVisuals
 		None = 0,
 		LeftToRight = 1,
 		TopToBottom = 2,
-		Both = LeftToRight | TopToBottom
+		Both = LeftToRight | TopToBottom,
+		Arow2 = 4
 	}
 }

@@ -11,6 +11,33 @@ namespace WELLERO.VectorSubElements
 		Output,
 		RichInput,
 		RichOutput,
-		Clickable
+		Clickable,
+		Beginning,
+		End,
+		Cross,
+		Triangle,
+		ConstantStringVisible,
+		HorizontalDriver,
+		HorizontalReceiver,
+		VerticalDriver,
+		VerticalReceiver,
+		InputReceiver,
+		OutputDriver,
+		MemCellInput,
+		MemCellVisible,
+		MeteoInputPoint,
+		MeteoOutputPoint,
+		RamCheck,
+		RamSetter,
+		RamVisualBinding,
+		RomCheck,
+		RomVisualBinding,
+		/// <summary>
+		/// Other names of the members above, with the same values.
+		/// </summary>
+		In = Input,
+		InputPoint = Input,
+		Out = Output,
+		OutputPoint = Output
 	}
 }

@@ -59,7 +59,28 @@ namespace WELLERO.Visuals.DisplayOnly
 		/// <summary>
 		/// The tag is always visible.
 		/// </summary>
-		AlwaysVisible = 0x1000
+		AlwaysVisible = 0x1000,
+		/// <summary>
+		/// Roles of the building connections, of the radar views and of visuals that the filters and
+		/// the mouse leave alone.
+		/// </summary>
+		BuildingConnection = 0x2000,
+		ElectricStrike = 0x4000,
+		IgnoreFilter = 0x8000,
+		NoInteraction = 0x10000,
+		RadarView_Electro = 0x20000,
+		RadarView_FireSystem = 0x40000,
+		RadarView_Water = 0x80000,
+		Stereo = 0x100000,
+		/// <summary>
+		/// Other names of the members above, with the same values.
+		/// </summary>
+		Display = VectorElementDisplay,
+		Driver = VectorElementDriver,
+		RFUnit = VectorElementRFUnit,
+		Shape = VectorElementShape,
+		ProjectSpecific = ProjectViewSpecificVSE,
+		VectorElement = VectorElementPartVSE
 	}
 
 }
