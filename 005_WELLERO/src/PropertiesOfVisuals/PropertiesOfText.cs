@@ -145,12 +145,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.Text");
-                if (fText != value)
-                {
-                    fText = value;
-                    OnPropertyChanged("Text");
-                }
+                SetTextProperty(ref fText, value, "Text");
             }
         }
         public Double TextFontSize
@@ -161,12 +156,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.TextFontSize");
-                if (fTextFontSize != value)
-                {
-                    fTextFontSize = value;
-                    OnPropertyChanged("TextFontSize");
-                }
+                SetTextProperty(ref fTextFontSize, value, "TextFontSize");
             }
         }
         public String TextFontFamilyName
@@ -177,12 +167,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.TextFontFamilyName");
-                if (fTextFontFamilyName != value)
-                {
-                    fTextFontFamilyName = value;
-                    OnPropertyChanged("TextFontFamilyName");
-                }
+                SetTextProperty(ref fTextFontFamilyName, value, "TextFontFamilyName");
             }
         }
         [XmlIgnore]
@@ -194,12 +179,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.TextFontStyle");
-                if (fTextFontStyle != value)
-                {
-                    fTextFontStyle = value;
-                    OnPropertyChanged("TextFontStyle");
-                }
+                SetTextProperty(ref fTextFontStyle, value, "TextFontStyle");
             }
         }
         [XmlIgnore]
@@ -211,12 +191,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.TextFontWeight");
-                if (fTextFontWeight != value)
-                {
-                    fTextFontWeight = value;
-                    OnPropertyChanged("TextFontWeight");
-                }
+                SetTextProperty(ref fTextFontWeight, value, "TextFontWeight");
             }
         }
         [XmlIgnore]
@@ -228,12 +203,7 @@ namespace WELLERO.PropertiesOfVisuals
             }
             set
             {
-                if (Freezed) ThrowPropertiesFreezedException("Text.TextFontStretch");
-                if (fTextFontStretch != value)
-                {
-                    fTextFontStretch = value;
-                    OnPropertyChanged("TextFontStretch");
-                }
+                SetTextProperty(ref fTextFontStretch, value, "TextFontStretch");
             }
         }
         /// <summary>
@@ -283,6 +253,19 @@ namespace WELLERO.PropertiesOfVisuals
             }
         }
         #region Internal methods
+        /// <summary>
+        /// Refuses the change when frozen; otherwise stores a different value and raises
+        /// PropertyChanged, so a visual showing the text redraws.
+        /// </summary>
+        private void SetTextProperty<TValue>(ref TValue field, TValue value, String propertyName)
+        {
+            if (Freezed) ThrowPropertiesFreezedException("Text." + propertyName);
+            if (!Equals(field, value))
+            {
+                field = value;
+                OnPropertyChanged(propertyName);
+            }
+        }
         /// <summary>
         /// The text laid out left to right in the pen's colour, wrapped at maxTextWidth when that
         /// is greater than zero.

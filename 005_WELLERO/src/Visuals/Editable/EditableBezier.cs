@@ -37,14 +37,7 @@ namespace WELLERO.Visuals.Editable
 
         public override Point GetHandle(int handleNumber)
         {
-            switch (handleNumber)
-            {
-                case 1: return Properties.StartPoint;
-                case 2: return Properties.EndPoint;
-                case 3: return Properties.ControlPoint1;
-                case 4: return Properties.ControlPoint2;
-                default: throw new ArgumentOutOfRangeException("handleNumber");
-            }
+            return new[] { Properties.StartPoint, Properties.EndPoint, Properties.ControlPoint1, Properties.ControlPoint2 }[handleNumber - 1];
         }
 
         protected override void SetHandle(Point point, int handleNumber)

@@ -35,12 +35,7 @@ namespace WELLERO.Visuals.Editable
 
         public override Point GetHandle(int handleNumber)
         {
-            switch (handleNumber)
-            {
-                case 1: return Properties.StartPoint;
-                case 2: return Properties.EndPoint;
-                default: throw new ArgumentOutOfRangeException("handleNumber");
-            }
+            return new[] { Properties.StartPoint, Properties.EndPoint }[handleNumber - 1];
         }
 
         protected override void SetHandle(Point point, int handleNumber)

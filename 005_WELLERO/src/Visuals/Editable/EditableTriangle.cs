@@ -42,13 +42,7 @@ namespace WELLERO.Visuals.Editable
 
         public override Point GetHandle(int handleNumber)
         {
-            switch (handleNumber)
-            {
-                case 1: return Properties.Point1;
-                case 2: return Properties.Point2;
-                case 3: return Properties.Point3;
-                default: throw new ArgumentOutOfRangeException("handleNumber");
-            }
+            return new[] { Properties.Point1, Properties.Point2, Properties.Point3 }[handleNumber - 1];
         }
 
         protected override void SetHandle(Point point, int handleNumber)
