@@ -207,10 +207,9 @@ namespace WELLERO.PropertiesOfVisuals
             }
         }
         /// <summary>
-        /// TextFontStyle by name ("Normal", "Italic", "Oblique"); XmlSerializer cannot write the
-        /// FontStyle struct itself.
+        /// TextFontStyle by name ("Normal", "Italic", "Oblique"). XmlSerializer writes the three
+        /// names in place of the font structs, which it cannot write.
         /// </summary>
-        [XmlElement("TextFontStyle")]
         public String TextFontStyleName
         {
             get
@@ -223,9 +222,8 @@ namespace WELLERO.PropertiesOfVisuals
             }
         }
         /// <summary>
-        /// TextFontWeight by name, e.g. "Bold".
+        /// TextFontWeight by name, e.g. "Bold", for XmlSerializer.
         /// </summary>
-        [XmlElement("TextFontWeight")]
         public String TextFontWeightName
         {
             get
@@ -238,9 +236,8 @@ namespace WELLERO.PropertiesOfVisuals
             }
         }
         /// <summary>
-        /// TextFontStretch by name, e.g. "Condensed".
+        /// TextFontStretch by name, e.g. "Condensed", for XmlSerializer.
         /// </summary>
-        [XmlElement("TextFontStretch")]
         public String TextFontStretchName
         {
             get
