@@ -1,10 +1,176 @@
 using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
 using Utils;
-using WELLERO.Manager;
+using Utils.Localisation;
 using WELLERO.Helpers;
 
 namespace WELLERO.Model
 {
+    /// <summary>
+    /// A ROM or RAM cell of a vector element: its identity, size and subtype, raw bytes, value
+    /// editor with its parameter, grouping and the configuration of the cells that depend on it.
+    /// </summary>
+    [Serializable]
+    public class MEMCellData : ICloneable, INotifyPropertyChanged
+    {
+        private byte[] fValue;
+        private MEMCellSize fCellSize;
+        private MemCellSubType fSubType;
+        private bool fCheckboxState;
+
+        [NonSerialized]
+        private DepedendentCellConfig fDependendencyConfig;
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public MEMCellData() : this(MEMCellSize.Byte)
+        {
+        }
+
+        /// <summary>
+        /// The value is a zeroed array of the simple size of cellSize, e.g. 6 bytes for Array4.
+        /// </summary>
+        public MEMCellData(MEMCellSize cellSize)
+        {
+            fCellSize = cellSize;
+            fValue = new byte[MemCellHelper.CalcMemCellSizeInBytesForSimpleCells(cellSize)];
+            Name = new XmlLocalString();
+            Description = new XmlLocalString();
+            MemCellValueEditorParameter = new XmlLocalString();
+            IsDisplayable = true;
+            JoinWithIndex = -1;
+        }
+
+        #region Properties
+        public int Id { get; set; }
+
+        public XmlLocalString Name { get; set; }
+
+        public XmlLocalString Description { get; set; }
+
+        public MEMCellSize CellSize
+        {
+            get { return fCellSize; }
+            set { fCellSize = value; OnPropertyChanged("CellSize"); }
+        }
+
+        public MemCellSubType SubType
+        {
+            get { return fSubType; }
+            set { fSubType = value; OnPropertyChanged("SubType"); }
+        }
+
+        public byte[] Value
+        {
+            get { return fValue; }
+            set { fValue = value; OnPropertyChanged("Value"); }
+        }
+
+        public bool IsDisplayable { get; set; }
+
+        public bool IsQuickUpdateable { get; set; }
+
+        /// <summary>
+        /// Index of the cell in the same ROM or RAM list that shares this cell's editor; -1 when
+        /// the cell is not joined.
+        /// </summary>
+        public int JoinWithIndex { get; set; }
+
+        public int MemCellOrder { get; set; }
+
+        /// <summary>
+        /// Cells with the same non-zero group id are edited together.
+        /// </summary>
+        public int CellGroupId { get; set; }
+
+        public MemCellValueEditorTypes MemCellValueEditor { get; set; }
+
+        public XmlLocalString MemCellValueEditorParameter { get; set; }
+
+        /// <summary>
+        /// "all", or the names of the presets in which the cell is offered for editing.
+        /// </summary>
+        public string VisibleInPreset { get; set; }
+
+        /// <summary>
+        /// The text parsed by ParseDependentCellsConfig.
+        /// </summary>
+        public string DependentCellsConfig { get; set; }
+
+        [XmlIgnore]
+        public DepedendentCellConfig DependendencyConfig
+        {
+            get { return fDependendencyConfig; }
+            set { fDependendencyConfig = value; }
+        }
+
+        [XmlIgnore]
+        public bool CheckboxState
+        {
+            get { return fCheckboxState; }
+            set { fCheckboxState = value; OnPropertyChanged("CheckboxState"); }
+        }
+        #endregion
+
+        public void ParseDependentCellsConfig()
+        {
+            DependendencyConfig = new DepedendentCellConfig(DependentCellsConfig);
+        }
+
+        public byte[] MemCellValueAsByteArray()
+        {
+            return MemCellHelper.MemCellValueAsByteArray(this);
+        }
+
+        public byte CalcMemCellMaskSize()
+        {
+            return MemCellHelper.CalcMemCellMaskSize(this);
+        }
+
+        /// <summary>
+        /// Copies every field of source into this cell. The value bytes are copied into a new
+        /// array; the localised strings and the dependency configuration are shared.
+        /// </summary>
+        public void CopyFrom(MEMCellData source)
+        {
+            Id = source.Id;
+            Name = source.Name;
+            Description = source.Description;
+            fCellSize = source.CellSize;
+            fSubType = source.SubType;
+            fValue = (byte[])source.Value?.Clone();
+            IsDisplayable = source.IsDisplayable;
+            IsQuickUpdateable = source.IsQuickUpdateable;
+            JoinWithIndex = source.JoinWithIndex;
+            MemCellOrder = source.MemCellOrder;
+            CellGroupId = source.CellGroupId;
+            MemCellValueEditor = source.MemCellValueEditor;
+            MemCellValueEditorParameter = source.MemCellValueEditorParameter;
+            VisibleInPreset = source.VisibleInPreset;
+            DependentCellsConfig = source.DependentCellsConfig;
+            fDependendencyConfig = source.DependendencyConfig;
+            fCheckboxState = source.CheckboxState;
+        }
+
+        /// <summary>
+        /// A copy with its own value bytes, so changing one cell's value leaves the other as it is.
+        /// Handlers attached to this cell are not carried over.
+        /// </summary>
+        public object Clone()
+        {
+            var clone = new MEMCellData();
+            clone.CopyFrom(this);
+            return clone;
+        }
+    }
+
     /// <summary>
     /// Order matters: the size helpers switch on these names, and serialized data may hold the
     /// underlying values.
@@ -26,7 +192,57 @@ namespace WELLERO.Model
         Array512,
         Array1024,
         Array2000,
-        InputOutput
+        InputOutput,
+        /// <summary>
+        /// Sizes without their own byte count: the size helpers give 4 bytes for them, or throw
+        /// where a cell is needed.
+        /// </summary>
+        None,
+        HalfByte,
+        Qword,
+        U13,
+        String,
+        Dynamic,
+        CS_8,
+        CS_11,
+        d2x4,
+        d3x4,
+        d4x4,
+        d8x4,
+        d16x4,
+        d32x4,
+        d64x4,
+        d128x4,
+        d250x8,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        STRING4 = Array4,
+        STRING8 = Array8,
+        STRING16 = Array16,
+        STRING24 = Array24,
+        STRING32 = Array32,
+        STRING64 = Array64,
+        STRING128 = Array128,
+        STRING256 = Array256,
+        STRING512 = Array512,
+        STRING1024 = Array1024,
+        STRING2000 = Array2000,
+        ByteSize = Byte,
+        U8 = Byte,
+        BrinotiaByteSize = Byte,
+        Short = Word,
+        BrinotiaWordSize = Word,
+        Dword = DWord,
+        U32 = DWord,
+        RichInput = InputOutput,
+        RichInputtedString = InputOutput,
+        CS_Variable = InputOutput,
+        /// <summary>
+        /// The 4-byte reference that stands for a string held apart; the string sizes Array4 to
+        /// Array2000 lie between it and RichInputtedString.
+        /// </summary>
+        NullTerminatedString = DWord
     }
 
     /// <summary>
@@ -39,7 +255,20 @@ namespace WELLERO.Model
         U32,
         S16,
         S32,
-        FLOAT
+        FLOAT,
+        Undefined,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        UINT16 = U16,
+        Short = U16,
+        UINT32 = U32,
+        Int = U32,
+        INT16 = S16,
+        SShort = S16,
+        INT32 = S32,
+        SInt = S32,
+        Float = FLOAT
     }
 
     public enum MemCellValueEditorTypes
@@ -67,13 +296,58 @@ namespace WELLERO.Model
         ModbusSubTypeSelector,
         ModbusConstValue,
         ModbusAddressValue,
-        TextBlockUnicode
+        TextBlockUnicode,
+        Any_Modbus,
+        BitEditorIsOnWord,
+        CellHexLabel,
+        ConstIndexByValue,
+        ConstValue,
+        Custom,
+        DateInBrinotiaFormat,
+        DayOfWeekMask,
+        HandledByCustomControl,
+        HannoverProCurve,
+        InBoardIntegerOptionList,
+        InBoardIntegerReadOnly,
+        NoGroups,
+        PA,
+        PhoneList,
+        PhoneListSmall,
+        ToReadMemCell,
+        TransparentSoftwareConstant,
+        Unknown,
+        WordEditorIsOnWord,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        Combobox = OptionListCombo,
+        ConstInteger = ConstIntegerValue,
+        FloatSlider = FloatSliderValue,
+        HexInteger = HexMaskInteger,
+        ModBusAddress = ModbusAddressValue,
+        ModBusConst = ModbusConstValue,
+        ModBusSubType = ModbusSubTypeSelector,
+        Slider = SliderValue,
+        SliderWithCheckBoxValueEditor = SliderAndCheckBox,
+        SliderWithDoubleCheckBoxValueEditor = SliderAndDoubleCheckBox,
+        TimeSelector = TimePicker
     }
 
     public enum MemCellType
     {
         ROM,
         RAM,
-        ProjectOnly
+        ProjectOnly,
+        EEPCell,
+        EditableByUser,
+        EditableByInstaller,
+        RamValue,
+        /// <summary>
+        /// Other names of the members above, with the same values.
+        /// </summary>
+        Rom = ROM,
+        ROMCell = ROM,
+        Ram = RAM,
+        RAMCell = RAM
     }
 }

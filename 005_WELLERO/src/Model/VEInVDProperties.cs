@@ -5,15 +5,11 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using HVDL.Extensions;
-using HVDL.Factory_classes;
 using WELLERO.Helpers;
 using WELLERO.Properties;
 using WELLERO.PropertiesOfVisuals;
-using HVDL.Values;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;
-using HVDL_lib.Factory_classes;
 using Utils.Extensions;
 using Utils.IO;
 using log4net;
@@ -538,7 +534,7 @@ namespace WELLERO.Model
 			var defaultPreset = VE.GetDefaultPreset();
 			// The preset enum value is used as an index into the Presets list, so the two must
 			// keep the same order.
-			var selectedPreset = VE.Presets[(int)preset];
+			var selectedPreset = (int)preset < VE.Presets.Length ? VE.Presets[(int)preset] : null;
 
 		    var veCenter = addVETranslation ? FixedBoundingRect.GetCenterPoint() : VE.BoundingRect.GetCenterPoint();
 			foreach (var vse in VE.VectorSubElements)

@@ -910,12 +910,15 @@ namespace WELLERO.Model
 
 		public Preset GetDefaultPreset()
 		{
-			return Presets[(int)ComposePreset.Normal];
+			return Presets[(int)ComposePreset.Default];
 		}
 
         public Preset GetCurrentPreset()
         {
             Int32 i = (Int32)Preset;
+            // Configuration and Unknown have no slot: no preset applies.
+            if (i >= Presets.Length)
+                return null;
             if (mRotate == 90 || mRotate == 270)
             {
                 string rpn = Preset.ToString();
