@@ -14,7 +14,7 @@ namespace ALDADEX.MyEditors
     using System.Windows.Controls.Primitives;
     using Utils.Localisation;
     using WpfPropertyGrid;
-    using DataGrid = Microsoft.Windows.Controls.DataGrid;
+    using DataGrid = System.Windows.Controls.DataGrid;
     using Setter = WELLERO.Model.Setter;
 
     public partial class MyEditorResources : ResourceDictionary

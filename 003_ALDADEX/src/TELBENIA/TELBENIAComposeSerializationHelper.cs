@@ -13,19 +13,17 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 
 using WELLERO.Model;
+using Setter = WELLERO.Model.Setter;
 using WELLERO.VectorSubElements;
 using WELLERO.Visuals;
 using WELLERO.Helpers;
 
 using HConvLib;
 
-using WPF.MDI;
-
 using Utils.Localisation;
 
 using ALDADEX.MyEditors;
 using ALDADEX.Canvas;
-using ALDADEX.Temporal;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.Visuals.Interactive;

@@ -1,7 +1,5 @@
 using System.Windows.Input;
-using ALDADEX.Actions;
 using ALDADEX.Canvas;
-using HEL.VisualInspection;
 
 namespace ALDADEX.TELBENIA
 {

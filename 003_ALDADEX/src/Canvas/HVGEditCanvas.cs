@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using ALDADEX.HVG;
+using WELLERO.VectorSubElements;
+using WELLERO.Visuals.Editable;
+
+namespace ALDADEX.Canvas
+{
+    /// <summary>
+    /// Drawing surface of the shape editor. It holds one editable vector sub-element, forwards
+    /// the mouse to the active tool, keeps the pen, brush and font given to new shapes and the
+    /// undo/redo history.
+    /// </summary>
+    public class HVGEditCanvas : SingleVectorSubElementCanvas
+    {
+        private readonly CommandHistory<CommandBase> iHistory = new CommandHistory<CommandBase>();
+
+        public HVGEditCanvas()
+        {
+            VectorSubElement = new VectorSubElement<EditableVisual>(this);
+            // A background makes the empty area take mouse input.
+            Background = Brushes.Transparent;
+            SnapGridSize = 10;
+            Pen = new Pen(Brushes.Black, 1);
+            TextFontFamilyName = "Arial";
+            TextFontSize = 12;
+            TextFontStyle = FontStyles.Normal;
+            TextFontWeight = FontWeights.Normal;
+            TextFontStretch = FontStretches.Normal;
+            SizeChanged += (s, e) => RefreshClip();
+        }
+
+        public VectorSubElement<EditableVisual> VectorSubElement
+        {
+            get { return (VectorSubElement<EditableVisual>)iVSE; }
+            private set { iVSE = value; }
+        }
+
+        /// <summary>
+        /// The selected visuals in draw order.
+        /// </summary>
+        public IEnumerable<EditableVisual> Selection
+        {
+            get
+            {
+                var selection = new List<EditableVisual>();
+                for (int i = 0; i < VectorSubElement.Count; i++)
+                {
+                    if (VectorSubElement[i].IsSelected)
+                        selection.Add(VectorSubElement[i]);
+                }
+                return selection;
+            }
+        }
+
+        /// <summary>
+        /// The visual on top, which is the one a tool is creating; null on an empty canvas.
+        /// </summary>
+        public EditableVisual NewestVisual
+        {
+            get { return VectorSubElement.Count > 0 ? VectorSubElement[VectorSubElement.Count - 1] : null; }
+        }
+
+        /// <summary>
+        /// The tool that gets the mouse; null leaves the canvas inert.
+        /// </summary>
+        public HVGEditToolObject Tool { get; set; }
+
+        public int SnapGridSize { get; set; }
+
+        public Pen Pen { get; set; }
+
+        public Brush Brush { get; set; }
+
+        public string TextFontFamilyName { get; set; }
+
+        public double TextFontSize { get; set; }
+
+        public FontStyle TextFontStyle { get; set; }
+
+        public FontWeight TextFontWeight { get; set; }
+
+        public FontStretch TextFontStretch { get; set; }
+
+        public bool CanUndo
+        {
+            get { return iHistory.CanUndo; }
+        }
+
+        public bool CanRedo
+        {
+            get { return iHistory.CanRedo; }
+        }
+
+        public void Undo()
+        {
+            if (iHistory.CanUndo)
+                iHistory.TakeUndo().Undo(this);
+        }
+
+        public void Redo()
+        {
+            if (iHistory.CanRedo)
+                iHistory.TakeRedo().Redo(this);
+        }
+
+        internal void AddCommandToHistory(CommandBase command)
+        {
+            iHistory.Add(command);
+        }
+
+        /// <summary>
+        /// Clips every visual to the canvas as it is sized now.
+        /// </summary>
+        public void RefreshClip()
+        {
+            var clip = new RectangleGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
+            for (int i = 0; i < VectorSubElement.Count; i++)
+            {
+                VectorSubElement[i].SetClipping(clip);
+            }
+        }
+
+        /// <summary>
+        /// Presses of the left button go to the tool, and of the right button while a shape holds
+        /// the mouse (the polyline finishes on it).
+        /// </summary>
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            if (Tool != null && (e.ChangedButton == MouseButton.Left || (e.ChangedButton == MouseButton.Right && IsMouseCaptured)))
+                Tool.OnMouseDown(this, e);
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (Tool != null)
+                Tool.OnMouseMove(this, e);
+        }
+
+        /// <summary>
+        /// Only the release of the left button that ends a drag started on the canvas goes to the
+        /// tool.
+        /// </summary>
+        protected override void OnMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseUp(e);
+            if (Tool != null && e.ChangedButton == MouseButton.Left && IsMouseCaptured)
+                Tool.OnMouseUp(this, e);
+        }
+    }
+}
