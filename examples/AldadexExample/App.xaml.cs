@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AldadexExample
+{
+    public partial class App : Application
+    {
+    }
+}
