@@ -26,8 +26,6 @@ using ALDADEX.MyEditors;
 using ALDADEX.Canvas;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
-using WELLERO.Visuals.Interactive;
-using WELLERO.Visuals.Abstract;
 
 namespace ALDADEX.TELBENIA
 {
