@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using HEL;
-using Utils.Cs;
-using Utils.Cs.Ext;
 using Utils.IO;
-using Utils.Ext;
-using HVDL;
 using WELLERO.Visuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;
