@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ALDADEX.Canvas
@@ -13,16 +14,6 @@ namespace ALDADEX.Canvas
         /// </summary>
         private int iNext;
 
-        public bool CanUndo
-        {
-            get { return iNext > 0; }
-        }
-
-        public bool CanRedo
-        {
-            get { return iNext < iCommands.Count; }
-        }
-
         public void Add(TCommand command)
         {
             iCommands.RemoveRange(iNext, iCommands.Count - iNext);
@@ -31,19 +22,21 @@ namespace ALDADEX.Canvas
         }
 
         /// <summary>
-        /// Returns the command to undo and steps back over it.
+        /// Steps back over the last command done and undoes it; nothing when none is left.
         /// </summary>
-        public TCommand TakeUndo()
+        public void Undo(Action<TCommand> undo)
         {
-            return iCommands[--iNext];
+            if (iNext > 0)
+                undo(iCommands[--iNext]);
         }
 
         /// <summary>
-        /// Returns the command to redo and steps over it.
+        /// Redoes the next undone command and steps over it; nothing when none is left.
         /// </summary>
-        public TCommand TakeRedo()
+        public void Redo(Action<TCommand> redo)
         {
-            return iCommands[iNext++];
+            if (iNext < iCommands.Count)
+                redo(iCommands[iNext++]);
         }
     }
 }

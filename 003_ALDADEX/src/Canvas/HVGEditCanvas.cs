@@ -84,26 +84,14 @@ namespace ALDADEX.Canvas
 
         public FontStretch TextFontStretch { get; set; }
 
-        public bool CanUndo
-        {
-            get { return iHistory.CanUndo; }
-        }
-
-        public bool CanRedo
-        {
-            get { return iHistory.CanRedo; }
-        }
-
         public void Undo()
         {
-            if (iHistory.CanUndo)
-                iHistory.TakeUndo().Undo(this);
+            iHistory.Undo(command => command.Undo(this));
         }
 
         public void Redo()
         {
-            if (iHistory.CanRedo)
-                iHistory.TakeRedo().Redo(this);
+            iHistory.Redo(command => command.Redo(this));
         }
 
         internal void AddCommandToHistory(CommandBase command)
