@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -43,16 +44,7 @@ namespace ALDADEX.Canvas
         /// </summary>
         public IEnumerable<EditableVisual> Selection
         {
-            get
-            {
-                var selection = new List<EditableVisual>();
-                for (int i = 0; i < VectorSubElement.Count; i++)
-                {
-                    if (VectorSubElement[i].IsSelected)
-                        selection.Add(VectorSubElement[i]);
-                }
-                return selection;
-            }
+            get { return VectorSubElement.Where(v => v.IsSelected).ToList(); }
         }
 
         /// <summary>
@@ -105,9 +97,9 @@ namespace ALDADEX.Canvas
         public void RefreshClip()
         {
             var clip = new RectangleGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
-            for (int i = 0; i < VectorSubElement.Count; i++)
+            foreach (EditableVisual visual in VectorSubElement)
             {
-                VectorSubElement[i].SetClipping(clip);
+                visual.SetClipping(clip);
             }
         }
 
@@ -122,10 +114,14 @@ namespace ALDADEX.Canvas
                 Tool.OnMouseDown(this, e);
         }
 
+        /// <summary>
+        /// Moves go to the tool while it holds the mouse, or with the left button up so it can
+        /// set its cursor; a drag that started outside the canvas does not reach it.
+        /// </summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (Tool != null)
+            if (Tool != null && (IsMouseCaptured || e.LeftButton == MouseButtonState.Released))
                 Tool.OnMouseMove(this, e);
         }
 

@@ -105,8 +105,8 @@ namespace ALDADEX.Canvas
             var clip = new RectangleGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
             foreach (TELBENIAComposeVSE vse in VectorSubElements)
             {
-                for (int i = 0; i < vse.Count; i++)
-                    vse[i].SetClipping(clip);
+                foreach (var visual in vse)
+                    visual.SetClipping(clip);
             }
         }
 

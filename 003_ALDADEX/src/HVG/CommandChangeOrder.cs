@@ -40,11 +40,11 @@ namespace ALDADEX.HVG
         internal static List<PropertiesOfVisual> FillList(HVGEditCanvas drawingCanvas, bool selectedOnly)
         {
             var list = new List<PropertiesOfVisual>();
-            for (int i = 0; i < drawingCanvas.VectorSubElement.Count; i++)
+            foreach (var visual in drawingCanvas.VectorSubElement)
             {
-                if (!selectedOnly || drawingCanvas.VectorSubElement[i].IsSelected)
+                if (!selectedOnly || visual.IsSelected)
                 {
-                    list.Add(drawingCanvas.VectorSubElement[i].Properties.Clone());
+                    list.Add(visual.Properties.Clone());
                 }
             }
             return list;

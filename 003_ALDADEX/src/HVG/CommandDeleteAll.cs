@@ -14,9 +14,9 @@ namespace ALDADEX.HVG
 
         public CommandDeleteAll(HVGEditCanvas drawingCanvas)
         {
-            for (int i = 0; i < drawingCanvas.VectorSubElement.Count; i++)
+            foreach (var visual in drawingCanvas.VectorSubElement)
             {
-                iCloneList.Add(drawingCanvas.VectorSubElement[i].Properties.Clone());
+                iCloneList.Add(visual.Properties.Clone());
             }
         }
 
