@@ -64,6 +64,13 @@ namespace ALDADEX.Properties {
             }
         }
         
+        internal static byte[] Line {
+            get {
+                object obj = ResourceManager.GetObject("Line", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
         internal static byte[] Pencil {
             get {
                 object obj = ResourceManager.GetObject("Pencil", resourceCulture);
@@ -71,9 +78,23 @@ namespace ALDADEX.Properties {
             }
         }
         
+        internal static byte[] PolyHandle {
+            get {
+                object obj = ResourceManager.GetObject("PolyHandle", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
         internal static byte[] Rectangle {
             get {
                 object obj = ResourceManager.GetObject("Rectangle", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Text {
+            get {
+                object obj = ResourceManager.GetObject("Text", resourceCulture);
                 return ((byte[])(obj));
             }
         }
