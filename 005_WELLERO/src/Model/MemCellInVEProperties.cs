@@ -6,7 +6,6 @@ using HConvLib;
 using WELLERO.Helpers;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
-using WELLERO_Res = WELLERO.Properties.Resources;
 
 namespace WELLERO.Model
 {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using WELLERO.Helpers;
-using WELLERO.Properties;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;
