@@ -1,0 +1,264 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Ribbon;
+using System.Windows.Input;
+using System.Windows.Media;
+using HWMU;
+using log4net;
+using VelviBex.Mediator;
+using VelviBex.Model;
+using VelviBex.ProjectManagement.Model;
+using VelviBex.ProjectManagement.View;
+using VelviBex.ProjectManagement.ViewModel;
+using VelviBex.View.Dialogs;
+using VelviBex.ViewModel;
+using MessageBox = VelviBex.View.Dialogs.MessageBox;
+using MessageBoxButton = VelviBex.View.Dialogs.MessageBoxButton;
+using MessageBoxResult = VelviBex.View.Dialogs.MessageBoxResult;
+
+namespace VelviBex.View
+{
+    /// <summary>
+    /// Interaction logic for ApplicationMainView.xaml
+    /// </summary>
+    public partial class ApplicationMainView : RibbonWindow, IColleague
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ApplicationMainView));
+
+        private readonly ApplicationMainViewModel vm;
+
+        /// <summary>
+        /// Help page of the last context (root folder and path below it); F1 and Help open it.
+        /// </summary>
+        private string helpRoot = HEL.LibraryDirectories.LibraryResourcesRootDir;
+        private string helpRelativePath = "index.html";
+
+        public ApplicationMainView()
+        {
+            InitializeComponent();
+
+            vm = new ApplicationMainViewModel(Dispatcher);
+            DataContext = vm;
+            ProjectLoader.CreateInstance(vm);
+            ConToPcb.Singleton.AttachGUIDispatcher(Dispatcher);
+
+            PreviewKeyDown += ApplicationMainView_PreviewKeyDown;
+            vm.ProjectLoaded += vm_ProjectLoaded;
+            vm.ChangeConnectionAuthorizationKeyRequested += vm_ChangeConnectionAuthorizationKeyRequested;
+            vm.PropertyChanged += vm_PropertyChanged;
+            Mediator.Mediator.Register(this, new[] { MediatorMessages.ContextHelpContentSend, MediatorMessages.UIMessageSend });
+        }
+
+        #region Start and end
+
+        private void ApplicationMainView_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The first start asks for the working folder; it also creates the drafts folder.
+            if (string.IsNullOrWhiteSpace(ProjectLoader.Instance.WorkingFolder))
+                new WorkingFolder() { Owner = this }.ShowDialog();
+            if (!string.IsNullOrWhiteSpace(ProjectLoader.Instance.WorkingFolder))
+                ProjectLoader.Instance.CreateDefaultPcbSolution(false);
+
+            vm.LoadLibrary(Version.Parse(vm.HcVersion), this);
+
+            new LoadProject(vm) { Owner = this, Mode = LoadProject.DialogMode.Searching }.ShowDialog();
+        }
+
+        private void ApplicationMainView_Closing(object sender, CancelEventArgs e)
+        {
+            if (ProjectLoader.Instance.CurrentProject != null && ProjectLoader.ProjectLoaded == true)
+            {
+                var answer = System.Windows.MessageBox.Show(this, ApplicationMainView_Res.SaveConfirmationContent,
+                    ApplicationMainView_Res.SaveConfirmationTitle, System.Windows.MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+                if (answer == System.Windows.MessageBoxResult.Cancel)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+                if (answer == System.Windows.MessageBoxResult.Yes)
+                    vm.SaveProjectWithUserSettings(ProjectLoader.Instance.CurrentProject);
+            }
+
+            Mediator.Mediator.UnRegister(this);
+            ConToPcb.Singleton.Close();
+            ProjectLoader.FinishInstance();
+        }
+
+        private void vm_ProjectLoaded(object sender, ApplicationMainViewModel.ProjectLoadedEventArgs e)
+        {
+            tabControlWorkArea.SelectedIndex = 0;
+            Log.Info("Project loaded" + (e.IsTemplate ? " (draft)" : "") + (e.CompatibilityMode ? " in compatibility mode" : ""));
+        }
+
+        private void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsConnectionOpened")
+            {
+                connectionLed.Fill = vm.IsConnectionOpened ? Brushes.LimeGreen : Brushes.Gray;
+                connectionLed.ToolTip = vm.IsConnectionOpened
+                    ? ApplicationMainView_Res.connectionLed_ConnectionIsOpened_ToolTip
+                    : ApplicationMainView_Res.connectionLed_ConnectionIsClosed_ToolTip;
+            }
+        }
+
+        #endregion
+
+        #region Keys, tabs and help
+
+        private void ApplicationMainView_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // Keys typed into a text box stay there.
+            if (e.OriginalSource is TextBox)
+                return;
+            if (e.Key == Key.F1)
+            {
+                ShowContextMenu();
+                e.Handled = true;
+                return;
+            }
+            vm.ProcessKey(e.Key);
+        }
+
+        private void tabControlWorkArea_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != tabControlWorkArea)
+                return;
+            vm.SelectedMainWorkAreaViewModel = tabControlWorkArea.SelectedIndex == 1
+                ? (ViewModelBase)vm.RemoteControlViewModel
+                : vm.ProjectViewModel;
+        }
+
+        /// <summary>
+        /// Opens the help window on the page of the last context, or a message when it is missing.
+        /// </summary>
+        public void ShowContextMenu()
+        {
+            string fullPath = Path.GetFullPath(Path.Combine(HEL.LibraryDirectories.AppRootDir, helpRoot, helpRelativePath));
+            HelpPathValidationResult result = !Directory.Exists(Path.GetDirectoryName(fullPath))
+                ? HelpPathValidationResult.MissingDir
+                : File.Exists(fullPath) ? HelpPathValidationResult.Ok : HelpPathValidationResult.MissigFile;
+            new ContextHelpFrameDialog(new Uri(fullPath), result) { Owner = this }.Show();
+        }
+
+        public void MessageNotification(string message, object args)
+        {
+            switch (message)
+            {
+                case MediatorMessages.ContextHelpContentSend:
+                    var path = (Tuple<string, string>)args;
+                    helpRoot = path.Item1;
+                    helpRelativePath = path.Item2;
+                    break;
+                case MediatorMessages.UIMessageSend:
+                    var ui = (Tuple<string, string, UIMessageTypes>)args;
+                    System.Windows.MessageBox.Show(this, ui.Item1 + Environment.NewLine + ui.Item2,
+                        ui.Item3 == UIMessageTypes.Error ? ApplicationMainView_Res.Error : ApplicationMainView_Res.WarningCaption,
+                        System.Windows.MessageBoxButton.OK,
+                        ui.Item3 == UIMessageTypes.Error ? MessageBoxImage.Error : MessageBoxImage.Warning);
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region Ribbon
+
+        private void mainRibbon_Close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void ribbonTabProject_ChangeProject_Click(object sender, RoutedEventArgs e)
+        {
+            new LoadProject(vm) { Owner = this, Mode = LoadProject.DialogMode.Manage }.ShowDialog();
+        }
+
+        private void ribbonTabProject_SaveDraft_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectLoader.Instance.SaveProjectAsTemplate(ProjectLoader.Instance.CurrentProject);
+        }
+
+        private void ribbonTabProject_RunProject_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            new RunProject(vm, pm, RunProject.DialogMode.run, pm.IsTemplate()) { Owner = this }.ShowDialog();
+        }
+
+        private void ribbonTabProject_RunOverwriteProject_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            if (new ConnectWindow(pm) { Owner = this }.ShowDialog() == true)
+                new RunProject(vm, pm, RunProject.DialogMode.run, pm.IsTemplate()) { Owner = this }.ShowDialog();
+        }
+
+        private void ribbonTabProject_Connect_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            if (new ConnectWindow(pm) { Owner = this }.ShowDialog() == true)
+                new RunProject(vm, pm, RunProject.DialogMode.loadStatus, pm.IsTemplate()) { Owner = this }.ShowDialog();
+        }
+
+        private void btnNewFloor_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new SetTextDialog(ApplicationMainView_Res.FloorNameCaption, ApplicationMainView_Res.FloorNameMessage, "", false) { Owner = this };
+            dlg.ShowDialog();
+            if (dlg.Result == MessageBoxResult.OK)
+                vm.ProjectViewModel.HomeDrawingViewModel.CreateAndAddFloorViewModel(dlg.Text);
+        }
+
+        private void btnDeleteFloor_Click(object sender, RoutedEventArgs e)
+        {
+            var hdvm = vm.ProjectViewModel.HomeDrawingViewModel;
+            if (hdvm.SelectedFloorViewModel == null || hdvm.SelectedFloorViewModel.IsSystem || hdvm.Floors.Count <= 2)
+                return;
+            if (MessageBox.Show(ApplicationMainView_Res.CurrentlyFloorDeletedMessage, ApplicationMainView_Res.ConfirmFloorDeleteCaption,
+                    MessageBoxButton.YesNo, MessageBoxImage.Question, false) == MessageBoxResult.Yes)
+                hdvm.RemoveCurrentlySelectedFloor();
+        }
+
+        private void mainRibbon_LoadFromPCB_Click(object sender, RoutedEventArgs e)
+        {
+            new FlashLoadingDialog(vm) { Owner = this }.ShowDialog();
+        }
+
+        private void mainRibbon_SaveToPCB_Click(object sender, RoutedEventArgs e)
+        {
+            new FlashProgrammingDialog(vm) { Owner = this }.ShowDialog();
+        }
+
+        private void mainRibbon_FirmwareDialog_Click(object sender, RoutedEventArgs e)
+        {
+            new FirmwareProgrammingDialog(new VelviBex.ViewModel.Dialogs.FirmwareProgrammingViewModel(vm)) { Owner = this }.ShowDialog();
+        }
+
+        private void buttonLanguage_Click(object sender, RoutedEventArgs e)
+        {
+            VelviBex.Properties.Settings.Default.SelectedLanguage = (string)((FrameworkElement)sender).Tag;
+            VelviBex.Properties.Settings.Default.Save();
+            vm.ProjectViewModel.HomeDrawingViewModel.ChangeLanguageCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Sends the board the request to set a new connection authorization key and reports the answer.
+        /// </summary>
+        private void vm_ChangeConnectionAuthorizationKeyRequested(object sender, EventArgs e)
+        {
+            ConToPcb.Singleton.SendNewConnectionAuthorizationKey(new CommandHandler
+            {
+                MyEvent = RecCommandsEvents.ChangeConnectionAuthKeyRet,
+                Callback = result =>
+                {
+                    bool ok = ((Tuple<bool, byte[]>)result).Item1;
+                    System.Windows.MessageBox.Show(this, ok ? ApplicationMainView_Res.iAdornerForConnectionLed_ConnectionOpened : ApplicationMainView_Res.CurrentConnectionNotSecuredCaption,
+                        ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text, System.Windows.MessageBoxButton.OK,
+                        ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
+                }
+            });
+        }
+
+        #endregion
+    }
+}
