@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using VelviBex.Mediator;
 using VelviBex.Model;
-using VelviBex.Model.VectorElementsManager;
 using VelviBex.ViewModel;
 using VelviBex.ViewModel.MainWorkArea;
 using System.Windows.Controls;

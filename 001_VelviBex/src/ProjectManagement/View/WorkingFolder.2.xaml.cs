@@ -19,6 +19,13 @@ namespace VelviBex.ProjectManagement.View
 
         void WorkingFolder_Loaded(object sender, RoutedEventArgs e)
         {
+            // Captions follow the culture active when the window loads.
+            Title = WorkingFolder_Res.title;
+            label.Text = WorkingFolder_Res.label;
+            copySamples.Content = WorkingFolder_Res.copySamples;
+            infoLabel.Text = WorkingFolder_Res.infoLabel;
+            okBtn.Content = WorkingFolder_Res.okButton;
+            closeBtn.Content = WorkingFolder_Res.closeButton;
             // With no working folder set yet, suggest a fixed subfolder of the user's Personal
             // (Documents) folder.
             if (string.IsNullOrWhiteSpace(ProjectLoader.Instance.WorkingFolder))
