@@ -15,7 +15,6 @@ namespace VelviBex.IL
     using VelviBex.Model;
     using VelviBex.Utils;
     using VelviBex.ViewModel.Dialogs;
-    using VelviBex.Model.Utils;
     using global::Utils.Localisation;
     using Wintellect.PowerCollections;
 

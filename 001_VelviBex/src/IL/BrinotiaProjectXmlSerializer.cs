@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using VelviBex.Domain.Brinotia;
-using VelviBex.Domain;
 using System.Reflection;
 using VelviBex.IL.Extensions;
 using System.Windows;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using VelviBex.Configurator;
 using VelviBex.CommonData;
 
 namespace VelviBex.IL

@@ -5,7 +5,6 @@ using System.Diagnostics; // Debug
 using System.Windows;
 using WELLERO.Model;
 using VelviBex.Utils;
-using VelviBex.View_Model;
 
 namespace VelviBex.Model
 {

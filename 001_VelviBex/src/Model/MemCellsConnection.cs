@@ -9,7 +9,7 @@ using HVDL.ObjectProperties;
 using WELLERO.Visuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;
-using Utils.Extensions.GeometryExtensions;
+using Utils.Extensions;
 using VelviBex.Extensions;
 using WELLERO.PropertiesOfVisuals;
 using System.Linq;

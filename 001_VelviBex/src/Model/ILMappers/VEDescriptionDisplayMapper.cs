@@ -3,7 +3,6 @@ using VelviBex.Utils;
 using HVDL;
 using WELLERO.Model;
 using PropertiesOfVisuals = WELLERO.PropertiesOfVisuals;
-using Xceed.Wpf.Toolkit;
 
 namespace VelviBex.Model.ILMappers
 {
