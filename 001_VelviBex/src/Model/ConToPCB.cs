@@ -764,7 +764,7 @@ namespace VelviBex.Model
                 Array.Copy(responseArray, dataReceived, dataReceived.Length);
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>

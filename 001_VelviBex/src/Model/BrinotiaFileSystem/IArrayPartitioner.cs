@@ -4,6 +4,20 @@ using System.Collections.Generic;
 namespace VelviBex.Model.BrinotiaFileSystem
 {
     /// <summary>
+    /// Разбиение массива на блоки для передачи в файловую систему прибора
+    /// </summary>
+    public interface IArrayPartitioner
+    {
+        PartitionedArray DoPartitioning(byte[] inputArray);
+
+        int CalcPartitionCount(byte[] inputArray);
+
+        int CalcPartitionCount(int inputArrayLength);
+
+        int CalcPartitonSize();
+    }
+
+    /// <summary>
     /// Разбиение массива на партиции
     /// </summary>
     public class PartitionedArray
