@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using HVDL;
 using WELLERO.Model;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;

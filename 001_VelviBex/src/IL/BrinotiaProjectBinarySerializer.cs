@@ -8,7 +8,6 @@ namespace VelviBex.IL
     using System.Text;
     using System.IO;
 
-    using HVDL;
     using WELLERO.Model;
     using WELLERO.Helpers;
     using WELLERO.VectorSubElements;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using WELLERO.Model;
-using HVDL.ObjectProperties;
 using WELLERO.Visuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;

@@ -16,7 +16,6 @@ using VelviBex.View.Dialogs;
 using VelviBex.ViewModel.Dialogs;
 using VelviBex.ViewModel.Tools.Clipboard;
 using VelviBex.ViewModel.Tools.UndoRedo;
-using HVDL;
 using WELLERO.Model;
 using WELLERO.PropertiesOfVisuals;
 using log4net;

@@ -5,7 +5,6 @@ using System.Linq;
 using VelviBex.Mediator;
 using VelviBex.Model;
 using WELLERO.Model;
-using HVDL.XmlLocalizedStrings;
 using LEL;
 using LEL.Localization;
 using VelviBex.Utils;

@@ -5,7 +5,6 @@ using VelviBex.AddModule.DataObjects;
 using WELLERO.Model;
 using VelviBex.Utils;
 using VelviBex.AddModule.View;
-using HVDL.Constants;
 using VelviBex.Model;
 using WELLERO.Helpers;
 using VelviBex.ViewModel;

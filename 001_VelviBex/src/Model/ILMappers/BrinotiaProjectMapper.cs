@@ -1,5 +1,4 @@
 using VelviBex.IL;
-using HVDL;
 using WELLERO.Model;
 
 namespace VelviBex.Model.ILMappers

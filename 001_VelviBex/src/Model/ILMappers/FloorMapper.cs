@@ -1,5 +1,4 @@
 using VelviBex.IL;
-using HVDL;
 
 namespace VelviBex.Model.ILMappers
 {

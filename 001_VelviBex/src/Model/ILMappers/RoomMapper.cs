@@ -1,7 +1,6 @@
 using System.Windows;
 using VelviBex.IL;
 using VelviBex.Utils;
-using HVDL;
 using WELLERO.PropertiesOfVisuals;
 
 namespace VelviBex.Model.ILMappers

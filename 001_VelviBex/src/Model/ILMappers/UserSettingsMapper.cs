@@ -1,5 +1,4 @@
 using VelviBex.IL;
-using HVDL;
 using WELLERO.Helpers;
 using WELLERO.Model;
 using WELLERO.PropertiesOfVisuals;

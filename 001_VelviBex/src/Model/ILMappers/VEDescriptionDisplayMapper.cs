@@ -1,6 +1,5 @@
 using VelviBex.IL;
 using VelviBex.Utils;
-using HVDL;
 using WELLERO.Model;
 using PropertiesOfVisuals = WELLERO.PropertiesOfVisuals;
 using Xceed.Wpf.Toolkit;

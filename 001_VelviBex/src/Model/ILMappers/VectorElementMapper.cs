@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using VelviBex.IL;
 using VelviBex.Utils;
-using HVDL;
 using WELLERO.Helpers;
 using WELLERO.Model;
 using WELLERO.PropertiesOfVisuals;

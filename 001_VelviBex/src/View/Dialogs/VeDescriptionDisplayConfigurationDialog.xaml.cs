@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using HVDL.HeadEnd.Abstract;
 
 namespace VelviBex.View.Dialogs
 {

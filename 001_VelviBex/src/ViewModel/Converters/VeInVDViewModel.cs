@@ -7,7 +7,6 @@ using WELLERO.Model;
 using VelviBex.Model;
 using WELLERO.VectorSubElements;
 using ALDADEX.Tools;
-using HVDL.Commons;
 using VelviBex.Utils.Logging.Model;
 using System.Windows.Threading;
 using VelviBex.Utils.Dispatcher;

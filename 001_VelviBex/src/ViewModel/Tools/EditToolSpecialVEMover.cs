@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HVDL;
 using WELLERO.Model;
 using System.Windows;
-using HVDL.Utils;
 using VelviBex.Utils;
 
 namespace VelviBex.ViewModel.Tools

@@ -5,8 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using VelviBex.Model;
-using VelviBex.Model.BrinotiaData;
-using PcbController;
 
 namespace VelviBex.ServerManagement.Classes.ServerCommands
 {
