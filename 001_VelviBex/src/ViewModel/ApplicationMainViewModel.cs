@@ -922,6 +922,14 @@ namespace VelviBex.ViewModel
         }
 
         /// <summary>
+        /// Builds the window title from the project's display text, e.g. "Prefix : Home: Flat (00042)".
+        /// </summary>
+        internal void ApplyProjectDataToAppTitle(string projectDisplay)
+        {
+            ApplicationTitle = string.IsNullOrEmpty(projectDisplay) ? ApplicationNameTitlePrefix : ApplicationNameTitlePrefix + " : " + projectDisplay;
+        }
+
+        /// <summary>
         /// Restores authorization key data used to authorize Server against PCB.
         /// Resets connection, should close PCB and reopen PCB connection. 
         /// </summary>

@@ -24,7 +24,7 @@ using VelviBex.UsersManagement.Model;
 using VelviBex.View;
 using VelviBex.View.Dialogs;
 using VelviBex.ViewModel;
-using Trustee = VelviBex.Utils.Trustee;
+using Trustee = VelviBex.ProjectManagement.ViewModel.Trustee;
 
 namespace VelviBex.ProjectManagement.ViewModel
 {
@@ -32,7 +32,7 @@ namespace VelviBex.ProjectManagement.ViewModel
     {
         private static log4net.ILog log = log4net.LogManager.GetLogger("CurrentAppFlowLog");
         private static bool? _loaded;
-        public static bool? ProjectLoaded { get =>_loaded; }
+        public bool? ProjectLoaded { get =>_loaded; }
         private static readonly string StatusFileName = "status.bin";
         public bool UserSettingsOverwrite;
         public bool ReconnectedSameServer;

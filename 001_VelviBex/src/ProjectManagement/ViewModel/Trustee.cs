@@ -1,6 +1,4 @@
 using VelviBex.Controls.Trustee;
-using VelviBex.ProjectManagement.Exceptions;
-using BrinotiaWpfControlsLibrary.Exceptions;
 using System;
 
 namespace VelviBex.ProjectManagement.ViewModel

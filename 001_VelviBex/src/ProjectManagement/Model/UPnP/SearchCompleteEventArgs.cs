@@ -1,0 +1,8 @@
+using System;
+
+namespace VelviBex.ProjectManagement.Model.UPnP
+{
+    public class SearchCompleteEventArgs : EventArgs
+    {
+    }
+}
