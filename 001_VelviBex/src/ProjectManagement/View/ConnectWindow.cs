@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WebSocket4Net;
+using WebSocket = WebSocket4Net.WebSocket;
 
 namespace VelviBex.ProjectManagement.View
 {

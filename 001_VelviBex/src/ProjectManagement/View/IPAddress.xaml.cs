@@ -18,6 +18,7 @@ using Newtonsoft.Json;
 using PCBConnection;
 using SuperSocket.ClientEngine;
 using WebSocket4Net;
+using WebSocket = WebSocket4Net.WebSocket;
 using ErrorEventArgs = SuperSocket.ClientEngine.ErrorEventArgs;
 
 namespace VelviBex.ProjectManagement.View

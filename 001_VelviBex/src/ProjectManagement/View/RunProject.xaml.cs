@@ -15,7 +15,6 @@ namespace VelviBex.ProjectManagement.View
     using System.Windows.Controls;
     using VelviBex.ProjectManagement.Model;
     using System.Windows.Media.Imaging;
-    using NetSparkle;
     using WebSocket4Net;
     using System.Threading;
 

@@ -1,0 +1,35 @@
+using System.Windows;
+
+namespace VelviBex.ProjectManagement.View
+{
+    /// <summary>
+    /// Explains that the server's firmware and the program have different versions. While
+    /// loading, the user may go on to project management (DialogResult true) to work on disk.
+    /// </summary>
+    public partial class FirmwareVersion : Window
+    {
+        public enum DialogMode { load, save }
+
+        public DialogMode Mode { get; set; }
+
+        public FirmwareVersion(string mainVersion, string hcVersion)
+        {
+            InitializeComponent();
+            mainVersionText.Text = mainVersion;
+            hcVersionText.Text = hcVersion;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            messageText.Text = Mode == DialogMode.load
+                ? "The server's firmware does not match this program. The project cannot be read from the server, but projects on disk can be opened."
+                : "The server's firmware does not match this program. The project cannot be run on this server.";
+            manageBtn.Visibility = Mode == DialogMode.load ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void manageBtn_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}
