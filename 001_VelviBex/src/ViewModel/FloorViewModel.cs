@@ -9,7 +9,7 @@ using VelviBex.Command;
 using VelviBex.Mediator;
 using VelviBex.Model;
 using VelviBex.Model.ILMappers;
-using VelviBex.Model.NotificationMessages;
+using static VelviBex.Model.NotificationMessages;
 using VelviBex.Model.ObjectIdGenerators;
 using VelviBex.ProjectManagement.View;
 using VelviBex.View.Dialogs;

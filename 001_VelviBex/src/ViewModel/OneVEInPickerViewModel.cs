@@ -1,5 +1,4 @@
 using WELLERO.Model;
-using ALDADEX.Tools;
 
 namespace VelviBex.ViewModel
 {

@@ -15,7 +15,6 @@ using VelviBex.View.Dialogs;
 using VelviBex.ViewModel.Dialogs;
 using VelviBex.ViewModel.Tools;
 using log4net;
-using VelviBex.ViewModel.Draw;
 
 using WELLERO.Helpers;
 using WELLERO.Model;

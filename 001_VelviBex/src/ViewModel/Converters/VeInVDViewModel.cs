@@ -6,11 +6,8 @@ using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
 using VelviBex.Model;
 using WELLERO.VectorSubElements;
-using ALDADEX.Tools;
 using HVDL.Commons;
-using VelviBex.Utils.Logging.Model;
 using System.Windows.Threading;
-using VelviBex.Utils.Dispatcher;
 
 
 namespace VelviBex.ViewModel.Converters

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using VelviBex.ProjectManagement.Model;
-using VelviBex.SettingsManagement.Utils;
 using Newtonsoft.Json;
 using log4net;
 using SevenZip.Compression.LZMA;
@@ -19,12 +18,8 @@ using VelviBex.Model.BrinotiaFileSystem;
 using VelviBex.ProjectManagement.Model;
 using VelviBex.UsersManagement.Model;
 using VelviBex.Utils;
-using VelviBex.SettingsManagement.Utils;
 using WELLERO.Model;
 using VelviBex.IL;
-using VelviBex.IL.Writer;
-using VelviBex.Main;
-using VelviBex.Config;
 
 namespace VelviBex.ViewModel.Dialogs
 {

@@ -2,7 +2,6 @@ using WELLERO.Model;
 using VelviBex.Model;
 using VelviBex.Utils;
 using VelviBex.View;
-using VelviBex.ViewModel.Commands;
 using System;
 using System.Windows;
 using System.Windows.Input;

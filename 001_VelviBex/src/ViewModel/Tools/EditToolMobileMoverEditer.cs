@@ -6,7 +6,6 @@ using VelviBex.Utils;
 using VelviBex.Model;
 using WELLERO.Model;
 using VelviBex.View;
-using VelviBex.ViewModel.Commands;
 
 namespace VelviBex.ViewModel.Tools
 {

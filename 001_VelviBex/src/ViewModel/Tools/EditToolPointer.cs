@@ -6,17 +6,14 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
-using VelviBex.Interfaces;
 using VelviBex.Mediator;
 using VelviBex.Model;
-using VelviBex.Model.NotificationMessages;
-using VelviBex.Model.RachableDevices;
+using static VelviBex.Model.NotificationMessages;
 using VelviBex.Utils;
-using VelviBex.ViewModel.Rooms;
 using VelviBex.ViewModel.Tools.Clipboard;
 using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
-using WELLERO.Model.VDProperties;
+using static WELLERO.Model.VDProperties;
 using WELLERO.VectorSubElements;
 
 namespace VelviBex.ViewModel.Tools {

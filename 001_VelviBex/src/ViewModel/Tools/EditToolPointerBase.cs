@@ -6,7 +6,6 @@ using System.Windows.Input;
 using VelviBex.Command;
 using VelviBex.Mediator;
 using VelviBex.Model;
-using VelviBex.Resources;
 using VelviBex.Utils;
 using VelviBex.ViewModel.Tools;
 using WELLERO.Helpers;
@@ -14,6 +13,7 @@ using WELLERO.Model;
 using Utils.Extensions;
 using Utils.Localisation;
 using Path = System.IO.Path;
+using ProtocolTypeHelper = WELLERO.Helpers.MemCellHelper;
 using System.Reflection;
 
 namespace VelviBex.ViewModel.Tools

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using VelviBex.Model;
-using VelviBex.Resources;
 using VelviBex.Utils;
 using WELLERO.Model;
 

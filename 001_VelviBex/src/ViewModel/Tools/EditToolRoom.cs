@@ -12,7 +12,6 @@ using WELLERO.Visuals.Editable;
 using WELLERO.Visuals.Transformable;
 using VelviBex.Mediator;
 using VelviBex.Model;
-using VelviBex.Model.InnerObjectProperties;
 using VelviBex.Utils;
 using VelviBex.ViewModel.Tools.UndoRedo;
 using VelviBex.Model.ObjectIdGenerators;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using VelviBex.Mediator;
 using VelviBex.Model;
-using VelviBex.Model.InnerObjectProperties;
 using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
 
