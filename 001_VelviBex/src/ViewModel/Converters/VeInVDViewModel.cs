@@ -6,12 +6,6 @@ using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
 using VelviBex.Model;
 using WELLERO.VectorSubElements;
-<<<<<<< HEAD
-using ALDADEX.Tools;
-using VelviBex.Utils.Logging.Model;
-=======
-using HVDL.Commons;
->>>>>>> v1vm
 using System.Windows.Threading;
 
 
