@@ -57,7 +57,7 @@ namespace VelviBex.Model.BrinotiaFileSystem
             for (int i = 0; i < count; i++)
             {
                 int offset = i * blockSize;
-                int length = Math.Min(blockSize, buffer.Length - offset);
+                int length = System.Math.Min(blockSize, buffer.Length - offset);
                 ConToPcb.Singleton.SendReadFileFromBrinotiaFileSystem(fFileName, offset, length);
                 byte[] reply;
                 try
@@ -74,7 +74,7 @@ namespace VelviBex.Model.BrinotiaFileSystem
                     throw;
                 }
 
-                Array.Copy(reply, 1, buffer, offset, Math.Min(length, reply.Length - 1));
+                Array.Copy(reply, 1, buffer, offset, System.Math.Min(length, reply.Length - 1));
                 progress?.Invoke(i + 1);
             }
         }
