@@ -16,17 +16,12 @@ using System.Windows.Input;
 #region Custom Imports
 
 using WELLERO.Model;
-using HWMU.Model;
-using HWMU.Helpers;
 using WELLERO.Helpers;
-using Utils.Commands;
 using VelviBex.Mediator;
 using VelviBex.ViewModel;
-using VelviBex.AddModule.Util;
 using VelviBex.AddModule.Model;
 using VelviBex.AddModule.ViewModel;
 using VelviBex.AddModule.DataObjects;
-using VelviBex.AddModule.Util.ScanAdd;
 
 #endregion
 

@@ -11,7 +11,7 @@ namespace VelviBex.AddModule
     /// <summary>
     /// Class holds view models of all vector elements that are available.
     /// </summary>
-    public class OneVEInPickerViewModelFactory
+    public static class OneVEInPickerViewModelFactory
     {
         #region VE searching methods
         internal static List<OneVEInPickerViewModel> GetVMListForProtocol(Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>> dictionary, Int32 protocolID)
@@ -52,7 +52,7 @@ namespace VelviBex.AddModule
             }
         }
 
-        internal static OneVEInPickerViewModel GetVMGWByProtocol(Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>> dictionary, Int32 protocolID)
+        internal static OneVEInPickerViewModel GetVMGWByProtocol(this Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>> dictionary, Int32 protocolID)
         {
             // The numeric id is turned into a VEProtocol once so it can be compared directly with
             // each picker's protocol.

@@ -12,8 +12,6 @@ using WELLERO.Helpers;
 using VelviBex.ViewModel.MainWorkArea;
 using VelviBex.AddModule.ViewModel;
 using VelviBex.AddModule.DataObjects;
-using VelviBex.ViewModel.SingleDevice;
-using VelviBex.ViewModel.SingleDevice.TXSingleDevice.Configuration;
 using System.Windows.Forms;
 using VelviBex.Mediator;
 

@@ -1,11 +1,11 @@
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using VelviBex.AddModule.DataObjects;
 using WELLERO.Model;
 using VelviBex.Utils;
 using VelviBex.AddModule.View;
-using HVDL.Constants;
 using VelviBex.Model;
 using WELLERO.Helpers;
 using VelviBex.ViewModel;

@@ -1,5 +1,4 @@
 using VelviBex.ViewModel.MainWorkArea;
-using VelviBex.Design;
 using VelviBex.AddModule.Model;
 using System.Security.Policy;
 using VelviBex.AddModule.View;

@@ -8,7 +8,7 @@ namespace VelviBex.AddModule.ViewModel
 {
     class BrinotiaViewModel : AddModuleViewModel<BrinotiaDevice> 
     {
-        public BrinotiaViewModel(ProjectViewModel projectViewModel, View.AddModuleView addModuleView)
+        public BrinotiaViewModel(ProjectViewModel projectViewModel, AddModuleView addModuleView)
             : base(projectViewModel, addModuleView)
         {
             model = new BrinotiaModel(projectViewModel, this);

@@ -9,7 +9,7 @@ namespace VelviBex.AddModule.ViewModel
     class EnOceanViewModel : AddModuleViewModel<EnOceanDevice>
     {
 
-        public EnOceanViewModel(ProjectViewModel projectViewModel, View.AddModuleView addModuleView)
+        public EnOceanViewModel(ProjectViewModel projectViewModel, AddModuleView addModuleView)
             : base(projectViewModel, addModuleView)
         {
             model = new EnOceanModel(projectViewModel, this);
