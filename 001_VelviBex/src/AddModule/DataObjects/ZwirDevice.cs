@@ -132,6 +132,11 @@ namespace VelviBex.AddModule.DataObjects
             ve.GetROMCell(GW_ID_OFFSET).Value = BitConverter.GetBytes(id);
         }
 
+        internal static int GetGwId(VEProperties ve)
+        {
+            return BitConverter.ToInt32(ve.GetROMCell(GW_ID_OFFSET).Value, 0);
+        }
+
         internal static void SetModulation(VEProperties ve, byte val)
         {
             // Only the first byte is overwritten in place, so the cell keeps its length.
