@@ -49,7 +49,8 @@ namespace VelviBex.ProjectManagement.View
         /// </summary>
         private void RibbonWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            DialogResult = false;
+            if (!DialogResult.HasValue)
+                DialogResult = false;
         }
 
         /// <summary>

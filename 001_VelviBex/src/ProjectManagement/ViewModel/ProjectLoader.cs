@@ -25,6 +25,9 @@ using VelviBex.View;
 using VelviBex.View.Dialogs;
 using VelviBex.ViewModel;
 using Trustee = VelviBex.ProjectManagement.ViewModel.Trustee;
+using MessageBox = System.Windows.MessageBox;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace VelviBex.ProjectManagement.ViewModel
 {
