@@ -6,7 +6,6 @@ using VelviBex.ViewModel.Tools.UndoRedo;
 using WELLERO.Model;
 using VelviBex.Model;
 using WELLERO.VectorSubElements;
-using HVDL.Commons;
 using System.Windows.Threading;
 
 
