@@ -22,7 +22,11 @@ namespace VelviBex.Model
     public class CorrelationsManager
     {
         #region Line defaults
-        public static readonly Color LineDefaultColor = Colors.Black;
+        public static Color LineDefaultColor
+        {
+            get { return Colors.Black; }
+        }
+
         public const string LineDefaultLineDesciption = "";
         public const double LineDefaultLineThickness = 10d;
         public const bool AnchorLineDefaultLineDesciption = false;
