@@ -8,14 +8,12 @@ namespace VelviBex.IL
     using System.Text;
     using System.IO;
 
-    using HVDL;
     using WELLERO.Model;
     using WELLERO.Helpers;
     using WELLERO.VectorSubElements;
     using VelviBex.Model;
     using VelviBex.Utils;
     using VelviBex.ViewModel.Dialogs;
-    using VelviBex.Model.Utils;
     using global::Utils.Localisation;
     using Wintellect.PowerCollections;
 

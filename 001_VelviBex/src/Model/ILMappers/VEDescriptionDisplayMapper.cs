@@ -1,9 +1,7 @@
 using VelviBex.IL;
 using VelviBex.Utils;
-using HVDL;
 using WELLERO.Model;
 using PropertiesOfVisuals = WELLERO.PropertiesOfVisuals;
-using Xceed.Wpf.Toolkit;
 
 namespace VelviBex.Model.ILMappers
 {
