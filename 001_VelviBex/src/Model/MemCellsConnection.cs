@@ -8,7 +8,7 @@ using WELLERO.Model;
 using WELLERO.Visuals;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.VectorSubElements;
-using Utils.Extensions.GeometryExtensions;
+using Utils.Extensions;
 using VelviBex.Extensions;
 using WELLERO.PropertiesOfVisuals;
 using System.Linq;
