@@ -366,11 +366,11 @@ namespace VelviBex.ViewModel
 								eventArgs.CellType = MemCellType.ROMCell;
 								// Clones are handed to the editor so its edits don't reach the
 								// element's cells until accepted.
-								memCells.AddRange( meCellCM.VE.VE.ROMCells.Where( mcd => mcd.MemCellValueEditor != MemCellValueEditor.None ).Select( mcd => (MEMCellData)mcd.Clone() ) );
+								memCells.AddRange( meCellCM.VE.VE.ROMCells.Where( mcd => mcd.MemCellValueEditor != MemCellValueEditorTypes.None ).Select( mcd => (MEMCellData)mcd.Clone() ) );
 								break;
 							case MemCellType.RAMCell:
 								eventArgs.CellType = MemCellType.RAMCell;
-								memCells.AddRange( meCellCM.VE.VE.RAMCells.Where( mcd => mcd.MemCellValueEditor != MemCellValueEditor.None ).Select( mcd => (MEMCellData)mcd.Clone() ) );
+								memCells.AddRange( meCellCM.VE.VE.RAMCells.Where( mcd => mcd.MemCellValueEditor != MemCellValueEditorTypes.None ).Select( mcd => (MEMCellData)mcd.Clone() ) );
 								break;
 							// EEP cells give the editor an empty list and no cell type.
 							case MemCellType.EEPCell:

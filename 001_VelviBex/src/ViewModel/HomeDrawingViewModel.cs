@@ -18,6 +18,7 @@ using VelviBex.Model;
 using VelviBex.Model.ILMappers;
 using VelviBex.ViewModel.Tools.UndoRedo;
 using VelviBex.Utils;
+using Math = System.Math;
 using VelviBex.IL;
 using VelviBex.ViewModel.MainWorkArea;
 using VelviBex.Command;

@@ -453,7 +453,7 @@ namespace VelviBex.ViewModel.Tools {
 			if (toDelete != null && (toDelete.VSE.Type == VectorSubElementType.Triangle || toDelete.VSE.Type == VectorSubElementType.Cross)) {
 				int ved = toDelete.VE.StandardROMObjectProperties.ObjectId;
 				string name = toDelete.VSE.Name;
-				if (vm.RemoveInputConnection(ved, name, sendMessages: true)) {
+				if (vm.RemoveInputConnection(ved, name, undoredo: true)) {
 					AppFlowLog.Debug("Removed input connection on VE " + toDelete.VE.ToShortString() + " and VSE " + toDelete.VSE.Name);
 					Mediator.Mediator.NotificationMessageSend(Hints.OnInputConnectedReadyToDelete(TimeSpan.Zero));
 					Mediator.Mediator.NotificationMessageSend(Hints.OnInput(TimeSpan.MaxValue));

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using VelviBex.Model;
 using VelviBex.Utils;
+using Math = System.Math;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.Editable;
 using log4net;
