@@ -232,7 +232,7 @@ namespace VelviBex.AddModule.Model
             worker = new BackgroundWorker();
 
             worker.DoWork += new DoWorkEventHandler(IncludeWork);
-            worker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs args) =>
+            worker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) =>
             {
                 if (status.Success)
                 {
