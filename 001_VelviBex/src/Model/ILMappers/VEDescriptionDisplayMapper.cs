@@ -2,7 +2,6 @@ using VelviBex.IL;
 using VelviBex.Utils;
 using WELLERO.Model;
 using PropertiesOfVisuals = WELLERO.PropertiesOfVisuals;
-using Xceed.Wpf.Toolkit;
 
 namespace VelviBex.Model.ILMappers
 {
