@@ -303,10 +303,6 @@ namespace VelviBex.ProjectManagement.View
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine(ex.ToString());
-            }
-            finally
-            {
-                // This runs right after Open() on every path, including success.
                 _tempWebSocket?.Close();
             }
         }

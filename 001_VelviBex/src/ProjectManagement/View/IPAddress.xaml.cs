@@ -249,9 +249,6 @@ namespace VelviBex.ProjectManagement.View
       catch (Exception e)
       {
         Debug.WriteLine(e);
-      }
-      finally
-      {
         _tempWebSocket?.Close();
       }
     }

@@ -446,13 +446,8 @@ namespace VelviBex.ProjectManagement.View
             catch (Exception ex)
             {
                 Debug.WriteLine(ex);
-                return;
-            }
-            finally
-            {
-                // The finally block closes the socket on every path, both after Open returns and
-                // after an exception.
                 _tempWebSocket?.Close();
+                return;
             }
         }
 
