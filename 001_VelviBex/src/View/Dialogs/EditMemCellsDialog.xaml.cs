@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 using VelviBex.Model;
 using VelviBex.ViewModel;
 using VelviBex.ViewModel.Converters;
-using VelviBex.ViewModel.HomeDrawingViewModel.EventBroker;
+using static VelviBex.ViewModel.HomeDrawingViewModel.EventBroker;
 using WELLERO.Helpers;
 using WELLERO.Model;
 using Utils.Localisation;

@@ -6,6 +6,7 @@ namespace VelviBex.ViewModel.Tools
     using System.Windows.Input;
     using VelviBex.Model;
     using VelviBex.Utils;
+    using Math = System.Math;
     using VelviBex.View.Dialogs;
     using VelviBex.ViewModel.Tools.UndoRedo;
 

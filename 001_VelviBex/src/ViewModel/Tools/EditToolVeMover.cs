@@ -11,6 +11,7 @@ namespace VelviBex.ViewModel.Tools
     using VelviBex.Command;
     using VelviBex.Model;
     using VelviBex.Utils;
+    using Math = System.Math;
     using VelviBex.ViewModel.Tools.UndoRedo;
 
     using WELLERO.Helpers;
