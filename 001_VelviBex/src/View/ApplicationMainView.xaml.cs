@@ -69,7 +69,7 @@ namespace VelviBex.View
 
         private void ApplicationMainView_Closing(object sender, CancelEventArgs e)
         {
-            if (ProjectLoader.Instance.CurrentProject != null && ProjectLoader.ProjectLoaded == true)
+            if (ProjectLoader.Instance.CurrentProject != null && ProjectLoader.Instance.ProjectLoaded == true)
             {
                 var answer = System.Windows.MessageBox.Show(this, ApplicationMainView_Res.SaveConfirmationContent,
                     ApplicationMainView_Res.SaveConfirmationTitle, System.Windows.MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
@@ -231,7 +231,7 @@ namespace VelviBex.View
 
         private void mainRibbon_FirmwareDialog_Click(object sender, RoutedEventArgs e)
         {
-            new FirmwareProgrammingDialog(new VelviBex.ViewModel.Dialogs.FirmwareProgrammingViewModel(vm)) { Owner = this }.ShowDialog();
+            new FirmwareProgrammingDialog(new VelviBex.ViewModel.Dialogs.FirmwareProgrammingViewModel()) { Owner = this }.ShowDialog();
         }
 
         private void buttonLanguage_Click(object sender, RoutedEventArgs e)

@@ -1,7 +1,5 @@
 using VelviBex.Command;
-using VelviBex.Messages;
 using VelviBex.Model;
-using VelviBex.Model.Authorization;
 using VelviBex.ProjectManagement.Model;
 using VelviBex.View;
 using VelviBex.View.Dialogs;
@@ -14,26 +12,18 @@ using System.Linq;
 using System.Text;
 using VelviBex.IL;
 using System.Windows;
-using VelviBex.Model.HomeDrawingPersistency;
 using System.Windows.Input;
-using VelviBex.Command.Api;
-using VelviBex.Commands;
 using VelviBex.ProjectManagement.View;
-using VelviBex.Utils.UI.Progress;
 using System.Windows.Threading;
-using VelviBex.Auxiliary;
-using VelviBex.ViewModel.MainWorkArea.ToolPleteCategoryTreeItemViewModel;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using System.Windows.Media.Imaging;
 using System.Reflection;
 using log4net;
-using VelviBex.Model.VectorEntries;
 using VelviBex.ServerManagement;
 using VelviBex.ServerManagement.View;
 using System.Diagnostics;
 using VelviBex.ProjectManagement.ViewModel;
-using VelviBex.Model.ProgressBar;
 using VelviBex.UsersManagement.Model;
 
 namespace VelviBex.ViewModel

@@ -288,7 +288,7 @@ namespace VelviBex.View.Dialogs
                 // Only NewerInPcb turns a successful step 3 into a failure. OlderInPcb and
                 // PcbHasNoProgram warn and then let loading continue.
                 ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult verCheck = this.ViewModel.VerifyVersions();
-                if (verCheck == ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.NewerInPcb)
+                if (verCheck == VelviBex.ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.NewerInPcb)
                 {
                     string message = FlashLoadingDialog_Res.ProjectFromNewerVersionVelviBexCannotBeLoaded;
                     MessageBox.Show(
@@ -300,7 +300,7 @@ namespace VelviBex.View.Dialogs
                     stepStat.ErrorMessage = FlashLoadingDialog_Res.InvalidProjectVersionCaption;
                     stepStat.Success = false;
                 }
-                if (verCheck == ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.OlderInPcb)
+                if (verCheck == VelviBex.ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.OlderInPcb)
                 {
                     string message = FlashLoadingDialog_Res.ProjectFromDifferentVersionVelviBexProjectWillBeConvertedToCurrentVersionRemoteControlWillBeDisabled;
                     MessageBox.Show(
@@ -308,7 +308,7 @@ namespace VelviBex.View.Dialogs
                FlashLoadingDialog_Res.DifferentVersionMessage,
                        MessageBoxButton.OK, MessageBoxImage.Warning, false);
                 }
-                if (verCheck == ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.PcbHasNoProgram)
+                if (verCheck == VelviBex.ViewModel.Dialogs.FlashLoadingViewModel.FlashAndVersionCheckResult.PcbHasNoProgram)
                 {
                     string message = FlashLoadingDialog_Res.PcbHasNoProgram_ErrorMessage;
                     MessageBox.Show(

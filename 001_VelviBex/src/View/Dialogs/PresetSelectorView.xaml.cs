@@ -59,8 +59,8 @@ namespace VelviBex.View.Dialogs
         private void presetCanvas_MouseEnter(object sender, MouseEventArgs e)
         {
             PresetSelectorViewModel viewModel = (PresetSelectorViewModel) DataContext;
-            string protocol = Enum.GetName(typeof(Protocol), WELLERO.Helpers.MemCellHelper.GetProtocolValue(viewModel.VE.VE.Protocol));
-            string deviceType = Enum.GetName(typeof (ClazzEnum), viewModel.VE.VE.Class);
+            string protocol = WELLERO.Helpers.MemCellHelper.GetProtocolValue(viewModel.VE.VE.Protocol).ToString();
+            string deviceType = viewModel.VE.VE.Class.ToString();
 
             ToolTip = deviceType;
 
