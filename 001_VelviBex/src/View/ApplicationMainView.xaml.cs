@@ -95,13 +95,15 @@ namespace VelviBex.View
 
         private void vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // Connection events arrive on the link's thread.
             if (e.PropertyName == "IsConnectionOpened")
-            {
-                connectionLed.Fill = vm.IsConnectionOpened ? Brushes.LimeGreen : Brushes.Gray;
-                connectionLed.ToolTip = vm.IsConnectionOpened
-                    ? ApplicationMainView_Res.connectionLed_ConnectionIsOpened_ToolTip
-                    : ApplicationMainView_Res.connectionLed_ConnectionIsClosed_ToolTip;
-            }
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    connectionLed.Fill = vm.IsConnectionOpened ? Brushes.LimeGreen : Brushes.Gray;
+                    connectionLed.ToolTip = vm.IsConnectionOpened
+                        ? ApplicationMainView_Res.connectionLed_ConnectionIsOpened_ToolTip
+                        : ApplicationMainView_Res.connectionLed_ConnectionIsClosed_ToolTip;
+                }));
         }
 
         #endregion
@@ -252,7 +254,7 @@ namespace VelviBex.View
                 Callback = result =>
                 {
                     bool ok = ((Tuple<bool, byte[]>)result).Item1;
-                    System.Windows.MessageBox.Show(this, ok ? ApplicationMainView_Res.iAdornerForConnectionLed_ConnectionOpened : ApplicationMainView_Res.CurrentConnectionNotSecuredCaption,
+                    System.Windows.MessageBox.Show(this, ok ? ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text + ": OK" : ApplicationMainView_Res.Error,
                         ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text, System.Windows.MessageBoxButton.OK,
                         ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
                 }
