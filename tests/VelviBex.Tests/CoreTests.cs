@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using VelviBex.IL;
+using VelviBex.Model;
+using VelviBex.Model.ObjectIdGenerators;
+using WELLERO.Model;
+using Xunit;
+
+public class CoreTests
+{
+    private class Display : IRomObject
+    {
+        public int DesiredRAMSize => 0;
+        public StandardROMObjectProperties StandardROMObjectProperties { get; } = new StandardROMObjectProperties();
+        public int FillRam(MemoryVectorCellDescriptor[] memory, int offset, List<DynamicRomEntry> dynamicRom) => 0;
+        public IRomObject FinishCreation(IRomObject parent) => parent;
+    }
+
+    [Fact]
+    public void RegistryGivesIdsKeepsChildrenAndFreesOnRemoval()
+    {
+        var correlations = new HomeDrawing().Correlations;
+        Display parent = new Display(), child = new Display();
+        correlations.RegisterAndAssignObjectId(parent);
+        correlations.RegisterAndAssignObjectId(child);
+        Assert.Equal(new[] { 2049, 2050 }, new[] { parent, child }.Select(o => o.StandardROMObjectProperties.ObjectId));
+
+        correlations.CreateParentChildRelationship(parent, child);
+        Assert.Equal(2049, child.StandardROMObjectProperties.ParentId);
+        Assert.Same(child, correlations.GetChildren(2049).Single());
+
+        correlations.RemoveObjectById(2050);
+        Assert.Empty(correlations.GetChildren(2049));
+        Assert.Null(correlations.TryToGetObjectWithId(2050));
+        correlations.ReinitializeGenerators(new int[0], new int[0], new[] { 2049 });
+        correlations.RegisterAndAssignObjectId(child);
+        Assert.Equal(2050, child.StandardROMObjectProperties.ObjectId);
+    }
+
+    [Fact]
+    public void GeneratorRefusesTakenUnusedAndExhaustedIds()
+    {
+        var generator = new NoRomObjectIdGenerator();
+        generator.RequestReservationForId(2049);
+        Assert.Throws<IdNotAvailableException>(() => generator.RequestReservationForId(2049));
+        Assert.Throws<IdNotUsedException>(() => generator.RequestReturnIdToAvailablePool(2050));
+        while (generator.AvailableFreeIdsCount > 0) generator.GiveNextAvailableId();
+        Assert.Equal("NoRomObjectIdGenerator", Assert.Throws<NoFreeIdException>(() => generator.GiveNextAvailableId()).GeneratorName);
+    }
+
+    [Fact]
+    public void SecurityTextDecryptsOnlyWithItsKey()
+    {
+        string key = System.Convert.ToBase64String(StringCipher.Generate256BitsOfRandomEntropy());
+        string cipher = StringCipher.Encrypt("{\"Users\":[\"admin\"]}", key);
+        Assert.Equal("{\"Users\":[\"admin\"]}", StringCipher.Decrypt(cipher, key));
+        Assert.ThrowsAny<CryptographicException>(() => StringCipher.Decrypt(cipher, key + "x"));
+    }
+
+    [Fact]
+    public void HeaderCloneIsEditedApartAndChecksCoordinates()
+    {
+        var header = new HomeDrawingRomHeader(null);
+        header.SecurityPhone.Number = "123";
+        var clone = header.CloneAsHomeDrawingRomHeader();
+        clone.SecurityPhone.Number = "456";
+        clone.Latitude = 91;
+        Assert.Equal("123", header.SecurityPhone.Number);
+        Assert.True(header.IsValid);
+        Assert.False(clone.IsValid);
+    }
+
+    [Fact]
+    public void RamHeaderReadsBackWhatItWrites()
+    {
+        var header = new HomeDrawingRamHeader { Year = 2025, Month = 6, Day = 30, Hour = 23, Minute = 59, Second = 1, BatteryStatus = 2, BatteryLevel = 80 };
+        var ram = new MemoryVectorCellDescriptor[1024];
+        header.FillRam(ram, 0);
+        var read = new HomeDrawingRamHeader();
+        read.ReadFromRam(ram.Select(c => c == null ? (byte)0 : c.Value).ToArray());
+        Assert.Equal(new[] { 2025, 6, 30, 23, 59, 1, 2, 80 },
+            new[] { read.Year, read.Month, read.Day, read.Hour, read.Minute, read.Second, read.BatteryStatus, read.BatteryLevel });
+    }
+}
