@@ -428,7 +428,7 @@ namespace VelviBex.Model
                 int size = 1024;
                 for (int id = 0; id < ramIndexTable.Length; id++)
                     if (ramIndexTable[id] != 0)
-                        size = Math.Max(size, ramIndexTable[id] + IdsToReferences[id].DesiredRAMSize);
+                        size = System.Math.Max(size, ramIndexTable[id] + IdsToReferences[id].DesiredRAMSize);
                 return size;
             }
         }

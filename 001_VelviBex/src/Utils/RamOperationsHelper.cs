@@ -34,7 +34,7 @@ namespace VelviBex.Utils
         if ( memCell.Value.Length != changedCell.Value.Length )
         {
           Array.Clear( memCell.Value , 0 , memCell.Value.Length );
-          int lengthToCopy = Math.Min( memCell.Value.Length , changedCell.Value.Length );
+          int lengthToCopy = System.Math.Min( memCell.Value.Length , changedCell.Value.Length );
           Array.Copy( changedCell.Value , memCell.Value , lengthToCopy );
         }
         else
