@@ -120,6 +120,14 @@ namespace VelviBex.Model
                 children.Remove(id);
             Correlations.Remove(id);
             IdsToReferences.Remove(id);
+            ReturnId(id);
+        }
+
+        /// <summary>
+        /// Gives the id back to whichever generator holds it as used.
+        /// </summary>
+        private void ReturnId(int id)
+        {
             var generator = Generators.FirstOrDefault(g => g.IdsInUsePool.Contains(id));
             if (generator != null)
                 generator.RequestReturnIdToAvailablePool(id);
@@ -133,7 +141,7 @@ namespace VelviBex.Model
 
         /// <summary>
         /// Re-keys objects whose object id changed since they were registered, together with
-        /// their children lists, parent entries and connections.
+        /// their children lists, parent entries and connections; the old id is freed.
         /// </summary>
         public void RefreshObjectSearch()
         {
@@ -143,6 +151,7 @@ namespace VelviBex.Model
                 int newId = pair.Value.StandardROMObjectProperties.ObjectId;
                 IdsToReferences.Remove(oldId);
                 IdsToReferences[newId] = pair.Value;
+                ReturnId(oldId);
                 MoveKey(Correlations, oldId, newId);
                 foreach (var children in Correlations.Values)
                     ReplaceId(children, oldId, newId);
@@ -350,8 +359,7 @@ namespace VelviBex.Model
                 Connections[veId].InputToOutputConnections.RemoveAll(c => c.VisualRepresentationId == id);
                 Connections[veId].OutputToInputConnections.RemoveAll(c => c.VisualRepresentationId == id);
             }
-            if (iConnectionGenerator.IdsInUsePool.Contains(id))
-                iConnectionGenerator.RequestReturnIdToAvailablePool(id);
+            ReturnId(id);
         }
 
         private ConnectionDescriptor DescriptorFor(int veId)
