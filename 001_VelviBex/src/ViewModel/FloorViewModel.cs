@@ -12,6 +12,7 @@ using VelviBex.Model.ILMappers;
 using static VelviBex.Model.NotificationMessages;
 using VelviBex.Model.ObjectIdGenerators;
 using VelviBex.ProjectManagement.View;
+using ModbusVersionAdd = VelviBex.ProjectManagement.View.ModbusVersion;
 using VelviBex.View.Dialogs;
 using VelviBex.ViewModel.Dialogs;
 using VelviBex.ViewModel.Tools.Clipboard;
