@@ -12,11 +12,13 @@ namespace VelviBex.ViewModel.Dialogs
     public class RfmObjectIdSetViewModel : ViewModelBase
     {
         private readonly VEInVDProperties fVE;
+        private readonly IObjectIdGenerator fIdGenerator;
         private readonly HomeDrawingViewModel fHomeDrawingViewModel;
 
         public RfmObjectIdSetViewModel(VEInVDProperties ve, IObjectIdGenerator idGenerator, HomeDrawingViewModel homeDrawingViewModel)
         {
             fVE = ve;
+            fIdGenerator = idGenerator;
             fHomeDrawingViewModel = homeDrawingViewModel;
             int currentId = ve.StandardROMObjectProperties.ObjectId;
             AvailableIds = new List<int>(idGenerator.AvailableIdsPool) { currentId };
@@ -34,18 +36,20 @@ namespace VelviBex.ViewModel.Dialogs
         public ICommand SetIdCommand { get; private set; }
 
         /// <summary>
-        /// Registers the element under the chosen id in place of its old one and re-keys its
-        /// visuals.
+        /// Moves the element, its children and connections to the chosen id, hands the old id back
+        /// to the generator and re-keys the element's visuals.
         /// </summary>
         private void SetId()
         {
             int oldId = fVE.StandardROMObjectProperties.ObjectId;
             if (SelectedId == oldId) return;
-            var correlations = fHomeDrawingViewModel.Correlations;
-            correlations.RemoveObjectById(oldId);
+            fIdGenerator.RequestReservationForId(SelectedId);
+            fIdGenerator.RequestReturnIdToAvailablePool(oldId);
             fVE.StandardROMObjectProperties.ObjectId = SelectedId;
-            correlations.RegisterObject(fVE);
-            correlations.UpdateParentChildRelationShip(fVE.StandardROMObjectProperties.ParentId, oldId, SelectedId);
+            var correlations = fHomeDrawingViewModel.Correlations;
+            correlations.RefreshObjectSearch();
+            foreach (var child in correlations.GetChildren(SelectedId))
+                child.StandardROMObjectProperties.ParentId = SelectedId;
             fHomeDrawingViewModel.Events.FireVisualIdChangeRequest(oldId, SelectedId);
         }
     }
