@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Threading;
 using log4net;
 using VelviBex.View;
 using VelviBex.ViewModel;
@@ -21,7 +20,6 @@ namespace VelviBex
             base.OnStartup(e);
             log4net.Config.XmlConfigurator.Configure();
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-            DispatcherUnhandledException += App_DispatcherUnhandledException;
             Log.Info("Starting " + ResourceAssembly.GetName().Version);
             VelviBex.Utils.SettingsManager.Load();
 
@@ -36,13 +34,6 @@ namespace VelviBex
         {
             base.OnExit(e);
             VelviBex.Utils.SettingsManager.Save();
-        }
-
-        private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
-        {
-            Log.Error("Unhandled exception", e.Exception);
-            MessageBox.Show("Application error: " + e.Exception.Message, "VelviBex", MessageBoxButton.OK, MessageBoxImage.Hand);
-            e.Handled = true;
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
