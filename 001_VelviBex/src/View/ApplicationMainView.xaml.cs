@@ -221,6 +221,11 @@ namespace VelviBex.View
                 hdvm.RemoveCurrentlySelectedFloor();
         }
 
+        private void btnFloorsManagement_Click(object sender, RoutedEventArgs e)
+        {
+            new FloorsManagementView(new FloorsManagementViewModel(vm.ProjectViewModel.HomeDrawingViewModel)) { Owner = this }.ShowDialog();
+        }
+
         private void mainRibbon_LoadFromPCB_Click(object sender, RoutedEventArgs e)
         {
             new FlashLoadingDialog(vm) { Owner = this }.ShowDialog();
