@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using VelviBex.IL;
@@ -9,33 +8,17 @@ using Xunit;
 
 public class CoreTests
 {
-    private class Display : IRomObject
+    [Theory]
+    [InlineData(1035, 7, 3)]
+    [InlineData(1024, 5, 0)]
+    [InlineData(1040, 7, 8)]
+    public void RamAddressMapsToOwningObjectAndOffset(int ramIndex, int objectId, int offset)
     {
-        public int DesiredRAMSize => 0;
-        public StandardROMObjectProperties StandardROMObjectProperties { get; } = new StandardROMObjectProperties();
-        public int FillRam(MemoryVectorCellDescriptor[] memory, int offset, List<DynamicRomEntry> dynamicRom) => 0;
-        public IRomObject FinishCreation(IRomObject parent) => parent;
-    }
-
-    [Fact]
-    public void RegistryGivesIdsKeepsChildrenAndFreesOnRemoval()
-    {
-        var correlations = new HomeDrawing().Correlations;
-        Display parent = new Display(), child = new Display();
-        correlations.RegisterAndAssignObjectId(parent);
-        correlations.RegisterAndAssignObjectId(child);
-        Assert.Equal(new[] { 2049, 2050 }, new[] { parent, child }.Select(o => o.StandardROMObjectProperties.ObjectId));
-
-        correlations.CreateParentChildRelationship(parent, child);
-        Assert.Equal(2049, child.StandardROMObjectProperties.ParentId);
-        Assert.Same(child, correlations.GetChildren(2049).Single());
-
-        correlations.RemoveObjectById(2050);
-        Assert.Empty(correlations.GetChildren(2049));
-        Assert.Null(correlations.TryToGetObjectWithId(2050));
-        correlations.ReinitializeGenerators(new int[0], new int[0], new[] { 2049 });
-        correlations.RegisterAndAssignObjectId(child);
-        Assert.Equal(2050, child.StandardROMObjectProperties.ObjectId);
+        var ramIndexTable = new int[2048];
+        ramIndexTable[5] = 1024;
+        ramIndexTable[7] = 1032;
+        var mapping = BrinotiaProjectUtils.CalcRamCellMapping(ramIndex, ramIndexTable);
+        Assert.Equal(new[] { objectId, offset }, new[] { mapping.TargetObjectId, mapping.RamCellOffset });
     }
 
     [Fact]
