@@ -377,7 +377,7 @@ namespace VelviBex.IL
             standardRomHeader.Add(new XElement("Protocol", WELLERO.Helpers.MemCellHelper.GetProtocolValue(propDTO.Protocol)));
             standardRomHeader.Add(new XElement("Class", propDTO.Class));
             standardRomHeader.Add(new XElement("RouterID", propDTO.RouterID));// RouterID
-            standardRomHeader.Add(new XElement("NetworkID", propDTO.RouterID));// RouterID
+            standardRomHeader.Add(new XElement("NetworkID", propDTO.NetworkID));// RouterID
             standardRomHeader.Add(new XElement("ObjectId", propDTO.ObjectId));
             standardRomHeader.Add(new XElement("ParentId", propDTO.ParentId));
             standardRomHeader.Add(new XElement("PosX", propDTO.PosX));
