@@ -9,7 +9,7 @@ namespace VelviBex.Model
     {
         public static int majnor = 2;
         public static int minor = 5;
-        public static int build = 1;
+        public static int build = 2;
 
         public static byte[,] FlashMAIN = new byte[0, 0];
         public static byte[,] FlashCOM = new byte[0, 0];
