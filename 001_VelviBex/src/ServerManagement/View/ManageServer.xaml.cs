@@ -38,7 +38,7 @@ namespace VelviBex.ServerManagement.View
             runner.StepExecutionException += (c, x) =>
             {
                 ProgramingStatus = ServerProgramingStatus.error;
-                MessageBox.Show(x.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(x is CommandTimeoutException ? ManageServer_Res.CommandTimeoutException : x is CommandExecutionException || x is CommandResultException ? ManageServer_Res.CommandErrorException : x.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             };
             runner.StepExecutionFinished += () =>
             {
