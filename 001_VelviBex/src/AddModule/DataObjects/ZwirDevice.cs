@@ -132,9 +132,13 @@ namespace VelviBex.AddModule.DataObjects
             ve.GetROMCell(GW_ID_OFFSET).Value = BitConverter.GetBytes(id);
         }
 
+        /// <summary>
+        /// The gateway's object ID kept by SetGwId; 0 while the cell holds none.
+        /// </summary>
         internal static int GetGwId(VEProperties ve)
         {
-            return BitConverter.ToInt32(ve.GetROMCell(GW_ID_OFFSET).Value, 0);
+            byte[] value = ve.GetROMCell(GW_ID_OFFSET).Value;
+            return value != null && value.Length >= 4 ? BitConverter.ToInt32(value, 0) : 0;
         }
 
         internal static void SetModulation(VEProperties ve, byte val)
