@@ -248,22 +248,9 @@ namespace VelviBex.View
             vm.ProjectViewModel.HomeDrawingViewModel.ChangeLanguageCommand.Execute(null);
         }
 
-        /// <summary>
-        /// Sends the board the request to set a new connection authorization key and reports the answer.
-        /// </summary>
         private void vm_ChangeConnectionAuthorizationKeyRequested(object sender, EventArgs e)
         {
-            ConToPcb.Singleton.SendNewConnectionAuthorizationKey(new CommandHandler
-            {
-                MyEvent = RecCommandsEvents.ChangeConnectionAuthKeyRet,
-                Callback = result =>
-                {
-                    bool ok = ((Tuple<bool, byte[]>)result).Item1;
-                    System.Windows.MessageBox.Show(this, ok ? ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text + ": OK" : ApplicationMainView_Res.Error,
-                        ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text, System.Windows.MessageBoxButton.OK,
-                        ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
-                }
-            });
+            new ChangeConnAuthKeyDialog { Owner = this }.ShowDialog();
         }
 
         #endregion
