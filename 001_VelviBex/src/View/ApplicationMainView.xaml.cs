@@ -226,6 +226,11 @@ namespace VelviBex.View
             new FloorsManagementView(new FloorsManagementViewModel(vm.ProjectViewModel.HomeDrawingViewModel)) { Owner = this }.ShowDialog();
         }
 
+        private void ribbonTabRemoteControl_LocalTime_Click(object sender, RoutedEventArgs e)
+        {
+            new SetLocalTimeDialog { Owner = this }.ShowDialog();
+        }
+
         private void mainRibbon_LoadFromPCB_Click(object sender, RoutedEventArgs e)
         {
             new FlashLoadingDialog(vm) { Owner = this }.ShowDialog();
