@@ -6,8 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Xml.Linq;
 using HWMU;
 using log4net;
+using VelviBex.IL;
 using VelviBex.Mediator;
 using VelviBex.Model;
 using VelviBex.ProjectManagement.Model;
@@ -224,6 +226,26 @@ namespace VelviBex.View
         private void btnFloorsManagement_Click(object sender, RoutedEventArgs e)
         {
             new FloorsManagementView(new FloorsManagementViewModel(vm.ProjectViewModel.HomeDrawingViewModel)) { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Writes the user settings (project merged with the board's) to an XML file.
+        /// </summary>
+        private void ribbonTabRemoteControl_Backup_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new Microsoft.Win32.SaveFileDialog { Filter = "XML (*.xml)|*.xml", DefaultExt = "xml" };
+            if (dlg.ShowDialog(this) == true)
+                new UserSettingsXmlSerializer().SerializeUserSettings(vm.GetUserSettingsDTO()).Save(dlg.FileName);
+        }
+
+        /// <summary>
+        /// Reads user settings from an XML file and writes them to the connected board.
+        /// </summary>
+        private void ribbonTabRemoteControl_Restore_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new Microsoft.Win32.OpenFileDialog { Filter = "XML (*.xml)|*.xml" };
+            if (dlg.ShowDialog(this) == true)
+                vm.RestoreUserSettingsOnRemote(new UserSettingsXmlDeserializer().DeserializeUserSettings(XDocument.Load(dlg.FileName)));
         }
 
         private void ribbonTabRemoteControl_LocalTime_Click(object sender, RoutedEventArgs e)
