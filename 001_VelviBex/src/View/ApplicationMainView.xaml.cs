@@ -6,8 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Xml.Linq;
 using HWMU;
 using log4net;
+using VelviBex.IL;
 using VelviBex.Mediator;
 using VelviBex.Model;
 using VelviBex.ProjectManagement.Model;
@@ -221,6 +223,36 @@ namespace VelviBex.View
                 hdvm.RemoveCurrentlySelectedFloor();
         }
 
+        private void btnFloorsManagement_Click(object sender, RoutedEventArgs e)
+        {
+            new FloorsManagementView(new FloorsManagementViewModel(vm.ProjectViewModel.HomeDrawingViewModel)) { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Writes the user settings (project merged with the board's) to an XML file.
+        /// </summary>
+        private void ribbonTabRemoteControl_Backup_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new Microsoft.Win32.SaveFileDialog { Filter = "XML (*.xml)|*.xml", DefaultExt = "xml" };
+            if (dlg.ShowDialog(this) == true)
+                new UserSettingsXmlSerializer().SerializeUserSettings(vm.GetUserSettingsDTO()).Save(dlg.FileName);
+        }
+
+        /// <summary>
+        /// Reads user settings from an XML file and writes them to the connected board.
+        /// </summary>
+        private void ribbonTabRemoteControl_Restore_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new Microsoft.Win32.OpenFileDialog { Filter = "XML (*.xml)|*.xml" };
+            if (dlg.ShowDialog(this) == true)
+                vm.RestoreUserSettingsOnRemote(new UserSettingsXmlDeserializer().DeserializeUserSettings(XDocument.Load(dlg.FileName)));
+        }
+
+        private void ribbonTabRemoteControl_LocalTime_Click(object sender, RoutedEventArgs e)
+        {
+            new SetLocalTimeDialog { Owner = this }.ShowDialog();
+        }
+
         private void mainRibbon_LoadFromPCB_Click(object sender, RoutedEventArgs e)
         {
             new FlashLoadingDialog(vm) { Owner = this }.ShowDialog();
@@ -243,22 +275,9 @@ namespace VelviBex.View
             vm.ProjectViewModel.HomeDrawingViewModel.ChangeLanguageCommand.Execute(null);
         }
 
-        /// <summary>
-        /// Sends the board the request to set a new connection authorization key and reports the answer.
-        /// </summary>
         private void vm_ChangeConnectionAuthorizationKeyRequested(object sender, EventArgs e)
         {
-            ConToPcb.Singleton.SendNewConnectionAuthorizationKey(new CommandHandler
-            {
-                MyEvent = RecCommandsEvents.ChangeConnectionAuthKeyRet,
-                Callback = result =>
-                {
-                    bool ok = ((Tuple<bool, byte[]>)result).Item1;
-                    System.Windows.MessageBox.Show(this, ok ? ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text + ": OK" : ApplicationMainView_Res.Error,
-                        ApplicationMainView_Res.ribbonTabRemoteControl_ChangeAuthorizationKey_Text, System.Windows.MessageBoxButton.OK,
-                        ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
-                }
-            });
+            new ChangeConnAuthKeyDialog { Owner = this }.ShowDialog();
         }
 
         #endregion
