@@ -41,6 +41,7 @@ namespace VelviBex.IL
         InstallerCompany = InstallerCompany,
         InstallerEmail = InstallerEmail,
         InstallerFirstName = InstallerFirstName,
+        InstallerPhone = InstallerPhone,
         InstallerLastName = InstallerLastName,
         IsSummerTimeUsed = IsSummerTimeUsed,
         Latitude = Latitude,
