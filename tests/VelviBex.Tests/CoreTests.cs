@@ -46,6 +46,8 @@ public class CoreTests
     {
         var header = new HomeDrawingRomHeader(null);
         header.SecurityPhone.Number = "123";
+        header.InstallerPhone.Number = "789";
+        Assert.Equal("789", header.CloneAsBrinotiaRomHeaderDTO().InstallerPhone.Number);
         var clone = header.CloneAsHomeDrawingRomHeader();
         clone.SecurityPhone.Number = "456";
         clone.Latitude = 91;
