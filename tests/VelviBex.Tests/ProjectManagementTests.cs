@@ -23,21 +23,17 @@ public class ProjectManagementTests
         Assert.NotEqual(stored, CryptUtils.Crypt("Secret", stored));
     }
 
-    [Fact]
-    public void ProjectFileNameCarriesNumberAndNameBackAndForth()
+    [Theory]
+    [InlineData("Home.pcbsolution", "00042_Flat.hcp", "Flat", "00042", false)]
+    [InlineData("Drafts.pcbsolution", "12_Draft.hcp", "12_Draft", "", true)]
+    public void ProjectFoundOnDiskIsSavedBackToTheSameFile(string folder, string file, string name, string no, bool draft)
     {
-        var pm = new ProjectModel { Name = "Flat", No = "00042", FolderName = "Home" };
-        Assert.Equal(Path.Combine("Home" + ProjectModel.SolutionExtenstion, "00042_Flat.hcp"), pm.Path);
-        string fileName = Path.GetFileNameWithoutExtension(pm.Path);
-        Assert.Equal("00042", ProjectModel.GetProjectNo(fileName));
-        Assert.Equal("Flat", ProjectModel.GetFriendlyName(fileName));
-
-        var draft = ProjectModel.DefaultPcbSolution;
-        draft.Name = "12_Draft";
-        Assert.True(draft.IsTemplate());
-        Assert.Equal(Path.Combine(ProjectModel.DefaultPCBSolutionNameWithExtension, "12_Draft.hcp"), draft.Path);
-        Assert.Equal("", ProjectModel.GetProjectNo("12_Draft"));
-        Assert.Equal("12_Draft", ProjectModel.GetFriendlyName("12_Draft"));
+        string path = Path.Combine(Path.GetTempPath(), folder, file);
+        ProjectModel pm = ProjectLoader.CreateProjectModelFromPath(path, false);
+        Assert.Equal(name, pm.Name);
+        Assert.Equal(no, pm.No);
+        Assert.Equal(draft, pm.IsTemplate());
+        Assert.Equal(Path.Combine(folder, file), pm.Path);
     }
 
     [Theory]
