@@ -442,17 +442,19 @@ namespace VelviBex.Model
         }
 
         /// <summary>
-        /// The RAM image: the RAM header, then each object's RAM at its index table address.
-        /// Dynamic cells found on the way are added to dynamicRam. Bytes nobody writes stay null.
+        /// The RAM image, RamVectorRealSize bytes long: the RAM header, then each object's RAM at
+        /// its index table address. Dynamic cells found on the way are added to dynamicRam. Bytes
+        /// nobody writes stay null.
         /// </summary>
         public MemoryVectorCellDescriptor[] GenerateRAMVector(List<DynamicRomEntry> dynamicRam)
         {
             int[] ramIndexTable = GenerateRAMIndexTable();
-            var ram = new MemoryVectorCellDescriptor[RamVectorRealSize];
+            var ram = new MemoryVectorCellDescriptor[65536];
             iHomeDrawing.HomeDrawingRamHeader.FillRam(ram, 0);
             for (int id = 0; id < ramIndexTable.Length; id++)
                 if (ramIndexTable[id] != 0)
                     IdsToReferences[id].FillRam(ram, ramIndexTable[id], dynamicRam);
+            Array.Resize(ref ram, RamVectorRealSize);
             return ram;
         }
 
@@ -465,18 +467,12 @@ namespace VelviBex.Model
         }
 
         /// <summary>
-        /// RAM address of a RAM cell of the element: its index table entry plus the bytes of the
-        /// cells before it.
+        /// RAM address of a RAM cell of the element: its index table entry plus the cell's offset
+        /// inside the element.
         /// </summary>
         public int CalcRamVectorIndex(VEInVDProperties ve, MEMCellData memCell, int[] ramIndexTable)
         {
-            int index = ramIndexTable[ve.StandardROMObjectProperties.ObjectId];
-            foreach (var cell in ve.VE.RAMCells)
-            {
-                if (cell.Id == memCell.Id) return index;
-                index += cell.MemCellValueAsByteArray().Length;
-            }
-            throw new ArgumentException("memCell");
+            return ramIndexTable[ve.StandardROMObjectProperties.ObjectId] + ve.VE.CalcRAMCellOffsetInBytes(memCell.Id);
         }
 
         /// <summary>
