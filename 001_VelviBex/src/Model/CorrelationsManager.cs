@@ -233,7 +233,7 @@ namespace VelviBex.Model
         }
 
         /// <summary>
-        /// Marks the ids of a loaded project as used; connection ids start afresh.
+        /// Marks the ids of a loaded project, and those of the connections already made, as used.
         /// </summary>
         public void ReinitializeGenerators(IEnumerable<int> rfuObjectIds, IEnumerable<int> standardObjectIds, IEnumerable<int> noRomObjectIds)
         {
