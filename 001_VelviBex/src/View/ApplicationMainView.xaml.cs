@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
@@ -15,6 +16,8 @@ using VelviBex.Model;
 using VelviBex.ProjectManagement.Model;
 using VelviBex.ProjectManagement.View;
 using VelviBex.ProjectManagement.ViewModel;
+using VelviBex.UsersManagement.View;
+using VelviBex.UsersManagement.ViewModel;
 using VelviBex.View.Dialogs;
 using VelviBex.ViewModel;
 using MessageBox = VelviBex.View.Dialogs.MessageBox;
@@ -226,6 +229,12 @@ namespace VelviBex.View
         private void btnFloorsManagement_Click(object sender, RoutedEventArgs e)
         {
             new FloorsManagementView(new FloorsManagementViewModel(vm.ProjectViewModel.HomeDrawingViewModel)) { Owner = this }.ShowDialog();
+        }
+
+        private void btnGroupSettings_Click(object sender, RoutedEventArgs e)
+        {
+            var hdvm = vm.ProjectViewModel.HomeDrawingViewModel;
+            new GroupSettingsView { Owner = this, DataContext = new GroupSettingsViewModel(hdvm.Correlations, hdvm.Security, hdvm.Security.Groups.FirstOrDefault()) }.ShowDialog();
         }
 
         /// <summary>

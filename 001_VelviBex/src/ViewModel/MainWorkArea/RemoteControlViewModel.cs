@@ -30,12 +30,30 @@ namespace VelviBex.ViewModel.MainWorkArea
                                        {
                                            ParentViewModel = this
                                        };
+            MainBatteryViewModel = new MainBatteryViewModel(HomeDrawingViewModel.HomeDrawing.HomeDrawingRamHeader);
+            LocalTimeViewModel = new LocalTimeViewModel(HomeDrawingViewModel.HomeDrawing.HomeDrawingRamHeader);
+            RfmsWithoutConnectionViewModel = new RfmsWithoutConnectionViewModel();
+            RfmsWithLowBatteryLevelViewModel = new RfmsWithLowBatteryLevelViewModel();
             ConToPcb.Singleton.RamQuery.RamReceived += RamQuery_RamReceived;
         }
 
         #region Properties
 
         public HomeDrawingViewModel HomeDrawingViewModel { get; private set; }
+
+        /// <summary>
+        /// Mains power and battery of the controller, from the RAM header.
+        /// </summary>
+        public MainBatteryViewModel MainBatteryViewModel { get; private set; }
+
+        /// <summary>
+        /// The controller's clock, from the RAM header.
+        /// </summary>
+        public LocalTimeViewModel LocalTimeViewModel { get; private set; }
+
+        public RfmsWithoutConnectionViewModel RfmsWithoutConnectionViewModel { get; private set; }
+
+        public RfmsWithLowBatteryLevelViewModel RfmsWithLowBatteryLevelViewModel { get; private set; }
 
         /// <summary>
         /// Value of <see cref="ApplicationMainViewModel.Counter"/> when this view model was made.
