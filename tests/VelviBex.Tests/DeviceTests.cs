@@ -122,6 +122,14 @@ public class DeviceTests : IDisposable
         Assert.True(unanswered.Done.Task.Wait(5000));
         Assert.Equal(ReadStatus.ReadTimeout, unanswered.Done.Task.Result.Item1);
     }
+
+    [Fact]
+    public void MobilePreviewOpensThePanelAtTheLanAddressOnly()
+    {
+        Assert.Equal("\"MobilePanel\" \"127.0.0.1\" \"de-DE\" \"\"", ConToPcb.Singleton.MobilePanelViewerArguments("de-DE", null));
+        ConToPcb.Singleton.Close();
+        Assert.Null(ConToPcb.Singleton.MobilePanelViewerArguments("de-DE", "secret"));
+    }
 }
 
 public class UsersAndNetworkTests

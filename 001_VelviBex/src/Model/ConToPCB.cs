@@ -13,6 +13,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Concurrent;
 using VelviBex.Model.RamQuery;
 
@@ -611,6 +612,19 @@ namespace VelviBex.Model
                     return conDesc;
             } catch { }
             return "";
+        }
+
+        /// <summary>
+        /// The viewer's command line for the board's mobile panel: MobilePanel, the LAN address, the
+        /// culture name and the password, each quoted so that an empty one keeps its place. Null
+        /// when the link is not a LAN link.
+        /// </summary>
+        public string MobilePanelViewerArguments(string cultureName, string password)
+        {
+            string address = ConnectionAddressForMobilePanel();
+            if (String.IsNullOrEmpty(address))
+                return null;
+            return String.Join(" ", new[] { "MobilePanel", address, cultureName ?? "", password ?? "" }.Select(a => "\"" + a + "\""));
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
@@ -282,6 +284,23 @@ namespace VelviBex.View
             VelviBex.Properties.Settings.Default.SelectedLanguage = (string)((FrameworkElement)sender).Tag;
             VelviBex.Properties.Settings.Default.Save();
             vm.ProjectViewModel.HomeDrawingViewModel.ChangeLanguageCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Opens the board's mobile panel in the viewer beside this program, over the LAN link, in
+        /// the program's culture and with the project's admin password; other links are named instead.
+        /// </summary>
+        private void ribbonTabProject_MobilePreview_Click(object sender, RoutedEventArgs e)
+        {
+            string arguments = ConToPcb.Singleton.MobilePanelViewerArguments(
+                Thread.CurrentThread.CurrentUICulture.Name,
+                ProjectLoader.Instance.CurrentProject?.PcbModel?.ConnectionData?.MyHashedPassword);
+            if (arguments == null)
+            {
+                MessageBox.Show(ConToPcb.Singleton.ConnectionDescription, ApplicationMainView_Res.ribbonTabProject_MobilePreview_Text, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WiHomeViewer.exe"), arguments);
         }
 
         private void vm_ChangeConnectionAuthorizationKeyRequested(object sender, EventArgs e)
