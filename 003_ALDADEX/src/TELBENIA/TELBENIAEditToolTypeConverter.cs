@@ -19,7 +19,7 @@ namespace ALDADEX.TELBENIA
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException(GetType().Name + ".ConvertBack function is not supported");
+            return new NotSupportedException(GetType().Name + ".ConvertBack function is not supported");
         }
     }
 }
