@@ -70,25 +70,9 @@ namespace WiHomeViewer {
             }), DispatcherPriority.Send);
         }
 
-        private bool IsUrlOfKnownPanel(string url) {
-            foreach(string panel in knownPanels) {
-                string prefix = "http://" + panel;
-                if(url.StartsWith(prefix) && (prefix.EndsWith("/") || EndsHostAt(url, prefix.Length))) return true;
-            }
-            return false;
-        }
-
-        private static bool EndsHostAt(string url, int index) {
-            if(index < url.Length && url[index] == ':') {
-                index++;
-                while(index < url.Length && Char.IsDigit(url[index])) index++;
-            }
-            return index == url.Length || "/?#".IndexOf(url[index]) != -1;
-        }
-
         private bool requestHandler_ValidateRequest(string url) {
             if(url != null && (url.StartsWith("file:///") || url.StartsWith("about:") ||
-                (IsUrlOfKnownPanel(url) && url.IndexOf("software") == -1))) {
+                (knownPanels.IsUrlOfKnownPanel(url) && url.IndexOf("software") == -1))) {
                 // Not interfering.
                 this.Dispatcher.BeginInvoke(new Action(() => {
                     indicator.Visibility = Visibility.Visible;
@@ -124,7 +108,7 @@ namespace WiHomeViewer {
 
         private RequestType lastRequestType = RequestType.Unknown;
 
-        private HashSet<string> knownPanels = new HashSet<string>();
+        private KnownPanels knownPanels = new KnownPanels();
 
         private void ResetButtons() {
             Prev.IsEnabled = webView.CanGoBack;

@@ -55,13 +55,13 @@ namespace WiHomeViewer.Classes {
         }
 
         /// <summary>
-        /// Hands a command line over to the running program.
+        /// Hands a command line over to the running program, with a relative help file resolved in this launch's folder.
         /// </summary>
         public static void Send(IList<string> arguments) {
             using(NamedPipeClientStream pipe = new NamedPipeClientStream(".", ChannelName, PipeDirection.Out)) {
                 pipe.Connect(5000);
                 using(StreamWriter writer = new StreamWriter(pipe)) {
-                    writer.Write(String.Join("\n", arguments));
+                    writer.Write(String.Join("\n", NavigationRequest.WithFullHelpPath(arguments)));
                 }
             }
         }

@@ -43,6 +43,18 @@ namespace WiHomeViewer.Classes {
         }
 
         /// <summary>
+        /// The command line with a relative help file made full in the current folder, for a running program that
+        /// was started in another folder.
+        /// </summary>
+        public static IList<string> WithFullHelpPath(IList<string> arguments) {
+            NavigationRequest request = new NavigationRequest(arguments);
+            if(request.RequestType != RequestType.Help || !request.IsValid()) return arguments;
+            List<string> resolved = new List<string>(arguments);
+            resolved[1] = Path.GetFullPath(request.address);
+            return resolved;
+        }
+
+        /// <summary>
         /// The panel's host, or the help file.
         /// </summary>
         public override string ToString() {
