@@ -85,7 +85,7 @@ namespace AC.AvalonControlsLibrary.Controls
         {
             var picker = (TimePicker)d;
             picker.ShowTime();
-            picker.RaiseEvent(new TimeSelectedChangedRoutedEventArgs(SelectedTimeChangedEvent, (TimeSpan)e.OldValue, (TimeSpan)e.NewValue));
+            picker.RaiseEvent(new TimeSelectedChangedRoutedEventArgs(SelectedTimeChangedEvent));
         }
 
         private void FillLists()
@@ -116,19 +116,13 @@ namespace AC.AvalonControlsLibrary.Controls
     public delegate void TimeSelectedChangedEventHandler(object sender, TimeSelectedChangedRoutedEventArgs e);
 
     /// <summary>
-    /// Carries the time before and after a change of TimePicker.SelectedTime.
+    /// Raised for a change of TimePicker.SelectedTime.
     /// </summary>
     public class TimeSelectedChangedRoutedEventArgs : RoutedEventArgs
     {
-        public TimeSelectedChangedRoutedEventArgs(RoutedEvent routedEvent, TimeSpan oldTime, TimeSpan newTime)
+        public TimeSelectedChangedRoutedEventArgs(RoutedEvent routedEvent)
             : base(routedEvent)
         {
-            OldTime = oldTime;
-            NewTime = newTime;
         }
-
-        public TimeSpan OldTime { get; private set; }
-
-        public TimeSpan NewTime { get; private set; }
     }
 }

@@ -7,7 +7,6 @@ namespace CefSharp {
     using Microsoft.Win32;
 
     public enum LogSeverity {
-        Default,
         Disable
     }
 

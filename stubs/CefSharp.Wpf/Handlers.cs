@@ -27,11 +27,6 @@ namespace CefSharp {
     }
 
     public class LoadCompletedEventArgs : EventArgs {
-        public LoadCompletedEventArgs(string url) {
-            this.Url = url;
-        }
-
-        public string Url { get; private set; }
     }
 
     public delegate void LoadCompletedEventHandler(object sender, LoadCompletedEventArgs url);

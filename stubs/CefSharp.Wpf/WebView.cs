@@ -96,8 +96,7 @@ namespace CefSharp.Wpf {
             browser = new WebBrowser() { ObjectForScripting = scriptObject };
             browser.Navigating += Browser_Navigating;
             browser.Navigated += Browser_Navigated;
-            browser.LoadCompleted += (sender, e) =>
-                LoadCompleted?.Invoke(this, new LoadCompletedEventArgs(e.Uri != null ? e.Uri.AbsoluteUri : null));
+            browser.LoadCompleted += (sender, e) => LoadCompleted?.Invoke(this, new LoadCompletedEventArgs());
             listening = false;
             this.Content = browser;
         }

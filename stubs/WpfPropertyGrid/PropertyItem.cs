@@ -19,6 +19,6 @@ namespace WpfPropertyGrid
         /// </summary>
         public object Component { get; private set; }
 
-        public PropertyDescriptor Descriptor { get; private set; }
+        internal PropertyDescriptor Descriptor { get; private set; }
     }
 }

@@ -16,7 +16,6 @@ namespace WpfPropertyGrid
         public object Value
         {
             get { return ParentProperty.Descriptor.GetValue(ParentProperty.Component); }
-            set { ParentProperty.Descriptor.SetValue(ParentProperty.Component, value); }
         }
     }
 }

@@ -15,15 +15,13 @@ namespace Xceed.Wpf.Toolkit
     /// </summary>
     public class ColorItem
     {
+        /// <param name="name">The toolkit's caption of the colour; this picker shows swatches only.</param>
         public ColorItem(Color? color, string name)
         {
             Color = color;
-            Name = name;
         }
 
         public Color? Color { get; set; }
-
-        public string Name { get; set; }
     }
 
     /// <summary>
