@@ -91,6 +91,97 @@ namespace ALDADEX.Canvas
             iHistory.Add(command);
         }
 
+        public void SelectAll()
+        {
+            HVGHelpers.SelectAll(this);
+        }
+
+        public void UnselectAll()
+        {
+            HVGHelpers.UnselectAll(this);
+        }
+
+        public void DeleteSelection()
+        {
+            HVGHelpers.DeleteSelection(this);
+        }
+
+        public void DeleteAll()
+        {
+            HVGHelpers.DeleteAll(this);
+        }
+
+        public void MoveSelectionToFront()
+        {
+            HVGHelpers.MoveSelectionToFront(this);
+        }
+
+        public void MoveSelectionToBack()
+        {
+            HVGHelpers.MoveSelectionToBack(this);
+        }
+
+        /// <summary>
+        /// Gives the pen to the selected shapes that have no shared pen, as one undo step.
+        /// </summary>
+        public void ApplyPen(Pen value)
+        {
+            HVGHelpers.ApplyPen(this, value, true);
+        }
+
+        /// <summary>
+        /// Gives the brush to the selected shapes that have no shared brush, as one undo step.
+        /// </summary>
+        public void ApplyBrush(Brush value)
+        {
+            HVGHelpers.ApplyBrush(this, value, true);
+        }
+
+        /// <summary>
+        /// The font applies go to the selected texts only, each as one undo step.
+        /// </summary>
+        public void ApplyFontFamily(string value)
+        {
+            HVGHelpers.ApplyFontFamily(this, value, true);
+        }
+
+        public void ApplyFontStyle(FontStyle value)
+        {
+            HVGHelpers.ApplyFontStyle(this, value, true);
+        }
+
+        public void ApplyFontWeight(FontWeight value)
+        {
+            HVGHelpers.ApplyFontWeight(this, value, true);
+        }
+
+        public void ApplyFontStretch(FontStretch value)
+        {
+            HVGHelpers.ApplyFontStretch(this, value, true);
+        }
+
+        public void ApplyFontSize(double value)
+        {
+            HVGHelpers.ApplyFontSize(this, value, true);
+        }
+
+        /// <summary>
+        /// True when a selected shape differs from the pen, brush or, for a text, the font of the
+        /// canvas.
+        /// </summary>
+        public bool CanApplyProperties
+        {
+            get { return HVGHelpers.CanApplyProperties(this); }
+        }
+
+        /// <summary>
+        /// Gives the pen, brush and font of the canvas to the selected shapes, as one undo step.
+        /// </summary>
+        public void ApplyProperties()
+        {
+            HVGHelpers.ApplyProperties(this);
+        }
+
         /// <summary>
         /// Clips every visual to the canvas as it is sized now.
         /// </summary>

@@ -70,6 +70,18 @@ namespace ALDADEX.Canvas
             InvalidateVisual();
         }
 
+        /// <summary>
+        /// Places the library sub-element that the helper names, with a new ID, at half size as the
+        /// default and current presets set it, and records the placing for undo.
+        /// </summary>
+        public void PlaceVectorSubElement(TELBENIA_VSESerializationHelper vseXml)
+        {
+            TELBENIAComposeVSE vse = vseXml.CreateTELBENIAComposeVSEWithNewID(this, 0.5, TELBENIAComposeXML.GetDefaultPreset(), TELBENIAComposeXML.GetCurrentPreset());
+            AddVectorSubElement(vse);
+            RefreshClip();
+            AddCommandToHistory(new CommandAdd(vse));
+        }
+
         public void InsertVectorSubElement(int index, TELBENIAComposeVSE vse)
         {
             VectorSubElements.Insert(index, vse);

@@ -17,10 +17,11 @@ namespace ALDADEX.MyEditors {
 		}
 	}
 
-	// VectorElementName and ToolTip
+	// VectorElementName and ToolTip; the extended template edits the tooltip as a long text
 	internal class GlobalTooltipEditor : TELBENIAEditor {
 		public GlobalTooltipEditor() {
 			base.InlineEditorTemplate = resources.GlobalTooltipEditorTemplate;
+			base.ExtendedEditorTemplate = resources.LongTextEditorTemplate;
 		}
 	}
 
