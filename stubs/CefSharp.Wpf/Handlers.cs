@@ -1,4 +1,4 @@
-// Stands in for CefSharp 1.x's handler interfaces and load event, reduced to the address of the page.
+// Stands in for CefSharp 1.x's handler interfaces, reduced to the address of the page, and its load event.
 namespace CefSharp {
     using System;
 
