@@ -1,4 +1,4 @@
-// Stands in for CefSharp 1.x's handler interfaces and load event, reduced to the address of the page.
+// Stands in for CefSharp 1.x's handler interfaces, reduced to the address of the page, and its load event.
 namespace CefSharp {
     using System;
 
@@ -27,11 +27,6 @@ namespace CefSharp {
     }
 
     public class LoadCompletedEventArgs : EventArgs {
-        public LoadCompletedEventArgs(string url) {
-            this.Url = url;
-        }
-
-        public string Url { get; private set; }
     }
 
     public delegate void LoadCompletedEventHandler(object sender, LoadCompletedEventArgs url);
