@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
+using Utils.Localisation;
 using VelviBex.View;
 using VelviBex.ViewModel;
 
@@ -22,6 +23,8 @@ namespace VelviBex
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             Log.Info("Starting " + ResourceAssembly.GetName().Version);
             VelviBex.Utils.SettingsManager.Load();
+            // Element texts (names, tooltips, memory-cell names) show the library's own phrases.
+            XmlStringProvider.InitializeForDefaultPhrases();
 
             // An empty setting keeps the system culture.
             HomeDrawingViewModel.SetCulture(VelviBex.Properties.Settings.Default.SelectedLanguage, false);
