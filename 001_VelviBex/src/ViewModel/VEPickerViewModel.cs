@@ -110,13 +110,15 @@ namespace VelviBex.ViewModel
 
 		public void UpdateProtocolsVEs(List<OneVEInPickerViewModel> protocolsVEs)
 		{
-			// Replaces the whole dictionary; no PropertyChanged is raised for ProtocolsVEs.
+			// Replaces the whole dictionary; no PropertyChanged is raised for ProtocolsVEs. The
+			// entries (all of the All category) are filed under the Protocols caption, which the
+			// palette's protocols group reads.
 			ProtocolsVEs = new Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>>();
 			var distinctStructuralCategories = (from veProperty in protocolsVEs select veProperty.VEProperties.StructuralCategory).Distinct().OrderBy(a => a);
 			foreach (var distinctStructuralCategory in distinctStructuralCategories)
 			{
 				var veInGroup = protocolsVEs.FindAll(veProperty => veProperty.VEProperties.StructuralCategory.Equals(distinctStructuralCategory));				
-				ProtocolsVEs.Add(EnumLocalization.GetLocalizedString(distinctStructuralCategory), new ReadOnlyCollection<OneVEInPickerViewModel>(veInGroup));
+				ProtocolsVEs.Add(EnumLocalization.GetLocalizedString(VEStructuralCategory.Protocols), new ReadOnlyCollection<OneVEInPickerViewModel>(veInGroup));
 			}
 		}
 	}

@@ -12,7 +12,7 @@ namespace VelviBex.ViewModel.MainWorkArea
         public ProjectViewModel()
         {
             // The picker comes first: the drawing looks up the system module in it.
-            VEPickerViewModel = new VEPickerViewModel();
+            VEPickerViewModel = new VEPickerViewModel() { ParentViewModel = this };
             HomeDrawingViewModel = new HomeDrawingViewModel(new ProjectContextMenuViewModel(), EditToolTypes.Pointer, false, null)
                                        {
                                            ParentViewModel = this
