@@ -268,6 +268,11 @@ namespace VelviBex.ProjectManagement.ViewModel
                 return;
             }
 
+            if (pm.IsImported)
+            {
+                ImportAsDraft(pm);
+            }
+
             romHeader = _applicationMainViewModel.ProjectViewModel.HomeDrawingViewModel.HomeDrawing.HomeDrawingRomHeader;
             romHeader.ProjectName = pm.Name;
 
@@ -489,6 +494,24 @@ namespace VelviBex.ProjectManagement.ViewModel
             {
                 System.Diagnostics.Trace.Write("File.Copy " + ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// Copies an imported project file among the drafts, under its name or, when a draft has
+        /// that name, under the name with "-1", "-2"... appended, and turns the model into that
+        /// draft, so it is saved to its own file.
+        /// </summary>
+        internal void ImportAsDraft(ProjectModel pm)
+        {
+            string name = pm.Name;
+            for (int i = 1; FileExist(Path.Combine(ProjectModel.DefaultPCBSolutionNameWithExtension, name + ProjectModel.ProjectFileExtension)); i++)
+            {
+                name = $"{pm.Name}-{i}";
+            }
+            ImportProjectToTemplate(pm.ImportPath, name);
+            pm.Name = name;
+            pm.FolderName = ProjectModel.DefaultPCBSolutionName;
+            pm.ImportPath = null;
         }
 
         public ProjectModel LastProject
