@@ -806,6 +806,10 @@ namespace VelviBex.ViewModel
         private void NewHomeDrawingCommand_Executed()
         {
             @AppFlowLog.Debug("New project executed.");
+            // The new project is a draft named first, as ManageProjects' New creates it.
+            ProjectModel projectModel = ProjectModel.DefaultPcbSolution;
+            if (new NewProject(projectModel) { Owner = Application.Current.MainWindow }.ShowDialog() != true)
+                return;
             var newDialog = new HomeDrawingRomHeaderView(new HomeDrawingRomHeaderViewModel(ProjectViewModel.HomeDrawingViewModel));
             newDialog.Owner = Application.Current.MainWindow;
             var result = newDialog.ShowDialog();
@@ -815,6 +819,8 @@ namespace VelviBex.ViewModel
             {
                 // Create new HomeDrawing
                 CreateNewHomeDrawing("aaa");
+                projectModel.Status = ProjectModel.EStatus.create;
+                ProjectLoader.Instance.SaveProject(projectModel);
             }
         }
 
