@@ -74,17 +74,10 @@ namespace VelviBex.View
 
         private void ApplicationMainView_Closing(object sender, CancelEventArgs e)
         {
-            if (ProjectLoader.Instance.CurrentProject != null && ProjectLoader.Instance.ProjectLoaded == true)
+            if (!OfferToSaveProject())
             {
-                var answer = System.Windows.MessageBox.Show(this, ApplicationMainView_Res.SaveConfirmationContent,
-                    ApplicationMainView_Res.SaveConfirmationTitle, System.Windows.MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
-                if (answer == System.Windows.MessageBoxResult.Cancel)
-                {
-                    e.Cancel = true;
-                    return;
-                }
-                if (answer == System.Windows.MessageBoxResult.Yes)
-                    vm.SaveProjectWithUserSettings(ProjectLoader.Instance.CurrentProject);
+                e.Cancel = true;
+                return;
             }
 
             Mediator.Mediator.UnRegister(this);
@@ -92,9 +85,26 @@ namespace VelviBex.View
             ProjectLoader.FinishInstance();
         }
 
+        /// <summary>
+        /// Offers to save the loaded project (Save / No / Cancel) and saves it on Save; false when
+        /// the user cancels.
+        /// </summary>
+        private bool OfferToSaveProject()
+        {
+            if (ProjectLoader.Instance.ProjectLoaded != true)
+                return true;
+            ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            if (new SaveProject(SaveProject.DialogMode.change, pm) { Owner = this }.ShowDialog() != true)
+                return false;
+            if (pm.Status == ProjectModel.EStatus.save)
+                vm.SaveProjectWithUserSettings(pm);
+            return true;
+        }
+
         private void vm_ProjectLoaded(object sender, ApplicationMainViewModel.ProjectLoadedEventArgs e)
         {
-            tabControlWorkArea.SelectedIndex = 0;
+            // Autosave raises this on the timer's thread.
+            Dispatcher.BeginInvoke(new Action(() => tabControlWorkArea.SelectedIndex = 0));
             Log.Info("Project loaded" + (e.IsTemplate ? " (draft)" : "") + (e.CompatibilityMode ? " in compatibility mode" : ""));
         }
 
@@ -180,6 +190,8 @@ namespace VelviBex.View
 
         private void ribbonTabProject_ChangeProject_Click(object sender, RoutedEventArgs e)
         {
+            if (!OfferToSaveProject())
+                return;
             new LoadProject(vm) { Owner = this, Mode = LoadProject.DialogMode.Manage }.ShowDialog();
         }
 
@@ -191,6 +203,9 @@ namespace VelviBex.View
         private void ribbonTabProject_RunProject_Click(object sender, RoutedEventArgs e)
         {
             ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            // A draft has no board yet: the board is chosen first, as for running on another board.
+            if (pm.PcbModel.ConnectionData == null && new ConnectWindow(pm) { Owner = this }.ShowDialog() != true)
+                return;
             new RunProject(vm, pm, RunProject.DialogMode.run, pm.IsTemplate()) { Owner = this }.ShowDialog();
         }
 
@@ -201,11 +216,15 @@ namespace VelviBex.View
                 new RunProject(vm, pm, RunProject.DialogMode.run, pm.IsTemplate()) { Owner = this }.ShowDialog();
         }
 
+        /// <summary>
+        /// Connects to the board chosen in ConnectWindow and loads its project, as the project
+        /// dialog does for a found installation; nothing is written to the board.
+        /// </summary>
         private void ribbonTabProject_Connect_Click(object sender, RoutedEventArgs e)
         {
             ProjectModel pm = ProjectLoader.Instance.CurrentProject;
-            if (new ConnectWindow(pm) { Owner = this }.ShowDialog() == true)
-                new RunProject(vm, pm, RunProject.DialogMode.loadStatus, pm.IsTemplate()) { Owner = this }.ShowDialog();
+            if (new ConnectWindow(pm) { Owner = this }.ShowDialog() == true && OfferToSaveProject())
+                new LoadProject(vm, pm) { Owner = this, Mode = LoadProject.DialogMode.Loading }.ShowDialog();
         }
 
         private void btnNewFloor_Click(object sender, RoutedEventArgs e)

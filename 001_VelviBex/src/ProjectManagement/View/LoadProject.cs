@@ -88,6 +88,15 @@ namespace VelviBex.ProjectManagement.View
             Loaded += LoadProject_Loaded;
         }
 
+        /// <summary>
+        /// Loads the given project, e.g. a server chosen in ConnectWindow; in Loading mode the
+        /// window connects and loads it as soon as it opens.
+        /// </summary>
+        public LoadProject(ApplicationMainViewModel a, ProjectModel pm) : this(a)
+        {
+            _projectModel = pm;
+        }
+
         public bool LoadLast
         {
             get { return Properties.Settings.Default.LoadLastProject; }
@@ -131,6 +140,11 @@ namespace VelviBex.ProjectManagement.View
             SwitchView(Mode);
 
             RegisterEvents();
+            if (Mode == DialogMode.Loading)
+            {
+                Load();
+                return;
+            }
             lastCheckbox.DataContext = this;
             _lastProjectModel = ProjectLoader.Instance.LastProject;
             if (_lastProjectModel == null)
@@ -304,9 +318,9 @@ namespace VelviBex.ProjectManagement.View
             {
                 ConToPcb.Singleton.Close();
             }
-            // A template is loaded straight from disk unless a cloud resource was chosen, and the
-            // controller is never contacted.
-            if (_projectModel.IsTemplate() && !UseWebSocket)
+            // A template is loaded straight from disk unless a cloud resource or, in ConnectWindow,
+            // a server was chosen, and the controller is never contacted.
+            if (_projectModel.IsTemplate() && _projectModel.PcbModel.ConnectionData == null && !UseWebSocket)
             {
                 _projectModel.Status = ProjectModel.EStatus.loadFromDiscAlone;
                 SwitchView(DialogMode.LoadingDisc);
@@ -1323,6 +1337,7 @@ namespace VelviBex.ProjectManagement.View
             if (dlgResult == true)
             {
                 // Creating the project counts as a successful load.
+                CreateNewProject(_projectModel);
                 SetSuccessStatusAndCloseWindow();
             }
             else

@@ -14,6 +14,7 @@ namespace VelviBex.ProjectManagement.View
         public enum DialogMode { change, save };
         private DialogMode mode;
         private ProjectModel projectModel;
+        private readonly string projectName;
 
         public DialogMode Mode
         {
@@ -25,6 +26,7 @@ namespace VelviBex.ProjectManagement.View
         public SaveProject(DialogMode m, ProjectModel pm)
         {
             projectModel = pm;
+            projectName = pm.Name;
             InitializeComponent();
             SwitchView(m);
             Loaded += SaveProject_Loaded;
@@ -91,9 +93,9 @@ namespace VelviBex.ProjectManagement.View
                                                                      nameText.Text,
                                                                      projectModel);
 
-            // The disk name built from the number and the typed text must not match an existing
-            // project. While it does, OK stays disabled.
-            if (ProjectLoader.Instance.NameExist(completeName))
+            // The disk name built from the number and the typed text must not match another
+            // existing project; the project's own name is kept. While it does, OK stays disabled.
+            if (nameText.Text != projectName && ProjectLoader.Instance.NameExist(completeName))
             {
                 warningText.Text = SaveProject_Res.warning;
                 ok.IsEnabled = false;
