@@ -49,12 +49,6 @@ namespace WELLERO.Tests
         }
 
         [Fact]
-        public void ProtocolWithoutWireIdThrows()
-        {
-            Assert.Throws<NotImplementedException>(() => MemCellHelper.GetProtocolValue(VEProtocol.LAN));
-        }
-
-        [Fact]
         public void TextEncodingsStopAtZeroAndDropPolishLetters()
         {
             Assert.Equal("ab", MemCellHelper.GetAsciiCharacters(new byte[] { 97, 98, 0, 99 }));

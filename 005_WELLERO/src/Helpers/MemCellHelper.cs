@@ -642,6 +642,11 @@ namespace WELLERO.Helpers
         }
 
     /// <summary>
+    /// Wire id of AHLcoP; the protocols declared after it take the next ids in order.
+    /// </summary>
+    private const int FirstFamilyProtocolId = 25;
+
+    /// <summary>
     /// Numeric id to protocol; must stay the exact inverse of GetProtocolValue.
     /// </summary>
     public static VEProtocol GetProtocol(int protocolNb)
@@ -683,6 +688,11 @@ namespace WELLERO.Helpers
                     protocol = VEProtocol.Modbus;
                     break;
                 default:
+                    if (protocolNb >= FirstFamilyProtocolId && protocolNb <= FirstFamilyProtocolId + (VEProtocol.ZigBee - VEProtocol.AHLcoP))
+                    {
+                        protocol = VEProtocol.AHLcoP + (protocolNb - FirstFamilyProtocolId);
+                        break;
+                    }
                     throw new NotImplementedException("Not supported Protocol type " + protocolNb);
             }
             return protocol;
@@ -730,6 +740,11 @@ namespace WELLERO.Helpers
                     id = 24;
                     break;
                 default:
+                    if (veProtocol >= VEProtocol.AHLcoP && veProtocol <= VEProtocol.ZigBee)
+                    {
+                        id = FirstFamilyProtocolId + (veProtocol - VEProtocol.AHLcoP);
+                        break;
+                    }
                     throw new NotImplementedException("Not supported Protocol type " + Enum.GetName(typeof(VEProtocol), veProtocol));
             }
             return id;

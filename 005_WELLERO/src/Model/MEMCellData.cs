@@ -194,27 +194,6 @@ namespace WELLERO.Model
         Array2000,
         InputOutput,
         /// <summary>
-        /// Sizes without their own byte count: the size helpers give 4 bytes for them, or throw
-        /// where a cell is needed.
-        /// </summary>
-        None,
-        HalfByte,
-        Qword,
-        U13,
-        String,
-        Dynamic,
-        CS_8,
-        CS_11,
-        d2x4,
-        d3x4,
-        d4x4,
-        d8x4,
-        d16x4,
-        d32x4,
-        d64x4,
-        d128x4,
-        d250x8,
-        /// <summary>
         /// Other names of the members above, with the same values.
         /// </summary>
         STRING4 = Array4,
@@ -228,13 +207,56 @@ namespace WELLERO.Model
         STRING512 = Array512,
         STRING1024 = Array1024,
         STRING2000 = Array2000,
-        ByteSize = Byte,
         U8 = Byte,
         BrinotiaByteSize = Byte,
-        Short = Word,
+        /// <summary>
+        /// Header cells of the element editor that hold one byte each (tag, preset, levels).
+        /// </summary>
+        None = Byte,
+        /// <summary>
+        /// A 4-bit node id, kept in one byte.
+        /// </summary>
+        HalfByte = Byte,
+        /// <summary>
+        /// The 1-byte column and row counts of a mobile grid.
+        /// </summary>
+        Short = Byte,
+        /// <summary>
+        /// An input's cell: it holds the 2-byte RAM address of the output it is connected to.
+        /// </summary>
+        ByteSize = Word,
         BrinotiaWordSize = Word,
+        /// <summary>
+        /// A 13-bit value (at most 0x1FFF) in two bytes.
+        /// </summary>
+        U13 = Word,
         Dword = DWord,
         U32 = DWord,
+        /// <summary>
+        /// The 4-byte address of a string held apart, as a mobile grid's name.
+        /// </summary>
+        String = DWord,
+        Dynamic = DWord,
+        /// <summary>
+        /// Text sizes by character count: Qword 8, d2x4 16 up to d250x8 2000, the same
+        /// ladder as Array8 to Array2000.
+        /// </summary>
+        Qword = Array8,
+        d2x4 = Array16,
+        d3x4 = Array24,
+        d4x4 = Array32,
+        d8x4 = Array64,
+        d16x4 = Array128,
+        d32x4 = Array256,
+        d64x4 = Array512,
+        d128x4 = Array1024,
+        d250x8 = Array2000,
+        /// <summary>
+        /// CS_n is the size of value n: the element's name cell (CS_8, Array64) and description
+        /// cell (CS_11, Array512), both extended cells.
+        /// </summary>
+        CS_8 = Array64,
+        CS_11 = Array512,
         RichInput = InputOutput,
         RichInputtedString = InputOutput,
         CS_Variable = InputOutput,

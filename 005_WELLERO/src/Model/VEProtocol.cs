@@ -52,28 +52,18 @@ namespace WELLERO.Model
         /// </summary>
 		Modbus,
 		/// <summary>
-		/// Protocols of other element families; MemCellHelper has no wire id for them.
+		/// Protocols of other element families; their wire ids follow Modbus's, from 25 on in this
+		/// order (see MemCellHelper.GetProtocolValue).
 		/// </summary>
 		AHLcoP,
 		Aldadex,
 		Bacnet,
-		BidirectionalUart,
-		BrinotiaGeneric,
 		ConstantsProtocol,
 		DigitalIPProtocol,
-		EnOceanGeneric,
 		FSR,
 		Feedback,
-		HC_p2_IR,
-		HC_p8_URC,
-		HC_p9_ESH,
-		HHARM,
-		HMI_IS55,
-		HRF,
 		HVACProtocol,
 		IP,
-		Klf200,
-		LAN,
 		LAN9IN1,
 		MCP,
 		MCP62,
@@ -81,11 +71,8 @@ namespace WELLERO.Model
 		MCPx,
 		MiscellaneousProtocol,
 		PCB,
-		RF,
-		RFM2,
 		RS485,
 		RS485a,
-		VVNetwork_IS60,
 		Velux,
 		WLS,
 		ZigBee,
@@ -94,6 +81,42 @@ namespace WELLERO.Model
 		/// </summary>
 		BRINOTIA = Brinotia,
 		ENOCEAN = EnOcean,
-		ModBusMaster = Modbus
+		ModBusMaster = Modbus,
+		/// <summary>
+		/// The radio modules of the Brinotia wizard: RF ids for classes 4 to 255, the USB gateway
+		/// class 752, and the retask menu.
+		/// </summary>
+		BrinotiaGeneric = Brinotia,
+		RF = Brinotia,
+		RFM2 = Brinotia,
+		HRF = Brinotia,
+		HC_p2_IR = Brinotia,
+		Klf200 = Brinotia,
+		/// <summary>
+		/// The devices of the EnOcean wizard and its USB gateway class 600.
+		/// </summary>
+		EnOceanGeneric = EnOcean,
+		HC_p9_ESH = EnOcean,
+		/// <summary>
+		/// The ZWIR gateways, classes 11 and 12.
+		/// </summary>
+		HC_p8_URC = ZWIR,
+		HHARM = ZWIR,
+		/// <summary>
+		/// The LAN wizard's protocol, listed with HTTP's id 0x15.
+		/// </summary>
+		LAN = HTTP,
+		/// <summary>
+		/// The elements whose name cell goes to the ROM with dynamic memory.
+		/// </summary>
+		HMI_IS55 = TCP,
+		/// <summary>
+		/// The displays whose cell 15 holds UTF-16 text.
+		/// </summary>
+		VVNetwork_IS60 = Rest,
+		/// <summary>
+		/// The mobile grid, class 261.
+		/// </summary>
+		BidirectionalUart = Velux
 	}
 }
