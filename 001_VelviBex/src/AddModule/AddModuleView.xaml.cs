@@ -202,10 +202,10 @@ namespace VelviBex.AddModule
                     viewModel = new EnOceanViewModel(applicationMainViewModel.ProjectViewModel, this);
                     break;
                 case VEProtocol.LAN:
+                case VEProtocol.LAN9IN1:
                     viewModel = new LanViewModel(applicationMainViewModel.ProjectViewModel, this);
                     break;
-                // LAN9IN1 and any other protocol fall back to the generic view model, although
-                // SetTitle gives LAN9IN1 the LAN title.
+                // Any other protocol falls back to the generic view model.
                 default:
                     viewModel = new AddModuleViewModel<VelviBex.AddModule.DataObjects.Device>(applicationMainViewModel.ProjectViewModel, this);
                     break;

@@ -1174,8 +1174,8 @@ namespace VelviBex.IL
             this.RomVector[offset++] = new MemoryVectorCellDescriptor() { Value = byte0, Description = "PosYLo" };
             this.RomVector[offset++] = new MemoryVectorCellDescriptor() { Value = byte1, Description = "PosYHi" };
 
-            // Convert.ToByte throws OverflowException above 255. The count is then widened to a
-            // 2-byte short cell.
+            // Convert.ToByte throws OverflowException above 255. Each count fills one byte of the
+            // grid's layout.
             offset = this.SerializeCell(
                 name: "ColumnCount",
                 description: "Number of columns.",
@@ -1299,11 +1299,11 @@ namespace VelviBex.IL
                         if (memCellDto.CellName.Equals("elementName"))
                         {
                             unicode = true;
-                            if (veProps.VE.Class == 907) 
+                            if (veProps.VE.Class == 907 || veProps.VE.Protocol == VEProtocol.HMI_IS55) 
                             {
-                                // For class 907 the name is re-encoded as UTF-16 and stored back
-                                // into the DTO as a comma-separated byte list. For example, "A"
-                                // becomes "65,0". This changes the project DTO itself.
+                                // The name is re-encoded as UTF-16 and stored back into the DTO
+                                // as a comma-separated byte list. For example, "A" becomes "65,0".
+                                // This changes the project DTO itself.
                                 byte[] unicodeBytes = Encoding.Convert(Encoding.UTF8, Encoding.Unicode, Encoding.UTF8.GetBytes(memCellDto.CellValue));
                                 string unicodeStr = string.Join(",", unicodeBytes);
                                 memCellDto.CellValue = unicodeStr;

@@ -129,7 +129,7 @@ namespace VelviBex.IL
 
         private void StoreVersionAndLibraryCode(XContainer headerElement, BrinotiaRomHeaderDTO headerDto)
         {
-            Version version = Assembly.GetEntryAssembly().GetName().Version;
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
 
             headerElement.Add(new XElement("VersionMajor", version.Major));            
             headerElement.Add(new XElement("VersionMinor", version.Minor));

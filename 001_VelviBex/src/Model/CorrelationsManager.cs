@@ -252,7 +252,8 @@ namespace VelviBex.Model
         #region Connections
         /// <summary>
         /// Connects an input memory cell to an output memory cell. Either end may be given first:
-        /// the input end becomes the source. Returns null when the input is already connected.
+        /// the input end becomes the source. Returns the copy that starts at the end given first,
+        /// or null when the input is already connected.
         /// The connection is rich when the caller allows it and the input's ROM cell is an
         /// in/out cell.
         /// </summary>
@@ -260,7 +261,8 @@ namespace VelviBex.Model
             int sourceMemCellId, int targetMemCellId, string sourceVSEName, string targetVSEName, List<Point> linePoints, bool shapeChanged,
             Color lineColor, double brushSize, string lineDescription, bool descriptionAlwaysVisible, bool isRichConnection)
         {
-            if (sourceType == VectorSubElementType.Output || sourceType == VectorSubElementType.MeteoOutputPoint || sourceType == VectorSubElementType.OutputDriver)
+            bool fromOutput = sourceType == VectorSubElementType.Output || sourceType == VectorSubElementType.MeteoOutputPoint || sourceType == VectorSubElementType.OutputDriver;
+            if (fromOutput)
             {
                 Swap(ref sourceId, ref targetId);
                 Swap(ref sourceMemCellId, ref targetMemCellId);
@@ -281,7 +283,7 @@ namespace VelviBex.Model
                     lineColor, brushSize, lineDescription, descriptionAlwaysVisible, linePoints, seeded, rich);
                 DescriptorFor(sourceId).InputToOutputConnections.Add(input);
                 DescriptorFor(targetId).OutputToInputConnections.Add(output);
-                return input;
+                return fromOutput ? output : input;
             }
             catch
             {

@@ -38,9 +38,9 @@ namespace VelviBex.Utils
                 return ve.StandardROMObjectProperties.Class >= Consts.RFMVEMinTypeNumber &&
                        ve.StandardROMObjectProperties.Class <= Consts.RFMVEMaxTypeNumber;
             }
-            if (ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWIR.ToString())
+            if (ve.StandardROMObjectProperties.Protocol == VEProtocol.EnOcean.ToString())
             {
-                // Any ZWIR class except the EnOcean gateway class 600 counts as registrable.
+                // Any EnOcean class except the EnOcean gateway class 600 counts as registrable.
                 return ve.StandardROMObjectProperties.Class != Consts.ENOCEAN_USB_GATEWAY_CLASS_ID;
             }
             if (ve.StandardROMObjectProperties.Protocol == VEProtocol.HHARM.ToString())
@@ -89,7 +89,7 @@ namespace VelviBex.Utils
             {
                 return ve.StandardROMObjectProperties.Class == Consts.BRINOTIA_USB_GATEWAY_CLASS_ID;
             }
-            if (ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWIR.ToString())
+            if (ve.StandardROMObjectProperties.Protocol == VEProtocol.EnOcean.ToString())
             {
                 return ve.StandardROMObjectProperties.Class == Consts.ENOCEAN_USB_GATEWAY_CLASS_ID;
             }

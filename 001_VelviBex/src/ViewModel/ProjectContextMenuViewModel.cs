@@ -179,7 +179,7 @@ namespace VelviBex.ViewModel
                         ProcessIncludeEnOcean(ve);
                     }
 
-                    if (RomHelper.VEIsRegistrable(ve) && ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWave.ToString())
+                    if (RomHelper.VEIsRegistrable(ve) && ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWIR.ToString())
                     {
                         ProcessIncludeZWIR(ve);
                     }
@@ -274,7 +274,7 @@ namespace VelviBex.ViewModel
                 ProcessIncludeEnOcean(ve);
             }
 
-            if (RomHelper.VEIsRegistrable(ve) && ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWave.ToString())
+            if (RomHelper.VEIsRegistrable(ve) && ve.StandardROMObjectProperties.Protocol == VEProtocol.ZWIR.ToString())
             {
                 ProcessIncludeZWIR(ve);
             }
@@ -606,7 +606,7 @@ namespace VelviBex.ViewModel
             }
         }
         /// <summary>
-        /// Z-Wave devices get register, unregister and show-info actions. Both register and
+        /// ZWIR devices get register, unregister and show-info actions. Both register and
         /// unregister are enabled only while the connection is open.
         /// </summary>
         private void ProcessIncludeZWIR(VEInVDProperties ve)

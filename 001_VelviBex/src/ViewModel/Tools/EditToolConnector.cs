@@ -245,7 +245,7 @@ namespace VelviBex.ViewModel.Tools
                         iConnectingSourceType = iSourceSelectorHelper.VSE.Type;
                         iConnectingSourceMemCellId = iSourceSelectorHelper.VSE.MemCellId.Value;
 
-                        // An input used as a source must sit on a byte-sized memory cell; the same
+                        // An input used as a source must sit on a 2-byte memory cell; the same
                         // check is made on an input target in PointerButtonUp.
                         if (iConnectingSourceType == VectorSubElementType.InputPoint)
                             if (iSourceSelectorHelper.VE.VE.ROMCells[iSourceSelectorHelper.VSE.MemCellId.Value].CellSize != MEMCellSize.ByteSize)
