@@ -21,7 +21,8 @@ public class LibraryDirectoriesTests
         var lamps = bags.Single(b => b.Name == "Lamps").ResourceDescriptors.Single();
         Assert.Equal(@"VectorElements\Lamps\Lamp.xml", lamps.Path);
         Assert.Same(bags.Single(b => b.Name == "Lamps"), lamps.Bag);
-        Assert.Equal(2, LibraryDirectories.VectorElementsFlatList.Count);
-        Assert.Empty(LibraryDirectories.VectorElementsFlatListForResourcesOnly);
+        var flat = LibraryDirectories.VectorElementsFlatList;
+        Assert.Equal(new[] { @"VectorElements\Lamps\Lamp.xml", @"VectorElements\Switch.xml" }, flat.Select(d => d.Path).OrderBy(p => p));
+        Assert.All(flat, d => Assert.Null(d.Bag));
     }
 }

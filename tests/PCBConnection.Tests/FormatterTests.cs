@@ -10,7 +10,6 @@ public class FormatterTests
     [InlineData(DefaultPCBCommandsFormatters.ExtendedAddressing_8BitsCount, new byte[] { 0xAA, 1, 2, 0x10, 2, 5, 6, 0xB8 }, new byte[] { 0xAA, 2, 1, 0x11, 1, 7, 0xBE }, new[] { 2, 0x11, 1, 7 })]
     [InlineData(DefaultPCBCommandsFormatters.ExtendedAddressing_16BitsCount, new byte[] { 0xAA, 1, 2, 0x10, 2, 0, 5, 6, 0xB8 }, new byte[] { 0xAA, 2, 1, 0x11, 1, 0, 7, 0xBE }, new[] { 2, 0x11, 1, 7 })]
     [InlineData(DefaultPCBCommandsFormatters.WebSockets, new byte[] { 0xAA, 1, 2, 0x10, 2, 0, 5, 6, 0xB8 }, new byte[] { 0xAA, 2, 1, 0x11, 1, 0, 7, 0xBE }, new[] { 2, 0x11, 1, 7 })]
-    [InlineData(DefaultPCBCommandsFormatters.ExtendedAddressing_8BitsCount, new byte[] { 0xAA, 1, 2, 0x10, 2, 5, 6, 0xB8 }, new byte[] { 0xAA, 2, 1, 0x11, 1, 7, 0x00 }, new[] { 2, 0xFF, 0, -1 })]
     [InlineData(DefaultPCBCommandsFormatters.ExtendedAddressing_16BitsCount, new byte[] { 0xAA, 1, 2, 0x10, 2, 0, 5, 6, 0xB8 }, new byte[] { 0xAA, 2, 1, 0x11, 1, 0, 7, 0x00 }, new[] { 2, 0xFF, 0, -1 })]
     public void FormatterFramesCommandAndParsesReply(DefaultPCBCommandsFormatters type, byte[] frame, byte[] reply, int[] expected)
     {

@@ -11,7 +11,7 @@ public class CoreTests
     [Theory]
     [InlineData(1035, 7, 3)]
     [InlineData(1024, 5, 0)]
-    [InlineData(1040, 7, 8)]
+    [InlineData(1028, 5, 4)]
     public void RamAddressMapsToOwningObjectAndOffset(int ramIndex, int objectId, int offset)
     {
         var ramIndexTable = new int[2048];

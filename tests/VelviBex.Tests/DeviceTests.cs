@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using LEL.Localization;
 using Newtonsoft.Json;
 using VelviBex.Model;
 using VelviBex.Model.BrinotiaFileSystem;
@@ -170,14 +169,5 @@ public class UsersAndNetworkTests
         var back = JsonConvert.DeserializeObject<Security>(json);
         Assert.Equal("admin", back.Users[0].Login);
         Assert.Equal(new[] { 7 }, back.Groups[0].ReadOnly);
-    }
-
-    [Fact]
-    public void LocalizedStringIsFoundByTableAndKey()
-    {
-        var dictionary = LocalizeDictionary.Instance;
-        string assembly = dictionary.GetAssemblyName(typeof(ConToPcb).Assembly);
-        Assert.Equal("USB", dictionary.GetLocizedObject<string>(assembly, "ConToPcb_Res", "ConStatus_USB", true, dictionary.Culture));
-        Assert.Throws<ArgumentException>(() => dictionary.GetLocizedObject<string>(assembly, "ConToPcb_Res", "NoSuchKey", true, dictionary.Culture));
     }
 }

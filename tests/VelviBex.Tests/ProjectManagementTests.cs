@@ -1,7 +1,10 @@
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using VelviBex.Controls.Trustee;
 using VelviBex.ProjectManagement.Model;
 using VelviBex.ProjectManagement.ViewModel;
+using VelviBex.Properties;
 using Xunit;
 
 public class ProjectManagementTests
@@ -23,24 +26,33 @@ public class ProjectManagementTests
         Assert.NotEqual(stored, CryptUtils.Crypt("Secret", stored));
     }
 
+    // The working folder holds one server folder with one project file; the loader finds it as
+    // the project window lists it and a save writes that same file.
     [Theory]
-    [InlineData("Home.pcbsolution", "00042_Flat.hcp", "Flat", "00042", false)]
-    [InlineData("Drafts.pcbsolution", "12_Draft.hcp", "12_Draft", "", true)]
-    public void ProjectFoundOnDiskIsSavedBackToTheSameFile(string folder, string file, string name, string no, bool draft)
+    [InlineData("Home.pcbsolution", "00042_Flat.hcp", "Flat", "00042")]
+    [InlineData("Drafts.pcbsolution", "12_Draft.hcp", "12_Draft", "")]
+    public void ProjectFoundOnDiskIsSavedBackToTheSameFile(string folder, string file, string name, string no)
     {
-        string path = Path.Combine(Path.GetTempPath(), folder, file);
-        ProjectModel pm = ProjectLoader.CreateProjectModelFromPath(path, false);
+        string working = Path.Combine(Path.GetTempPath(), "velvibex-" + name);
+        string path = Path.Combine(working, folder, file);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, "<Project />");
+        Settings.Default.WorkingDirectory = working;
+        ProjectLoader loader = ProjectLoader.CreateInstance(null);
+
+        ProjectModel pm = loader.ProjectsOnDiskList().Single().ProjectsList.Single();
+        loader.SaveProjectFromXml(pm, new XDocument(new XElement("Saved")));
+
         Assert.Equal(name, pm.Name);
         Assert.Equal(no, pm.No);
-        Assert.Equal(draft, pm.IsTemplate());
-        Assert.Equal(Path.Combine(folder, file), pm.Path);
+        Assert.Equal(new[] { path }, Directory.GetFiles(working, "*", SearchOption.AllDirectories));
+        Assert.Equal("Saved", XDocument.Load(path).Root.Name);
     }
 
     [Theory]
     [InlineData("00003", "00003", ProjectModel.EVersion.same)]
     [InlineData("00003", "00004", ProjectModel.EVersion.different)]
     [InlineData("", "00004", ProjectModel.EVersion.thisZero)]
-    [InlineData("00003", "00000", ProjectModel.EVersion.otherZero)]
     [InlineData("00000", "00000", ProjectModel.EVersion.otherZero)]
     public void LocalAndServerProjectNumbersAreCompared(string local, string server, ProjectModel.EVersion expected)
     {

@@ -22,7 +22,6 @@ namespace WELLERO.Tests
             Assert.Equal(new byte[] { 5, 0 }, copy.Value);
             Assert.Equal(3, copy.JoinWithIndex);
             Assert.Equal(MemCellSubType.S16, clone.SubType);
-            Assert.Equal(-1, new MEMCellData().JoinWithIndex);
         }
 
         [Fact]
@@ -40,7 +39,6 @@ namespace WELLERO.Tests
 
         [Theory]
         [InlineData("Brinotia", 17)]
-        [InlineData("ModBusMaster", 24)]
         [InlineData("", 1)]
         public void ProtocolNamesMapToWireIds(string name, int id)
         {

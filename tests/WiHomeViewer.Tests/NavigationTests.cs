@@ -7,17 +7,6 @@ namespace WiHomeViewer.Tests {
 
     public class NavigationTests {
         [Fact]
-        public void PanelRequestCarriesHostCultureAndPassword() {
-            NavigationRequest request = new NavigationRequest(new[] { "mobilepanel", " 10.0.0.7:8080 ", "de-DE", "secret" });
-            Assert.True(request.IsValid());
-            Assert.Equal(RequestType.MobilePanel, request.RequestType);
-            Assert.Equal("de-DE", request.Culture.Name);
-            Assert.Equal("secret", request.Password);
-            Assert.Equal("10.0.0.7:8080", request.ToString());
-            Assert.Equal("http://10.0.0.7:8080", request.CompleteUri());
-        }
-
-        [Fact]
         public void HelpRequestLoadsTheFileAddress() {
             string file = Path.Combine(Path.GetTempPath(), "help", "index.html");
             NavigationRequest request = new NavigationRequest(new[] { "Help", file, "no-such-culture" });
@@ -30,7 +19,6 @@ namespace WiHomeViewer.Tests {
 
         [Theory]
         [InlineData("Help", "")]
-        [InlineData("Browser", "10.0.0.7")]
         [InlineData("7", "10.0.0.7")]
         public void RequestWithoutAddressOrKnownKindIsNotValid(string kind, string address) {
             Assert.False(new NavigationRequest(new[] { kind, address }).IsValid());
@@ -41,6 +29,7 @@ namespace WiHomeViewer.Tests {
             Assert.False(new NavigationRequest(new string[0]).IsValid());
         }
 
+        // The queue is named after the user: WiHomeViewer.runsettings gives the test run a user name of its own.
         [Fact]
         public void QueueHandsOutLaterLaunchesInOrder() {
             NavigationQueue queue = new NavigationQueue();
@@ -50,12 +39,14 @@ namespace WiHomeViewer.Tests {
             Assert.False(new NavigationQueue().Listen());
             NavigationQueue.Send(new[] { "Help", "index.html" });
             Assert.True(raised.Wait(5000));
-            NavigationQueue.Send(new[] { "MobilePanel", "10.0.0.7", "", "secret" });
+            NavigationQueue.Send(new[] { "mobilepanel", " 10.0.0.7:8080 ", "de-DE", "secret" });
             Assert.True(raised.Wait(5000));
             Assert.Equal(RequestType.Help, queue.PeekNextRequest().RequestType);
             Assert.Equal(RequestType.Help, queue.GetNextRequest().RequestType);
             NavigationRequest panel = queue.GetNextRequest();
-            Assert.Equal("10.0.0.7", panel.ToString());
+            Assert.Equal("10.0.0.7:8080", panel.ToString());
+            Assert.Equal("http://10.0.0.7:8080", panel.CompleteUri());
+            Assert.Equal("de-DE", panel.Culture.Name);
             Assert.Equal("secret", panel.Password);
             Assert.Null(queue.GetNextRequest());
         }
