@@ -9,7 +9,7 @@ namespace VelviBex.ServerManagement {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class ManageServer_Res {
+    public class ManageServer_Res {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -23,7 +23,7 @@ namespace VelviBex.ServerManagement {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("VelviBex.ServerManagement.ManageServer_Res", typeof(ManageServer_Res).Assembly);
@@ -38,7 +38,7 @@ namespace VelviBex.ServerManagement {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -50,7 +50,7 @@ namespace VelviBex.ServerManagement {
         /// <summary>
         ///   Looks up a localized string similar to The command failed on the server..
         /// </summary>
-        internal static string CommandErrorException {
+        public static string CommandErrorException {
             get {
                 return ResourceManager.GetString("CommandErrorException", resourceCulture);
             }
@@ -59,7 +59,7 @@ namespace VelviBex.ServerManagement {
         /// <summary>
         ///   Looks up a localized string similar to The server did not answer in time..
         /// </summary>
-        internal static string CommandTimeoutException {
+        public static string CommandTimeoutException {
             get {
                 return ResourceManager.GetString("CommandTimeoutException", resourceCulture);
             }
@@ -68,7 +68,7 @@ namespace VelviBex.ServerManagement {
         /// <summary>
         ///   Looks up a localized string similar to Wi-Fi.
         /// </summary>
-        internal static string CommandTypeWifi {
+        public static string CommandTypeWifi {
             get {
                 return ResourceManager.GetString("CommandTypeWifi", resourceCulture);
             }
@@ -77,7 +77,7 @@ namespace VelviBex.ServerManagement {
         /// <summary>
         ///   Looks up a localized string similar to The server could not connect to the Wi-Fi network..
         /// </summary>
-        internal static string WifiConnectionError {
+        public static string WifiConnectionError {
             get {
                 return ResourceManager.GetString("WifiConnectionError", resourceCulture);
             }
@@ -86,9 +86,54 @@ namespace VelviBex.ServerManagement {
         /// <summary>
         ///   Looks up a localized string similar to Wi-Fi.
         /// </summary>
-        internal static string WifiLabel {
+        public static string WifiLabel {
             get {
                 return ResourceManager.GetString("WifiLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server settings.
+        /// </summary>
+        public static string ManageServer_Title {
+            get {
+                return ResourceManager.GetString("ManageServer_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Wi-Fi....
+        /// </summary>
+        public static string WifiButton {
+            get {
+                return ResourceManager.GetString("WifiButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string OkButton {
+            get {
+                return ResourceManager.GetString("OkButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string CancelButton {
+            get {
+                return ResourceManager.GetString("CancelButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server name:.
+        /// </summary>
+        public static string ServerNameLabel {
+            get {
+                return ResourceManager.GetString("ServerNameLabel", resourceCulture);
             }
         }
     }

@@ -22,8 +22,8 @@ namespace VelviBex.ProjectManagement.View
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             messageText.Text = Mode == DialogMode.load
-                ? "The server's firmware does not match this program. The project cannot be read from the server, but projects on disk can be opened."
-                : "The server's firmware does not match this program. The project cannot be run on this server.";
+                ? ProjectManagement_Res.FirmwareVersion_LoadMessage
+                : ProjectManagement_Res.FirmwareVersion_SaveMessage;
             manageBtn.Visibility = Mode == DialogMode.load ? Visibility.Visible : Visibility.Collapsed;
         }
 

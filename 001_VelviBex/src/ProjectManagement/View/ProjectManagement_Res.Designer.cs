@@ -173,5 +173,113 @@ namespace VelviBex.ProjectManagement.View
                 return ResourceManager.GetString("ReadProjectInfo", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The server's firmware does not match this program. The project cannot be read from the server, but projects on disk can be opened..
+        /// </summary>
+        public static string FirmwareVersion_LoadMessage {
+            get {
+                return ResourceManager.GetString("FirmwareVersion_LoadMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The server's firmware does not match this program. The project cannot be run on this server..
+        /// </summary>
+        public static string FirmwareVersion_SaveMessage {
+            get {
+                return ResourceManager.GetString("FirmwareVersion_SaveMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Projects.
+        /// </summary>
+        public static string FirmwareVersion_ProjectsButton {
+            get {
+                return ResourceManager.GetString("FirmwareVersion_ProjectsButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server firmware: .
+        /// </summary>
+        public static string FirmwareVersion_ServerFirmwareLabel {
+            get {
+                return ResourceManager.GetString("FirmwareVersion_ServerFirmwareLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Program: .
+        /// </summary>
+        public static string FirmwareVersion_ProgramLabel {
+            get {
+                return ResourceManager.GetString("FirmwareVersion_ProgramLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cloud servers.
+        /// </summary>
+        public static string SelectCloudResource_Title {
+            get {
+                return ResourceManager.GetString("SelectCloudResource_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server.
+        /// </summary>
+        public static string SelectCloudResource_ServerHeader {
+            get {
+                return ResourceManager.GetString("SelectCloudResource_ServerHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Online.
+        /// </summary>
+        public static string SelectCloudResource_OnlineHeader {
+            get {
+                return ResourceManager.GetString("SelectCloudResource_OnlineHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server mismatch.
+        /// </summary>
+        public static string ServerMismatch_Title {
+            get {
+                return ResourceManager.GetString("ServerMismatch_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The selected server is not the server this project belongs to. Choose the project's own server..
+        /// </summary>
+        public static string ServerMismatch_Message {
+            get {
+                return ResourceManager.GetString("ServerMismatch_Message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string OkButton {
+            get {
+                return ResourceManager.GetString("OkButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string CancelButton {
+            get {
+                return ResourceManager.GetString("CancelButton", resourceCulture);
+            }
+        }
     }
 }
