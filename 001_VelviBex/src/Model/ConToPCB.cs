@@ -458,11 +458,10 @@ namespace VelviBex.Model
                     {
                         Log.Error("Error in queue thread.", exc);
                     }
-
-                    // Sleeping inside the lock also delays reply matching in ProcessCommandQueue
-                    // by up to 50 ms per pass.
-                    Thread.Sleep(50);
                 }
+
+                // The pause is taken outside the lock, so replies are matched in between passes.
+                Thread.Sleep(50);
             }
         }
 
