@@ -311,7 +311,8 @@ namespace VelviBex.AddModule.DataObjects
         {
             byte[] ba_network_interface = ASCIIEncoding.ASCII.GetBytes(this.NetworkInterface);
             byte[] ba_ipv6url = ASCIIEncoding.ASCII.GetBytes(this.IPv6Address);
-            byte[] ba_passphrase = ASCIIEncoding.ASCII.GetBytes(this.FactoryPSK);
+            // The form asks no key for a USB gateway; it is then sent empty.
+            byte[] ba_passphrase = ASCIIEncoding.ASCII.GetBytes(this.FactoryPSK ?? string.Empty);
             UInt16 radioChannel = (ushort)this.RadioChannel.Value;
             Int16 power = ZwirDevice.GetPower(this.veInVDProperties.VE);
             byte maxhopcount = ZwirDevice.GetMaxHopCount (this.veInVDProperties.VE);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Text;
 using VelviBex.AddModule.DataObjects;
 using VelviBex.AddModule.View;
 using VelviBex.AddModule.ViewModel;
@@ -27,11 +28,22 @@ namespace VelviBex.AddModule.Model
         /// </summary>
         private const int INCLUDING_TIME = 60;
 
+        /// <summary>
+        /// Seconds the board scans for gateways or modules.
+        /// </summary>
+        private const int SCANNING_TIME = 30;
+
         private enum kind { gateway, module, multicast, offline }
 
         private string actionText;
         private bool formShown;
         private bool deviceUpdated;
+
+        /// <summary>
+        /// The devices the last scan reported; null until the board has been scanned for the
+        /// chosen action and gateway.
+        /// </summary>
+        private List<ZwirDevice> scanned;
 
         public ZwirModel(ProjectViewModel projectViewModel, ZwirViewModel zvm) : base(projectViewModel, zvm)
         {
@@ -131,6 +143,10 @@ namespace VelviBex.AddModule.Model
                 {
                     return state.selectAction;
                 }
+                if (Action == AddModuleActions.unregister)
+                {
+                    return state.register;
+                }
                 if (NeedsGateway && SelectedGateway == null)
                 {
                     return state.selectGW;
@@ -152,6 +168,7 @@ namespace VelviBex.AddModule.Model
             SelectedGateway = null;
             SelectedDevice = null;
             deviceUpdated = false;
+            scanned = null;
             if (Action != AddModuleActions.replace)
             {
                 actionText = null;
@@ -164,6 +181,7 @@ namespace VelviBex.AddModule.Model
             SelectedGateway = null;
             SelectedDevice = null;
             deviceUpdated = false;
+            scanned = null;
             if (!NeedsGateway)
             {
                 HandleSelectAction();
@@ -212,7 +230,19 @@ namespace VelviBex.AddModule.Model
                 }
                 return;
             }
-            List<ZwirDevice> list = GetLibraryDevices();
+            if (Action == AddModuleActions.register && scanned == null)
+            {
+                Scan();
+                return;
+            }
+            ShowDevices(Action == AddModuleActions.register ? scanned : GetLibraryDevices());
+        }
+
+        /// <summary>
+        /// A single device is taken without asking, going forward; going back passes it by.
+        /// </summary>
+        private void ShowDevices(List<ZwirDevice> list)
+        {
             if (list.Count == 0)
             {
                 viewModel.SetError(AddModule_Res.ErrorNoDevicesFound);
@@ -245,12 +275,23 @@ namespace VelviBex.AddModule.Model
             formShown = true;
             deviceUpdated = false;
             ZwirDevice device = SelectedDevice;
+            // A group's address is made from its object id, so it is offered once the group has one.
+            if (device is ZwirMulticast && device.ObjectID != 0 && string.IsNullOrEmpty(device.IPv6Address))
+            {
+                device.IPv6Address = new InclusionZWIRViewModel(device.veInVDProperties, projectViewModel.HomeDrawingViewModel.Correlations).GenerateMulticastAddress();
+            }
             viewModel.UpdateDevice(ref device);
             SelectedDevice = device;
         }
 
         protected override void HandleRegister()
         {
+            if (Action == AddModuleActions.unregister)
+            {
+                SelectedDevice = PreviousDevice;
+                FinishRegistartion(false);
+                return;
+            }
             if (Action == AddModuleActions.add || Kind == kind.multicast)
             {
                 FinishRegistartion(false);
@@ -287,6 +328,99 @@ namespace VelviBex.AddModule.Model
         {
             doBreak = false;
             return SelectedDevice.Include(c);
+        }
+
+        /// <summary>
+        /// Asks the board for the gateways, or for the modules behind the chosen gateway, and
+        /// lists what it reported once the scan time is over.
+        /// </summary>
+        private void Scan()
+        {
+            NameValuePair c = new NameValuePair();
+            c.Name = Kind == kind.gateway ? AddModule_Res.ScanningGateways : AddModule_Res.ScanningDevices;
+            c.Value = SCANNING_TIME;
+            viewModel.Wait(c);
+
+            ZwirGateway gateway = Kind == kind.gateway ? null : FindGateway(projectViewModel.HomeDrawingViewModel.Correlations, SelectedGateway);
+            doBreak = false;
+            worker = new BackgroundWorker();
+            worker.DoWork += (object s, DoWorkEventArgs args) => args.Result = ScanDevices(gateway, SCANNING_TIME, ref doBreak);
+            worker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs args) =>
+            {
+                if (doBreak)
+                {
+                    return;
+                }
+                if (args.Error != null)
+                {
+                    viewModel.SetError(args.Error.Message);
+                    return;
+                }
+                // Each reported device is made from the library element of its class; a class the
+                // library lacks is left out.
+                scanned = new List<ZwirDevice>();
+                foreach (ZwirDevice device in (List<ZwirDevice>)args.Result)
+                {
+                    OneVEInPickerViewModel vm = OneVEInPickerViewModelFactory.GetVMByProtocolAndClass(projectViewModel.VEPickerViewModel.AddModuleVEs, VEProtocol.ZWIR, device.ClassID);
+                    if (vm != null)
+                    {
+                        device.VeInVDFromCloneVE(vm.VEProperties);
+                        scanned.Add(device);
+                    }
+                }
+                ShowDevices(scanned);
+            };
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Scans for the given seconds: for gateways when gateway is null, else for the modules
+        /// behind it. Each report becomes a gateway or a module of that gateway; reports of another
+        /// kind or from another interface are left out, and a device reported twice is listed once.
+        /// </summary>
+        internal static List<ZwirDevice> ScanDevices(ZwirGateway gateway, int seconds, ref bool doBreak)
+        {
+            RecCommandsEvents report;
+            if (gateway == null)
+            {
+                ConToPcb.Singleton.SendScanGateways(BitConverter.GetBytes((short)(byte)seconds));
+                report = RecCommandsEvents.ZwirGatewayReport;
+            }
+            else
+            {
+                // Time byte, then the gateway's interface and, behind an Ethernet gateway, its
+                // address, each ended by a zero byte.
+                bool usb = gateway.WhichType() == ZwirDevice.ZwirType.GatewayUSB;
+                byte[] bIF = Encoding.ASCII.GetBytes(gateway.NetworkInterface);
+                byte[] bAD = usb ? new byte[0] : Encoding.ASCII.GetBytes(gateway.IPv6Address);
+                byte[] data = new byte[1 + bIF.Length + 1 + (usb ? 0 : bAD.Length + 1)];
+                data[0] = (byte)seconds;
+                Buffer.BlockCopy(bIF, 0, data, 1, bIF.Length);
+                Buffer.BlockCopy(bAD, 0, data, 1 + bIF.Length + 1, bAD.Length);
+                ConToPcb.Singleton.SendScanModules(usb, data);
+                report = RecCommandsEvents.ZwirModulesReport;
+            }
+
+            var devices = new List<ZwirDevice>();
+            int end = Environment.TickCount + seconds * 1000;
+            byte[] reported;
+            while (ConToPcb.Singleton.WaitForEvent(report, TimeSpan.FromMilliseconds(System.Math.Max(0, end - Environment.TickCount)), out reported, ref doBreak))
+            {
+                ZwirDevice found = new ZwirDevice();
+                if (!found.Parse(reported) || devices.Any(d => d.IPv6Address == found.IPv6Address && d.NetworkInterface == found.NetworkInterface))
+                {
+                    continue;
+                }
+                ZwirDevice.ZwirType type = found.WhichType();
+                bool wanted = gateway == null
+                    ? type == ZwirDevice.ZwirType.GatewayUSB || type == ZwirDevice.ZwirType.GatewayETH
+                    : type == ZwirDevice.ZwirType.Module && found.NetworkInterface == gateway.NetworkInterface;
+                if (wanted)
+                {
+                    devices.Add(gateway == null ? (ZwirDevice)new ZwirGateway(found) : new ZwirModule(found) { gateway = gateway });
+                }
+            }
+            return devices;
         }
 
         /// <summary>
