@@ -1385,6 +1385,7 @@ namespace VelviBex.Canvas
                         break;
                     case VelviBex.ViewModel.ContextMenuCommandType.IncludeZWIR:
                         AddRegisterElement(vm.Commands[commandType], _iContextMenu);
+                        AddUnregisterElement(vm.Commands[commandType], _iContextMenu);
                         AddShowInfo(vm.Commands[commandType], _iContextMenu);
                         break;
                     case VelviBex.ViewModel.ContextMenuCommandType.IncludeEnOcean:
