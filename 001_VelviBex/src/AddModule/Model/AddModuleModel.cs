@@ -228,14 +228,15 @@ namespace VelviBex.AddModule.Model
             }
         }
         /// <summary>
-        /// Last step of every wizard path. It marks the device, updates its ROM and sends
-        /// "DragAndDropFinished", which BrinotiaModel handles to release or keep its reserved object
-        /// id.
+        /// Last step of every wizard path. It marks the device, updates its ROM, sends a gateway to
+        /// the system floor and sends "DragAndDropFinished", which BrinotiaModel handles to release
+        /// or keep its reserved object id.
         /// </summary>
         protected void FinishRegistartion(bool registered)
         {
             SelectedDevice.Registered(registered);
             SelectedDevice.UpdateRom();
+            ToSystemFloor = SelectedDevice is ZwirGateway || RomHelper.VEIsGateway(SelectedDevice.veInVDProperties);
             VelviBex.Mediator.Mediator.NotifyColleagues("DragAndDropFinished", true);
         }
 

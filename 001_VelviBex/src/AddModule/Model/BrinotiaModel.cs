@@ -202,7 +202,7 @@ namespace VelviBex.AddModule.Model
             worker.DoWork += new DoWorkEventHandler(IncludeWork);
             worker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs args) =>
             {
-                if (status.Success)
+                if (args.Error == null && status.Success)
                 {
                     if (!doBreak)
                     {
@@ -212,7 +212,7 @@ namespace VelviBex.AddModule.Model
                 }
                 else
                 {
-                    viewModel.SetError(status.ErrorMessage);
+                    viewModel.SetError(args.Error != null ? args.Error.Message : status.ErrorMessage);
                 }
             };
 
@@ -234,7 +234,7 @@ namespace VelviBex.AddModule.Model
             worker.DoWork += new DoWorkEventHandler(IncludeWork);
             worker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) =>
             {
-                if (status.Success)
+                if (args.Error == null && status.Success)
                 {
                     if (!doBreak)
                     {
@@ -256,7 +256,7 @@ namespace VelviBex.AddModule.Model
                 }
                 else
                 {
-                    viewModel.SetError(status.ErrorMessage);
+                    viewModel.SetError(args.Error != null ? args.Error.Message : status.ErrorMessage);
                 }
             };
 

@@ -189,7 +189,7 @@ namespace VelviBex.AddModule.Model
             worker.DoWork += new DoWorkEventHandler(IncludeWork);
             worker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs args) =>
             {
-                if (status.Success)
+                if (args.Error == null && status.Success)
                 {
                     if (!doBreak)
                     {
@@ -208,7 +208,7 @@ namespace VelviBex.AddModule.Model
                 }
                 else
                 {
-                    viewModel.SetError(status.ErrorMessage);
+                    viewModel.SetError(args.Error != null ? args.Error.Message : status.ErrorMessage);
                 }
             };
 
