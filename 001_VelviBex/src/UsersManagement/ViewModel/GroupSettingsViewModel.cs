@@ -110,8 +110,9 @@ namespace VelviBex.UsersManagement.ViewModel
 
 	    private void AddGroupExecute(bool? obj)
 	    {
-            // Blank or whitespace-only names are ignored and no group is created.
-            if(string.IsNullOrEmpty(GroupName) || string.IsNullOrWhiteSpace(GroupName)) return;
+            // Blank or whitespace-only names, and names a group already has, are ignored and no
+            // group is created.
+            if(string.IsNullOrEmpty(GroupName) || string.IsNullOrWhiteSpace(GroupName) || !ExistsValidationBool) return;
 	        var group = _security.GetNewGroup(GroupName);
 	        _security.AddGroup(group);
             Groups.Clear();
