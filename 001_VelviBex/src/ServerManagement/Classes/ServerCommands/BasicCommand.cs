@@ -13,14 +13,22 @@ namespace VelviBex.ServerManagement.Classes.ServerCommands
 		public event HanldeResponse OnResponse;
         public RecCommandsEvents commandId;
 		public HanldeResponse ResponseMethod { set { OnResponse += value; } }
+        /// <summary>
+        /// Sends the command and waits on the calling thread for the board's reply, which it
+        /// parses and hands to OnResponse; throws CommandTimeoutException when none comes.
+        /// </summary>
         public override void Run()
         {
 			CommandHandler header = new CommandHandler()
 			{
 				MyEvent = commandId,
-				Callback = RunCallback,
+				// The reply is taken by the wait below, not by the queue's callback.
+				Callback = reply => { },
 				Timeout = TimeSpan.FromSeconds(TimeoutSec)
 			};
+			// Drops a reply left from an earlier request of the same command, so the wait below
+			// only takes the answer to this one.
+			ConToPcb.Singleton.WaitForEvent(commandId, TimeSpan.Zero);
 
 			switch (commandId)
             {
@@ -51,6 +59,7 @@ namespace VelviBex.ServerManagement.Classes.ServerCommands
                 case RecCommandsEvents.RunScript:
                     break;
             }
+			RunCallback(null);
 		}
 
         private void RunCallback(object outData)

@@ -140,7 +140,7 @@ namespace VelviBex.ServerManagement.Classes.ServerCommands
                     System.Diagnostics.Trace.WriteLine("Executing background command: " + ((command is ScriptCommand) ? "ScriptCommand (" + (command as ScriptCommand).scriptType.ToString() + " " + (((command as ScriptCommand).parameters != null) && ((command as ScriptCommand).parameters.Count > 0) ? (command as ScriptCommand).parameters[0].ToString() : "") + ((((command as ScriptCommand).parameters != null) && ((command as ScriptCommand).parameters.Count > 1) ? (command as ScriptCommand).parameters[1].ToString() : "")) + ((((command as ScriptCommand).parameters != null) && ((command as ScriptCommand).parameters.Count > 2) ? (command as ScriptCommand).parameters[2].ToString() : "")) + ")" : ((command is BasicCommand) ? "BasicCommand (" + (command as BasicCommand).commandId.ToString() + ")" : "<unknown>")));
                     
                     command.Run();
-                    Success = Success;
+                    Success = true;
 
                     // The next command is released only after Run returned without throwing, so
                     // one failure stops the rest of the queue.
