@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Net;
@@ -82,7 +85,26 @@ namespace VelviBex.ProjectManagement.Model
             return PasswordEncrypted = Trustee.Instance.Encrypt(Password, Salt);
         }
 
+        /// <summary>
+        /// The secret the board checks at login: the MD5 form of the key (User.GetHashedPassword),
+        /// as the key change sends it to the board and the password store keeps it.
+        /// </summary>
         public string MyHashedPassword { get; set; }
+
+        /// <summary>
+        /// The answer to the board's login challenge: MD5 over the challenge followed by the
+        /// secret. Without a stored or typed password the secret is that of defaultPassword.
+        /// </summary>
+        public byte[] SignChallenge(byte[] challenge, string defaultPassword)
+        {
+            string secret = PasswordEncrypted == null
+                ? User.GetHashedPassword(defaultPassword)
+                : MyHashedPassword ?? User.GetHashedPassword(Password);
+            using (var md5 = MD5.Create())
+            {
+                return md5.ComputeHash(challenge.Concat(Encoding.UTF8.GetBytes(secret)).ToArray());
+            }
+        }
 
         [NonSerialized]
         string passwordEncrypted;

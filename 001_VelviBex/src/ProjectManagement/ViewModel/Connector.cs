@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using VelviBex.Model;
 using VelviBex.ProjectManagement.Model;
@@ -41,13 +39,13 @@ namespace VelviBex.ProjectManagement.ViewModel
         }
 
         /// <summary>
-        /// Asks the board for a challenge and answers it with MD5(challenge + secret), the secret
-        /// being the stored encrypted password or, without one, the given password. The board
-        /// answers 1 in the first byte when it accepts the key.
+        /// Asks the board for a challenge and answers it signed with the connection's secret
+        /// (PcbConnectionData.SignChallenge), the given password standing in when none is stored
+        /// or typed. The board answers 1 in the first byte when it accepts the key.
         /// </summary>
         public void AuthenticateConnectionByAuthKey(StepExecutionStatus status, string password, Action<bool> nextStep)
         {
-            string secret = ConnectionModel.ConnectionData?.PasswordEncrypted ?? password;
+            PcbConnectionData data = ConnectionModel.ConnectionData ?? new PcbConnectionData();
             Send(ConToPcb.Singleton.SendConnectRequest, RecCommandsEvents.ConnectRequest, null, (ok, challenge) =>
             {
                 if (!ok || challenge == null)
@@ -55,11 +53,7 @@ namespace VelviBex.ProjectManagement.ViewModel
                     nextStep(false);
                     return;
                 }
-                byte[] key;
-                using (var md5 = MD5.Create())
-                {
-                    key = md5.ComputeHash(challenge.Concat(Encoding.UTF8.GetBytes(secret)).ToArray());
-                }
+                byte[] key = data.SignChallenge(challenge, password);
                 Send(ConToPcb.Singleton.SendConnectAuthKey, RecCommandsEvents.ConnectAuthKey, key,
                     (accepted, answer) => nextStep(accepted && answer != null && answer.Length > 0 && answer[0] == 1));
             });

@@ -1,13 +1,16 @@
 using System;
-using System.Text;
+using System.Collections.Generic;
+using System.Threading;
 using System.Windows;
 using VelviBex.Model;
+using VelviBex.ServerManagement.Classes.ServerCommands;
+using VelviBex.UsersManagement.Model;
 
 namespace VelviBex.View.Dialogs
 {
     /// <summary>
-    /// Sends the board a new connection authorization key (UTF-8 text) and shows whether the
-    /// board took it.
+    /// Sends the board a new connection authorization key, in the secret form that login signs
+    /// with (User.GetHashedPassword), and shows whether the board took it.
     /// </summary>
     public partial class ChangeConnAuthKeyDialog : Window
     {
@@ -23,18 +26,31 @@ namespace VelviBex.View.Dialogs
             btnChange.IsEnabled = false;
             pnlSuccess.Visibility = pnlError.Visibility = Visibility.Collapsed;
             pnlChanging.Visibility = Visibility.Visible;
-            ConToPcb.Singleton.SendNewConnectionAuthorizationKey(new CommandHandler
+            var command = new BasicCommand
             {
-                MyEvent = RecCommandsEvents.ChangeConnectionAuthKeyRet,
-                OutData = Encoding.UTF8.GetBytes(passwordBoxNewKey.Password),
-                Callback = result =>
+                commandId = RecCommandsEvents.ChangeConnectionAuthKeyRet,
+                parameters = new List<object> { User.GetHashedPassword(passwordBoxNewKey.Password) }
+            };
+            // The command waits for the board's reply, so it runs off the UI thread.
+            new Thread(() =>
+            {
+                bool ok;
+                try
                 {
-                    bool ok = ((Tuple<bool, byte[]>)result).Item1;
+                    command.Run();
+                    ok = command.ExecutionStatus;
+                }
+                catch (CommandTimeoutException)
+                {
+                    ok = false;
+                }
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
                     pnlChanging.Visibility = Visibility.Collapsed;
                     (ok ? pnlSuccess : pnlError).Visibility = Visibility.Visible;
                     btnChange.IsEnabled = true;
-                }
-            });
+                }));
+            }).Start();
         }
     }
 }
