@@ -153,15 +153,15 @@ namespace VelviBex.View.Dialogs
             {
                 Thread.Sleep(1000);
 
-                // Success is set only inside the callback. If GetFlashInfo returns without calling
-                // it, ret keeps Success false and ErrorMessage null, and step 1 shows as failed.
-                this.ViewModel.GetFlashInfo(
-                    (p) =>
+                // Returns once the board's flash info has been checked; no usable answer, or a
+                // failed check, throws with the text shown for the step.
+                this.ViewModel.WaitForFlashInfo(
+                    () =>
                         {
                             this.ViewModel.ProcessAndVerifyFlashInfo();
                             Thread.Sleep(1000);
-                            ret.Success = true;
                         });
+                ret.Success = true;
             }
             catch (Exception ex)
             {

@@ -179,8 +179,6 @@ namespace VelviBex.View.Dialogs
         /// </summary>
         private void Step1Thread()
         {
-            // Success stays false unless the GetFlashInfo callback sets it. If that callback never
-            // runs without an exception, the step reports failure with a null message.
             StepExecutionStatus ret = new StepExecutionStatus();
 
             try
@@ -189,14 +187,16 @@ namespace VelviBex.View.Dialogs
                 // entered.
                 Thread.Sleep(1000);
 
-                ViewModel.GetFlashInfo(delegate(bool p)
+                // Programming mode is entered only on the board's usable answer; without one this
+                // throws with the text shown for the step.
+                ViewModel.WaitForFlashInfo(delegate
                 {
                     Thread.Sleep(300);
                     ViewModel.SendFlashProgrammingStart();
 
                     Thread.Sleep(300);
-                    ret.Success = true;
                 });
+                ret.Success = true;
             }
             catch (Exception e)
             {

@@ -4,12 +4,16 @@ using VelviBex.Utils;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Windows;
 
 namespace VelviBex.ViewModel.Dialogs
 {
     public abstract class FlashOperationsBaseViewModel : ViewModelBase
     {
+        private static readonly TimeSpan FlashInfoTimeout = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan VersionTimeout = TimeSpan.FromSeconds(10);
+
         protected readonly IArrayPartitioner ArrayPartitioner;
 
         protected readonly BrinotiaFileSystem BrinotiaFileSystemForCloudFile;
@@ -78,12 +82,17 @@ namespace VelviBex.ViewModel.Dialogs
 
 
 
+        /// <summary>
+        /// The board's refusal of its last flash-info answer, for the user; null when there was none.
+        /// </summary>
+        private string flashInfoErrorMessage;
+
         public void GetFlashInfo(Action<bool> nextAction)
         {
-            var sync = false;
+            flashInfoErrorMessage = null;
             CommandHandler timeout = new CommandHandler()
             {
-                Timeout = TimeSpan.FromSeconds(60),
+                Timeout = FlashInfoTimeout,
                 MyEvent = RecCommandsEvents.GetFlashInfo,
                 Callback = (q) =>
                 {
@@ -113,10 +122,13 @@ namespace VelviBex.ViewModel.Dialogs
                                 URAMSize = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5)) ? 0 : BitConverter.ToInt32(packetDataRobe, 26),
                                 ServerType = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5) || (BitConverter.ToUInt16(packetDataRobe, 4) < 2)) ? (Byte)0 : packetDataRobe[30]
                             };
+                            // Reported through nextAction: this callback runs on the dispatcher,
+                            // where a throw reaches no caller.
                             if (retData.ObjectCount != 2048)
                             {
-                                sync = true;
-                                throw new Exception(FlashOperationsBaseViewModel_Res.ErrorMessage_PCBAndVelviBexAreNotConfiguredCorrectly);
+                                flashInfoErrorMessage = FlashOperationsBaseViewModel_Res.ErrorMessage_PCBAndVelviBexAreNotConfiguredCorrectly;
+                                nextAction(false);
+                                return;
                             }
 
                             Action<object> nxt = p =>
@@ -143,7 +155,6 @@ namespace VelviBex.ViewModel.Dialogs
                         }
                         else
                         {
-                            sync = true;
                             nextAction(false);
                         }
                     }
@@ -151,11 +162,54 @@ namespace VelviBex.ViewModel.Dialogs
                     {
                         nextAction(false);
                     }
-                    sync = true;
                 }
 
             };
             ConToPcb.Singleton.SendGetFlashInfo(timeout);
+        }
+
+        /// <summary>
+        /// Step 1 of Load from PCB and Save to PCB, on the dialog's worker thread: GetFlashInfo,
+        /// waiting until nextAction has run on the board's answer, at most the timeouts of the
+        /// flash-info request and the two version requests after it; a later answer is ignored.
+        /// Throws, with the text for the user, when no usable answer came, and rethrows what
+        /// nextAction threw.
+        /// </summary>
+        public void WaitForFlashInfo(Action nextAction)
+        {
+            var gate = new object();
+            var answered = new ManualResetEvent(false);
+            bool abandoned = false;
+            bool success = false;
+            Exception error = null;
+            GetFlashInfo(p =>
+            {
+                lock (gate)
+                {
+                    if (abandoned)
+                        return;
+                    try
+                    {
+                        if (p)
+                            nextAction();
+                        success = p;
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    answered.Set();
+                }
+            });
+            answered.WaitOne(FlashInfoTimeout + VersionTimeout + VersionTimeout);
+            lock (gate)
+            {
+                abandoned = true;
+                if (error != null)
+                    throw error;
+                if (!success)
+                    throw new Exception(flashInfoErrorMessage ?? FlashOperationsBaseViewModel_Res.ErrorMessage_PCBDidNotAnswerFlashInfo);
+            }
         }
 
         internal void ReadComVersion(Action<object> callback)
@@ -164,7 +218,7 @@ namespace VelviBex.ViewModel.Dialogs
             {
                 CommandHandler timeout = new CommandHandler()
                 {
-                    Timeout = TimeSpan.FromSeconds(10),
+                    Timeout = VersionTimeout,
                     MyEvent = RecCommandsEvents.GetComInfo,
                     Callback = (q) =>
                     {
@@ -193,7 +247,7 @@ namespace VelviBex.ViewModel.Dialogs
 
                 timeout = new CommandHandler()
                 {
-                    Timeout = TimeSpan.FromSeconds(10),
+                    Timeout = VersionTimeout,
                     MyEvent = RecCommandsEvents.GetRouterInfo,
                     Callback = (q) =>
                     {

@@ -32,5 +32,14 @@ namespace VelviBex.ViewModel.Dialogs {
                 return ResourceManager.GetString("ErrorMessage_PCBAndVelviBexAreNotConfiguredCorrectly", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The controller did not answer the request for its flash information.
+        /// </summary>
+        internal static string ErrorMessage_PCBDidNotAnswerFlashInfo {
+            get {
+                return ResourceManager.GetString("ErrorMessage_PCBDidNotAnswerFlashInfo", resourceCulture);
+            }
+        }
     }
 }
