@@ -3,7 +3,7 @@ namespace VelviBex.Model
     /// <summary>
     /// The board firmware this program ships: its version and the MAIN and COM processor images,
     /// one row per programming block. The firmware binaries are not part of this source; the
-    /// images are empty, so programming sends no blocks.
+    /// images are empty, so firmware programming refuses to start.
     /// </summary>
     public static class BrinotiaFirmware
     {

@@ -129,6 +129,14 @@ namespace VelviBex.View.Dialogs
             StepExecutionStatus status = new StepExecutionStatus();
             try
             {
+                // A processor image without blocks has nothing to write, so the board is not
+                // touched at all.
+                if (Model.BrinotiaFirmware.FlashMAIN.GetUpperBound(0) < 0 || Model.BrinotiaFirmware.FlashCOM.GetUpperBound(0) < 0)
+                {
+                    status.ErrorMessage = FirmwareProgrammingDialog_Res.ErrorMessage_FirmwareImageHasNoBlocks;
+                    return;
+                }
+
                 int programmedBlocks = 0;
                 // The fixed sleeps around the bootloader switches give the board time to change
                 // mode before the next command or wait; removing them risks the confirmation wait
@@ -157,8 +165,7 @@ namespace VelviBex.View.Dialogs
 
                 Thread.Sleep(300);
                 // Counts the blocks by the array's first dimension: an upper bound of 99 gives 100
-                // blocks. An empty array gives 0, the loop is skipped and programming is still
-                // started and finished.
+                // blocks.
                 int mainBlockCount = Model.BrinotiaFirmware.FlashMAIN.GetUpperBound(0) + 1;
                 for (int block = 0; block < mainBlockCount; block++)
                 {

@@ -69,6 +69,12 @@ namespace VelviBex.View.Dialogs {
             }
         }
         
+        public static string ErrorMessage_FirmwareImageHasNoBlocks {
+            get {
+                return ResourceManager.GetString("ErrorMessage_FirmwareImageHasNoBlocks", resourceCulture);
+            }
+        }
+        
         public static string ErrorMessage_PCBDidNotRespondWithCorrectStatusData {
             get {
                 return ResourceManager.GetString("ErrorMessage_PCBDidNotRespondWithCorrectStatusData", resourceCulture);
