@@ -1766,6 +1766,7 @@ namespace VelviBex.Canvas
             if (floorVisuals.ContainsKey(change.VisualRepresentationId))
                 throw new System.Exception(HCMainCanvas_Res.Exception_HCMainCanvasAlreadyIsIVisualRepresentationWithSuchId);
             var vsForChange = change.CreateVisuals(ViewModel.DTP.AsRealScale);
+            AddProblemIcons(change as WELLERO.Model.VEInVDProperties, vsForChange);
             InitalizeNewVisuals(vsForChange, ViewModel);
 
             floorVisuals.Add(change.VisualRepresentationId, vsForChange);
@@ -1785,6 +1786,19 @@ namespace VelviBex.Canvas
             }
 
             _iDovse.InsertRange(startsAt, vsForChange);
+        }
+
+        /// <summary>
+        /// Adds the warning icons of an RF module marked without connection or with a low battery,
+        /// at the places the remote pointer shows their tooltips.
+        /// </summary>
+        private void AddProblemIcons(WELLERO.Model.VEInVDProperties ve, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual> visuals)
+        {
+            const string iconPath = "pack://application:,,,/Resources/Icons/32/ErrorExclamationIcon.png";
+            if (ve != null && ve.HasProblemWithConnection)
+                VelviBex.Utils.OverlayIcons.AddProblemIcon(ve.RectForConnectionProblemIcon, iconPath, ve, visuals, true, ViewModel.DTP.AsRealScale, WELLERO.Visuals.DisplayOnly.VisualRole.AlwaysVisible);
+            if (ve != null && ve.HasProblemWithBattery)
+                VelviBex.Utils.OverlayIcons.AddProblemIcon(ve.RectForBatteryProblemIcon, iconPath, ve, visuals, true, ViewModel.DTP.AsRealScale, WELLERO.Visuals.DisplayOnly.VisualRole.AlwaysVisible);
         }
 
         private void ProcessAddedToCurrentFloorForMemCellsConnection(WELLERO.Model.IVisualRepresentation change)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Threading;
 using VelviBex.IL;
 using VelviBex.Model;
@@ -130,7 +131,9 @@ namespace VelviBex.ViewModel.MainWorkArea
             GUIDispatcher.BeginInvoke(new Action(() =>
             {
                 fLastRam = ram;
-                ApplyRam(ram, Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().ToList());
+                var ves = Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().ToList();
+                ApplyRam(ram, ves);
+                UpdateRfStatus(ves);
                 HomeDrawingViewModel.HomeDrawing.HomeDrawingRamHeader.ReadFromRam(ram);
                 if (fStoreUserSettingsOnNextRam)
                 {
@@ -168,6 +171,72 @@ namespace VelviBex.ViewModel.MainWorkArea
                 if (changed)
                     HomeDrawingViewModel.Events.SuggestInvalidateForRefresh(ve);
             }
+        }
+
+        /// <summary>
+        /// Marks each RF module by its RAM cells: the connection cell reading 0 means no
+        /// connection, and a battery module's battery cell below the threshold a low battery. A
+        /// module whose marks change is redrawn with its warning icons; the two lists take the
+        /// marked modules and select the one picked.
+        /// </summary>
+        private void UpdateRfStatus(IEnumerable<VEInVDProperties> ves)
+        {
+            var withoutConnection = new List<VEInVDProperties>();
+            var withLowBattery = new List<VEInVDProperties>();
+            foreach (var ve in ves.Where(v => RomHelper.VEIsRFM(v)))
+            {
+                int? connection = RamCellValue(ve, Consts.RFMConnectionStatusRamCellIndex);
+                int? battery = RomHelper.VEIsUsingBattery(ve) ? RamCellValue(ve, Consts.RFMBatteryLevelRamCellIndex) : null;
+                bool noConnection = connection == Consts.RFMConnectionStatus_NoConnection;
+                bool lowBattery = battery < Consts.RFMBatteryLevel_LowThreshold;
+                bool changed = noConnection != ve.HasProblemWithConnection || lowBattery != ve.HasProblemWithBattery;
+                Rect bounds = ve.FixedBoundingRect;
+                if (noConnection)
+                {
+                    ve.SetElementHasProblemWithConnection(new Rect(bounds.Left, bounds.Top, ProblemIconSize, ProblemIconSize));
+                    withoutConnection.Add(ve);
+                }
+                else
+                    ve.ResetElementHasProblemWithConnection();
+                if (lowBattery)
+                {
+                    ve.SetElementHasProblemWithBattery(new Rect(bounds.Left + ProblemIconSize, bounds.Top, ProblemIconSize, ProblemIconSize));
+                    withLowBattery.Add(ve);
+                }
+                else
+                    ve.ResetElementHasProblemWithBattery();
+                if (changed)
+                    HomeDrawingViewModel.Events.SuggestInvalidateForRefresh(ve);
+            }
+            RfmsWithoutConnectionViewModel.UpdateListOfRfmsWithoutConnection(withoutConnection, SelectModule);
+            RfmsWithLowBatteryLevelViewModel.UpdateListOfRfmsWithLowBatteryLevel(withLowBattery, SelectModule);
+        }
+
+        /// <summary>
+        /// Width and height of a warning icon in drawing units, as OverlayIcons draws it.
+        /// </summary>
+        private const double ProblemIconSize = 0x80;
+
+        /// <summary>
+        /// First byte of the module's RAM cell at the index, or null before the cell was read.
+        /// </summary>
+        private static int? RamCellValue(VEInVDProperties ve, int index)
+        {
+            var cell = ve.VE.RAMCells.ElementAtOrDefault(index);
+            return cell?.Value == null || cell.Value.Length == 0 ? (int?)null : cell.Value[0];
+        }
+
+        /// <summary>
+        /// Shows the floor of the RF module with the picked id and selects the module there.
+        /// </summary>
+        private void SelectModule(int objectId)
+        {
+            var ve = Correlations.TryToGetObjectWithId(objectId) as VEInVDProperties;
+            var floor = HomeDrawingViewModel.Floors.FirstOrDefault(f => f.FloorModel.VectorDrawing.VectorElements.Contains(ve));
+            if (ve == null || floor == null)
+                return;
+            HomeDrawingViewModel.SelectedFloorViewModel = floor;
+            floor.SelectVe(ve);
         }
 
         #endregion
