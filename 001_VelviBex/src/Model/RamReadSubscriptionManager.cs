@@ -8,22 +8,24 @@ namespace VelviBex.Model
     /// <summary>
     /// Sends RAM-for-id reads (0x2C, payload [address16, count16] little-endian) and hands each
     /// reply to the subscription whose start address it echoes in its first two bytes. A
-    /// subscription without a reply within its timeout gets ReadStatus.ReadTimeout.
+    /// subscription without a reply within its timeout gets ReadStatus.ReadTimeout. It listens to
+    /// ConToPcb's replies only while a read is pending, so a manager left by an earlier connection
+    /// stops listening once its reads are done.
     /// </summary>
     public class RamReadSubscriptionManager
     {
         private readonly List<RamReadSubscription> pending = new List<RamReadSubscription>();
         private readonly Dictionary<RamReadSubscription, Timer> timers = new Dictionary<RamReadSubscription, Timer>();
 
-        public RamReadSubscriptionManager()
-        {
-            ConToPcb.Singleton.ReadRamForIdEvent += this.OnReadRamForId;
-        }
-
         public void Subscribe(RamReadSubscription sub)
         {
             lock (this.pending)
             {
+                if (this.pending.Count == 0)
+                {
+                    ConToPcb.Singleton.ReadRamForIdEvent += this.OnReadRamForId;
+                }
+
                 this.pending.Add(sub);
                 this.timers[sub] = new Timer(_ => this.Complete(sub, ReadStatus.ReadTimeout, null), null, sub.Timeout, System.Threading.Timeout.InfiniteTimeSpan);
             }
@@ -68,6 +70,10 @@ namespace VelviBex.Model
 
                 this.timers[sub].Dispose();
                 this.timers.Remove(sub);
+                if (this.pending.Count == 0)
+                {
+                    ConToPcb.Singleton.ReadRamForIdEvent -= this.OnReadRamForId;
+                }
             }
 
             sub.Callback.ReadRam(status, data, sub.StartAddress, sub.ByteCount);
