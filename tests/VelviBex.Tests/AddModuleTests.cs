@@ -11,16 +11,10 @@ using VelviBex.AddModule.View;
 using VelviBex.Model;
 using Xunit;
 
-[CollectionDefinition("Board link", DisableParallelization = true)]
-public class BoardLinkCollection
-{
-}
-
 /// <summary>
 /// The add-module wizard's scans and inclusions against a board emulated by PCBConnection,
 /// reached through ConToPcb's own formatter.
 /// </summary>
-[Collection("Board link")]
 public class AddModuleTests : IDisposable
 {
     private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;

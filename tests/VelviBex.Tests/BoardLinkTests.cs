@@ -13,14 +13,8 @@ using VelviBex.ServerManagement.Classes.ServerCommands;
 using VelviBex.UsersManagement.Model;
 using Xunit;
 
-[CollectionDefinition("Board link", DisableParallelization = true)]
-public class BoardLinkCollection
-{
-}
-
 // ConToPcb over PCBConnection's emulation link. The board keeps the secret the key change sends
 // it, answers a login request with a challenge and accepts the login key MD5(challenge + secret).
-[Collection("Board link")]
 public class BoardLinkTests : IDisposable
 {
     private readonly IDefaultPCBCommandsFormatter board;

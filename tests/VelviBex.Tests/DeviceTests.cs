@@ -13,6 +13,9 @@ using VelviBex.ServerManagement.Classes;
 using VelviBex.UsersManagement.Model;
 using Xunit;
 
+// ConToPcb and the program's settings are process-wide, so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class DeviceTests : IDisposable
 {
     // A board on loopback speaking the 16-bit-count frame: AA, sender, destination, command,
