@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Xml.Linq;
 using VelviBex.IL;
 using VelviBex.Model;
 using VelviBex.Model.ILMappers;
+using VelviBex.ViewModel.Dialogs;
 using WELLERO.Helpers;
 using WELLERO.Model;
 using Xunit;
@@ -51,6 +54,25 @@ public class ProjectFileTests
         Assert.Equal(VEProtocol.ZigBee, loaded.RomElementDTOs[1].StandardRomObjectPropertiesDTO.Protocol);
         Assert.Equal(typeof(BrinotiaProjectXmlSerializer).Assembly.GetName().Version.Minor, loaded.HeaderDTO.VersionMinor);
         Assert.Equal(new Version(1, 2, 3, 4), loaded.HeaderDTO.LibraryVersion);
+    }
+
+    [Fact]
+    public void ProjectIsPackedForTheBoardAndUnpackedFromIt()
+    {
+        // The dialogs' constructors reach WPF colours, which Mono lacks; packing and unpacking
+        // use none of what they set.
+        const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+        var project = new BrinotiaProjectDTO { HeaderDTO = new HomeDrawingRomHeader(null).CloneAsBrinotiaRomHeaderDTO() };
+        project.HeaderDTO.LibraryVersion = new Version(1, 2, 3, 4);
+        var packer = FormatterServices.GetUninitializedObject(typeof(FlashProgrammingViewModel));
+        var packed = (byte[])typeof(FlashProgrammingViewModel).GetMethod("CompressIL", own).Invoke(packer, new object[] { null, project });
+
+        var loader = (FlashLoadingViewModel)FormatterServices.GetUninitializedObject(typeof(FlashLoadingViewModel));
+        typeof(FlashLoadingViewModel).GetField("File", own).SetValue(loader, packed);
+        loader.DecompressILAndLoadToXml();
+
+        Assert.Equal(new Version(1, 2, 3, 4), new BrinotiaProjectXmlDeserializer().DeserializeBrinotiaProject(loader.XML).HeaderDTO.LibraryVersion);
+        Assert.True(packed.Length < Encoding.UTF8.GetByteCount(loader.XML.ToString()));
     }
 
     [Fact]
