@@ -1063,7 +1063,10 @@ namespace VelviBex.IL
             RomVector[offset++] = new MemoryVectorCellDescriptor() { Value = byte0, Description = "TagLo" };
             RomVector[offset++] = new MemoryVectorCellDescriptor() { Value = byte1, Description = "TagHi" };
 
-            //NodeId
+            //NodeId; a number the loader kept as text (it keeps a Velux node id so) is written as that number
+            int textNodeId;
+            if (prop.NodeID is string && int.TryParse((string)prop.NodeID, out textNodeId))
+                prop.NodeID = textNodeId;
             if (prop.NodeID is int || prop.NodeID == null)
             {
                 nodeIdByteCount = 2;
