@@ -108,6 +108,12 @@ namespace VelviBex.ProjectManagement.ViewModel
 
                         flashProgrammingViewModel.GetFlashInfo(p =>
                         {
+                            // Without the board's flash info the board is not put into programming.
+                            if (!p)
+                            {
+                                callback(new StepExecutionStatus { Success = false, Message = FlashOperationsBaseViewModel_Res.ErrorMessage_PCBDidNotAnswerFlashInfo });
+                                return;
+                            }
                             ProcessProgress(++prepare, PrepareProcessProgress);
                             System.Threading.Thread.Sleep(100);
                             ProcessProgress(++prepare, PrepareProcessProgress);
