@@ -94,12 +94,16 @@ namespace VelviBex.Model
         }
 
         /// <summary>
-        /// Gives the object a new id from its generator and registers it. Throws NoFreeIdException
-        /// when the generator is exhausted.
+        /// Gives the object a new id from its generator and registers it; an id its generator gave
+        /// out for this object beforehand (as a module registered on the board holds) is kept.
+        /// Throws NoFreeIdException when the generator is exhausted.
         /// </summary>
         public void RegisterAndAssignObjectId(IRomObject romObject)
         {
-            int id = GeneratorFor(romObject).GiveNextAvailableId();
+            IObjectIdGenerator generator = GeneratorFor(romObject);
+            int id = romObject.StandardROMObjectProperties.ObjectId;
+            if (IdsToReferences.ContainsKey(id) || !generator.IdsInUsePool.Contains(id))
+                id = generator.GiveNextAvailableId();
             romObject.StandardROMObjectProperties.ObjectId = id;
             IdsToReferences.Add(id, romObject);
         }
