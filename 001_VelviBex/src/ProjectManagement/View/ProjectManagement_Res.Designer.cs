@@ -281,5 +281,41 @@ namespace VelviBex.ProjectManagement.View
                 return ResourceManager.GetString("CancelButton", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sample projects.
+        /// </summary>
+        public static string BrowseSamples_Title {
+            get {
+                return ResourceManager.GetString("BrowseSamples_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy to drafts.
+        /// </summary>
+        public static string BrowseSamples_CopyButton {
+            get {
+                return ResourceManager.GetString("BrowseSamples_CopyButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Modbus.
+        /// </summary>
+        public static string ModbusVersion_Title {
+            get {
+                return ResourceManager.GetString("ModbusVersion_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The project uses Modbus modules, but this server type cannot run Modbus. Remove the Modbus modules or use another server..
+        /// </summary>
+        public static string ModbusVersion_Message {
+            get {
+                return ResourceManager.GetString("ModbusVersion_Message", resourceCulture);
+            }
+        }
     }
 }

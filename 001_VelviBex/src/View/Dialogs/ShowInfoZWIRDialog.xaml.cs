@@ -14,10 +14,12 @@ namespace VelviBex.View.Dialogs
         public ShowInfoZWIRDialog(VEInVDProperties ve)
         {
             InitializeComponent();
-            textBlockInfo.Text = string.Format("{0}\nId: {1}\nClass: {2}\nProtocol: {3}\nInterface: {4}\n{5}: {6}\n{7}: {8}\n{9}: {10}\n{11}: {12}",
-                ve.VE.VectorElementName.Phrase, ve.StandardROMObjectProperties.ObjectId,
-                ve.StandardROMObjectProperties.Class, ve.VE.Protocol,
-                InclusionZWIRViewModel.GetInterface(ve),
+            textBlockInfo.Text = string.Format("{0}\n{1}: {2}\n{3}: {4}\n{5}: {6}\n{7}: {8}\n{9}: {10}\n{11}: {12}\n{13}: {14}\n{15}: {16}",
+                ve.VE.VectorElementName.Phrase,
+                ShowInfoZWIRDialog_Res.Id_Text, ve.StandardROMObjectProperties.ObjectId,
+                ShowInfoZWIRDialog_Res.Class_Text, ve.StandardROMObjectProperties.Class,
+                ShowInfoZWIRDialog_Res.Protocol_Text, ve.VE.Protocol,
+                ShowInfoZWIRDialog_Res.Interface_Text, InclusionZWIRViewModel.GetInterface(ve),
                 AddModule_Res.ZwirIPv6, InclusionZWIRViewModel.GetIPv6Address(ve),
                 AddModule_Res.ZwirRadioCh, InclusionZWIRViewModel.GetFrequencyName(ve),
                 AddModule_Res.ZwirModulation, InclusionZWIRViewModel.GetModulationName(ve),
