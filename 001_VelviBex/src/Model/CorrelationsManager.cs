@@ -109,6 +109,14 @@ namespace VelviBex.Model
         }
 
         /// <summary>
+        /// Gives the object, before it is placed, a new id from its generator; placing keeps it.
+        /// </summary>
+        public int ReserveObjectId(IRomObject romObject)
+        {
+            return romObject.StandardROMObjectProperties.ObjectId = GeneratorFor(romObject).GiveNextAvailableId();
+        }
+
+        /// <summary>
         /// Unregisters the object: its connections (both copies) go, it leaves its parent's child
         /// list and its id returns to its generator.
         /// </summary>

@@ -275,9 +275,14 @@ namespace VelviBex.AddModule.Model
             formShown = true;
             deviceUpdated = false;
             ZwirDevice device = SelectedDevice;
-            // A group's address is made from its object id, so it is offered once the group has one.
-            if (device is ZwirMulticast && device.ObjectID != 0 && string.IsNullOrEmpty(device.IPv6Address))
+            // A group's address is made from its object id; a new group takes its id now, and
+            // placing it keeps that id.
+            if (device is ZwirMulticast && string.IsNullOrEmpty(device.IPv6Address))
             {
+                if (device.ObjectID == 0)
+                {
+                    device.ObjectID = projectViewModel.HomeDrawingViewModel.Correlations.ReserveObjectId(device.veInVDProperties);
+                }
                 device.IPv6Address = new InclusionZWIRViewModel(device.veInVDProperties, projectViewModel.HomeDrawingViewModel.Correlations).GenerateMulticastAddress();
             }
             viewModel.UpdateDevice(ref device);
