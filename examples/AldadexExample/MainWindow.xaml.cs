@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using ALDADEX.Dialogs;
@@ -230,7 +231,8 @@ namespace AldadexExample
         /// <summary>
         /// Plays the property grid's part: each property of the composed element that names an
         /// editor shows the editor's inline template, and its extended one below, over the value
-        /// of the property, shown anew when the property changes.
+        /// of the property, shown anew when the property changes; any other property gets the
+        /// grid's plain editor.
         /// </summary>
         private void ShowComposerProperties()
         {
@@ -239,7 +241,10 @@ namespace AldadexExample
             {
                 var editor = (PropertyValueEditor)descriptor.GetEditor(typeof(PropertyValueEditor));
                 if (editor == null)
+                {
+                    propertyPanel.Children.Add(new GroupBox { Header = descriptor.DisplayName, Content = PlainEditor(xml, descriptor) });
                     continue;
+                }
                 var views = new StackPanel();
                 foreach (DataTemplate template in new[] { editor.InlineEditorTemplate, editor.ExtendedEditorTemplate }.Where(t => t != null))
                     views.Children.Add(new ContentControl { ContentTemplate = template });
@@ -257,6 +262,26 @@ namespace AldadexExample
                 };
                 propertyPanel.Children.Add(new GroupBox { Header = descriptor.DisplayName, Content = views });
             }
+        }
+
+        /// <summary>
+        /// The grid's plain editor of a property: a drop-down of an enum's values, else a text
+        /// box, read only where the property cannot be set from text; both show the element's
+        /// validation error.
+        /// </summary>
+        private static Control PlainEditor(object component, PropertyDescriptor descriptor)
+        {
+            bool readOnly = descriptor.IsReadOnly || !descriptor.Converter.CanConvertFrom(typeof(string));
+            var binding = new Binding(descriptor.Name) { Source = component, Mode = readOnly ? BindingMode.OneWay : BindingMode.TwoWay, ValidatesOnDataErrors = true };
+            if (descriptor.PropertyType.IsEnum)
+            {
+                var box = new ComboBox { ItemsSource = Enum.GetValues(descriptor.PropertyType) };
+                box.SetBinding(ComboBox.SelectedItemProperty, binding);
+                return box;
+            }
+            var text = new TextBox { IsReadOnly = readOnly };
+            text.SetBinding(TextBox.TextProperty, binding);
+            return text;
         }
     }
 }

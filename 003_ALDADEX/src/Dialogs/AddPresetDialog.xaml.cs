@@ -6,7 +6,7 @@ using WELLERO.Model;
 namespace ALDADEX.Dialogs
 {
     /// <summary>
-    /// Adds a preset in the first empty slot after the default one and makes it the current
+    /// Adds a preset in the first empty slot, the default one included, and makes it the current
     /// preset.
     /// </summary>
     public partial class AddPresetDialog : Window
@@ -19,7 +19,7 @@ namespace ALDADEX.Dialogs
             InitializeComponent();
             iHelper = helper;
 
-            iSlot = 1;
+            iSlot = 0;
             while (iSlot < helper.Presets.Length && helper.Presets[iSlot] != null)
                 iSlot++;
 

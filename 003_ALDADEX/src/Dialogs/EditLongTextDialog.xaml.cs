@@ -1,27 +1,27 @@
 using System.Windows;
-using ALDADEX.TELBENIA;
 using Utils.Localisation;
 
 namespace ALDADEX.Dialogs
 {
     /// <summary>
-    /// Multi-line editor of the element's tooltip; OK stores the text as a long text.
+    /// Multi-line editor of one text of the element (its name or tooltip); OK stores the text as
+    /// a long text.
     /// </summary>
     public partial class EditLongTextDialog : Window
     {
-        private readonly TELBENIAComposeSerializationHelper iHelper;
+        private readonly XmlLocalString iText;
 
-        public EditLongTextDialog(TELBENIAComposeSerializationHelper helper)
+        public EditLongTextDialog(XmlLocalString text)
         {
             InitializeComponent();
-            iHelper = helper;
-            textBoxText.Text = helper.ToolTip.DefaultPhrase;
+            iText = text;
+            textBoxText.Text = text.DefaultPhrase;
         }
 
         private void okButtonClicked(object sender, RoutedEventArgs e)
         {
-            iHelper.ToolTip.DefaultPhrase = textBoxText.Text;
-            iHelper.ToolTip.Type = XmlLocalStringType.LongText;
+            iText.DefaultPhrase = textBoxText.Text;
+            iText.Type = XmlLocalStringType.LongText;
             DialogResult = true;
         }
     }

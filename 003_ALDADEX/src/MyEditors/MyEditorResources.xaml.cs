@@ -724,9 +724,8 @@ namespace ALDADEX.MyEditors
         {
             ButtonBase btn = (ButtonBase)sender;
             PropertyItemValue pair = (PropertyItemValue)btn.DataContext;
-            TELBENIAComposeSerializationHelper helper = (TELBENIAComposeSerializationHelper)pair.ParentProperty.Component;
 
-            EditLongTextDialog eltd = new EditLongTextDialog(helper);
+            EditLongTextDialog eltd = new EditLongTextDialog((XmlLocalString)pair.Value);
             eltd.ShowDialog();
         }
     }

@@ -17,7 +17,7 @@ namespace ALDADEX.MyEditors {
 		}
 	}
 
-	// VectorElementName and ToolTip; the extended template edits the tooltip as a long text
+	// VectorElementName and ToolTip; the extended template edits the property's text as a long text
 	internal class GlobalTooltipEditor : TELBENIAEditor {
 		public GlobalTooltipEditor() {
 			base.InlineEditorTemplate = resources.GlobalTooltipEditorTemplate;
