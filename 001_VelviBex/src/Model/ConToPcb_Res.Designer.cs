@@ -174,6 +174,24 @@ namespace VelviBex.Model {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to {0}: no reply from the controller..
+        /// </summary>
+        internal static string Exception_FileSystemNoReply {
+            get {
+                return ResourceManager.GetString("Exception_FileSystemNoReply", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: the controller reported error {1}..
+        /// </summary>
+        internal static string Exception_FileSystemReportedError {
+            get {
+                return ResourceManager.GetString("Exception_FileSystemReportedError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Formatter is null..
         /// </summary>
         internal static string Exception_FormaterIsNull {

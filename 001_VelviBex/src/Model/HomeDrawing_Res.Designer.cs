@@ -61,11 +61,119 @@ namespace VelviBex.Model {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to These elements cannot be connected..
+        /// </summary>
+        internal static string Errors_ConnectedToInvalidElement {
+            get {
+                return ResourceManager.GetString("Errors_ConnectedToInvalidElement", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The element could not be placed..
+        /// </summary>
+        internal static string Errors_UnsuccessfullyDropped {
+            get {
+                return ResourceManager.GetString("Errors_UnsuccessfullyDropped", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Click to add corners; right click closes the room..
+        /// </summary>
+        internal static string Hints_CreatingRoom {
+            get {
+                return ResourceManager.GetString("Hints_CreatingRoom", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drag the element onto the drawing..
+        /// </summary>
+        internal static string Hints_DragToMainCanvas {
+            get {
+                return ResourceManager.GetString("Hints_DragToMainCanvas", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drop to place the element into this mobile display cell..
+        /// </summary>
+        internal static string Hints_DropIntoMobileCell {
+            get {
+                return ResourceManager.GetString("Hints_DropIntoMobileCell", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The element cannot be dropped here..
+        /// </summary>
+        internal static string Hints_DropNotAllowedHere {
+            get {
+                return ResourceManager.GetString("Hints_DropNotAllowedHere", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Release the mouse button over an input to connect it..
+        /// </summary>
+        internal static string Hints_OnInput {
+            get {
+                return ResourceManager.GetString("Hints_OnInput", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Press Delete to remove the connection of this input..
+        /// </summary>
+        internal static string Hints_OnInputConnectedReadyToDelete {
+            get {
+                return ResourceManager.GetString("Hints_OnInputConnectedReadyToDelete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drag from this output to an input to connect them..
+        /// </summary>
+        internal static string Hints_OnOutput {
+            get {
+                return ResourceManager.GetString("Hints_OnOutput", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Invalid property name: .
         /// </summary>
         internal static string InvalidPropertyName_Message {
             get {
                 return ResourceManager.GetString("InvalidPropertyName_Message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connected..
+        /// </summary>
+        internal static string SuccessNotifies_SuccessfullyConnected {
+            get {
+                return ResourceManager.GetString("SuccessNotifies_SuccessfullyConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connection deleted..
+        /// </summary>
+        internal static string SuccessNotifies_SuccessfullyDeletedConnection {
+            get {
+                return ResourceManager.GetString("SuccessNotifies_SuccessfullyDeletedConnection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Element placed..
+        /// </summary>
+        internal static string SuccessNotifies_SuccessfullyDropped {
+            get {
+                return ResourceManager.GetString("SuccessNotifies_SuccessfullyDropped", resourceCulture);
             }
         }
     }

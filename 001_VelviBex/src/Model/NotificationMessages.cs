@@ -17,37 +17,37 @@ namespace VelviBex.Model
         {
             public static NotificationDescriptor OnInput(TimeSpan displayTime)
             {
-                return Create("Hints.OnInput", "Release the mouse button over an input to connect it.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.OnInput", HomeDrawing_Res.Hints_OnInput, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor OnOutput(TimeSpan displayTime)
             {
-                return Create("Hints.OnOutput", "Drag from this output to an input to connect them.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.OnOutput", HomeDrawing_Res.Hints_OnOutput, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor OnInputConnectedReadyToDelete(TimeSpan displayTime)
             {
-                return Create("Hints.OnInputConnectedReadyToDelete", "Press Delete to remove the connection of this input.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.OnInputConnectedReadyToDelete", HomeDrawing_Res.Hints_OnInputConnectedReadyToDelete, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor CreatingRoom(TimeSpan displayTime)
             {
-                return Create("Hints.CreatingRoom", "Click to add corners; right click closes the room.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.CreatingRoom", HomeDrawing_Res.Hints_CreatingRoom, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor DropIntoMobileCell(TimeSpan displayTime)
             {
-                return Create("Hints.DropIntoMobileCell", "Drop to place the element into this mobile display cell.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.DropIntoMobileCell", HomeDrawing_Res.Hints_DropIntoMobileCell, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor DragToMainCanvas(TimeSpan displayTime)
             {
-                return Create("Hints.DragToMainCanvas", "Drag the element onto the drawing.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.DragToMainCanvas", HomeDrawing_Res.Hints_DragToMainCanvas, NotifyTypes.Hint, displayTime);
             }
 
             public static NotificationDescriptor DropNotAllowedHere(TimeSpan displayTime)
             {
-                return Create("Hints.DropNotAllowedHere", "The element cannot be dropped here.", NotifyTypes.Hint, displayTime);
+                return Create("Hints.DropNotAllowedHere", HomeDrawing_Res.Hints_DropNotAllowedHere, NotifyTypes.Hint, displayTime);
             }
         }
 
@@ -55,17 +55,17 @@ namespace VelviBex.Model
         {
             public static NotificationDescriptor SuccessfullyConnected(TimeSpan displayTime)
             {
-                return Create("SuccessNotifies.SuccessfullyConnected", "Connected.", NotifyTypes.Success, displayTime);
+                return Create("SuccessNotifies.SuccessfullyConnected", HomeDrawing_Res.SuccessNotifies_SuccessfullyConnected, NotifyTypes.Success, displayTime);
             }
 
             public static NotificationDescriptor SuccessfullyDeletedConnection(TimeSpan displayTime)
             {
-                return Create("SuccessNotifies.SuccessfullyDeletedConnection", "Connection deleted.", NotifyTypes.Success, displayTime);
+                return Create("SuccessNotifies.SuccessfullyDeletedConnection", HomeDrawing_Res.SuccessNotifies_SuccessfullyDeletedConnection, NotifyTypes.Success, displayTime);
             }
 
             public static NotificationDescriptor SuccessfullyDropped(TimeSpan displayTime)
             {
-                return Create("SuccessNotifies.SuccessfullyDropped", "Element placed.", NotifyTypes.Success, displayTime);
+                return Create("SuccessNotifies.SuccessfullyDropped", HomeDrawing_Res.SuccessNotifies_SuccessfullyDropped, NotifyTypes.Success, displayTime);
             }
         }
 
@@ -73,12 +73,12 @@ namespace VelviBex.Model
         {
             public static NotificationDescriptor ConnectedToInvalidElement(TimeSpan displayTime)
             {
-                return Create("Errors.ConnectedToInvalidElement", "These elements cannot be connected.", NotifyTypes.Error, displayTime);
+                return Create("Errors.ConnectedToInvalidElement", HomeDrawing_Res.Errors_ConnectedToInvalidElement, NotifyTypes.Error, displayTime);
             }
 
             public static NotificationDescriptor UnsuccessfullyDropped(TimeSpan displayTime)
             {
-                return Create("Errors.UnsuccessfullyDropped", "The element could not be placed.", NotifyTypes.Error, displayTime);
+                return Create("Errors.UnsuccessfullyDropped", HomeDrawing_Res.Errors_UnsuccessfullyDropped, NotifyTypes.Error, displayTime);
             }
         }
     }

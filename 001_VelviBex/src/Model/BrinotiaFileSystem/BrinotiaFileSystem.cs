@@ -88,14 +88,14 @@ namespace VelviBex.Model.BrinotiaFileSystem
             if (!ConToPcb.Singleton.WaitForEvent(replyEvent, BlockTimeout, out reply) || reply == null)
             {
                 throw new BrinotiaFileSystemOperationException(BrinotiaFileSystemOperationResultCode.Timeout,
-                    string.Format("{0}: no reply from the controller.", fFileName));
+                    string.Format(ConToPcb_Res.Exception_FileSystemNoReply, fFileName));
             }
 
             var code = (BrinotiaFileSystemOperationResultCode)reply[0];
             if (code != BrinotiaFileSystemOperationResultCode.Ok)
             {
                 throw new BrinotiaFileSystemOperationException(code,
-                    string.Format("{0}: the controller reported error {1}.", fFileName, reply[0]));
+                    string.Format(ConToPcb_Res.Exception_FileSystemReportedError, fFileName, reply[0]));
             }
 
             return reply;
