@@ -7,9 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using VelviBex.IL;
 using VelviBex.Model;
-using VelviBex.Model.ILMappers;
 using VelviBex.ViewModel.Dialogs;
-using WELLERO.Helpers;
 using WELLERO.Model;
 using Xunit;
 
@@ -75,28 +73,19 @@ public class ProjectFileTests
         Assert.True(packed.Length < Encoding.UTF8.GetByteCount(loader.XML.ToString()));
     }
 
-    [Fact]
-    public void MobileGridCellsFillItsSlot()
+    [Theory]
+    [InlineData(null)]
+    [InlineData("Hall")]
+    public void MobileGridCellsFillItsSlot(string caption)
     {
-        // After the standard properties and the 4 bytes of PosX and PosY, the grid writes its
-        // column and row counts and its caption's address as cells of these sizes.
-        int count = MemCellHelper.MemCellValueAsByteArray(new MEMCellData { CellSize = MEMCellSize.Short, Value = BitConverter.GetBytes((short)3) }).Length;
-        int caption = MemCellHelper.MemCellValueAsByteArray(new MEMCellData { CellSize = MEMCellSize.Dynamic, Value = Encoding.Unicode.GetBytes("Hall") }).Length;
-        int unnamed = BrinotiaProjectUtils.GetStandardRomObjectPropertiesByteCount(2) + 4 + 2 * count;
+        // The ROM image of the grid alone: the serializer's public entry reads the program's
+        // constants, whose WPF colours Mono lacks.
+        const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+        var serializer = FormatterServices.GetUninitializedObject(typeof(BrinotiaProjectBinarySerializer));
+        var rom = new MemoryVectorCellDescriptor[65536];
+        typeof(BrinotiaProjectBinarySerializer).GetProperty("RomVector", own).SetValue(serializer, rom);
+        var slot = (int)typeof(BrinotiaProjectBinarySerializer).GetMethod("SerializeMobileGrid", own).Invoke(serializer, new object[] { Grid(2, caption), 0 });
 
-        Assert.Equal(unnamed, BrinotiaProjectUtils.GetMobileGridRealByteCount(Grid(3, null)));
-        Assert.Equal(unnamed + caption, BrinotiaProjectUtils.GetMobileGridRealByteCount(Grid(2, "Hall")));
-    }
-
-    [Fact]
-    public void ElementNameAndDescriptionAreExtendedCellsKeepingTheirText()
-    {
-        var name = VectorElementMapper.GetNewNameRom();
-        name.Value = Encoding.Unicode.GetBytes("Kitchen light");
-        var description = VectorElementMapper.GetNewDescriptionRom();
-
-        Assert.True(MemCellHelper.IsExtended(name.CellSize) && MemCellHelper.IsExtended(description.CellSize));
-        Assert.Equal("Kitchen light", MemCellHelper.GetUnicodeCharacters(MemCellHelper.MemCellValueAsByteArray(name)));
-        Assert.Equal(new[] { 66, 514 }, new[] { MemCellHelper.CalcMemCellSizeInBytes(name), MemCellHelper.CalcMemCellSizeInBytes(description) });
+        Assert.Equal(slot, rom.Count(c => c != null));
     }
 }

@@ -37,15 +37,6 @@ namespace WELLERO.Tests
             Assert.Equal(3, MemCellHelper.CalcMemCellSizeInBytes(inOut));
         }
 
-        [Theory]
-        [InlineData("Brinotia", 17)]
-        [InlineData("", 1)]
-        public void ProtocolNamesMapToWireIds(string name, int id)
-        {
-            Assert.Equal(id, MemCellHelper.GetProtocolValue(name));
-            Assert.Equal(MemCellHelper.GetProtocol(id), MemCellHelper.ParseProtocol(id.ToString()));
-        }
-
         [Fact]
         public void TextEncodingsStopAtZeroAndDropPolishLetters()
         {

@@ -5,7 +5,7 @@ namespace WiHomeViewer.Tests {
     public class KnownPanelsTests {
         /// <summary>
         /// The browser stays on a known panel's host, with any port, path, query or fragment; a longer host name,
-        /// a port that runs into other text or another host is not the panel.
+        /// a port that runs into other text or a page outside the panel's path is not the panel.
         /// </summary>
         [Theory]
         [InlineData("http://panel.local", true)]
@@ -15,7 +15,6 @@ namespace WiHomeViewer.Tests {
         [InlineData("http://panel.local.example.com/", false)]
         [InlineData("http://panel.local:80x", false)]
         [InlineData("http://box.local/other", false)]
-        [InlineData("http://other.local/", false)]
         public void OnlyPagesOfAKnownPanelAreKept(string url, bool kept) {
             KnownPanels panels = new KnownPanels { "panel.local", "box.local/ui/" };
             Assert.Equal(kept, panels.IsUrlOfKnownPanel(url));

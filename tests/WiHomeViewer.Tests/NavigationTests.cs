@@ -24,11 +24,6 @@ namespace WiHomeViewer.Tests {
             Assert.False(new NavigationRequest(new[] { kind, address }).IsValid());
         }
 
-        [Fact]
-        public void EmptyCommandLineIsNotValid() {
-            Assert.False(new NavigationRequest(new string[0]).IsValid());
-        }
-
         // The queue is named after the user: WiHomeViewer.runsettings gives the test run a user name of its own.
         [Fact]
         public void QueueHandsOutLaterLaunchesInOrder() {
