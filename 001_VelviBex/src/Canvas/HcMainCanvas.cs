@@ -1086,6 +1086,7 @@ namespace VelviBex.Canvas
 
                 //refresh
                 var visuals = visualData.VisualRepresentation.CreateVisuals(ViewModel.DTP.AsRealScale);
+                AddProblemIcons(visualData.VisualRepresentation as WELLERO.Model.VEInVDProperties, visuals);
 
                 //apply settings which are relative to its state
                 InitalizeNewVisuals(visuals, ViewModel);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using VelviBex.Extensions;
 using VelviBex.IL;
 using VelviBex.Model;
 using VelviBex.Model.ILMappers;
@@ -169,8 +170,18 @@ namespace VelviBex.ViewModel.MainWorkArea
                     changed = true;
                 }
                 if (changed)
-                    HomeDrawingViewModel.Events.SuggestInvalidateForRefresh(ve);
+                    RefreshOnItsFloor(ve);
             }
+        }
+
+        /// <summary>
+        /// Redraws the element on the floor it stands on, shown or not.
+        /// </summary>
+        private void RefreshOnItsFloor(VEInVDProperties ve)
+        {
+            var refresh = new HomeDrawingViewModel.EventBroker.RefreshIVisualElementEventArgs();
+            refresh.AddVisualElement(new HomeDrawingViewModel.EventBroker.RefreshIVisualElementData { VisualRepresentation = ve, ParentFloorId = ve.GetParentFloor(Correlations).StandardROMObjectProperties.ObjectId });
+            HomeDrawingViewModel.Events.SuggestRefreshIVisualElements(refresh);
         }
 
         /// <summary>
@@ -183,7 +194,7 @@ namespace VelviBex.ViewModel.MainWorkArea
         {
             var withoutConnection = new List<VEInVDProperties>();
             var withLowBattery = new List<VEInVDProperties>();
-            foreach (var ve in ves.Where(v => RomHelper.VEIsRFM(v)))
+            foreach (var ve in ves.Where(v => RomHelper.VEIsRFM(v) && v.StandardROMObjectProperties.Protocol == VEProtocol.RF.ToString()))
             {
                 int? connection = RamCellValue(ve, Consts.RFMConnectionStatusRamCellIndex);
                 int? battery = RomHelper.VEIsUsingBattery(ve) ? RamCellValue(ve, Consts.RFMBatteryLevelRamCellIndex) : null;
@@ -206,7 +217,7 @@ namespace VelviBex.ViewModel.MainWorkArea
                 else
                     ve.ResetElementHasProblemWithBattery();
                 if (changed)
-                    HomeDrawingViewModel.Events.SuggestInvalidateForRefresh(ve);
+                    RefreshOnItsFloor(ve);
             }
             RfmsWithoutConnectionViewModel.UpdateListOfRfmsWithoutConnection(withoutConnection, SelectModule);
             RfmsWithLowBatteryLevelViewModel.UpdateListOfRfmsWithLowBatteryLevel(withLowBattery, SelectModule);
