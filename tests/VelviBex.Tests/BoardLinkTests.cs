@@ -21,6 +21,7 @@ public class BoardLinkTests : IDisposable
     private readonly byte[] challenge = { 9, 8, 7, 6, 5, 4, 3, 2 };
     private string boardSecret = "factory";
     private byte? keyChangeReply = 1;
+    private CommandHandler sent;
 
     public BoardLinkTests()
     {
@@ -40,6 +41,7 @@ public class BoardLinkTests : IDisposable
     private void Answer(int destination, int command, byte[] data, int count)
     {
         byte[] reply = null;
+        sent = ConToPcb.Singleton.CommandQueue.Values.First(h => h.Sent && h.Command == command);
         switch (command)
         {
             case 0x1C:
@@ -65,14 +67,19 @@ public class BoardLinkTests : IDisposable
         return new BasicCommand { commandId = RecCommandsEvents.ChangeConnectionAuthKeyRet, parameters = new List<object> { User.GetHashedPassword(key) }, TimeoutSec = 2 };
     }
 
-    // The login exchange of Connector.AuthenticateConnectionByAuthKey.
+    // Connector's sign-in with the connection's data. ConToPcb hands a reply to its request's
+    // callback through Dispatcher.BeginInvoke(Delegate, object[]), which Mono lacks, so the test
+    // hands each reply on as the GUI thread does.
     private bool LogIn(PcbConnectionData data)
     {
-        ConToPcb.Singleton.SendConnectRequest(new CommandHandler { MyEvent = RecCommandsEvents.ConnectRequest });
-        Assert.True(ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.ConnectRequest, TimeSpan.FromSeconds(5), out byte[] received));
-        ConToPcb.Singleton.SendConnectAuthKey(new CommandHandler { MyEvent = RecCommandsEvents.ConnectAuthKey, OutData = data.SignChallenge(received, "default") });
-        Assert.True(ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.ConnectAuthKey, TimeSpan.FromSeconds(5), out byte[] answer));
-        return answer[0] == 1;
+        bool? loggedIn = null;
+        new Connector(null) { ConnectionModel = new PcbModel { ConnectionData = data } }.AuthenticateConnectionByAuthKey(null, "default", ok => loggedIn = ok);
+        foreach (var reply in new[] { RecCommandsEvents.ConnectRequest, RecCommandsEvents.ConnectAuthKey })
+        {
+            Assert.True(ConToPcb.Singleton.WaitForEvent(reply, TimeSpan.FromSeconds(5)));
+            sent.Callback(Tuple.Create(true, sent.ReceivedData));
+        }
+        return loggedIn.Value;
     }
 
     private static PcbConnectionData Typed(string key)
