@@ -17,7 +17,7 @@ public class StartupTests
 {
     // The shipped lamp from the library folder beside the program, without its shape: a shape
     // needs PresentationCore, which Mono does not load.
-    private static ResourceDescriptor ShippedLamp()
+    internal static ResourceDescriptor ShippedLamp()
     {
         XDocument lamp = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LibraryDirectories.LibraryDirName, LibraryDirectories.VEDirName, "Lamp.xml"));
         lamp.Root.Element("VectorSubElements").RemoveNodes();

@@ -660,6 +660,9 @@ namespace WELLERO.Helpers
                 case 13:
                     protocol = VEProtocol.SYSTEM;
                     break;
+                case 14:
+                    protocol = VEProtocol.Klf200;
+                    break;
                 case 17:
                     protocol = VEProtocol.Brinotia;
                     break;
@@ -711,6 +714,9 @@ namespace WELLERO.Helpers
                     break;
               case VEProtocol.SYSTEM:
                     id = 13;
+                    break;
+              case VEProtocol.Klf200:
+                    id = 14;
                     break;
               case VEProtocol.Brinotia:
                     id = 17;

@@ -77,6 +77,11 @@ namespace WELLERO.Model
 		WLS,
 		ZigBee,
 		/// <summary>
+		/// The elements of classes 4 to 255, 752 and 952 in pre-2 project files, which keep a node
+		/// id; wire id 14.
+		/// </summary>
+		Klf200,
+		/// <summary>
 		/// Other names of the members above, with the same values.
 		/// </summary>
 		BRINOTIA = Brinotia,
@@ -91,7 +96,6 @@ namespace WELLERO.Model
 		RFM2 = Brinotia,
 		HRF = Brinotia,
 		HC_p2_IR = Brinotia,
-		Klf200 = Brinotia,
 		/// <summary>
 		/// The devices of the EnOcean wizard and its USB gateway class 600.
 		/// </summary>
