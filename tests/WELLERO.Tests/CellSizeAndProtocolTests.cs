@@ -19,7 +19,7 @@ namespace WELLERO.Tests
             Assert.Equal(VEProtocol.LAN, MemCellHelper.GetProtocol(0x15));
             Assert.Equal(25, MemCellHelper.GetProtocolValue("AHLcoP"));
             Assert.Equal(1, MemCellHelper.GetProtocolValue(""));
-            Assert.Throws<NotImplementedException>(() => MemCellHelper.GetProtocol(25 + VEProtocol.ZigBee - VEProtocol.AHLcoP + 1));
+            Assert.Throws<NotImplementedException>(() => MemCellHelper.GetProtocol(25 + VEProtocol.Klf200 - VEProtocol.AHLcoP + 1));
         }
 
         [Fact]

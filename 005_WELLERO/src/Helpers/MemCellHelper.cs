@@ -660,9 +660,6 @@ namespace WELLERO.Helpers
                 case 13:
                     protocol = VEProtocol.SYSTEM;
                     break;
-                case 14:
-                    protocol = VEProtocol.Klf200;
-                    break;
                 case 17:
                     protocol = VEProtocol.Brinotia;
                     break;
@@ -691,7 +688,7 @@ namespace WELLERO.Helpers
                     protocol = VEProtocol.Modbus;
                     break;
                 default:
-                    if (protocolNb >= FirstFamilyProtocolId && protocolNb <= FirstFamilyProtocolId + (VEProtocol.ZigBee - VEProtocol.AHLcoP))
+                    if (protocolNb >= FirstFamilyProtocolId && protocolNb <= FirstFamilyProtocolId + (VEProtocol.Klf200 - VEProtocol.AHLcoP))
                     {
                         protocol = VEProtocol.AHLcoP + (protocolNb - FirstFamilyProtocolId);
                         break;
@@ -714,9 +711,6 @@ namespace WELLERO.Helpers
                     break;
               case VEProtocol.SYSTEM:
                     id = 13;
-                    break;
-              case VEProtocol.Klf200:
-                    id = 14;
                     break;
               case VEProtocol.Brinotia:
                     id = 17;
@@ -746,7 +740,7 @@ namespace WELLERO.Helpers
                     id = 24;
                     break;
                 default:
-                    if (veProtocol >= VEProtocol.AHLcoP && veProtocol <= VEProtocol.ZigBee)
+                    if (veProtocol >= VEProtocol.AHLcoP && veProtocol <= VEProtocol.Klf200)
                     {
                         id = FirstFamilyProtocolId + (veProtocol - VEProtocol.AHLcoP);
                         break;

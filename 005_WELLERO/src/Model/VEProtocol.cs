@@ -78,7 +78,7 @@ namespace WELLERO.Model
 		ZigBee,
 		/// <summary>
 		/// The elements of classes 4 to 255, 752 and 952 in pre-2 project files, which keep a node
-		/// id; wire id 14.
+		/// id.
 		/// </summary>
 		Klf200,
 		/// <summary>
