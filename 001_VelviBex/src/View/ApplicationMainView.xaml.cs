@@ -91,7 +91,7 @@ namespace VelviBex.View
         /// Offers to save the loaded project (Save / No / Cancel) and saves it on Save; false when
         /// the user cancels.
         /// </summary>
-        private bool OfferToSaveProject()
+        internal bool OfferToSaveProject()
         {
             if (ProjectLoader.Instance.ProjectLoaded != true)
                 return true;
@@ -224,7 +224,7 @@ namespace VelviBex.View
         /// </summary>
         private void ribbonTabProject_Connect_Click(object sender, RoutedEventArgs e)
         {
-            ProjectModel pm = ProjectLoader.Instance.CurrentProject;
+            ProjectModel pm = ProjectModel.DefaultPcbSolution;
             if (new ConnectWindow(pm) { Owner = this }.ShowDialog() == true && OfferToSaveProject())
                 new LoadProject(vm, pm) { Owner = this, Mode = LoadProject.DialogMode.Loading }.ShowDialog();
         }

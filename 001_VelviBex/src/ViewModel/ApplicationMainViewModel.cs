@@ -806,6 +806,8 @@ namespace VelviBex.ViewModel
         private void NewHomeDrawingCommand_Executed()
         {
             @AppFlowLog.Debug("New project executed.");
+            if (!((ApplicationMainView)Application.Current.MainWindow).OfferToSaveProject())
+                return;
             // The new project is a draft named first, as ManageProjects' New creates it.
             ProjectModel projectModel = ProjectModel.DefaultPcbSolution;
             if (new NewProject(projectModel) { Owner = Application.Current.MainWindow }.ShowDialog() != true)

@@ -272,11 +272,12 @@ namespace VelviBex.ProjectManagement.Model
             ProjectsList = source.ProjectsList;
             Users = source.Users.Copy();
             NotesCollection = new List<NoteModel>(source.NotesCollection);
+            var connectionData = source.PcbModel.ConnectionData;
             PcbModel = new PcbModel { FolderName = source.FolderName };
-            if (source.PcbModel.ConnectionData != null)
+            if (connectionData != null)
             {
                 PcbModel.ConnectionData = new PcbConnectionData();
-                PcbModel.ConnectionData.Copy(source.PcbModel.ConnectionData);
+                PcbModel.ConnectionData.Copy(connectionData);
             }
         }
 
