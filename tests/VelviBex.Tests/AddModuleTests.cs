@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Threading;
 using PCBConnection;
+using Utils.Localisation;
 using VelviBex.AddModule;
 using VelviBex.AddModule.DataObjects;
 using VelviBex.AddModule.Model;
 using VelviBex.AddModule.View;
 using VelviBex.Model;
+using VelviBex.ViewModel;
+using WELLERO.Helpers;
+using WELLERO.Model;
 using Xunit;
 
 /// <summary>
@@ -57,6 +63,14 @@ public class AddModuleTests : IDisposable
         return Bytes(networkInterface, 0, address, 0, BitConverter.GetBytes((ushort)7), BitConverter.GetBytes(classId), 1, 2);
     }
 
+    // The wizard makes each found device from the shipped library element its model's filter selects.
+    private static Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>> ShippedModules()
+    {
+        XmlStringProvider.InitializeForDefaultPhrases();
+        VectorElementsManager.Initialize(StartupTests.ShippedLibrary());
+        return new VEPickerViewModel().AddModuleVEs;
+    }
+
     [Fact]
     public void GatewayScanListsEachReportedGatewayOnce()
     {
@@ -69,6 +83,7 @@ public class AddModuleTests : IDisposable
         Assert.Equal("fd00::12:3456%eth0", gateway.GatewayID);
         Assert.Equal(12, gateway.ClassID);
         Assert.Equal(0x123456u, gateway.PanID);
+        Assert.NotNull(OneVEInPickerViewModelFactory.GetVMByProtocolAndClass(ShippedModules(), VEProtocol.ZWIR, gateway.ClassID));
     }
 
     [Fact]
@@ -84,6 +99,7 @@ public class AddModuleTests : IDisposable
         Assert.Equal("fd00::5", module.IPv6Address);
         Assert.Equal(150, module.ClassID);
         Assert.Same(gateway, module.gateway);
+        Assert.NotNull(OneVEInPickerViewModelFactory.GetVMByProtocolAndClass(ShippedModules(), VEProtocol.ZWIR, module.ClassID));
     }
 
     [Fact]
@@ -96,6 +112,7 @@ public class AddModuleTests : IDisposable
 
         Assert.True(status.Success, status.ErrorMessage);
         Assert.Equal(33, model.SelectedDevice.ClassId);
+        Assert.NotNull(OneVEInPickerViewModelFactory.GetVMByProtocolAndClass(ShippedModules(), VEProtocol.BrinotiaGeneric, model.SelectedDevice.ClassId));
     }
 
     [Fact]
@@ -121,5 +138,7 @@ public class AddModuleTests : IDisposable
         Assert.True(status.Success, status.ErrorMessage);
         Assert.Equal(0x12345678u, model.SelectedDevice.ID);
         Assert.Equal(0xA5, model.SelectedDevice.RORG);
+        Assert.Contains(OneVEInPickerViewModelFactory.GetVMListForProtocol(ShippedModules(), MemCellHelper.GetProtocolValue(VEProtocol.EnOceanGeneric)),
+            ve => EnOceanDevice.GetEnOceanType(ve.VEProperties) == model.SelectedDevice.RORG);
     }
 }

@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using HEL;
 using Utils.IO;
 using Utils.Localisation;
+using VelviBex.AddModule;
 using VelviBex.Model;
 using VelviBex.ProjectManagement.Model;
 using VelviBex.ProjectManagement.ViewModel;
@@ -15,14 +16,20 @@ using Xunit;
 
 public class StartupTests
 {
-    // The shipped lamp from the library folder beside the program, without its shape: a shape
-    // needs PresentationCore, which Mono does not load.
-    private static ResourceDescriptor ShippedLamp()
+    // The shipped library as LibraryDirectories lists it for the main window's load, each element
+    // without its shapes: a shape needs PresentationCore, which Mono does not load.
+    internal static ResourceDescriptor[] ShippedLibrary()
     {
-        XDocument lamp = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LibraryDirectories.LibraryDirName, LibraryDirectories.VEDirName, "Lamp.xml"));
-        lamp.Root.Element("VectorSubElements").RemoveNodes();
-        lamp.Save(Path.Combine(Path.GetTempPath(), "startup-lamp.xml"));
-        return new ResourceDescriptor("startup-lamp.xml", ResourceLookupType.FileSystem, Path.GetTempPath());
+        string dir = Path.Combine(Path.GetTempPath(), "shipped-library");
+        Directory.CreateDirectory(dir);
+        return LibraryDirectories.VectorElementsFlatList.Select(d =>
+        {
+            string name = d.Path.Split('\\').Last();
+            XDocument ve = XDocument.Load(Path.Combine(LibraryDirectories.LibraryVectorElementsDir, name));
+            ve.Root.Element("VectorSubElements").RemoveNodes();
+            ve.Save(Path.Combine(dir, name));
+            return new ResourceDescriptor(name, ResourceLookupType.FileSystem, dir);
+        }).ToArray();
     }
 
     // App.OnStartup starts the phrase provider this way before anything reads a phrase.
@@ -30,23 +37,28 @@ public class StartupTests
     public void StartedPhrasesFindANamedElementsCellsByName()
     {
         XmlStringProvider.InitializeForDefaultPhrases();
-        VEProperties lamp = VEProperties.XmlDeserialize(ShippedLamp());
+        VectorElementsManager.Initialize(ShippedLibrary());
+        VEProperties lamp = VectorElementsManager.GetDirectVEPropertiesReferenceForFileName("Lamp");
 
-        Assert.Same(lamp.ROMCells[0], lamp.GetROMCell("Output"));
+        Assert.Same(lamp.ROMCells[16], lamp.GetROMCell("Output"));
         Assert.Same(lamp.RAMCells[0], lamp.GetRAMCell("State"));
     }
 
+    // The palette lists the lamp; the Protocols group takes one element of category All for each
+    // protocol the board reports, and for LAN, which the add-module model appends.
     [Fact]
-    public void ShippedLibraryElementIsListedInThePalette()
+    public void ShippedLibraryFillsThePaletteAndTheProtocols()
     {
         XmlStringProvider.InitializeForDefaultPhrases();
-        VectorElementsManager.Initialize(new[] { ShippedLamp() });
+        VectorElementsManager.Initialize(ShippedLibrary());
+        var palette = new VEPickerViewModel();
 
-        OneVEInPickerViewModel entry = new VEPickerViewModel().VEs.Values.SelectMany(group => group).Single();
-        Assert.Equal(12, entry.VEProperties.Class);
-        Assert.Equal(VEProtocol.Brinotia, entry.VEProperties.Protocol);
-        Assert.Equal("Lamp", entry.VEProperties.VectorElementName.Phrase);
-        Assert.True(entry.VEProperties.GetDefaultPreset().GetChangeFor("Bulb").IsVisible);
+        OneVEInPickerViewModel lamp = palette.VEs.Values.SelectMany(group => group).Single();
+        Assert.Equal("Lamp", lamp.VEProperties.VectorElementName.Phrase);
+        Assert.True(lamp.VEProperties.GetDefaultPreset().GetChangeFor("Bulb").IsVisible);
+        var reported = new[] { 17, 22, 23, 0x15 }.Select(id => new ProtocolData { id = id }).ToList();
+        Assert.Equal(new[] { VEProtocol.Brinotia, VEProtocol.ZWIR, VEProtocol.EnOcean, VEProtocol.LAN },
+            OneVEInPickerViewModelFactory.GetProtocolsVEs(palette.AllProtocolsVEs, reported).Select(ve => ve.VEProperties.Protocol).ToArray());
     }
 
     // ManageProjects' "..." makes the model from the path; a second import of the same name gets its own draft.
