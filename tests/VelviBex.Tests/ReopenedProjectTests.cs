@@ -23,14 +23,14 @@ public class ReopenedProjectTests
     }
 
     // A vector element's file entry holds its connections, whose line colours are WPF's, so the
-    // shipped lamp's standard properties (protocol, class, ids, node id) are saved and reopened
+    // shipped Brinotia module's standard properties (protocol, class, ids, node id) are saved and reopened
     // through the project file's own writer and reader of that part.
     [Fact]
     public void SavedAndReopenedLibraryElementGivesTheSameRomImage()
     {
         XmlStringProvider.InitializeForDefaultPhrases();
-        VEProperties lamp = VEProperties.XmlDeserialize(StartupTests.ShippedLamp());
-        var placed = new StandardRomObjectPropertiesDTO { Protocol = lamp.Protocol, Class = lamp.Class, ObjectId = 5 };
+        VEProperties module = StartupTests.ShippedLibrary().Select(VEProperties.XmlDeserialize).Single(ve => ve.Protocol == VEProtocol.Brinotia && ve.Class > 0);
+        var placed = new StandardRomObjectPropertiesDTO { Protocol = module.Protocol, Class = module.Class, ObjectId = 5 };
         var saved = new XElement("VectorElement");
         typeof(BrinotiaProjectXmlSerializer).GetMethod("SerializeStandardRomHeader", Own).Invoke(new BrinotiaProjectXmlSerializer(), new object[] { placed, saved });
         var reopened = new StandardRomObjectPropertiesDTO();

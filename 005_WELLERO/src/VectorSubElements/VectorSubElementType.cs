@@ -17,12 +17,6 @@ namespace WELLERO.VectorSubElements
 		Cross,
 		Triangle,
 		ConstantStringVisible,
-		HorizontalDriver,
-		HorizontalReceiver,
-		VerticalDriver,
-		VerticalReceiver,
-		InputReceiver,
-		OutputDriver,
 		MemCellInput,
 		MemCellVisible,
 		MeteoInputPoint,
@@ -37,7 +31,13 @@ namespace WELLERO.VectorSubElements
 		/// </summary>
 		In = Input,
 		InputPoint = Input,
+		InputReceiver = Input,
+		HorizontalDriver = Input,
+		VerticalDriver = Input,
 		Out = Output,
-		OutputPoint = Output
+		OutputPoint = Output,
+		OutputDriver = Output,
+		HorizontalReceiver = Output,
+		VerticalReceiver = Output
 	}
 }
