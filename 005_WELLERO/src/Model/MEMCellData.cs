@@ -361,15 +361,15 @@ namespace WELLERO.Model
         RAM,
         ProjectOnly,
         EEPCell,
-        EditableByUser,
-        EditableByInstaller,
-        RamValue,
         /// <summary>
         /// Other names of the members above, with the same values.
         /// </summary>
         Rom = ROM,
         ROMCell = ROM,
+        EditableByInstaller = ROM,
         Ram = RAM,
-        RAMCell = RAM
+        RAMCell = RAM,
+        EditableByUser = RAM,
+        RamValue = RAM
     }
 }

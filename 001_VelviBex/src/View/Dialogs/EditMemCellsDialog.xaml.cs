@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using VelviBex.Model;
@@ -296,9 +297,39 @@ namespace VelviBex.View.Dialogs
             }
         }
 
+        /// <summary>
+        /// A slider or float slider cell takes its range and step from its editor parameter,
+        /// "minimum;maximum;step". The templates start wide, so the bound value is not clamped
+        /// before this.
+        /// </summary>
         private void Slider_OnLoaded(object sender, RoutedEventArgs e)
         {
-            _sliders.Add(sender as Slider);
+            var slider = (Slider) sender;
+            _sliders.Add(slider);
+
+            var mcd = (MEMCellData) slider.DataContext;
+            if (mcd.MemCellValueEditorParameter.IsNullOrEmpty()) return;
+            try
+            {
+                if (mcd.MemCellValueEditor == MemCellValueEditorTypes.FloatSlider)
+                {
+                    var range = new MemCellEditorParametersHelper.FloatSlider(mcd.MemCellValueEditorParameter.Phrase);
+                    slider.Minimum = range.Minimum;
+                    slider.Maximum = range.Maximum;
+                    slider.TickFrequency = range.Frequency;
+                }
+                else
+                {
+                    var range = new MemCellEditorParametersHelper.Slider(mcd.MemCellValueEditorParameter.Phrase);
+                    slider.Minimum = range.Minimum;
+                    slider.Maximum = range.Maximum;
+                    slider.TickFrequency = range.Frequency;
+                }
+            }
+            catch (Exception ex)
+            {
+                log4net.LogManager.GetLogger("AppFlowLog").Error("Slider parameter error", ex);
+            }
         }
 
         private void Selector_OnSelected(object sender, RoutedEventArgs e)
@@ -340,6 +371,13 @@ namespace VelviBex.View.Dialogs
         {
             var cbox = (ComboBox) sender;
             var memCell = (MEMCellData) cbox.DataContext;
+            // An option list shows the items of its editor parameter; the cell holds the index of
+            // the chosen one, which each item carries as its Tag.
+            if (cbox.ItemsSource == null && memCell.MemCellValueEditor == MemCellValueEditorTypes.InBoardIntegerOptionList
+                && !memCell.MemCellValueEditorParameter.IsNullOrEmpty())
+                cbox.ItemsSource = new MemCellEditorParametersHelper.ComboBox(memCell.MemCellValueEditorParameter.Phrase).Items
+                    .Select((item, index) => new ComboBoxItem {Content = item, Tag = index.ToString()}).ToList();
+
             if (!string.IsNullOrEmpty(memCell.DependentCellsConfig))
                 memCell.ParseDependentCellsConfig();
 
@@ -418,7 +456,14 @@ namespace VelviBex.View.Dialogs
 
 
             var b = tb?.GetBindingExpression(TextBox.TextProperty);
-            var o = b.DataItem as MEMCellData;
+            var o = (MEMCellData) tb.DataContext;
+            // A text cell has no binding: its text is read from its bytes here and written back
+            // by TextBox_OnTextChanged, both through MemCellHelper.
+            if (!BindingOperations.IsDataBound(tb, TextBox.TextProperty))
+            {
+                ShowCellText(tb);
+                tb.TextChanged += TextBox_OnTextChanged;
+            }
             // Chooses which text box gets initial focus: the name cell, cell 15, or cell 9 on
             // class 907 elements.
             if (!(o.Id != VEProperties.NameRomId && o.Id != 15) || (o.Id == 9 && this.EditorParams.VE.VE.Class == 907))
@@ -431,6 +476,37 @@ namespace VelviBex.View.Dialogs
             // values.
             if (b == null) return;
             b.UpdateSource();
+        }
+
+        /// <summary>
+        /// Writes the typed text into the cell's bytes, which keep their length: a longer text is
+        /// cut and a shorter one is followed by zeros; an empty text clears the cell.
+        /// </summary>
+        private void TextBox_OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            var tb = (TextBox) sender;
+            var mcd = (MEMCellData) tb.DataContext;
+            if (string.IsNullOrEmpty(tb.Text))
+                MemCellHelper.ClearMemCellValue(mcd);
+            else
+                MemCellHelper.ParseMemCellValueFromByteArray(IsUnicodeText(mcd)
+                    ? MemCellHelper.GetValueFromUnicodeCharacters(tb.Text)
+                    : MemCellHelper.GetValueFromAsciiCharacters(tb.Text), mcd);
+        }
+
+        private static void ShowCellText(TextBox tb)
+        {
+            var mcd = (MEMCellData) tb.DataContext;
+            tb.Text = IsUnicodeText(mcd) ? MemCellHelper.GetUnicodeCharacters(mcd.Value) : MemCellHelper.GetAsciiCharacters(mcd.Value);
+        }
+
+        /// <summary>
+        /// The Unicode text editors keep UTF-16; the other text editors keep ASCII.
+        /// </summary>
+        private static bool IsUnicodeText(MEMCellData mcd)
+        {
+            return mcd.MemCellValueEditor == MemCellValueEditorTypes.TextUnicode ||
+                   mcd.MemCellValueEditor == MemCellValueEditorTypes.TextBlockUnicode;
         }
 
         private void Slider_OnLostMouseCapture(object sender, MouseEventArgs e)
@@ -582,6 +658,10 @@ namespace VelviBex.View.Dialogs
                     // every later cell onto the wrong bytes.
                     offset += memCellSize;
                 }
+
+                // Text cells have no binding, so they show the read values here.
+                foreach (var tb in _tbs.Where(t => !BindingOperations.IsDataBound(t, TextBox.TextProperty)))
+                    ShowCellText(tb);
             }
             else
             {
@@ -655,6 +735,7 @@ namespace VelviBex.View.Dialogs
             }
             else
             {
+                if (_accepted) EditorParams.AcceptCommand.Execute(EditorParams);
                 DialogResult = true;
             }
         }
@@ -692,11 +773,10 @@ namespace VelviBex.View.Dialogs
             {
                 btnCancel_Click(null, new RoutedEventArgs());
             }
-            // Enter runs the accept command and closes the dialog directly, without going through
-            // btnAccept_Click.
+            // Enter accepts and closes the dialog directly, without going through btnAccept_Click;
+            // the closing checks then run the accept command.
             if (e != null && e.Key == Key.Return)
             {
-                EditorParams.AcceptCommand.Execute(EditorParams);
                 _accepted = true;
                 DialogResult = true;
             }

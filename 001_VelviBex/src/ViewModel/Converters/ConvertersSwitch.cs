@@ -235,9 +235,9 @@ namespace VelviBex.ViewModel.Converters
                 {
                     byte maxval = 0x7F;
                     byte arrayval = array[0];
-                    // Masking with 0x7F turns 0x85 into 5.
+                    // Masking with 0x7F turns 0x85 into 5, returned as the slider's double.
                     arrayval &= maxval;                                        
-                    return NumericConverter.Convert(new byte[] { arrayval });
+                    return (double) NumericConverter.Convert(new byte[] { arrayval });
                 }
                 
             }
