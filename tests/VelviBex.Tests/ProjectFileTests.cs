@@ -7,7 +7,9 @@ using System.Text;
 using System.Xml.Linq;
 using VelviBex.IL;
 using VelviBex.Model;
+using VelviBex.Model.ILMappers;
 using VelviBex.ViewModel.Dialogs;
+using WELLERO.Helpers;
 using WELLERO.Model;
 using Xunit;
 
@@ -87,5 +89,24 @@ public class ProjectFileTests
         var slot = (int)typeof(BrinotiaProjectBinarySerializer).GetMethod("SerializeMobileGrid", own).Invoke(serializer, new object[] { Grid(2, caption), 0 });
 
         Assert.Equal(slot, rom.Count(c => c != null));
+    }
+
+    [Fact]
+    public void ElementNameAndDescriptionKeepTheirTextInTheRomImage()
+    {
+        // The serializer writes an element's name and description cells as it writes the grid's.
+        const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+        var serializer = FormatterServices.GetUninitializedObject(typeof(BrinotiaProjectBinarySerializer));
+        MethodInfo serializeCell = typeof(BrinotiaProjectBinarySerializer).GetMethod("SerializeCell", own);
+        foreach (var cell in new[] { VectorElementMapper.GetNewNameRom(), VectorElementMapper.GetNewDescriptionRom() })
+        {
+            var rom = new MemoryVectorCellDescriptor[4096];
+            typeof(BrinotiaProjectBinarySerializer).GetProperty("RomVector", own).SetValue(serializer, rom);
+            serializeCell.Invoke(serializer, new object[] { cell.Name.DefaultPhrase, "", cell.CellSize, Encoding.Unicode.GetBytes("Kitchen light"), 0, "Lamp", "1" });
+            byte[] written = rom.TakeWhile(c => c != null).Select(c => c.Value).ToArray();
+
+            Assert.Equal("Kitchen light", Encoding.Unicode.GetString(written).TrimEnd('\0'));
+            Assert.Equal(MemCellHelper.CalcMemCellSizeInBytes(cell), written.Length);
+        }
     }
 }
