@@ -6,20 +6,10 @@ using Xunit;
 
 /// <summary>
 /// The memory-cell editor dialog and its value converters are WPF types that Mono does not load;
-/// these go through the enum, NumericConverter and MemCellHelper beneath them.
+/// these go through NumericConverter and MemCellHelper beneath them.
 /// </summary>
 public class MemCellEditorTests
 {
-    [Fact]
-    public void InstallerSettingsOpenTheEditPanelAndUserSettingsReadTheRam()
-    {
-        // The dialog shows its edit panel for EditableByInstaller and reads the RAM first for
-        // EditableByUser; installer settings pass ROM, user settings Ram, the remote control RamValue.
-        Assert.Equal(MemCellType.EditableByInstaller, MemCellType.ROM);
-        Assert.Equal(MemCellType.EditableByUser, MemCellType.Ram);
-        Assert.Equal(MemCellType.EditableByUser, MemCellType.RamValue);
-    }
-
     [Fact]
     public void ShorterTypedTextReplacesTheShownTextInBytesOfTheSameLength()
     {

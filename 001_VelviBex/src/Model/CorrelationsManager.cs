@@ -273,7 +273,7 @@ namespace VelviBex.Model
             int sourceMemCellId, int targetMemCellId, string sourceVSEName, string targetVSEName, List<Point> linePoints, bool shapeChanged,
             Color lineColor, double brushSize, string lineDescription, bool descriptionAlwaysVisible, bool isRichConnection)
         {
-            bool fromOutput = sourceType == VectorSubElementType.Output || sourceType == VectorSubElementType.MeteoOutputPoint || sourceType == VectorSubElementType.OutputDriver;
+            bool fromOutput = sourceType == VectorSubElementType.Output || sourceType == VectorSubElementType.MeteoOutputPoint;
             if (fromOutput)
             {
                 Swap(ref sourceId, ref targetId);

@@ -340,7 +340,7 @@ namespace WELLERO.Model
         /// <summary>
         /// Other names of the members above, with the same values.
         /// </summary>
-        Combobox = OptionListCombo,
+        Combobox = TextUnicode,
         ConstInteger = ConstIntegerValue,
         FloatSlider = FloatSliderValue,
         HexInteger = HexMaskInteger,

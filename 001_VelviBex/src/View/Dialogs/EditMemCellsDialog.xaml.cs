@@ -480,13 +480,16 @@ namespace VelviBex.View.Dialogs
 
         /// <summary>
         /// Writes the typed text into the cell's bytes, which keep their length: a longer text is
-        /// cut and a shorter one is followed by zeros; an empty text clears the cell.
+        /// cut and a shorter one is followed by zeros; an empty text clears the cell. The element's
+        /// name and description hold the UTF-16 of the whole text, at its own length.
         /// </summary>
         private void TextBox_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             var tb = (TextBox) sender;
             var mcd = (MEMCellData) tb.DataContext;
-            if (string.IsNullOrEmpty(tb.Text))
+            if (mcd.Name.DefaultPhrase == VEProperties.NameRomName || mcd.Name.DefaultPhrase == "elementDesc")
+                mcd.Value = MemCellHelper.GetValueFromUnicodeCharacters(tb.Text);
+            else if (string.IsNullOrEmpty(tb.Text))
                 MemCellHelper.ClearMemCellValue(mcd);
             else
                 MemCellHelper.ParseMemCellValueFromByteArray(IsUnicodeText(mcd)
