@@ -121,10 +121,10 @@ namespace VelviBex.AddModule.Model
                     bool toAdd = true;
                     for (int i = 0; i < protocols.Count; i++)
                     {
-                        // A stored entry that does not deserialize gives null here, and reading
-                        // prot.name then throws.
+                        // A stored entry that does not deserialize gives null here and is
+                        // passed over.
                         ProtocolData prot = DeserializeProtocolDataFromString(protocols[i]);
-                        if (prot.name == p.name)
+                        if (prot != null && prot.name == p.name)
                         {
                             // defined already
                             toAdd = false;
