@@ -754,6 +754,7 @@ namespace VelviBex.Canvas
                     _iXSnapGuideline.Guideline.Properties.EndPoint = new System.Windows.Point(e.X.Value, ActualHeight);
                     _iXSnapGuideline.Guideline.Properties.Freeze();
                     _iXSnapGuideline.Guideline.RefreshDrawing(false);
+                    _iXSnapGuideline.Coord = e.X.Value;
                 }
             }
             if (e.Y.HasValue)
@@ -778,6 +779,7 @@ namespace VelviBex.Canvas
                     _iYSnapGuideline.Guideline.Properties.EndPoint = new System.Windows.Point(ActualWidth, e.Y.Value);
                     _iYSnapGuideline.Guideline.Properties.Freeze();
                     _iYSnapGuideline.Guideline.RefreshDrawing(false);
+                    _iYSnapGuideline.Coord = e.Y.Value;
                 }
             }
 
@@ -1736,6 +1738,9 @@ namespace VelviBex.Canvas
             {
                 ProcessDeletedIVisualRepresentation(_iAllVisuals[pair.Value], pair.Key);
                 ProcessAddedToCurrentFloor(_iAllVisuals[pair.Value], pair.Key);
+                if (_iAllVisuals[pair.Value] != SelectedFloorVisuals)
+                    foreach (var vis in _iAllVisuals[pair.Value][pair.Key.VisualRepresentationId])
+                        _iDovse.Remove(vis);
                 ViewModel.RedrawAllConnectionsFor(pair.Key);
             }
 
@@ -1964,8 +1969,8 @@ namespace VelviBex.Canvas
         private static int _roomCounter = 1;
 
         /// <summary>
-        /// Holds a guideline and the coordinate it was created at. Coord is set only on creation,
-        /// so later calls compare new values against that first coordinate.
+        /// Holds a guideline and the coordinate it is currently drawn at. Coord is updated whenever
+        /// the guideline moves, so later calls compare new values against the drawn coordinate.
         /// </summary>
         private class SnapHelper
         {
