@@ -15,10 +15,11 @@ namespace VelviBex.Command
 
         public bool CanExecute(object parameter)
         {
-            // A parameter of another type, including null, counts as executable, so Execute may
-            // then fail on the cast.
+            // A parameter of another type counts as executable only when no predicate is set;
+            // null is passed to the predicate where T can hold it.
             if (!(parameter is T))
-                return true;
+                return iCanExecute == null
+                    || (parameter == null && default(T) == null && iCanExecute(default(T)));
 
             return iCanExecute == null ? true : iCanExecute((T)parameter);
         }
