@@ -68,6 +68,7 @@ namespace VelviBex.IL
             var ramVector = Correlations.GenerateRAMVector(dynamicRam);
 
             ModbusRom = new List<DynamicRomEntry>();
+            modbusConnections.Clear();
             int offset = 0;
 
             // Serialize BrinotiaProjectHeaderDTO
@@ -287,8 +288,8 @@ namespace VelviBex.IL
 
             // get the real rom vector size (maybe less)
             int romVectorRealSize = 0;
-            // Trailing zero bytes are cut off, so the returned image ends at its last non-zero
-            // byte.
+            // The returned image ends at its last non-zero byte or at the end of the strings
+            // region, whichever is later, so string terminators are kept.
             for (int i = RomVector.Length - 1; i >= 0; i--)
             {
                 if (memBytes[i] != 0)
@@ -297,6 +298,7 @@ namespace VelviBex.IL
                     break;
                 }
             }
+            romVectorRealSize = System.Math.Max(romVectorRealSize, byteCount);
 
             byte[] realRomVector = new byte[romVectorRealSize];
             if (Utils.Consts.UseDMAforAll)
@@ -465,16 +467,16 @@ namespace VelviBex.IL
             offset = FillHCString(HeaderDTO.InstallerCompany, InstallerCompanyAsUTF8ByteCount, memoryVector, offset); //installer company hc string
             offset = FillUTCTimeZoneId(memoryVector, offset);
 
-            // 355 is the fixed part of the header, including the 128-byte project name. The rest
-            // is the length bytes and UTF-8 bytes of the counted strings and the time zone id.
-            if (RealRomHeaderPCBAwareBytesCount + RealRomHeaderStringsBytesCount > 1024)
+            // The offset reached here covers the fixed part of the header, including the 128-byte
+            // project name, the length bytes and UTF-8 bytes of the counted strings and the time zone id.
+            if (offset > 1024)
             {
                 // this means the part of the vector used by PCB overflow our part of ROM so the device cannot work.
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_FinalyQuantityOfBytesHeaderIsToBig);
             }
             // The header always takes exactly 1024 bytes, whatever was written, so the first
             // floor, room or element starts at offset 1024. The check above keeps the fixed
-            // 355-byte part plus the length-prefixed strings within that block.
+            // part plus the length-prefixed strings within that block.
             return 1024;
         }
 
