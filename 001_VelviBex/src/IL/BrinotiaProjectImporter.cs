@@ -580,6 +580,11 @@ namespace VelviBex.IL
                         ve.StandardRomObjectPropertiesDTO.Protocol = veProperties.Protocol;
                     }
                 }
+                else if (element is BrinotiaVectorElementDTO)
+                {
+                    if (lastVEId < element.StandardRomObjectPropertiesDTO.ObjectId)
+                        lastVEId = element.StandardRomObjectPropertiesDTO.ObjectId;
+                }
                 else
                 {
                     // No ROM object
