@@ -31,9 +31,9 @@ namespace VelviBex.IL
         #endregion
         public BrinotiaProjectDTO DeserializeBrinotiaProject(XDocument xDoc)
         {
-            if (memCache.ContainsKey(xDoc.Root.Value.ToLower()))
+            if (memCache.ContainsKey(xDoc.ToString()))
             {
-                return memCache[xDoc.Root.Value.ToLower()];
+                return memCache[xDoc.ToString()];
             }
             
             BrinotiaProjectDTO projectDTO = new BrinotiaProjectDTO();
@@ -53,7 +53,7 @@ namespace VelviBex.IL
             {
                 DeserializeMobileDisplayProperties(mdp, projectDTO);
             }
-            memCache[xDoc.Root.Value.ToLower()] = projectDTO;
+            memCache[xDoc.ToString()] = projectDTO;
 
             //Security
             try
