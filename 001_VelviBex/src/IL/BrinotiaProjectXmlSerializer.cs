@@ -493,7 +493,7 @@ namespace VelviBex.IL
                     {
                         byte[] unicodeBytes = Encoding.Unicode.GetBytes(memCell.CellValue);
                         memCell.CellValue = Encoding.UTF8.GetString(Encoding.Convert(Encoding.Unicode, Encoding.UTF8, unicodeBytes));
-                        memCell.CellValue = memCell.CellValue.Replace("\x01", "").Replace("\0", "").Replace("\x05", "");
+                        memCell.CellValue = memCell.CellValue.Replace("\x01", "").Replace("\0", "").Replace("\x05", "").Replace("\x19", "");
                     }
                 }
 
