@@ -43,6 +43,7 @@ namespace VelviBex.IL
         InstallerFirstName = InstallerFirstName,
         InstallerPhone = InstallerPhone,
         InstallerLastName = InstallerLastName,
+        VersionRevision = VersionRevision,
         IsSummerTimeUsed = IsSummerTimeUsed,
         Latitude = Latitude,
         Longitude = Longitude,
