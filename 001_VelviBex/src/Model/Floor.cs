@@ -82,7 +82,7 @@ namespace VelviBex.Model
         room.Clear();
       this.Rooms.Clear();
       this.StandardROMObjectProperties.Clear();
-      this.FloorAdditionalRAM.Clear();
+      this.FloorAdditionalRAM = new FloorRAM();
     }
     //----------------------------------------------------------------------------------------
     public ObservableCollection<Room> Rooms { get; set; }
