@@ -938,7 +938,7 @@ namespace VelviBex.Model
                 displayLines.Add(vs);
             }
 
-            if (DescriptionAlwaysVisible && !iCorrelations.IsOnRemote)
+            if (DescriptionAlwaysVisible && !iCorrelations.IsOnRemote && MemPointsPosition.Count > 1)
             {
                 var descriptionLine = 80.0d;
                 var lineDescriptionPixelSize = 50 * LineDescription.Length;
@@ -960,8 +960,7 @@ namespace VelviBex.Model
                     }
                 }
 
-                // This needs at least two stored points. With an empty or single-point
-                // MemPointsPosition, index lineDescriptionIndex + 1 is out of range.
+                // This needs at least two stored points, which the condition above ensures.
                 var description = new PropertiesOfText(new Pen(Brushes.Yellow, 5), (MemPointsPosition[lineDescriptionIndex].X + MemPointsPosition[lineDescriptionIndex + 1].X) / 2,
                     (MemPointsPosition[lineDescriptionIndex].Y + MemPointsPosition[lineDescriptionIndex + 1].Y) / 2 + 160 - descriptionLine,
                     (MemPointsPosition[lineDescriptionIndex].X + MemPointsPosition[lineDescriptionIndex + 1].X) / 2 + 200 + lineDescriptionPixelSize,
