@@ -70,7 +70,7 @@ namespace VelviBex.Model
     public void Clear()
     {
       this.StandardROMObjectProperties.Clear();
-      this.RoomAdditionalRAM.Clear();
+      this.RoomAdditionalRAM = new RoomRAM();
       this.Walls.Points = new Point[] { };
     }
     #endregion Methods
