@@ -209,7 +209,10 @@ namespace VelviBex.ProjectManagement.View
                                 ProjectLoader.Instance.ReconnectedSameServer = false;
                                 Write(new Action<bool>(k =>
                                 {
-                                    SetSuccessStatusAndCloseWindow();
+                                    if (k)
+                                    {
+                                        SetSuccessStatusAndCloseWindow();
+                                    }
                                 }));
                             }));
                         }
