@@ -92,8 +92,8 @@ namespace VelviBex.ProjectManagement.ViewModel
             try
             {
                 // GetFlashInfo answers through a callback, so the reading and decompress steps and
-                // the final callback run inside it, and callback is never called if GetFlashInfo
-                // throws.
+                // the final callback run inside it; if GetFlashInfo throws, the catch below reports
+                // the failure.
                 flashLoadingViewModel.GetFlashInfo(p =>
                 {
                     if (p)
@@ -128,6 +128,9 @@ namespace VelviBex.ProjectManagement.ViewModel
                 // Exceptions caught here come only from starting GetFlashInfo, not from work done
                 // later in its callback.
                 ret.Status = StepExecutionStatus.ErrorStatus.projectEmpty;
+                if (ReadProjectInfoStatus != null)
+                    ReadProjectInfoStatus(ret);
+                callback(ret);
             }
         }
 
@@ -202,6 +205,9 @@ namespace VelviBex.ProjectManagement.ViewModel
                 ret.Message += e.Message;
                 ret.Success = false;
                 ret.Status = StepExecutionStatus.ErrorStatus.projectEmpty;
+                if (GetPcbProjectModelStatus != null)
+                    GetPcbProjectModelStatus(ret);
+                callback(ret);
             }
 
         }
