@@ -62,7 +62,7 @@ namespace VelviBex.ProjectManagement.ViewModel
         public void RunProject(ProjectModel pm, Action<StepExecutionStatus> callback)
         {
             // The write and end steps run only if starting succeeded, and each stops the chain on
-            // failure.
+            // failure. A failed start is reported through StartFlashProgrammingStatus.
             StartFlashProgramming(pm, ret =>
                 {
 
@@ -73,6 +73,8 @@ namespace VelviBex.ProjectManagement.ViewModel
                         if (ret.Success)
                             ret = EndFlashProgramming();
                     }
+                    else if (StartFlashProgrammingStatus != null)
+                        StartFlashProgrammingStatus(ret);
                     callback(ret);
                 });
         }
@@ -145,6 +147,7 @@ namespace VelviBex.ProjectManagement.ViewModel
             {
                 ret.Success = false;
                 ret.Message = e.Message;
+                callback(ret);
             }
         }
 
