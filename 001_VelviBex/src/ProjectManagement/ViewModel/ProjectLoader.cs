@@ -174,9 +174,12 @@ namespace VelviBex.ProjectManagement.ViewModel
 
         private void timer_tick(object state, object e)
         {
-            _applicationMainViewModel.SavingProject = true;
-            SaveProject();
-            _applicationMainViewModel.SavingProject = false;
+            Application.Current?.Dispatcher.Invoke(() =>
+            {
+                _applicationMainViewModel.SavingProject = true;
+                SaveProject();
+                _applicationMainViewModel.SavingProject = false;
+            });
         }
 
         public static ProjectLoader CreateInstance(ApplicationMainViewModel applicationMainViewModel)
@@ -255,6 +258,7 @@ namespace VelviBex.ProjectManagement.ViewModel
             _currentProject.Users.user4Name = romHeader.User4Phone.Name;
             _currentProject.Users.user4Number = romHeader.User4Phone.Number;
 
+            _currentProject.NotesCollection.Clear();
             foreach (var note in romHeader.Notes)
             {
                 _currentProject.NotesCollection.Add(new NoteModel { Date = note.Date, Text = note.Text });
@@ -350,7 +354,7 @@ namespace VelviBex.ProjectManagement.ViewModel
                 else
                 {
                     ShowConversionDialogServerOlderMismatch(projectVersionWithoutRevision, serverVersion);
-                    return;
+                    throw new Exception(string.Format(ProjectManagement_Res.ProjectLibraryVersionServerOlderMismatch, projectVersionWithoutRevision, serverVersion));
                 }
             }
             else
