@@ -129,8 +129,10 @@ namespace VelviBex.ServerManagement.Classes.ServerCommands
                 string responseString = Encoding.ASCII.GetString(data);
                 List<string> lines = new List<string>(responseString.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries));
                 string errorPrefix = ServerManagement_Res.Error;
+                if (lines.Count == 0)
+                    return responseList;
                 // Error is detected by the first line starting with the resource error prefix. An
-                // all-empty reply leaves no lines, and First throws.
+                // all-empty reply leaves no lines and gives an empty list.
                 if (String.Compare(lines.First(), 0, errorPrefix, 0, errorPrefix.Length) == 0)
                 {
                     ExecutionStatus = false;
