@@ -79,12 +79,15 @@ namespace VelviBex.UsersManagement.ViewModel
 	        // Throws InvalidOperationException when there is no main window to own the message
 	        // box.
 	        var result = MessageBox.Show(Application.Current.MainWindow ?? throw new InvalidOperationException(), GroupSettingsView_Res.RemovingGroupCaution, GroupSettingsView_Res.RemovingGroupCautionCaption, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.Yes);
-	        if (result != MessageBoxResult.Yes) return;
+	        if (result != MessageBoxResult.Yes || _group == null) return;
             _security.DeleteGroup(_group.Id);
+            _group = null;
+            SelectedGroupIndex = -1;
             // Groups mirrors _security.Groups by position, so it is rebuilt after every add,
             // rename or delete.
             Groups.Clear();
             LoadGroups();
+            if (Groups.Count > 0) SelectedGroupIndex = 0;
 		}
 
 	    public ICommand ModifyGroup { get; set; }
@@ -110,6 +113,7 @@ namespace VelviBex.UsersManagement.ViewModel
 
 	    private void AddGroupExecute(bool? obj)
 	    {
+	        if (!obj.HasValue || !obj.Value) return;
             // Blank or whitespace-only names, and names a group already has, are ignored and no
             // group is created.
             if(string.IsNullOrEmpty(GroupName) || string.IsNullOrWhiteSpace(GroupName) || !ExistsValidationBool) return;
