@@ -46,8 +46,8 @@ namespace VelviBex.Utils
                 iconImage,
                 imageLeft,
                 imageTop,
-                imageLeft + 0x80,
-                imageTop + 0x80,
+                imageLeft + iconRect.Width,
+                imageTop + iconRect.Height,
                 0);
 
             props.Scale = scale;
