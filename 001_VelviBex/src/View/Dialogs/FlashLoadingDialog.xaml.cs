@@ -360,7 +360,16 @@ namespace VelviBex.View.Dialogs
                 // LoadProject runs on the UI thread before step 4 is marked successful. The
                 // checkbox value read here is the one in effect when step 4 finishes, not when
                 // Start was pressed.
-                this.ViewModel.LoadProject(this.IsLoadAndCacheUserSettings);
+                try
+                {
+                    this.ViewModel.LoadProject(this.IsLoadAndCacheUserSettings);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("General error during loading project.", ex);
+                    SetErrorStatus(this.imageStep4, ex.Message);
+                    return;
+                }
                 SetStepSuccessStatus(this.imageStep4);
                 // Step 5 runs only when both remote control is enabled and the user chose to cache
                 // settings. Otherwise the dialog finishes right after step 4.
