@@ -92,7 +92,7 @@ namespace VelviBex.View.Dialogs
             {
                 // Skipped presets add no button, so grid cells are not tied to positions. Each
                 // button still keeps its own index in Tag.
-                string presetName = viewModel.VE.VE.Presets[presetIndex].Name;
+                string presetName = viewModel.VE.VE.Presets[presetIndex]?.Name;
                 if ((presetName == "OUT_OF_RANGE") || ((viewModel.VE.VE.Presets[presetIndex] == null) || (presetName.EndsWith("90")))) //special preset which has to be ignored + PlcObject prests
                     continue;
 
