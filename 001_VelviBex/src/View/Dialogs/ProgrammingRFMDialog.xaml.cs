@@ -120,6 +120,7 @@ namespace VelviBex.View.Dialogs
 
                 Mouse.OverrideCursor = Cursors.Wait;
 
+                iWorkFinished = false;
                 iDoBreak = false;
                 new Thread(new ThreadStart(Step1Thread)).Start();
             }
