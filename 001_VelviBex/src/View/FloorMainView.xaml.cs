@@ -50,7 +50,7 @@ namespace VelviBex.View
             // DataContext must be a HomeDrawingViewModel; any other type throws on the cast.
             var viewModel = (HomeDrawingViewModel)DataContext;
 
-            if (!viewModel.SelectedFloorViewModel.IsDropAllowed()) return;
+            if (viewModel.SelectedFloorViewModel != null && !viewModel.SelectedFloorViewModel.IsDropAllowed()) return;
 
             IDataObject data = e.Data;
 
@@ -74,7 +74,9 @@ namespace VelviBex.View
             {
                 // Text payloads carry a key string, so its protocol comes from parsing it;
                 // allowDrop is overwritten with the cell's answer.
-                viewModel.SelectedFloorViewModel.MarkMobileGridCellIfPointIsOverOne(mousePosition, true, ParseKey(data.GetData(DataFormats.Text)).Protocol.ToString(), out allowDrop);
+                Key? dragKey = ParseKey(data.GetData(DataFormats.Text));
+                if (dragKey == null) return;
+                viewModel.SelectedFloorViewModel.MarkMobileGridCellIfPointIsOverOne(mousePosition, true, dragKey.Value.Protocol.ToString(), out allowDrop);
             }
             else if (data.GetDataPresent(DataFormats.Serializable))
             {
@@ -86,20 +88,23 @@ namespace VelviBex.View
         }
 
         /// <summary>
-        /// Expects "number;text", e.g. "3;abc" gives Key(3, "abc"). No ';' makes the index throw, a
-        /// non-numeric first part makes Parse throw, and a non-string gives null and throws on
-        /// Split.
+        /// Expects "number;text", e.g. "3;abc" gives Key(3, "abc"). Text without ';', a
+        /// non-numeric first part or a non-string gives null.
         /// </summary>
-        private Key ParseKey(object data)
+        private Key? ParseKey(object data)
         {
             string keyString = data as string;
-            var simpleKey = keyString.Split(';');
-            return new Key(Int32.Parse(simpleKey[0]), simpleKey[1]);
+            var simpleKey = keyString?.Split(';');
+            int keyClass;
+            if (simpleKey == null || simpleKey.Length < 2 || !Int32.TryParse(simpleKey[0], out keyClass)) return null;
+            return new Key(keyClass, simpleKey[1]);
         }
 
         private void HCMainCanvas_Drop(object sender, DragEventArgs e)
         {
             var viewModel = (HomeDrawingViewModel)DataContext;
+
+            if (viewModel.SelectedFloorViewModel == null) return;
 
             // Same gate as drag-over, but here the user gets a hint lasting two seconds.
             if (!viewModel.SelectedFloorViewModel.IsDropAllowed())
@@ -125,7 +130,9 @@ namespace VelviBex.View
             if (data.GetDataPresent(DataFormats.Text))
             {
                 string keyString = data.GetData(DataFormats.Text) as string;
-                Key key = ParseKey(keyString);
+                Key? parsedKey = ParseKey(keyString);
+                if (parsedKey == null) return;
+                Key key = parsedKey.Value;
                 // Class 0 means a module that must be set up in the add-module dialog before it is
                 // placed; other keys are placed at once.
                 if (key.Class == 0)
