@@ -89,8 +89,8 @@ namespace VelviBex.View
             btnPrev.IsEnabled = true;
             btnNext.Visibility = Visibility.Collapsed;
             btnAccept.Visibility = Visibility.Visible;
-            // Validity is read only when page two opens; the colour is not refreshed by later
-            // edits, and Accept stays clickable either way.
+            // The colour is set when page two opens and is not refreshed by later edits; Accept
+            // stays clickable either way.
             btnAccept.Foreground = ViewModel.IsValid ? Brushes.White : Brushes.LightGray;
         }
 
@@ -107,6 +107,8 @@ namespace VelviBex.View
         {
             // Setting DialogResult ends ShowDialog with true; the entered values are already in
             // the view model.
+            if (!ViewModel.IsValid)
+                return;
             DialogResult = true;
             Close();
         }
