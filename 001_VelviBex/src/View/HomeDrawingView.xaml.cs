@@ -56,6 +56,7 @@ namespace VelviBex.View
                 oldVM.Events.MouseMoveDuringCreatingConnection -= vm_MouseMoveDuringCreatingConnection;
             }
 
+            if (ViewModel == null) return;
             // remove handler(in case it has been there), than add
             ViewModel.Events.MouseMoveDuringCreatingConnection -= vm_MouseMoveDuringCreatingConnection;
             ViewModel.Events.MouseMoveDuringCreatingConnection += vm_MouseMoveDuringCreatingConnection;
