@@ -36,7 +36,9 @@ namespace VelviBex.View
         /// </summary>
         void VEPickerView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            vm = (VEPickerViewModel)e.NewValue;
+            vm = e.NewValue as VEPickerViewModel;
+            if (vm == null)
+                return;
             vm.VEManagerReinitialized += new EventHandler(vm_VEManagerReinitialized);
             reinitialize();
         }
