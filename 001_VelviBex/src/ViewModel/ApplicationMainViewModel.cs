@@ -645,10 +645,9 @@ namespace VelviBex.ViewModel
                 // Without firmware info there is nothing to match, so the flash icons stay hidden.
                 if (!IsFirmwarePresent)
                     return false;
-                // Compares the application version against a two-part firmware version;
-                // Version.Equals also compares build and revision, so a two-part version only
-                // equals a version whose build and revision are also unset.
-                return currentAppVersion.Equals(new Version(FlashInfo.FirmwareMajorVersion, FlashInfo.FirmwareMinorVersion));
+                // Compares only major and minor of the application version against the firmware
+                // version; build and revision are not considered.
+                return currentAppVersion.Major == FlashInfo.FirmwareMajorVersion && currentAppVersion.Minor == FlashInfo.FirmwareMinorVersion;
             }
         }
 
