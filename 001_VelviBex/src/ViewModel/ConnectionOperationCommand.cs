@@ -94,9 +94,9 @@ namespace VelviBex.ViewModel
             //Redraw the connection from the source
             _input.SourceId = _homeDrawingViewModel.Objects[_srcGuid];
             _input.TargetId =  _homeDrawingViewModel.Objects[_targetGuid];
-            // The direction is fixed as In to Out here, not taken from the stored source and
-            // target types as in ConnectionCreateCommand.
-            MemCellsConnection newConnection = _homeDrawingViewModel.Correlations.EstablishConnection(_input.SourceId, _input.TargetId, VectorSubElementType.In, VectorSubElementType.Out,
+            // The direction is taken from the stored source and target types, as in
+            // ConnectionCreateCommand.
+            MemCellsConnection newConnection = _homeDrawingViewModel.Correlations.EstablishConnection(_input.SourceId, _input.TargetId, _sourceType, _targetType,
                     _input.SourceMemCellId, _input.TargetMemCellId, _input.SourceVSEName, _input.TargetVSEName, _input.MemPointsPosition, _input.VEMoved, _input.LineColor, _input.BrushSize, _input.LineDescription, _input.DescriptionAlwaysVisible, true);
             // Without this notice the re-created connection would not be redrawn.
             _homeDrawingViewModel.Events.SuggestInvalidateForAdded(newConnection);
@@ -186,7 +186,7 @@ namespace VelviBex.ViewModel
             // recreated still reaches the current objects.
             _input.SourceId = _homeDrawingViewModel.Objects[_srcGuid];
             _input.TargetId = _homeDrawingViewModel.Objects[_targetGuid];
-            // Unlike the delete rollback, this uses the source and target types given at
+            // Like the delete rollback, this uses the source and target types given at
             // construction.
             MemCellsConnection newConnection = _homeDrawingViewModel.Correlations.EstablishConnection(_input.SourceId, _input.TargetId, _sourceType, _targetType,
                     _input.SourceMemCellId, _input.TargetMemCellId, _input.SourceVSEName, _input.TargetVSEName, _input.MemPointsPosition, _input.VEMoved, _input.LineColor, _input.BrushSize, _input.LineDescription, _input.DescriptionAlwaysVisible, true);
