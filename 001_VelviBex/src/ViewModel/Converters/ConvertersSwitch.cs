@@ -274,8 +274,8 @@ namespace VelviBex.ViewModel.Converters
         public object Convert(object values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string conv = (String)parameter;
-            // Only the first array seen is kept in _val; later conversions do not replace it.
-            if(_val == null)
+            // The latest array is kept in _val so ConvertBack can keep the bits it does not change.
+            if(values != null)
             {
                 _val = (byte[])values;
             }
@@ -312,13 +312,17 @@ namespace VelviBex.ViewModel.Converters
             var conv = (String)parameter;
             if (conv != null && conv.Equals("Checkbox"))
             {
-                // The checkbox always writes 0x80, whether it was checked or cleared.
-                return new Byte[] { 0x80};
+                // The checkbox writes the 0x80 flag when checked and keeps the slider bits.
+                byte low = (byte)(_val != null ? _val[0] & 0x7F : 0);
+                _val = new Byte[] { (byte)((value != null && (Boolean)value ? 0x80 : 0) | low) };
+                return _val;
 
             }
             if (conv != null && conv.Equals("Slider"))
             {
-                return new Byte[1] { checked((byte)(int)(double)value) };
+                byte flag = (byte)(_val != null ? _val[0] & 0x80 : 0);
+                _val = new Byte[1] { (byte)(checked((byte)(int)(double)value) | flag) };
+                return _val;
             }
             int val = checked((int)(double)value) | 128; //0x80
             return (Double)val;
