@@ -118,7 +118,10 @@ namespace VelviBex.ViewModel.Dialogs
                 return FlashAndVersionCheckResult.Match;
 
             if (compareResult > 0)
+            {
+                VersionInPcbIsOlder = true;
                 return FlashAndVersionCheckResult.OlderInPcb;
+            }
 
             return FlashAndVersionCheckResult.NewerInPcb;
         }
@@ -140,7 +143,7 @@ namespace VelviBex.ViewModel.Dialogs
 
             var deserializer = new BrinotiaProjectXmlDeserializer
             {
-                Before2Version = VersionInPcbIsOlder
+                Before2Version = VersionInPcbIsOlder && PcbVersionMajor < 2
             };
 
             ProcessProgress(partial, LoadingProgressCallback);
@@ -190,7 +193,7 @@ namespace VelviBex.ViewModel.Dialogs
 
             var deserializer = new BrinotiaProjectXmlDeserializer
             {
-                Before2Version = VersionInPcbIsOlder
+                Before2Version = VersionInPcbIsOlder && PcbVersionMajor < 2
             };
 
             ProcessProgress(partial, LoadingProgressCallback);
@@ -199,7 +202,7 @@ namespace VelviBex.ViewModel.Dialogs
             if (Security != null)
             {
                 var result = System.Windows.Forms.MessageBox.Show("Na serwerze istnieje plik uprawnień. Zachować dane z projektu (Tak), czy zastąpić je ustawieniami serwera (NIE)?", "Uprawnienia", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
-                if (result == System.Windows.Forms.DialogResult.Yes)
+                if (result == System.Windows.Forms.DialogResult.No)
                     brinotiaProject.Security = JsonConvert.DeserializeObject<VelviBex.UsersManagement.Model.Security>(Encoding.UTF8.GetString(Security));
 
 
