@@ -133,15 +133,15 @@ namespace VelviBex.ViewModel.Dialogs
 
                             Action<object> nxt = p =>
                             {
-                                retData.ComMajorVersion = comVersion.Major;
-                                retData.ComMinorVersion = comVersion.Minor;
-                                retData.ComBuildVersion = comVersion.Build;
+                                retData.ComMajorVersion = comVersion?.Major ?? 0;
+                                retData.ComMinorVersion = comVersion?.Minor ?? 0;
+                                retData.ComBuildVersion = comVersion?.Build ?? 0;
 
                                 ReadRouterVersion(z =>
                                 {
-                                    retData.RouterMajorVersion = routerVersion.Major;
-                                    retData.RouterMinorVersion = routerVersion.Minor;
-                                    retData.RouterBuildVersion = routerVersion.Build;
+                                    retData.RouterMajorVersion = routerVersion?.Major ?? 0;
+                                    retData.RouterMinorVersion = routerVersion?.Minor ?? 0;
+                                    retData.RouterBuildVersion = routerVersion?.Build ?? 0;
 
                                     FlashInfo = retData;
                                     ApplicationMainViewModel.FlashInfo = retData;
