@@ -159,6 +159,7 @@ namespace VelviBex.ViewModel.Dialogs
         {
           Consts.UseDMAforAll = true;
           Consts.UseDynamicMemory = true;
+          Consts.CompatibilityMode = false;
         }
         else
         {
