@@ -472,6 +472,11 @@ namespace VelviBex.ViewModel
             return isNegative ? -value : value;
         }
 
+        private static float KeepSign(float current, float value)
+        {
+            return current < 0 ? -Math.Abs(value) : value;
+        }
+
 
         public decimal LongitudeDegrees
         {
@@ -479,8 +484,8 @@ namespace VelviBex.ViewModel
             {
                 float value = HomeDrawingRomHeaderClone.Longitude;
                 // Truncates toward zero, so -12.51 gives -12 degrees, matching how
-                // FormLongitudeOrLatitude reads the sign. A value between -1 and 0 gives 0 degrees
-                // and so loses its sign on the next write.
+                // FormLongitudeOrLatitude reads the sign. A value between -1 and 0 gives 0 degrees;
+                // the minute and second setters keep its sign.
                 int point = (int)value;
                 return point;
             }
@@ -503,7 +508,7 @@ namespace VelviBex.ViewModel
             }
             set
             {
-                HomeDrawingRomHeaderClone.Longitude = FormLongitudeOrLatitude(LongitudeDegrees, value, LongitudeSeconds);
+                HomeDrawingRomHeaderClone.Longitude = KeepSign(HomeDrawingRomHeaderClone.Longitude, FormLongitudeOrLatitude(LongitudeDegrees, value, LongitudeSeconds));
             }
         }
 
@@ -519,7 +524,7 @@ namespace VelviBex.ViewModel
             }
             set
             {
-                HomeDrawingRomHeaderClone.Longitude = FormLongitudeOrLatitude(LongitudeDegrees, LongitudeMinutes, value);
+                HomeDrawingRomHeaderClone.Longitude = KeepSign(HomeDrawingRomHeaderClone.Longitude, FormLongitudeOrLatitude(LongitudeDegrees, LongitudeMinutes, value));
             }
         }
 
@@ -547,7 +552,7 @@ namespace VelviBex.ViewModel
             }
             set
             {
-                HomeDrawingRomHeaderClone.Latitude = FormLongitudeOrLatitude(LatitudeDegrees, value, LatitudeSeconds);
+                HomeDrawingRomHeaderClone.Latitude = KeepSign(HomeDrawingRomHeaderClone.Latitude, FormLongitudeOrLatitude(LatitudeDegrees, value, LatitudeSeconds));
             }
         }
 
@@ -562,7 +567,7 @@ namespace VelviBex.ViewModel
             }
             set
             {
-                HomeDrawingRomHeaderClone.Latitude = FormLongitudeOrLatitude(LatitudeDegrees, LatitudeMinutes, value);
+                HomeDrawingRomHeaderClone.Latitude = KeepSign(HomeDrawingRomHeaderClone.Latitude, FormLongitudeOrLatitude(LatitudeDegrees, LatitudeMinutes, value));
             }
         }
 
