@@ -173,13 +173,11 @@ namespace VelviBex.ViewModel
 
                     class_type = brinotiaElementDTOBase.StandardRomObjectPropertiesDTO.Class;
                     Log.Debug("Creating type with Class " + class_type);
-                    // Class 0 ends the whole first loop, not just this element. Elements after it
-                    // are never created, and the later loop over the same DTOs will fail to find
-                    // them in IdsToReferences.
+                    // Class 0 entries are skipped here and in the later loop over the same DTOs.
                     if (class_type == 0)
                     {
-                        Log.Debug("Class 0. Breaking.");
-                        break;
+                        Log.Debug("Class 0. Skipping.");
+                        continue;
                     }
 
                     var iROM = CreateIRomObjectFromTypeNumber(new VectorElementsManager.Key(class_type, brinotiaElementDTOBase.StandardRomObjectPropertiesDTO.Protocol), brinotiaElementDTOBase, VEInVDPropertiesOnMobileDisplay);
@@ -278,6 +276,7 @@ namespace VelviBex.ViewModel
                     }
 
                     var brinotiaElementDTOBase = brinotiaElementDTO.Value;
+                    if (brinotiaElementDTOBase.StandardRomObjectPropertiesDTO.Class == 0) continue;
                     // This id is read after the DTO update above, so postponed mobile displays are
                     // looked up by their new id.
                     var oripid = brinotiaElementDTOBase.StandardRomObjectPropertiesDTO.ObjectId;
@@ -2849,7 +2848,7 @@ namespace VelviBex.ViewModel
                 if (connectionWithVE.TargetId == targetVe && connectionWithVE.TargetVSEName.Equals(targetVse))
                 {
                     Events.SuggestInvalidateForDeleted(connectionWithVE);
-                    Correlations.RemoveInputConnection(veID, vseName, this, undoredo);
+                    Correlations.RemoveInputConnection(targetVe, targetVse, this, undoredo);
                     return true;
                 }
             }
