@@ -163,8 +163,7 @@ namespace VelviBex.ViewModel.Tools
                                     _selectedMemCellsConnection = d;
                                     // The snapshot is taken before LookingForPointsToMove, because
                                     // that method may insert or remove points in the live list.
-                                    pointsMemToUndoRedo.Clear();
-                                    pointsMemToUndoRedo.AddRange(d.MemPointsPosition);
+                                    pointsMemToUndoRedo = new List<Point>(d.MemPointsPosition);
                                     LookingForPointsToMove();
                                     // An immediate move with the main button applies the initial
                                     // zero-length drag, so the index sets are used once before the
@@ -798,8 +797,8 @@ namespace VelviBex.ViewModel.Tools
                             if (ISelectedConnection[_memIndexY[counterA]] == ISelectedConnection[_memIndexY[counterA + 1]])
                             {
                                 // The point list shrinks here. The later indices are shifted down
-                                // by one, and counterA is not stepped back, so it still lines up
-                                // with the shortened index list.
+                                // by one, and counterA is stepped back, so the same position is
+                                // compared again with its new neighbour.
                                 ISelectedConnection.RemoveAt(_memIndexY[counterA]);
                                 _memIndexY.RemoveAt(counterA);
                                 int counterB = counterA;
@@ -807,6 +806,8 @@ namespace VelviBex.ViewModel.Tools
                                 {
                                     _memIndexY[counterB]--;
                                 }
+
+                                counterA--;
                             }
                         }
 
