@@ -189,8 +189,8 @@ namespace VelviBex.ViewModel.Tools
         /// <returns></returns>
         public bool Rollback()
         {
-            // Mirror of Execute using the previous values. The same empty-list and null-tag rules
-            // apply, so those parts are not restored when their stored values are empty or null.
+            // Mirror of Execute using the previous values. The points are restored whenever Execute
+            // replaced them; the description is not restored when its stored value is null.
             if (_vm.Correlations.Connections != null)
             {
                 foreach (var connection in _vm.Correlations.Connections)
@@ -203,7 +203,7 @@ namespace VelviBex.ViewModel.Tools
                                allConnection.MemPositionOfTargetPoint == _startPoint)
                         {
                           
-                                if (_previouspoints.Count > 0)
+                                if (_previouspoints.Count > 0 || _newpoints.Count > 0)
                                 {
                                         allConnection.MemPointsPosition.Clear();
                                         allConnection.MemPointsPosition.AddRange(_previouspoints);
