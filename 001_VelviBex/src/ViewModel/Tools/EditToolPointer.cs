@@ -366,7 +366,7 @@ namespace VelviBex.ViewModel.Tools {
 							// line does not share points with the clipboard entry. A failed
 							// connection is dropped silently and the paste still counts as a
 							// success.
-							if (conn.TargetId == con.OriginalId) {
+							if (!fromDeleted && conn.TargetId == con.OriginalId) {
 								VSEInVEProperties srcTemp = cc.Object.VE.GetVSEByName(conn.SourceVSEName);
 								VSEInVEProperties destTemp = con.Object.VE.GetVSEByName(conn.TargetVSEName);
 
@@ -390,23 +390,26 @@ namespace VelviBex.ViewModel.Tools {
 								}
 							}
 						}
-						// On undo, connections to elements that were not deleted are rebuilt by
-						// looking up the target through its guid. The target is skipped if it is
-						// no longer in the drawing.
+						// On undo, connections are rebuilt by looking up the other end through its
+						// guid. A connection between two restored elements is rebuilt once, from
+						// its source. The other end is skipped if it is no longer in the drawing.
 						if (fromDeleted) {
-							VSEInVEProperties srcTemp = cc.Object.VE.GetVSEByName(conn.SourceVSEName);
+							bool isOutput = conn.SrcGuid == cc.Guid;
+							if (!isOutput && allElements.Any(e => e.Guid == conn.SrcGuid)) continue;
+							VSEInVEProperties srcTemp = isOutput ? cc.Object.VE.GetVSEByName(conn.SourceVSEName) : null;
 							VEInVDProperties targetVEInVD = null;
 							foreach (VEInVDProperties v in vm.AllVectorElements) {
-								if (v.StandardROMObjectProperties.ObjectId == vm.Objects[conn.DestGuid]) {
+								if (v.StandardROMObjectProperties.ObjectId == vm.Objects[isOutput ? conn.DestGuid : conn.SrcGuid]) {
 									targetVEInVD = v;
 									break;
 								}
 							}
 							if (targetVEInVD != null) {
-								VSEInVEProperties destTemp = targetVEInVD.VE.GetVSEByName(conn.TargetVSEName);
+								VSEInVEProperties destTemp = (isOutput ? targetVEInVD.VE : cc.Object.VE).GetVSEByName(conn.TargetVSEName);
+								if (!isOutput) srcTemp = targetVEInVD.VE.GetVSEByName(conn.SourceVSEName);
 
 								try {
-									MemCellsConnection mc = vm.Correlations.EstablishConnection(cc.Object.ID, targetVEInVD.ID,
+									MemCellsConnection mc = vm.Correlations.EstablishConnection(isOutput ? cc.Object.ID : targetVEInVD.ID, isOutput ? targetVEInVD.ID : cc.Object.ID,
 																								srcTemp.Type, destTemp.Type, conn.SourceMemCellId, conn.TargetMemCellId,
 																								conn.SourceVSEName, conn.TargetVSEName, conn.MemPointsPosition,
 																								false, conn.LineColor, conn.BrushSize,
