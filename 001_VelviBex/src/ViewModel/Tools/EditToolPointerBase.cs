@@ -524,7 +524,7 @@ namespace VelviBex.ViewModel.Tools
         private void ExecuteCommand(ViewModelBase param)
         {
             GoToFloorMemCellsConnectionViewModel gtfmvm = (GoToFloorMemCellsConnectionViewModel)param;
-            FloorViewModel fvm = GetTargetFloor(gtfmvm.HomeDrawingViewModel, gtfmvm.Point, gtfmvm.MemCellsConnection);
+            FloorViewModel fvm = GetTargetFloor(gtfmvm.HomeDrawingViewModel, gtfmvm.MemCellsConnection.SourceStepsIconRect.GetCenterPoint(), gtfmvm.MemCellsConnection);
             if (fvm != null) gtfmvm.HomeDrawingViewModel.SelectedFloorViewModel = fvm;
         }
         #endregion
