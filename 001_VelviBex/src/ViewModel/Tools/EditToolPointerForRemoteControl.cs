@@ -198,7 +198,7 @@ namespace VelviBex.ViewModel.Tools
                 if (!iClickableClickedOnce)
                 {
                     iClickableClickedOnce = true;
-                    System.Threading.ThreadPool.QueueUserWorkItem(ClickableWaitForSecondClick);
+                    System.Threading.ThreadPool.QueueUserWorkItem(ClickableWaitForSecondClick, iRamVectorIndex);
                 }
                 else
                 {
@@ -225,7 +225,7 @@ namespace VelviBex.ViewModel.Tools
                 if (iClickableClickedOnce == false) return;
 
                 iClickableClickedOnce = false;
-                VelviBex.Model.ConToPcb.Singleton.SendWriteRam(iRamVectorIndex, new byte[] {2});
+                VelviBex.Model.ConToPcb.Singleton.SendWriteRam((Int32) data, new byte[] {2});
             }
         }
         #endregion
