@@ -961,15 +961,15 @@ namespace VelviBex.ViewModel.Tools
 
                 #region rollback
 
-                // Restores element references that are no longer in the drawing. Every GUID is
-                // looked up and the last match wins for slot i. If any GUID no longer resolves,
+                // Restores element references that are no longer in the drawing. Slot i is looked
+                // up through the GUID recorded for it. If any GUID no longer resolves,
                 // the command ends early and reports success without moving anything.
                 for (int i = 0; i < this._iSelectedVe.Count; i++)
                 {
                     VEInVDProperties VE = this._iSelectedVe[i];
                     if (!this._vm.AllVectorElements.Contains(VE))
                     {
-                        foreach (Guid guid in _guids)
+                        Guid guid = this._guids[i];
                         {
                             int el = this._vm.Objects[guid];
                             IEnumerable<VEInVDProperties> ids = from p in this._vm.AllVectorElements where p.ID == el select p;
@@ -1051,7 +1051,7 @@ namespace VelviBex.ViewModel.Tools
                     VEInVDProperties VE = this._iSelectedVe[i];
                     if (!this._vm.AllVectorElements.Contains(VE))
                     {
-                        foreach (Guid guid in this._guids)
+                        Guid guid = this._guids[i];
                         {
                             int el = this._vm.Objects[guid];
                             IEnumerable<VEInVDProperties> ids = from p in this._vm.AllVectorElements where p.ID == el select p;
@@ -1167,7 +1167,7 @@ namespace VelviBex.ViewModel.Tools
             {
                 this._vm = vm;
                 this._startPoint = startPoint;
-                this._point = point;
+                this._point = new Point(iSelectedVe.TranslateX, iSelectedVe.TranslateY);
                 this._iSelectedVe = iSelectedVe;
                 this._previousParent = previousParent;
                 this._newParent = newParent;
