@@ -59,7 +59,7 @@ namespace VelviBex.ViewModel.Tools.UndoRedo
 
         public void ExecuteCommands(int numberOfCommands)
         {
-            if(((maxSize - _currentCommand) < numberOfCommands))
+            if(((_commands.Count - _currentCommand) < numberOfCommands))
                 return;
 
             for (int i = 0; i < numberOfCommands; i++)
@@ -123,6 +123,7 @@ namespace VelviBex.ViewModel.Tools.UndoRedo
             for (int i = 0; i < numberOfCommands; i++)
             {
                 _commands[--_currentCommand].Rollback();
+                _rolledBack = true;
             }
         }
     }
