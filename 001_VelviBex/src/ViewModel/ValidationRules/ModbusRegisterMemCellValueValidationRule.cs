@@ -15,9 +15,12 @@ namespace VelviBex.ViewModel.ValidationRules
 
             string s = (string)value;
 
-            // A text that does not parse throws here rather than returning an invalid result.
+            // A text that does not parse returns an invalid result.
             // NumberStyles.Any accepts currency symbols and thousands separators.
-            longValue = long.Parse(s, NumberStyles.Any, cultureInfo); 
+            if (!long.TryParse(s, NumberStyles.Any, cultureInfo, out longValue))
+            {
+                return new ValidationResult(false, NonNegativeMemCellValueValidationRule_Res.NegativeValue);
+            }
             // A register holds 16 bits unsigned, so only 0 to 65535 is accepted. Values above the
             // range get the message for a negative value.
             if (longValue < 0 || longValue > 65535)
