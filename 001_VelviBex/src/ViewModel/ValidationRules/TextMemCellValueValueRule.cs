@@ -43,10 +43,9 @@ namespace VelviBex.ViewModel.ValidationRules
             }
             
             //check if there's allowed characters
-            Encoding enc = Encoding.GetEncoding("utf-8", new EncoderExceptionFallback(), new DecoderExceptionFallback());
+            Encoding enc = Encoding.GetEncoding("us-ascii", new EncoderExceptionFallback(), new DecoderExceptionFallback());
             // The exception fallback makes GetBytes throw instead of substituting a replacement
-            // character. With UTF-8 that only happens for text UTF-8 cannot encode, such as an
-            // unpaired surrogate.
+            // character. With ASCII that happens for any character outside the ASCII range.
             try
             {
                 enc.GetBytes(strCandidate);
