@@ -193,7 +193,7 @@ namespace Utils.IO
                     var resourceKey = !string.IsNullOrEmpty(RootResourcePrefix) ? System.IO.Path.Combine(RootResourcePrefix, Path) : Path;
                     // Keys in that table use forward slashes and lower case, so "Img\A.png" is
                     // looked up as "img/a.png".
-                    var os = (UnmanagedMemoryStream)resourceSet.GetObject(resourceKey.Replace(@"\", "/").ToLower(), true);
+                    var os = (UnmanagedMemoryStream)resourceSet.GetObject(resourceKey.Replace(@"\", "/").ToLowerInvariant(), true);
                     if (os != null)
                     {
                         return os;
