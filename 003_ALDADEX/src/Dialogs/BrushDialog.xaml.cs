@@ -84,7 +84,10 @@ namespace ALDADEX.Dialogs
         {
             HEL.LibraryDirectories.EnsureDirectoriesExist();
             SharedPropertyNameDialog d = new SharedPropertyNameDialog("Brush", HEL.LibraryDirectories.LibrarySharedPropertiesBrushesDir);
-            d.ShowDialog();
+            if (d.ShowDialog() != true || string.IsNullOrEmpty(d.SharedPropertyName))
+            {
+                return;
+            }
             WELLERO.PropertiesOfVisuals.SharedBrushSerializationHelper b = new WELLERO.PropertiesOfVisuals.SharedBrushSerializationHelper();
             b.Brush = new SolidColorBrush(cPicker.SelectedColor);
             b.XmlSerialize(System.IO.Path.Combine(HEL.LibraryDirectories.LibrarySharedPropertiesBrushesDir, d.SharedPropertyName + ".xml"));
