@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ALDADEX.Canvas;
 using WELLERO.PropertiesOfVisuals;
 using WELLERO.Visuals.Editable;
@@ -75,7 +76,7 @@ namespace ALDADEX.HVG
     class CommandDelete : CommandBase
     {
         /// <summary>
-        /// Clones and indexes are parallel lists, one entry per selected visual in selection order.
+        /// Clones and indexes are parallel lists, one entry per selected visual in canvas order.
         /// </summary>
         private readonly List<PropertiesOfVisual> iCloneList;
         private readonly List<Int32> iIndexes;
@@ -86,10 +87,13 @@ namespace ALDADEX.HVG
             iIndexes = new List<Int32>();
 
             Int32 index = 0;
-            foreach (var visual in drawingCanvas.Selection)
+            foreach (var visual in drawingCanvas.VectorSubElement)
             {
-                iCloneList.Add(visual.Properties.Clone());
-                iIndexes.Add(index);
+                if (drawingCanvas.Selection.Contains(visual))
+                {
+                    iCloneList.Add(visual.Properties.Clone());
+                    iIndexes.Add(index);
+                }
                 index++;
             }
         }
