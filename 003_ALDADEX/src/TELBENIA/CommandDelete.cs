@@ -20,14 +20,21 @@ namespace ALDADEX.TELBENIA
         {
             iCloneList = new List<TELBENIA_VSESerializationHelper>();
             iIndexes = new List<int>();
-            int myI = 0;
-            foreach (TELBENIAComposeVSE verEntity in drawingCanvas.Selection)
+            int myCount = drawingCanvas.VectorSubElements.Count;
+            for (int myI = 0; myI < myCount; myI++)
             {
-                iCloneList.Add(verEntity.CreateSerializationHelper());
-                // These are counters 0,1,2 over the selection, not canvas positions. Undo inserts
-                // the k-th clone at position k.
-                iIndexes.Add(myI);
-                myI++;
+                TELBENIAComposeVSE verEntity = drawingCanvas.VectorSubElements[myI];
+                foreach (TELBENIAComposeVSE selected in drawingCanvas.Selection)
+                {
+                    if (ReferenceEquals(selected, verEntity))
+                    {
+                        iCloneList.Add(verEntity.CreateSerializationHelper());
+                        // These are canvas positions in ascending order. Undo inserts each clone
+                        // back at its original position.
+                        iIndexes.Add(myI);
+                        break;
+                    }
+                }
             }
         }
 
