@@ -227,6 +227,7 @@ namespace WELLERO.Model
 
             // Keeps only the first three lines and sets Cutted, which adds the "more" note below
             // the text.
+            Cutted = false;
             if (textLines > maxLines)
             {
                 // Index filter drops every line from the fourth on; the kept lines are joined back
@@ -253,8 +254,7 @@ namespace WELLERO.Model
             displayOnlyVisual0.VisualRole = VisualRole.SpecialVE;
             displayOnlyVisuals.Add(displayOnlyVisual0);
 
-            // Cutted is never reset here, so once set on this object it stays true for later calls
-            // even when the value gets shorter.
+            // Cutted is set again on every call, so it follows the current value.
             if (Cutted)
             {
                 // The note starts just below the three text lines (3.15 line heights) so it does
@@ -291,11 +291,11 @@ namespace WELLERO.Model
 
         private string SplitTolines(string txt, int charsPerLine)
         {
-            // Inserts a break after every charsPerLine characters of the original text; each
-            // earlier insert shifts later positions by one, so later lines come out one character
-            // shorter. A charsPerLine of zero would throw.
-            for (int i = 1; i < txt.Length / charsPerLine; i++)
-                txt = txt.Insert(i * charsPerLine, "\n");
+            // Inserts a break after every charsPerLine characters of the original text; the
+            // positions allow for the breaks already inserted, so every full line holds
+            // charsPerLine characters. A charsPerLine of zero would throw.
+            for (int i = 1; i * charsPerLine < txt.Length - (i - 1); i++)
+                txt = txt.Insert(i * charsPerLine + (i - 1), "\n");
 
             return txt;
         }
