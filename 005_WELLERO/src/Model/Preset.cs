@@ -151,6 +151,8 @@ namespace WELLERO.Model
                 // The list itself is shared, not copied, so later edits to presetData.Changes show
                 // up here too.
                 this.Changes = presetData.Changes;
+                this.Name = presetData.Name;
+                this.DisplayName = presetData.DisplayName;
             }
         }
     }
