@@ -101,10 +101,8 @@ namespace WELLERO.Model
             PropertiesOfText descProp = new PropertiesOfText(new Pen(Brushes.Yellow, 5), 150, 0, 1600, 400 + 0, desc, 112, "Arial", FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 0);
             descProp.Scale = scale;
 
-            // In move mode the text stays at the origin, matching the untranslated coordinates of
-            // the other visuals.
-            if (!move)
-                descProp.TranslateVector = new Vector((Double)this.StandardROMObjectProperties.PosX, (Double)this.StandardROMObjectProperties.PosY);
+            // The text uses the same offset as the other visuals, in move mode too.
+            descProp.TranslateVector = new Vector(DX, DY);
 
             DisplayOnlyVisual Desc = descProp.CreateVisual<DisplayOnlyVisual>();
             Desc.DisplayZOrderPriority = this.DisplayZOrderPriority;
