@@ -46,6 +46,7 @@ namespace WELLERO.Model
 			// The root descriptor must be injected first, because later property reads may load
 			// the definition through it.
 			InjectRootResourceDescriptor(props.RootResourceDescriptor);
+			VERelativePath = props.VERelativePath;
 			StandardROMObjectProperties = new StandardROMObjectProperties();
 			SetStandardRomObjectProperties(props.StandardROMObjectProperties);
 			MemCellInVEPropertiesList = new List<MemCellInVEProperties>();
