@@ -733,9 +733,9 @@ namespace WELLERO.Model
 					TransformGroup transform = null;
 
                     Preset defPreset = GetDefaultPreset();
-                    PresetVSEChanges defChanges = defPreset.GetChangeFor(vse.Name);
+                    PresetVSEChanges defChanges = defPreset?.GetChangeFor(vse.Name);
 
-                    if (defChanges.IsVisible)
+                    if (defChanges != null && defChanges.IsVisible)
                     {
                         Point center = vseRect.GetCenterPoint();
                         center.Offset(defChanges.TranslateX, defChanges.TranslateY);
@@ -763,6 +763,8 @@ namespace WELLERO.Model
 					if (vseRect.Right >= maxX) maxX = vseRect.Right;
 					if (vseRect.Bottom >= maxY) maxY = vseRect.Bottom;
 				}
+				if (maxX < minX || maxY < minY)
+					return Rect.Empty;
 				return new Rect(minX, minY, (maxX - minX), (maxY - minY));
 			}
 		}
