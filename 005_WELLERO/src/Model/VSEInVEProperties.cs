@@ -35,6 +35,7 @@ namespace WELLERO.Model
             clone.ToolTip = this.ToolTip;
             clone.Type = this.Type;
             clone.MemCellId = this.MemCellId;
+            clone.IsBinarySerialized = this.IsBinarySerialized;
             clone.fVSE = fVSE != null ? fVSE.CloneAsVSEProperties() : null;
             clone.RootResourceDescriptor = this.RootResourceDescriptor.RootClone(this.RootResourceDescriptor.Path);
             return clone;
