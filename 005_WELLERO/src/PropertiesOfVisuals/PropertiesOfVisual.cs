@@ -79,15 +79,13 @@ namespace WELLERO.PropertiesOfVisuals
 
 			// The keys read here must match those written in GetObjectData. Initialize runs first
 			// so the transform group exists before any setter is used.
-			Freezed = info.GetBoolean("Freezed");
-			fRotateAngle = info.GetDouble("RotateAngle");
-			fRotateOrigin = (Point)info.GetValue("RotateOrigin", typeof(Point));
-			fMirrorType = (MirrorType)info.GetValue("MirrorType", typeof(MirrorType));
-			fMirrorOrigin = (Point)info.GetValue("MirrorOrigin", typeof(Point));
+			SetRotate(info.GetDouble("RotateAngle"), (Point)info.GetValue("RotateOrigin", typeof(Point)));
+			SetMirror((MirrorType)info.GetValue("MirrorType", typeof(MirrorType)), (Point)info.GetValue("MirrorOrigin", typeof(Point)));
 			BinaryDeserializeBrush(info, context);
 			BinaryDeserializePen(info, context);
 			ShapeName = info.GetString("ShapeName");
 			GroupName = info.GetString("GroupName");
+			fFreezedWhenSerialized = info.GetBoolean("Freezed");
 			fAntiAliased = info.GetBoolean("AntiAliased");
 			fSharedBrushName = info.GetString("SharedBrushName");
 			fSharedPenName = info.GetString("SharedPenName");
@@ -210,6 +208,18 @@ namespace WELLERO.PropertiesOfVisuals
 		{
 			Freezed = false;
 		}
+
+		/// <summary>
+		/// The frozen state read by the deserialization constructor is applied only once the
+		/// derived constructors have set their own properties, whose setters refuse a frozen object.
+		/// </summary>
+		[OnDeserialized]
+		private void RestoreFreezed(StreamingContext context)
+		{
+			Freezed = fFreezedWhenSerialized;
+		}
+
+		private Boolean fFreezedWhenSerialized;
 
 		[XmlIgnore()]
 		public int ID { get; set; }
