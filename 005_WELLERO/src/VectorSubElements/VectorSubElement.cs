@@ -91,8 +91,7 @@ namespace WELLERO.VectorSubElements
             get
             {
                 // Starting from the extreme values means any shape's rect replaces them; with no
-                // shapes the result keeps MaxValue/MinValue and the width and height come out
-                // non-finite.
+                // shapes the result is Rect.Empty.
                 double min_left = double.MaxValue;
                 double min_top = double.MaxValue;
                 double max_right = double.MinValue;
@@ -107,6 +106,7 @@ namespace WELLERO.VectorSubElements
                 }
                 // With shapes at (0,0)-(10,10) and (5,-2)-(20,8), the union is left 0, top -2,
                 // width 20, height 12.
+                if (iVisualCollection.Count == 0) return Rect.Empty;
                 return new Rect(min_left, min_top, max_right - min_left, max_bottom - min_top);
             }
         }
