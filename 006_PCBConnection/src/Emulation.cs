@@ -144,6 +144,9 @@ namespace PCBConnection {
                 Thread.Sleep(100);
 
                 lock (iSyncRoot) {
+                    if (iExecutorThread != Thread.CurrentThread)
+                        break;
+
                     List<int> done = new List<int>();
 
 
