@@ -197,6 +197,10 @@ namespace PCBConnection
                 byte[] buffer = iReader.ReadBytes(dataLen);
                 OnReceived(buffer, buffer.Length);
               }
+              else if (iClient.Client.Poll(0, SelectMode.SelectRead) && iClient.Available == 0)
+              {
+                throw new IOException("Connection closed by remote host.");
+              }
               else
               {
                 Thread.Sleep(50);
