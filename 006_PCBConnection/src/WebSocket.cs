@@ -56,6 +56,7 @@ namespace PCBConnection
             _ws.Security.EnabledSslProtocols = SslProtocols.Tls12;
             _ws.Opened += WsOnOpened;
 			_ws.Closed += _ws_Closed;
+			_ws.Error += (s, args) => _wsOpenedAndConnectedLock.Set();
 
 
 	        // Signalled when session setup either fails or completes; Open blocks until then.
@@ -72,6 +73,7 @@ namespace PCBConnection
 	    void _ws_Closed(object sender, EventArgs e)
 	    {
 		    _log.Info("WS Connection closed");
+		    _wsOpenedAndConnectedLock.Set();
 		    try
 		    {
 			    OnConnectionLost();
@@ -155,8 +157,21 @@ namespace PCBConnection
 				// longer open.
 				if (_ws.State != WebSocketState.Open)
 				{
-					_ws.Open();
-					_ws.Send(String.Format("{{\"action_name\":\"{0}\",\"login\":\"{1}\",\"password\":\"{2}\"}}", WsServerStartRequest, AdminLogin, _connConf[Password]));
+					try
+					{
+						_ws.Open();
+						_ws.Send(String.Format("{{\"action_name\":\"{0}\",\"login\":\"{1}\",\"password\":\"{2}\"}}", WsServerStartRequest, AdminLogin, _connConf[Password]));
+					}
+					catch (Exception retryEx)
+					{
+						_log.Error("Sending HC start request failed", retryEx);
+						_wsOpenedAndConnectedLock.Set();
+					}
+				}
+				else
+				{
+					_log.Error("Sending HC start request failed", ex);
+					_wsOpenedAndConnectedLock.Set();
 				}
 			}
 	    }
@@ -167,6 +182,7 @@ namespace PCBConnection
 	    public override void Open()
         {
 			_log.Info("Opening WS to cloud 2.0");
+	        _wsOpenedAndConnectedLock.Reset();
 	        _ws.Open();
 	        _wsOpenedAndConnectedLock.WaitOne();
         }
