@@ -81,8 +81,17 @@ namespace PCBConnection
         private static void LocateThread()
         {
             // Binding fixed local ports fails if another process or search already holds them.
-            UdpSender43282 = new UdpClient(43282);
-            UdpSender28672 = new UdpClient(28672);
+            try
+            {
+                UdpSender43282 = new UdpClient(43282);
+                UdpSender28672 = new UdpClient(28672);
+            }
+            catch (SocketException e)
+            {
+                SocketExceptionThrownByAutoLocateThread = e;
+                CloseUdpSockets();
+                return;
+            }
 
             var sendBytes = new[] { (byte)0x01, (byte)0x01, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0xFF, (byte)0x00, (byte)0x00 };
 
