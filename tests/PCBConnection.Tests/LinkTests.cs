@@ -40,6 +40,21 @@ public class LinkTests
     }
 
     [Fact]
+    public void TcpLinkReportsThePeerClosingTheConnection()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var con = ConnectionFactory.CreateConnection(ConnectionTypes.Tcp, new PCBConnectionConfig { ["IP"] = "127.0.0.1", ["Port"] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString() });
+        var lost = new TaskCompletionSource<bool>();
+        con.ConnectionLost += () => lost.TrySetResult(true);
+        con.Open();
+        listener.AcceptTcpClient().Close();
+
+        Assert.True(lost.Task.Wait(5000));
+        listener.Stop();
+    }
+
+    [Fact]
     public void TcpLinkWithoutListenerFailsToOpen()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
