@@ -54,6 +54,9 @@ public class ProjectFileTests
         Assert.Equal(VEProtocol.ZigBee, loaded.RomElementDTOs[1].StandardRomObjectPropertiesDTO.Protocol);
         Assert.Equal(typeof(BrinotiaProjectXmlSerializer).Assembly.GetName().Version.Minor, loaded.HeaderDTO.VersionMinor);
         Assert.Equal(new Version(1, 2, 3, 4), loaded.HeaderDTO.LibraryVersion);
+
+        var renamed = new BrinotiaProjectXmlDeserializer().DeserializeBrinotiaProject(XDocument.Parse(file.Replace(">Ground<", ">GROUND<")));
+        Assert.Equal("GROUND", ((BrinotiaFloorDTO)renamed.RomElementDTOs[1]).Name);
     }
 
     [Fact]
