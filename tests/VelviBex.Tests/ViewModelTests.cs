@@ -28,5 +28,17 @@ public class ViewModelTests
         manager.RollbackCommand();
 
         Assert.Equal(new[] { "undo b", "do b", "undo b", "undo a" }, log);
+
+        // A step registered after a batch undo replaces the undone steps, as after a single undo.
+        log.Clear();
+        manager.RegisterCommand(new RecordedCommand(log, "c"));
+        manager.RegisterCommand(new RecordedCommand(log, "d"));
+        manager.RollbackCommands(2);
+        manager.RegisterCommand(new RecordedCommand(log, "e"));
+        manager.RollbackCommand();
+        manager.ExecuteCommands(1);
+        manager.ExecuteCommands(1);
+
+        Assert.Equal(new[] { "undo d", "undo c", "undo e", "do e" }, log);
     }
 }
