@@ -242,12 +242,12 @@ namespace VelviBex.View.Dialogs
                 var cellNo = myMemCell.DependendencyConfig.CellNo;
 
                 var parents = _sliders.Where(p => p.DataContext.As<MEMCellData>().Id.Equals(cellNo));
-                var memCellDatas1 = parents as Slider[] ?? parents.ToArray();
-                if (!memCellDatas1.Any()) return;
-                var targetCell1 = memCellDatas1.First();
+                var targetSliders = parents as Slider[] ?? parents.ToArray();
+                if (!targetSliders.Any()) return;
+                var targetSlider = targetSliders.First();
                 //customize min/max value
-                targetCell1.Minimum = 0;
-                targetCell1.Maximum = 10;
+                targetSlider.Minimum = 0;
+                targetSlider.Maximum = 10;
 
                 var group = globalDataContext.MemCells.Where(q => q.CellGroupId == myMemCell.CellGroupId);
                 var neighbors = group.Where(z => z.Id == (myMemCell.Id - 1));
@@ -270,7 +270,7 @@ namespace VelviBex.View.Dialogs
                         myMemCell.DependendencyConfig.Action.SetDependentCell(sender, memCellDatas.First(), myMemCell,
                             new object[] {slider, myMemCell.DependendencyConfig.GroupTargetType}); 
                 }
-                myMemCell.DependendencyConfig.Action.SetDependentCell(sender, myMemCell, targetCell, new object[] {targetCell1, myMemCell.DependendencyConfig.GroupTargetType});
+                myMemCell.DependendencyConfig.Action.SetDependentCell(sender, myMemCell, targetCell, new object[] {targetSlider, myMemCell.DependendencyConfig.GroupTargetType});
             }
         }
 
@@ -343,12 +343,12 @@ namespace VelviBex.View.Dialogs
             var cellNo = memCell.DependendencyConfig.CellNo;
 
             var parents = _sliders.Where(p => p.DataContext.As<MEMCellData>().Id.Equals(cellNo));
-            var memCellDatas1 = parents as Slider[] ?? parents.ToArray();
-            if (memCellDatas1.Any())
+            var parentSliders = parents as Slider[] ?? parents.ToArray();
+            if (parentSliders.Any())
             {
                 
 
-                var parent = memCellDatas1.First();
+                var parent = parentSliders.First();
                 var pMemcell = (MEMCellData) parent.DataContext;
                 var targetType = memCell.DependendencyConfig.Action.SetDependentCell(sender, memCell, pMemcell, new object[] {parent});
                 var globalDataContext = (SuggestedMemCellsEditorWindowEventArgs)DataContext;
@@ -388,12 +388,12 @@ namespace VelviBex.View.Dialogs
             {
                 var parents = _sliders.Where(p => p.DataContext.As<MEMCellData>().Id.Equals(cellNo));
 
-                var memCellDatas1 = parents as Slider[] ?? parents.ToArray();
-                if (memCellDatas1.Any())
+                var parentSliders = parents as Slider[] ?? parents.ToArray();
+                if (parentSliders.Any())
                 {
 
 
-                    var parent = memCellDatas1.First();
+                    var parent = parentSliders.First();
                     var pMemcell = (MEMCellData)parent.DataContext;
                     var targetType = memCell.DependendencyConfig.Action.SetDependentCell(sender, memCell, pMemcell, new object[] { parent });
                     var globalDataContext = (SuggestedMemCellsEditorWindowEventArgs)DataContext;
