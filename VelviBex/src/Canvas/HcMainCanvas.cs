@@ -1528,9 +1528,9 @@ namespace VelviBex.Canvas
         {
             var c = (VelviBex.ViewModel.ProjectContextMenuViewModel.VECommandViewModel)commands[0];
 
-            var chgNumberMi = CreateMenuItem(HCMainCanvas_Res.CreateMenuItem_Delete, c.Command, c);
+            var deleteMi = CreateMenuItem(HCMainCanvas_Res.CreateMenuItem_Delete, c.Command, c);
 
-            rootMenu.Items.Add(chgNumberMi);
+            rootMenu.Items.Add(deleteMi);
         }
 
         private void AddMemCellInVeProperties(System.Collections.Generic.IEnumerable<VelviBex.ViewModel.ViewModelBase> commands, System.Windows.Controls.ItemsControl rootMenu)
@@ -2033,10 +2033,10 @@ namespace VelviBex.Canvas
             /// </summary>
             private void UpdatePosition()
             {
-                var adorner = (System.Windows.Documents.AdornerLayer)Parent;
+                var layer = (System.Windows.Documents.AdornerLayer)Parent;
                 // Before the adorner is added to a layer, Parent is null and no update is
                 // requested.
-                adorner?.Update(AdornedElement);
+                layer?.Update(AdornedElement);
             }
 
             protected override System.Windows.Media.Visual GetVisualChild(int index)
