@@ -1691,7 +1691,7 @@ namespace VelviBex.Canvas
                         // A VE with an initial scale under 0.125 is rebuilt when the real scale
                         // reaches 0.125 or more. This is done below, after iteration, because
                         // rebuilding edits the dictionaries being enumerated.
-                        if (ve.InitialScale < 0.125 && ViewModel.DTP.AsRealScale >= 0.125)
+                        if (ve.InitialScale < VelviBex.Utils.Consts.ConstBaseScale && ViewModel.DTP.AsRealScale >= VelviBex.Utils.Consts.ConstBaseScale)
                         {
                             // A VE is recorded once, with the floor where it was first found. That
                             // floor's map is the one rebuilt later.
