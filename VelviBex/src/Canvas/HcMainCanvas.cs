@@ -64,7 +64,7 @@ namespace VelviBex.Canvas
 
             _iDovse = new WELLERO.VectorSubElements.DisplayOnlyVectorSubElement(this);
             iVSE = _iDovse;
-            _iAllVisuals = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IDictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>>(16);
+            _iAllVisuals = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IDictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>>(VelviBex.Utils.Consts.MaxFloorCount);
             VeTooltipHelper = new VelviBex.View.VETooltipHelper(this);
 
             FocusVisualStyle = null;
@@ -249,7 +249,7 @@ namespace VelviBex.Canvas
                 // The entry for a floor is created on first access, with capacity 2048. Reading
                 // this property can therefore add a key to _iAllVisuals.
                 if (!_iAllVisuals.ContainsKey(floorId))
-                    _iAllVisuals.Add(floorId, new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>(2048));
+                    _iAllVisuals.Add(floorId, new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>(VelviBex.Utils.Consts.MaxObjectsCount));
                 return _iAllVisuals[floorId];
             }
         }
@@ -1830,7 +1830,7 @@ namespace VelviBex.Canvas
             foreach (var floor in resultVisuals.Keys)
             {
                 if (!_iAllVisuals.ContainsKey(floor))
-                    _iAllVisuals.Add(floor, new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>(2048));
+                    _iAllVisuals.Add(floor, new System.Collections.Generic.Dictionary<int, System.Collections.Generic.IList<WELLERO.Visuals.DisplayOnly.DisplayOnlyVisual>>(VelviBex.Utils.Consts.MaxObjectsCount));
                 // A second registration of the same representation id on one floor throws.
                 if (_iAllVisuals[floor].ContainsKey(change.VisualRepresentationId))
                     throw new System.Exception(HCMainCanvas_Res.Exception_HCMainCanvasAlreadyIsIVisualRepresentationWithSuchId);
