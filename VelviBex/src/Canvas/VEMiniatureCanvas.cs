@@ -42,8 +42,8 @@ namespace VelviBex.Canvas
         /// <para/>
         /// method Draw uses it
         /// <para/>
-        /// NHV-2536 Scalling of the mobile & menu wallpapers in the preset configuration - scalling argument
-        /// NHV-2955 Scaling of the room wallpaper in the VDC tool
+        /// Scalling of the mobile & menu wallpapers in the preset configuration - scalling argument
+        /// Scaling of the room wallpaper in the VDC tool
         /// </param>
         public void AttachVe(VEInVDProperties ve, ComposePreset preset, Func<VEInVDProperties, ComposePreset, IList<DisplayOnlyVisual>> visualProducerDelagate, bool scalling = true)
         {
