@@ -912,8 +912,7 @@ namespace VelviBex.Model
         /// <param name="callback">Function to be called back with result</param>
         public void SendMainInfo(CommandHandler callback)
         {
-            // 2 equals MAIN.
-            callback.Destination = 2;
+            callback.Destination = MAIN;
             callback.Command = MAIN_CMD_MAIN_INFO;
             this.SendCommand(callback);
         }
@@ -922,7 +921,7 @@ namespace VelviBex.Model
         {
             // SendCommand assigns Id again, so the value set here is overwritten.
             callback.Id = taskId++;
-            callback.Destination = 2;
+            callback.Destination = MAIN;
             callback.Command = MAIN_CMD_MAIN_NAME;
             this.SendCommand(callback);
         }
@@ -930,7 +929,7 @@ namespace VelviBex.Model
         public void SendGeoPositionGet(CommandHandler callback)
         {
             callback.Id = taskId++;
-            callback.Destination = 2;
+            callback.Destination = MAIN;
             callback.Command = MAIN_CMD_MAIN_GEOPOSITION_GET;
             this.SendCommand(callback);
         }
@@ -938,7 +937,7 @@ namespace VelviBex.Model
         public void SendGeoPositionSet(CommandHandler callback)
         {
             callback.Id = taskId++;
-            callback.Destination = 2;
+            callback.Destination = MAIN;
             callback.Command = MAIN_CMD_MAIN_GEOPOSITION_SET;
             this.SendCommand(callback);
         }
@@ -950,7 +949,7 @@ namespace VelviBex.Model
         public void SendProjectInfo(CommandHandler callback)
         {
             callback.Id = taskId++;
-            callback.Destination = 2;
+            callback.Destination = MAIN;
             callback.Command = MAIN_CMD_PROJECT_INFO;
             this.SendCommand(callback);
         }
@@ -962,8 +961,7 @@ namespace VelviBex.Model
         public void SendGetComVersion(CommandHandler callback)
         {
             callback.Id = taskId++;
-            // 3 equals COM.
-            callback.Destination = 3;
+            callback.Destination = COM;
             callback.Command = COM_CMD_VERSION;
             this.SendCommand(callback);
         }
@@ -1331,8 +1329,7 @@ namespace VelviBex.Model
 
         public void SendNetworkInterfacesQuery()
         {
-            // 0x01 is the low byte of COM_CMD_NETWORK_IPv6_INTERFACE_QUERY.
-            this.SendRequestWithWaitVariableReset("SendNetworkInterfacesQuery", ref this.iNetworkInterfacesReportReceived, ref this.iNetworkInterfacesReportData, OTHERS, 0x01, null);
+            this.SendRequestWithWaitVariableReset("SendNetworkInterfacesQuery", ref this.iNetworkInterfacesReportReceived, ref this.iNetworkInterfacesReportData, OTHERS, COM_CMD_NETWORK_IPv6_INTERFACE_QUERY & 0xFF, null);
         }
 
         public void SendZwirGatewayInclusion(byte[] bytes)
