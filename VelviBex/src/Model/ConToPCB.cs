@@ -1153,7 +1153,7 @@ namespace VelviBex.Model
             result[resultPos++] = 0;
             // Catches names that do not encode to exactly 4 UTF-8 bytes, such as "abc" (11 bytes
             // in total).
-            if(result.Length != 12)
+            if(result.Length != Utils.Consts.BrinotiaFileSystem_HeaderSize)
             {
                 throw new Exception("Prepared HFS header data has inconsistent size.");
             }
