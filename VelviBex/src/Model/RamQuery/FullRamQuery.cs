@@ -50,7 +50,7 @@ namespace VelviBex.Model.RamQuery
 		{
 			if (!iRunning)
 				return;
-			if (command == 0x2b)					// If command is RAM request
+			if (command == ConToPcb.MAIN_CMD_READ_RAM)					// If command is RAM request
 			{
 				// First two bytes hold the little-endian RAM address, e.g. 0x10, 0x01 gives
 				// 0x0110.

@@ -55,8 +55,8 @@ namespace VelviBex.Model.RamQuery
         protected override void ProcessCommandProc(int command, byte[] data, int count)
         {
             if (!iRunning) return;
-            // Only command 43 carries RAM data; anything else is ignored.
-            if (command != 43) return;
+            // Only the RAM read reply carries RAM data; anything else is ignored.
+            if (command != ConToPcb.MAIN_CMD_READ_RAM) return;
 
             // Address is little-endian: bytes 0x10, 0x02 give 0x0210 = 528.
             var address = data[0] | data[1] << 8;
