@@ -56,7 +56,7 @@ namespace VelviBex.IL
         {
             // A fresh 64 KiB descriptor vector is used for each call. Null entries mean that cell
             // was never written.
-            this.RomVector = new MemoryVectorCellDescriptor[65536];
+            this.RomVector = new MemoryVectorCellDescriptor[Consts.ROMVectorSize];
             for (int i = 0; i < RomVector.Length; i++)
                 RomVector[i] = null;
 
@@ -199,7 +199,7 @@ namespace VelviBex.IL
 
             // The byte image has a fixed size of 64 KiB. Descriptor cells that are still null
             // become zero bytes.
-            byte[] memBytes = new byte[65536];
+            byte[] memBytes = new byte[Consts.ROMVectorSize];
             int byteCount = 0;
             for (int i = 0; i < memCells.Length; i++)
             {
@@ -469,7 +469,7 @@ namespace VelviBex.IL
 
             // The offset reached here covers the fixed part of the header, including the 128-byte
             // project name, the length bytes and UTF-8 bytes of the counted strings and the time zone id.
-            if (offset > 1024)
+            if (offset > Consts.ROMVectorHeaderSize)
             {
                 // this means the part of the vector used by PCB overflow our part of ROM so the device cannot work.
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_FinalyQuantityOfBytesHeaderIsToBig);
@@ -477,7 +477,7 @@ namespace VelviBex.IL
             // The header always takes exactly 1024 bytes, whatever was written, so the first
             // floor, room or element starts at offset 1024. The check above keeps the fixed
             // part plus the length-prefixed strings within that block.
-            return 1024;
+            return Consts.ROMVectorHeaderSize;
         }
 
         /// <summary>
@@ -1110,7 +1110,7 @@ namespace VelviBex.IL
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_ObjectSavedInToROMHasToHaveStructure);
             }
             // The object must end below 65536. The last index, 65535, is never allowed to be used.
-            if (offset + byteCount >= 65536)
+            if (offset + byteCount >= Consts.ROMVectorSize)
             {
                 throw new MemVectorSizeOverflowException(FlashProgrammingViewModel_Res.UIMessage_RomVectorTooSmallToContaintProject);
             }
@@ -1132,7 +1132,7 @@ namespace VelviBex.IL
             {
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_ObjectSavedInToROMHasToHaveStructure);
             }
-            if (offset + byteCount >= 65536)
+            if (offset + byteCount >= Consts.ROMVectorSize)
             {
                 throw new MemVectorSizeOverflowException(FlashProgrammingViewModel_Res.UIMessage_RomVectorTooSmallToContaintProject);
             }
@@ -1160,7 +1160,7 @@ namespace VelviBex.IL
             {
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_ObjectSavedInToROMHasToHaveStructure);
             }
-            if (offset + byteCount >= 65536)
+            if (offset + byteCount >= Consts.ROMVectorSize)
             {
                 throw new MemVectorSizeOverflowException(FlashProgrammingViewModel_Res.UIMessage_RomVectorTooSmallToContaintProject);
             }
@@ -1252,7 +1252,7 @@ namespace VelviBex.IL
             {
                 throw new Exception(BrinotiaProjectBinarySerializer_Res.Exception_ObjectSavedInToROMHasToHaveStructure);
             }
-            if (offset + byteCount >= 65536)
+            if (offset + byteCount >= Consts.ROMVectorSize)
             {
                 throw new MemVectorSizeOverflowException(FlashProgrammingViewModel_Res.UIMessage_RomVectorTooSmallToContaintProject);
             }

@@ -280,10 +280,10 @@ namespace VelviBex.IL
         /// </summary>
         public static int[] GenerateRamIndexTable(BrinotiaProjectDTO projectDTO)
         {
-            int[] ramIndexTable = new int[2048];
+            int[] ramIndexTable = new int[Consts.MaxObjectsCount];
 
-            int ramIndex = 1024; //the cells `behind` XRAM are at indices 1024...2047 & size=1024 ints
-            for (int id = 0; id < 2048; id++)
+            int ramIndex = Consts.RAMVectorHeaderSize; //the cells `behind` XRAM are at indices 1024...2047 & size=1024 ints
+            for (int id = 0; id < Consts.MaxObjectsCount; id++)
             {
                 if (projectDTO.RomElementDTOs.ContainsKey(id))
                 {
@@ -294,9 +294,9 @@ namespace VelviBex.IL
                         // Floors and rooms take 8 bytes of RAM; display settings objects take
                         // none.
                         if (brinotiaElementDTOBase is BrinotiaFloorDTO)
-                            byteCount = 8;
+                            byteCount = Consts.FloorRAMSize;
                         if (brinotiaElementDTOBase is BrinotiaRoomDTO)
-                            byteCount = 8;
+                            byteCount = Consts.RoomRAMSize;
                         if (brinotiaElementDTOBase is BrinotiaMemCellInVEPropertiesDTO)
                             byteCount = 0;
                         if (brinotiaElementDTOBase is BrinotiaUserSettingsDisplayDTO)
@@ -372,10 +372,10 @@ namespace VelviBex.IL
         /// </summary>
         public static int[] GenerateROMIndexTable(BrinotiaProjectDTO projectDTO)
         {
-            int[] romIndexTable = new int[2048];
+            int[] romIndexTable = new int[Consts.MaxObjectsCount];
 
-            int romIndex = 1024; //the cells `behind` XRAM are at indices  1024...2047 & size=1024 ints
-            for (int id = 0; id < 2048; id++)
+            int romIndex = Consts.ROMVectorHeaderSize; //the cells `behind` XRAM are at indices  1024...2047 & size=1024 ints
+            for (int id = 0; id < Consts.MaxObjectsCount; id++)
             {
                 if (projectDTO.RomElementDTOs.ContainsKey(id))
                 {

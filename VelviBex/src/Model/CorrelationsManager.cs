@@ -418,8 +418,8 @@ namespace VelviBex.Model
         /// </summary>
         public int[] GenerateRAMIndexTable()
         {
-            var ramIndexTable = new int[2048];
-            int ramIndex = 1024;
+            var ramIndexTable = new int[Consts.MaxObjectsCount];
+            int ramIndex = Consts.RAMVectorHeaderSize;
             for (int id = 0; id < ramIndexTable.Length; id++)
             {
                 int byteCount = RamByteCount(TryToGetObjectWithId(id));
@@ -447,7 +447,7 @@ namespace VelviBex.Model
             get
             {
                 int[] ramIndexTable = GenerateRAMIndexTable();
-                int size = 1024;
+                int size = Consts.RAMVectorHeaderSize;
                 for (int id = 0; id < ramIndexTable.Length; id++)
                     if (ramIndexTable[id] != 0)
                         size = System.Math.Max(size, ramIndexTable[id] + IdsToReferences[id].DesiredRAMSize);
@@ -463,7 +463,7 @@ namespace VelviBex.Model
         public MemoryVectorCellDescriptor[] GenerateRAMVector(List<DynamicRomEntry> dynamicRam)
         {
             int[] ramIndexTable = GenerateRAMIndexTable();
-            var ram = new MemoryVectorCellDescriptor[65536];
+            var ram = new MemoryVectorCellDescriptor[Consts.RAMVectorSize];
             iHomeDrawing.HomeDrawingRamHeader.FillRam(ram, 0);
             for (int id = 0; id < ramIndexTable.Length; id++)
                 if (ramIndexTable[id] != 0)

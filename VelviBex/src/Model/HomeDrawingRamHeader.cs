@@ -245,7 +245,7 @@ namespace VelviBex.Model
                 Value = tmpSecond,
                 Description = "Second"
             };
-            return 1024;
+            return Consts.RAMVectorHeaderSize;
         }
 
         /// <summary>
