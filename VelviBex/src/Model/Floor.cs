@@ -8,6 +8,7 @@ using System.Windows;
 using System.Xml.Serialization;
 using WELLERO.Model;
 using WELLERO.PropertiesOfVisuals;
+using VelviBex.Utils;
 
 //------------------------------------------------------------------------------------------
 namespace VelviBex.Model
@@ -65,7 +66,7 @@ namespace VelviBex.Model
       this.SchematicImage = new SchematicImage(this);
 
       this.StandardROMObjectProperties = new StandardROMObjectProperties();
-      this.StandardROMObjectProperties.Class = 256;
+      this.StandardROMObjectProperties.Class = Consts.FloorTypeNumber;
       this.StandardROMObjectProperties.Protocol = WELLERO.Model.VEProtocol.ZigBee.ToString();
 
       this.FloorAdditionalRAM = new FloorRAM();
@@ -176,7 +177,7 @@ namespace VelviBex.Model
     {
       get {
         // 8 + 0 = 8
-        return 8;
+        return Consts.FloorRAMSize;
       }
     }
     //----------------------------------------------------------------------------------------
@@ -201,7 +202,7 @@ namespace VelviBex.Model
     //----------------------------------------------------------------------------------------
     public int VisualRepresentationId
     {
-      get { return (int)this.StandardROMObjectProperties.ObjectId;  }
+      get { return this.StandardROMObjectProperties.ObjectId;  }
     }
     //----------------------------------------------------------------------------------------
     public bool Visible { get; set; }

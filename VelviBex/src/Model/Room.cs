@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using WELLERO.Model;
+using VelviBex.Utils;
 
 namespace VelviBex.Model
 {
@@ -55,7 +56,7 @@ namespace VelviBex.Model
     public Room()
     {
       this.StandardROMObjectProperties = new StandardROMObjectProperties();
-      this.StandardROMObjectProperties.Class = 257;
+      this.StandardROMObjectProperties.Class = Consts.RoomTypeNumber;
       this.StandardROMObjectProperties.Protocol = WELLERO.Model.VEProtocol.ZigBee.ToString();
 
       this.DisplayZOrderPriority = (int)DisplayOrderPriority.Room;
@@ -83,7 +84,7 @@ namespace VelviBex.Model
       get
       {
         // 8 + 0 = 8
-        return 8;
+        return Consts.RoomRAMSize;
       }
     }
     //----------------------------------------------------------------------------------------
@@ -112,7 +113,7 @@ namespace VelviBex.Model
     //----------------------------------------------------------------------------------------
     public int VisualRepresentationId
     {
-      get { return (int)this.StandardROMObjectProperties.ObjectId; }
+      get { return this.StandardROMObjectProperties.ObjectId; }
     }
     //----------------------------------------------------------------------------------------
     public bool Visible { get; set; }
