@@ -23,7 +23,7 @@ namespace VelviBex.Model
             int targetMemCellId, string sourceVSEName, string targetVSEName, Color lineColor, double brushSize, string lineDescription, bool descriptionAlwaysVisible,
                 List<Point> linePoints, bool shapeChanged, Guid srcGuid, Guid destGuid)
         {
-            DisplayZOrderPriority = 20;
+            DisplayZOrderPriority = Utils.Consts.MemCellsConnectionDisplayZOrderPriority;
             VisualRepresentationId = id;
             this.iCorrelations = corManager;
 
@@ -76,7 +76,7 @@ namespace VelviBex.Model
             int targetMemCellId, string sourceVSEName, string targetVSEName, Color lineColor, double brushSize, string lineDescription, bool descriptionAlwaysVisible,
                 List<Point> linePoints, bool shapeChanged, bool isRichConnection)
         {
-            DisplayZOrderPriority = 20;
+            DisplayZOrderPriority = Utils.Consts.MemCellsConnectionDisplayZOrderPriority;
             VisualRepresentationId = id;
             this.iCorrelations = corManager;
 
