@@ -843,7 +843,7 @@ namespace VelviBex.Model
                         masterLine.Scale = scale;
                         var vs = masterLine.CreateVisual<DisplayOnlyVisual>();
                         vs.DisplayZOrderPriority = DisplayZOrderPriority;
-                        vs.Tag = (int)SourceFloorId;
+                        vs.Tag = SourceFloorId;
                         ret.Add(vs);
                         vs.VisualRole = role;
 
@@ -866,7 +866,7 @@ namespace VelviBex.Model
                         masterLine.Scale = scale;
                         vs = masterLine.CreateVisual<DisplayOnlyVisual>();
                         vs.DisplayZOrderPriority = DisplayZOrderPriority;
-                        vs.Tag = (int)SourceFloorId;
+                        vs.Tag = SourceFloorId;
                         ret.Add(vs);
                         vs.VisualRole = role;
 
@@ -881,7 +881,7 @@ namespace VelviBex.Model
                         masterLine.Scale = scale;
                         var vs = masterLine.CreateVisual<DisplayOnlyVisual>();
                         vs.DisplayZOrderPriority = DisplayZOrderPriority;
-                        vs.Tag = (int)SourceFloorId;
+                        vs.Tag = SourceFloorId;
                         ret.Add(vs);
                         vs.VisualRole = role;
                     }
@@ -934,7 +934,7 @@ namespace VelviBex.Model
                 var y = 100 * (-1) * (NumberOfTheDisplayDescriptionLine - 1);
                 description.TranslateVector = new Vector(x, y);
                 var vs = description.CreateVisual<DisplayOnlyVisual>();
-                vs.Tag = (int)SourceFloorId;
+                vs.Tag = SourceFloorId;
                 displayLines.Add(vs);
             }
 
@@ -972,7 +972,7 @@ namespace VelviBex.Model
                 var y = (descriptionLine + 20) * (-1);
                 description.TranslateVector = new Vector(x, y);
                 var vs = description.CreateVisual<DisplayOnlyVisual>();
-                vs.Tag = (int)SourceFloorId;
+                vs.Tag = SourceFloorId;
                 displayLines.Add(vs);
             }
 
@@ -1064,7 +1064,7 @@ namespace VelviBex.Model
             sourceLine.Scale = scale;
             var vs = sourceLine.CreateVisual<DisplayOnlyVisual>();
             vs.DisplayZOrderPriority = DisplayZOrderPriority;
-            vs.Tag = (int)floorId;
+            vs.Tag = floorId;
             vs.VisualRole = role;
             ret.Add(vs);
 
@@ -1076,7 +1076,7 @@ namespace VelviBex.Model
             sourceImage.SetMirror(mirror, new Point(conImagePos.X + imageOffsetX + 64, conImagePos.Y + imageOffsetY + 64));
             var vsImage = sourceImage.CreateVisual<DisplayOnlyVisual>();
             vsImage.DisplayZOrderPriority = DisplayZOrderPriority;
-            vsImage.Tag = (int)floorId;
+            vsImage.Tag = floorId;
             vsImage.VisualRole = role;
             ret.Add(vsImage);
 
