@@ -440,8 +440,7 @@ namespace VelviBex.Model
                 turn = Turn.bottom;
             }
             Point helperPoint = sourceBR.GetCenterPoint();
-            var helperBegin = new Point(helperPoint.X + destBrX, helperPoint.Y + destBrY);
-            return helperBegin;
+            return new Point(helperPoint.X + destBrX, helperPoint.Y + destBrY);
         }
 
         #region Nested types
