@@ -5,6 +5,7 @@ using WELLERO.Visuals;
 using System.Windows.Media;
 using WELLERO.Visuals.DisplayOnly;
 using System.Windows;
+using VelviBex.Utils;
 
 namespace VelviBex.Model
 {
@@ -47,7 +48,7 @@ namespace VelviBex.Model
 		{
 			// Offsets the floor's id so the picture gets an id of its own; checked makes an
 			// overflow throw instead of wrapping.
-			get { return checked(15597568 + ParentFloor.VisualRepresentationId); }
+			get { return checked(Consts.SchematicImageVisualIdBase + ParentFloor.VisualRepresentationId); }
 		}
 
 		public bool Visible
@@ -67,7 +68,7 @@ namespace VelviBex.Model
 			get
 			{
 				// Fixed priority; the setter ignores assigned values.
-				return 100;
+				return Consts.SchematicImageDisplayZOrderPriority;
 			}
 			set
 			{
@@ -127,7 +128,7 @@ namespace VelviBex.Model
 			ImageScale.CenterX = image.Width / 2;
 			ImageScale.CenterY = image.Height / 2;
 
-			Image.Tag = "VisualTagSpecialSchematicImage";
+			Image.Tag = Consts.VisualTagSpecialSchematicImage;
 
 			UpdateOpacity(parentOpacity);
 			Image.DisplayZOrderPriority = DisplayZOrderPriority;
