@@ -40,7 +40,7 @@ namespace VelviBex.Model.ILMappers
             room.NameTranslationY = roomDTO.NameTranslationY;
             // The wall pen is rebuilt at 15 units scaled by the inverse display scale, so with a
             // scale factor of 0.5 the pen is 7.5 wide.
-            room.Walls = new PropertiesOfPolyline(new System.Windows.Media.Pen(Consts.RoomWallsColor, (15 * dtp.AsRealInversedScale)),
+            room.Walls = new PropertiesOfPolyline(new System.Windows.Media.Pen(Consts.RoomWallsColor, (Consts.RoomWallsThickness * dtp.AsRealInversedScale)),
                                                   System.Windows.Media.Brushes.Beige, roomDTO.Vertices, true, 0);
         }
     }
