@@ -483,7 +483,7 @@ namespace VelviBex.IL
                                                                DescriptionText = text,
                                                                StandardRomObjectPropertiesDTO =
                                                                    {
-                                                                       Class = 260,
+                                                                       Class = Consts.VEDescriptionDisplayVEPropertiesTypeNumber,
                                                                        Protocol = VEProtocol.ConstantsProtocol,
                                                                        PosX =
                                                                            element.StandardRomObjectPropertiesDTO.

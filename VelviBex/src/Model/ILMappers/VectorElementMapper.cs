@@ -35,7 +35,7 @@ namespace VelviBex.Model.ILMappers
             bool descriptionVeWasSaved = false;
             // Iteration starts at index 9, so the first nine ROM cells are never written to the
             // transfer object.
-            for (int i = 9; i < ve.VE.ROMCells.Count; i++)
+            for (int i = Consts.FirstNonStandardHeaderRomCellIndex; i < ve.VE.ROMCells.Count; i++)
             {
                 MEMCellData c = ve.VE.ROMCells[i];
                 if (c.Name.DefaultPhrase.Equals("elementName"))
