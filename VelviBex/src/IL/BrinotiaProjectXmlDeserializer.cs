@@ -16,6 +16,7 @@ using WELLERO.Model;
 using VelviBex.Model;
 using VelviBex.UsersManagement.Model;
 using VelviBex.CommonData;
+using VelviBex.Utils;
 
 
 
@@ -539,12 +540,12 @@ namespace VelviBex.IL
             memCellInVE.MemCellType = (MemCellType)Enum.Parse(typeof(MemCellType), el.XPathSelectElement("./MemCellType").Value);
             memCellInVE.TextBeforeValue = el.XPathSelectElement("./TextBeforeValue").Value;
             memCellInVE.TextAfterValue = el.XPathSelectElement("./TextAfterValue").Value;
-            memCellInVE.TextFontSize = 12;// default value
+            memCellInVE.TextFontSize = Consts.DisplayDefaultFontSize;// default value
             XElement fontSize = el.XPathSelectElement("./TextFontSize");
             if ( fontSize != null)
             {
                 int s = int.Parse(fontSize.Value);
-                if( ( s >= 8) && (s <= 24) )
+                if( ( s >= Consts.DisplayMinFontSize) && (s <= Consts.DisplayMaxFontSize) )
                     memCellInVE.TextFontSize = s;
             }
             projectDTO.RomElementDTOs.Add(memCellInVE.StandardRomObjectPropertiesDTO.ObjectId, memCellInVE);
