@@ -403,8 +403,8 @@ namespace VelviBex.IL
             standardRomHeader.PosY = short.Parse(el.XPathSelectElement("./StandardRomObjectProperties/PosY").Value);
             standardRomHeader.Preset = byte.Parse(el.XPathSelectElement("./StandardRomObjectProperties/Preset").Value);
             standardRomHeader.Tag = byte.Parse(el.XPathSelectElement("./StandardRomObjectProperties/Tag").Value);
-            if (standardRomHeader.Class == 259 || standardRomHeader.Class == 260
-                || standardRomHeader.Class == 258) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
+            if (standardRomHeader.Class == Consts.UserSettingsDisplayVEPropertiesTypeNumber || standardRomHeader.Class == Consts.VEDescriptionDisplayVEPropertiesTypeNumber
+                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
             {
                 standardRomHeader.ParentId = int.Parse(el.XPathSelectElement("./ParentObjectId").Value);
             }
@@ -414,7 +414,7 @@ namespace VelviBex.IL
                 standardRomHeader.NodeID = standardRomHeader.ObjectId;
             }
 
-            else if (standardRomHeader.Class == 261)
+            else if (standardRomHeader.Class == Consts.MobileDisplayPropertiesTypeNumber)
             {
                 standardRomHeader.Protocol = VEProtocol.Velux;
             }
@@ -442,7 +442,7 @@ namespace VelviBex.IL
             }
             standardRomHeader.Protocol = WELLERO.Helpers.MemCellHelper.ParseProtocol(el.XPathSelectElement("./StandardRomObjectProperties/Protocol").Value);
             standardRomHeader.Class = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/Class").Value);
-            if(standardRomHeader.Class == 261)
+            if(standardRomHeader.Class == Consts.MobileDisplayPropertiesTypeNumber)
             {
                 standardRomHeader.Protocol = VEProtocol.Velux;
             }
@@ -450,8 +450,8 @@ namespace VelviBex.IL
             standardRomHeader.NetworkID = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/NetworkID").Value);
             standardRomHeader.ObjectId = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/ObjectId").Value);
             standardRomHeader.ParentId = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/ParentId").Value);
-            if (standardRomHeader.Class == 259 || standardRomHeader.Class == 260
-                || standardRomHeader.Class == 258) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
+            if (standardRomHeader.Class == Consts.UserSettingsDisplayVEPropertiesTypeNumber || standardRomHeader.Class == Consts.VEDescriptionDisplayVEPropertiesTypeNumber
+                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
             {
                 try
                 {
