@@ -404,7 +404,7 @@ namespace VelviBex.IL
             standardRomHeader.Preset = byte.Parse(el.XPathSelectElement("./StandardRomObjectProperties/Preset").Value);
             standardRomHeader.Tag = byte.Parse(el.XPathSelectElement("./StandardRomObjectProperties/Tag").Value);
             if (standardRomHeader.Class == Consts.UserSettingsDisplayVEPropertiesTypeNumber || standardRomHeader.Class == Consts.VEDescriptionDisplayVEPropertiesTypeNumber
-                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
+                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // the memory cell display too, for anchors migrated from v1.2.2 to 1.2.3
             {
                 standardRomHeader.ParentId = int.Parse(el.XPathSelectElement("./ParentObjectId").Value);
             }
@@ -451,7 +451,7 @@ namespace VelviBex.IL
             standardRomHeader.ObjectId = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/ObjectId").Value);
             standardRomHeader.ParentId = int.Parse(el.XPathSelectElement("./StandardRomObjectProperties/ParentId").Value);
             if (standardRomHeader.Class == Consts.UserSettingsDisplayVEPropertiesTypeNumber || standardRomHeader.Class == Consts.VEDescriptionDisplayVEPropertiesTypeNumber
-                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // 258 temp fix for anchor migration from v1.2.2 to 1.2.3
+                || standardRomHeader.Class == Consts.MemCellInVEPropertiesTypeNumber) // the memory cell display too, for anchors migrated from v1.2.2 to 1.2.3
             {
                 try
                 {
