@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using VelviBex.Utils;
 
 namespace VelviBex.Model.BrinotiaFileSystem
 {
@@ -118,7 +119,7 @@ namespace VelviBex.Model.BrinotiaFileSystem
         public int CalcPartitonSize()
         {
             // размер полезных данных в пакете
-            return 512;
+            return Consts.StandardPcbPackSize;
         }
 
        /// <summary>
