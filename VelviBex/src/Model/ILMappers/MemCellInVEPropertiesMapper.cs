@@ -28,16 +28,16 @@ namespace VelviBex.Model.ILMappers
         /// The cell is written back by name, so a name absent from the element is resolved by the
         /// setter, not here.
         /// </summary>
-        public static void ToRealObject(MemCellInVEProperties usd,
-                                         BrinotiaMemCellInVEPropertiesDTO usdDTO)
+        public static void ToRealObject(MemCellInVEProperties mcinve,
+                                         BrinotiaMemCellInVEPropertiesDTO mcinveDTO)
         {
-            StandardRomObjectPropertiesMapper.ToRealObject(usd.StandardROMObjectProperties,
-                                                           usdDTO.StandardRomObjectPropertiesDTO);
-            usd.MemCellType = usdDTO.MemCellType;
-            usd.TextFontSize = usdDTO.TextFontSize;
-            usd.TextAfterValue = usdDTO.TextAfterValue;
-            usd.TextBeforeValue = usdDTO.TextBeforeValue;
-            usd.MemCellName = usdDTO.MemCellName;
+            StandardRomObjectPropertiesMapper.ToRealObject(mcinve.StandardROMObjectProperties,
+                                                           mcinveDTO.StandardRomObjectPropertiesDTO);
+            mcinve.MemCellType = mcinveDTO.MemCellType;
+            mcinve.TextFontSize = mcinveDTO.TextFontSize;
+            mcinve.TextAfterValue = mcinveDTO.TextAfterValue;
+            mcinve.TextBeforeValue = mcinveDTO.TextBeforeValue;
+            mcinve.MemCellName = mcinveDTO.MemCellName;
         }
     }
 }
