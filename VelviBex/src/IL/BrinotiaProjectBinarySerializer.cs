@@ -1340,7 +1340,7 @@ namespace VelviBex.IL
                         
                         offset = SerializeMemCell(
                             cellValue: memVal,
-                            cellSize: realMemCell,
+                            realMemCell: realMemCell,
                             offset: offset,
                             cellName: memCellDto.CellName,
                             veName: veProps.VE.VectorElementFileName,
@@ -1445,17 +1445,17 @@ namespace VelviBex.IL
         /// Serializes the mem cell.
         /// </summary>
         /// <param name="cellValue">The cell value.</param>
-        /// <param name="cellSize">The cell properties.</param>
+        /// <param name="realMemCell">The cell properties.</param>
         /// <param name="offset">The offset.</param>
         /// <param name="cellName">Name of the cell.</param>
         /// <param name="veName">Name of the ve.</param>
         /// <param name="veId">The ve identifier.</param>
         /// <returns></returns>
-        private int SerializeMemCell(string cellValue, MEMCellData cellSize, int offset, string cellName, string veName, string veId)
+        private int SerializeMemCell(string cellValue, MEMCellData realMemCell, int offset, string cellName, string veName, string veId)
         {
             // One descriptor per byte. The cell's definition sets the byte count, not the string
             // length.
-            MemoryVectorCellDescriptor[] descriptor = MemCellHelper.MemCellStringRepresentationAsCellDescriptorArray(cellValue, cellSize);
+            MemoryVectorCellDescriptor[] descriptor = MemCellHelper.MemCellStringRepresentationAsCellDescriptorArray(cellValue, realMemCell);
             for (int i = 0; i < descriptor.Length; i++)
             {
                 descriptor[i].Description = veName + "_" + veId + "_" + cellName + "_Byte_" + i;
