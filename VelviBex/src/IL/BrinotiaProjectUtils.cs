@@ -361,10 +361,9 @@ namespace VelviBex.IL
                 if (target != 0) // 0 represents lack of the Element in RAM         
                     targetObjectId = searchIndex;
             }
-            var tmpTargetObjectId = targetObjectId;
             //RamCell offset is in BYTES!!!
-            var tmpramCellOffset = ramIndex - ramIndexTable[targetObjectId];
-            return new RamCellMapping {TargetObjectId= tmpTargetObjectId, RamCellOffset= tmpramCellOffset};
+            var ramCellOffset = ramIndex - ramIndexTable[targetObjectId];
+            return new RamCellMapping {TargetObjectId= targetObjectId, RamCellOffset= ramCellOffset};
         }
 
         /// <summary>
