@@ -437,17 +437,17 @@ namespace VelviBex.IL
         {
             //search last romObject from end of index table
             int[] romIndex = GenerateROMIndexTable(projectDTO); //generate... and use it
-            int lastByteAdrr = 0;
+            int lastObjectId = 0;
             for (int i = romIndex.Length - 1; i >= 0; --i)
             {
                 if (romIndex[i] != 0)
                 {
-                    lastByteAdrr = i;
+                    lastObjectId = i;
                     break;
                 }
             }
             //return last romObject's index in rom + size in bytes
-            return romIndex[lastByteAdrr] + GetElementRealByteCount(projectDTO.RomElementDTOs[lastByteAdrr]);
+            return romIndex[lastObjectId] + GetElementRealByteCount(projectDTO.RomElementDTOs[lastObjectId]);
         }
 
         public static bool IsMemCellRichInputSerializable(MEMCellSize cellSize)
