@@ -49,13 +49,13 @@ namespace VelviBex.IL
       foreach ( UserSettingDTO userDto in settingsDto.UserSettings )
       {
         int objId = userDto.ObjectId;
-        var scc = (VEInVDProperties)correlations.IdsToReferences[ objId ];
+        var ve = (VEInVDProperties)correlations.IdsToReferences[ objId ];
 
         for ( int j = userDto.Settings.Count - 1; j >= 0; j-- )
         {
           var memCell = userDto.Settings[ j ];
           //check inputs -- outputs
-          var currentMemcell = scc.VE.RAMCells.Where( rc => rc.Name.DefaultPhrase.Equals( memCell.CellName ) ).SingleOrDefault();
+          var currentMemcell = ve.VE.RAMCells.Where( rc => rc.Name.DefaultPhrase.Equals( memCell.CellName ) ).SingleOrDefault();
           // Unknown cells and read-only cells are dropped, since they cannot be written back.
           if ( currentMemcell == null || currentMemcell.MemCellValueEditor == MemCellValueEditorTypes.ToReadMemCell )
           {
