@@ -42,14 +42,14 @@ namespace VelviBex.IL
         UserSettingDTO lseCopy = lse;
         // Matching uses both id and name; two remote entries with the same pair make
         // SingleOrDefault throw.
-        var lse2 = remote.UserSettings.SingleOrDefault( r => r.ObjectId == lseCopy.ObjectId && r.VectorElementName == lseCopy.VectorElementName );
+        var remoteSetting = remote.UserSettings.SingleOrDefault( r => r.ObjectId == lseCopy.ObjectId && r.VectorElementName == lseCopy.VectorElementName );
 
-        if ( lse2 != null )
+        if ( remoteSetting != null )
         {
           var romSetting = new UserSettingDTO();
           romSetting.ObjectId = lseCopy.ObjectId;
           romSetting.VectorElementName = lseCopy.VectorElementName;
-          foreach ( MemCellDTO cell in lse2.Settings )
+          foreach ( MemCellDTO cell in remoteSetting.Settings )
             romSetting.Settings.Add( new MemCellDTO {
               CellName = cell.CellName ,
               CellValue = cell.CellValue
