@@ -704,11 +704,11 @@ namespace VelviBex.IL
                     if (connectionDTO.FlagConnectionDesignatedChange)
                     {
                         connectionDTO.PointConnection = new List<Point>();
-                        var a = element.XPathSelectElements("./ConnectionLinePoints/ConnectionLinePoint");
-                        foreach (XElement x in a)
+                        var linePointElements = element.XPathSelectElements("./ConnectionLinePoints/ConnectionLinePoint");
+                        foreach (XElement x in linePointElements)
                         {
-                            var colorLinePoint = x.Value;
-                            string[] point = colorLinePoint.Split(';');
+                            var linePoint = x.Value;
+                            string[] point = linePoint.Split(';');
                             double xPoint = double.Parse(point[0], System.Globalization.CultureInfo.InvariantCulture);
                             double yPoint = double.Parse(point[1], System.Globalization.CultureInfo.InvariantCulture);
                             Point p = new Point(xPoint, yPoint);
@@ -771,12 +771,12 @@ namespace VelviBex.IL
                     if (connectionDTO.FlagConnectionDesignatedChange)
                     {
                         connectionDTO.PointConnection = new List<Point>();
-                        var a = element.XPathSelectElements("./ConnectionLinePoints/ConnectionLinePoint");
-                        foreach (XElement x in a)
+                        var linePointElements = element.XPathSelectElements("./ConnectionLinePoints/ConnectionLinePoint");
+                        foreach (XElement x in linePointElements)
                         {
                             
-                            var colorLinePoint = x.Value;
-                            string[] point = colorLinePoint.Split(';');
+                            var linePoint = x.Value;
+                            string[] point = linePoint.Split(';');
                             double xPoint = double.Parse(point[0], System.Globalization.CultureInfo.InvariantCulture);
                             double yPoint = double.Parse(point[1], System.Globalization.CultureInfo.InvariantCulture);
                             Point p = new Point(xPoint, yPoint);
