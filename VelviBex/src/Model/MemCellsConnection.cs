@@ -396,18 +396,17 @@ namespace VelviBex.Model
             Point srcBrCenter = sourceVE.FixedBoundingRect.GetCenterPoint();
             double srcBrX = srcBrCenter.X;
             double srcBrY = srcBrCenter.Y;
-            // Despite the names, these hold the full width and height; every use divides them by
-            // 2.
-            double halfSrcBrWidth = sourceVE.FixedBoundingRect.Width;
-            double halfSrcBrHeight = sourceVE.FixedBoundingRect.Height;
+            // The full width and height; every use divides them by 2.
+            double srcBrWidth = sourceVE.FixedBoundingRect.Width;
+            double srcBrHeight = sourceVE.FixedBoundingRect.Height;
 
             Point destBrCenter = sourceBR.GetCenterPoint();
             double destBrX = destBrCenter.X - srcBrCenter.X;
             double destBrY = destBrCenter.Y - srcBrCenter.Y;
-            double relX1 = Math.Abs(halfSrcBrWidth / 2 + destBrX);
-            double relX2 = Math.Abs(halfSrcBrWidth / 2 - destBrX);
-            double relY1 = Math.Abs(halfSrcBrHeight / 2 + destBrY);
-            double relY2 = Math.Abs(halfSrcBrHeight / 2 - destBrY);
+            double relX1 = Math.Abs(srcBrWidth / 2 + destBrX);
+            double relX2 = Math.Abs(srcBrWidth / 2 - destBrX);
+            double relY1 = Math.Abs(srcBrHeight / 2 + destBrY);
+            double relY2 = Math.Abs(srcBrHeight / 2 - destBrY);
 
             double xRelativeDistance = Math.Min(relX1, relX2);
             double yRelativeDistance = Math.Min(relY1, relY2);
@@ -415,7 +414,7 @@ namespace VelviBex.Model
             // Ties are resolved in the order left, right, top, bottom.
             if (resultRelativeDistance == relX1)
             {
-                destBrX = -l - (halfSrcBrHeight / 2 - destBrY) / k;
+                destBrX = -l - (srcBrHeight / 2 - destBrY) / k;
                 destBrY = 0;
                 turn = Turn.left;
             }
@@ -423,19 +422,19 @@ namespace VelviBex.Model
             { 
                 // Example: l=30, box height 100, sub-element 20 below the box centre, giving 30 +
                 // (50 + 20) / 2 = 65 to the right.
-                destBrX = l + (halfSrcBrHeight / 2 + destBrY) / k;                
+                destBrX = l + (srcBrHeight / 2 + destBrY) / k;                
                 destBrY = 0;
                 turn = Turn.right;
             }
             else if (resultRelativeDistance == relY1)
             {
-                destBrY = -l - (halfSrcBrWidth / 2 - destBrX) / k;
+                destBrY = -l - (srcBrWidth / 2 - destBrX) / k;
                 destBrX = 0;
                 turn = Turn.top;
             }
             else
             {
-                destBrY = l + (halfSrcBrWidth / 2 + destBrX) / k;
+                destBrY = l + (srcBrWidth / 2 + destBrX) / k;
                 destBrX = 0;
                 turn = Turn.bottom;
             }
