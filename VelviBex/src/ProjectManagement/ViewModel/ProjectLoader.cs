@@ -907,10 +907,10 @@ namespace VelviBex.ProjectManagement.ViewModel
                 return;
             }
 
-            string tmp = WorkingFolderWithDirectorySeparatorEnd + pm.FolderNameWithExtension + Path.DirectorySeparatorChar + StatusFileName;
+            string statusFilePath = WorkingFolderWithDirectorySeparatorEnd + pm.FolderNameWithExtension + Path.DirectorySeparatorChar + StatusFileName;
             try
             {
-                var stream = new FileStream(tmp, FileMode.Create, FileAccess.Write, FileShare.None);
+                var stream = new FileStream(statusFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
                 var formatter = new BinaryFormatter(); // DEPRECATED! Binary serialization is dangerous for untrusted input, specially on server side.
                 formatter.Serialize(stream, pm.PcbModel.ConnectionData);
                 stream.Close();
@@ -935,8 +935,8 @@ namespace VelviBex.ProjectManagement.ViewModel
 
         private void ReadConnectionData(ProjectModel pm)
         {
-            string tmp = WorkingFolderWithDirectorySeparatorEnd + pm.FolderNameWithExtension + Path.DirectorySeparatorChar + StatusFileName;
-            pm.PcbModel.ConnectionData = ReadConnectionData(tmp);
+            string statusFilePath = WorkingFolderWithDirectorySeparatorEnd + pm.FolderNameWithExtension + Path.DirectorySeparatorChar + StatusFileName;
+            pm.PcbModel.ConnectionData = ReadConnectionData(statusFilePath);
             if (pm.PcbModel.ConnectionData == null && !pm.IsTemplate())
             {
                 pm.PcbModel.ConnectionData = new PcbConnectionData();
