@@ -435,26 +435,23 @@ namespace VelviBex.ProjectManagement.ViewModel
 
         private MessageBoxResult ShowConversionDialogServerOlderMismatch(Version projectLibraryVersion, Version serverVersion)
         {
-            MessageBoxResult msgBoxResult =  MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionServerOlderMismatch,
+            return MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionServerOlderMismatch,
                 projectLibraryVersion, serverVersion), ProjectManagement_Res.ProjectLibraryVersionMismatchCaption,
             MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
-            return msgBoxResult;
         }
 
         private MessageBoxResult ShowConversionDialogServerMismatch(Version projectLibraryVersion, Version serverVersion)
         {
-            MessageBoxResult msgBoxResult =  MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionServerNewerMismatch,
+            return MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionServerNewerMismatch,
                 projectLibraryVersion, serverVersion), ProjectManagement_Res.ProjectLibraryVersionMismatchCaption,
             MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
-            return msgBoxResult;
         }
 
         private MessageBoxResult ShowConversionDialogSoftwareMismatch(Version projectLibraryVersion, Version konfiguratorVersion)
         {
-            MessageBoxResult msgBoxResult = MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionMismatch,
+            return MessageBox.Show(string.Format(ProjectManagement_Res.ProjectLibraryVersionMismatch,
                     projectLibraryVersion, konfiguratorVersion), ProjectManagement_Res.ProjectLibraryVersionMismatchCaption,
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
-            return msgBoxResult;
         }
 
         public static Version GetKonfiguratorVersion()
