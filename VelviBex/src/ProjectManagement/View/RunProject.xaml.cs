@@ -289,7 +289,7 @@ namespace VelviBex.ProjectManagement.View
             string projectVersion = pcbProjectLoader.GetMainVersion();
             var pcbVersion = new Version(_applicationMainViewModel.LibVersion);
             var pcbSoftVersion = string.Format("{0}.{1}.{2}", pcbVersion.Major, pcbVersion.Minor, pcbVersion.Build);
-            if (_applicationMainViewModel.ProjectViewModel.HomeDrawingViewModel.ModbusOnSchema && _applicationMainViewModel.FlashInfo.ServerType != 3)
+            if (_applicationMainViewModel.ProjectViewModel.HomeDrawingViewModel.ModbusOnSchema && _applicationMainViewModel.FlashInfo.ServerType != (byte)VelviBex.ViewModel.Dialogs.FirmwareType.ModBusAsix)
             {
                 RunModbusVersionNotMatched();
                 return false;
