@@ -682,11 +682,11 @@ namespace VelviBex.ProjectManagement.View
 
         private void SetStepSuccessStatus(Image image)
         {
-            BitmapImage imageSourceError = new BitmapImage();
-            imageSourceError.BeginInit();
-            imageSourceError.UriSource = iSuccessBitmapURI32;
-            imageSourceError.EndInit();
-            image.Source = imageSourceError;
+            BitmapImage imageSourceSuccess = new BitmapImage();
+            imageSourceSuccess.BeginInit();
+            imageSourceSuccess.UriSource = iSuccessBitmapURI32;
+            imageSourceSuccess.EndInit();
+            image.Source = imageSourceSuccess;
         }
 
         private Uri iSuccessBitmapURI32;
