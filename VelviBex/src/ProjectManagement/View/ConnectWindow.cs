@@ -255,14 +255,14 @@ namespace VelviBex.ProjectManagement.View
                     && int.TryParse(textBoxIPB.Text, out valueB)
                     && int.TryParse(textBoxIPC.Text, out valueC)
                     && int.TryParse(textBoxIPD.Text, out valueD)
-                    && valueA >= (int)0
-                    && valueA <= (int)0xFF
-                    && valueB >= (int)0
-                    && valueB <= (int)0xFF
-                    && valueC >= (int)0
-                    && valueC <= (int)0xFF
-                    && valueD >= (int)0
-                    && valueD <= (int)0xFF
+                    && valueA >= 0
+                    && valueA <= 0xFF
+                    && valueB >= 0
+                    && valueB <= 0xFF
+                    && valueC >= 0
+                    && valueC <= 0xFF
+                    && valueD >= 0
+                    && valueD <= 0xFF
                 )
                 {
                     // The raw box text is passed on, not the parsed values, so a leading zero such
