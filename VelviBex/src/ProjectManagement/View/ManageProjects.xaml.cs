@@ -412,8 +412,7 @@ namespace VelviBex.ProjectManagement.View
             // Requires OriginalSource to be a MenuItem. Any other source makes menuItem null and
             // the Tag access throws.
             MenuItem menuItem = e.OriginalSource as MenuItem;
-            ProjectModel p = menuItem.Tag as ProjectModel;
-            return p;
+            return menuItem.Tag as ProjectModel;
         }
         private void Remove_Click(object sender, RoutedEventArgs e)
         {
