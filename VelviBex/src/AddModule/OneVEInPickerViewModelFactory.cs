@@ -18,25 +18,22 @@ namespace VelviBex.AddModule
         {
             // Flattens every picker list and compares the numeric protocol value, so picker
             // entries from all dictionary keys are included.
-            List<OneVEInPickerViewModel> res = dictionary
+            return dictionary
                                                 .SelectMany(a => a.Value, (a, b) => new { a, b })
                                                 .Where(a => MemCellHelper.GetProtocolValue(a.b.VEProperties.Protocol) == protocolID)
                                                 .Select(a => a.b)
                                                 .ToList<OneVEInPickerViewModel>();
-            return res;
         }
 
         internal static OneVEInPickerViewModel GetVMByProtocolAndClass(Dictionary<string, ReadOnlyCollection<OneVEInPickerViewModel>> dictionary, VEProtocol protocol, int classID)
         {
             // Returns the first match in dictionary order, or null when no picker has this
             // protocol and class.
-            OneVEInPickerViewModel res = dictionary
+            return dictionary
                                                 .SelectMany(a => a.Value, (a, b) => new { a, b })
                                                 .Where(a => a.b.VEProperties.Protocol == protocol && a.b.VEProperties.Class == classID)
                                                 .Select(a => a.b)
                                                 .FirstOrDefault();
-
-            return res;
         }
 
         internal static int GetGWClassByProtocol(VEProtocol protocol)
@@ -57,13 +54,11 @@ namespace VelviBex.AddModule
             // The numeric id is turned into a VEProtocol once so it can be compared directly with
             // each picker's protocol.
             var protocol = MemCellHelper.GetProtocol(protocolID);
-            OneVEInPickerViewModel res = dictionary
+            return dictionary
                                                 .SelectMany(a => a.Value, (a, b) => new { a, b })
                                                 .Where(a => a.b.VEProperties.Protocol == protocol && a.b.VEProperties.Class == GetGWClassByProtocol(protocol))
                                                 .Select(a => a.b)
                                                 .FirstOrDefault();
-
-            return res;
         }
 
         /// <summary>
