@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
+using VelviBex.Utils;
 using VelviBex.ViewModel;
 using WELLERO.Model;
 using WELLERO.Helpers;
@@ -42,9 +43,9 @@ namespace VelviBex.AddModule
             {
                 // Gateway class ids per protocol. Any other protocol gives 0, so GetVMGWByProtocol
                 // then looks for class 0.
-                case VEProtocol.HC_p2_IR: return 752;
-                case VEProtocol.HC_p8_URC: return 11;
-                case VEProtocol.HC_p9_ESH: return 600;
+                case VEProtocol.HC_p2_IR: return Consts.BRINOTIA_USB_GATEWAY_CLASS_ID;
+                case VEProtocol.HC_p8_URC: return Consts.ZWIR_USB_GATEWAY_CLASS_ID;
+                case VEProtocol.HC_p9_ESH: return Consts.ENOCEAN_USB_GATEWAY_CLASS_ID;
                 default: return 0;
             }
         }
