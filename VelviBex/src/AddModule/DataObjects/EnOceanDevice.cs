@@ -87,8 +87,7 @@ namespace VelviBex.AddModule.DataObjects
 
         public static uint GetEnOceanID(VEProperties ve)
         {
-            uint id = BitConverter.ToUInt32(ve.GetROMCell(ENOCEAN_ID_OFFSET).Value, 0);
-            return id;
+            return BitConverter.ToUInt32(ve.GetROMCell(ENOCEAN_ID_OFFSET).Value, 0);
         }
 
         public static byte GetEnOceanType(VEProperties ve)
