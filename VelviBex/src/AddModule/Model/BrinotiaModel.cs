@@ -283,8 +283,7 @@ namespace VelviBex.AddModule.Model
                 }
             }
 
-            List<BrinotiaDevice> ret = devices.OrderBy(a => a.veInVDProperties.StandardROMObjectProperties.Class).ToList();
-            return ret;
+            return devices.OrderBy(a => a.veInVDProperties.StandardROMObjectProperties.Class).ToList();
         }
         
         protected override ExecutionStatus Include(NameValuePair c)

@@ -146,8 +146,7 @@ namespace VelviBex.AddModule.Model
             // Sorting by class yields a new list, so devices of both protocols end up interleaved
             // by class rather than grouped by protocol; OrderBy is stable, so equal classes keep
             // RS485 entries before RS485a ones.
-            List<Device> orderedDeviceList = deviceList.OrderBy(a => a.veInVDProperties.StandardROMObjectProperties.Class).ToList();
-            return orderedDeviceList;
+            return deviceList.OrderBy(a => a.veInVDProperties.StandardROMObjectProperties.Class).ToList();
         }
 
         #endregion Work
