@@ -308,7 +308,7 @@ namespace VelviBex.AddModule.Model
                 // Phase one sends object id, class and timeout, then waits up to 30 s for the
                 // reply. cnt counts the messages sent, so a later cancel knows whether the board
                 // must be told.
-                ConToPcb.Singleton.SendSetNetDevice(new byte[] { objectId, (byte)SelectedDevice.ClassId, timeout });
+                ConToPcb.Singleton.SendSetNetDevice(new byte[] { objectId, SelectedDevice.ClassId, timeout });
                 cnt++;
                 es.Success = WaitForSetNetDeviceReturn(out retData, ref doBreak);
                 if (!es.Success)
