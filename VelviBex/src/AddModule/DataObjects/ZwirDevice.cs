@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
+using VelviBex.Utils;
 using WELLERO.Model;
 
 namespace VelviBex.AddModule.DataObjects
@@ -179,10 +180,10 @@ namespace VelviBex.AddModule.DataObjects
             if (cid > 100)
                 return ZwirType.Module;
 
-            if (cid == 11)
+            if (cid == Consts.ZWIR_USB_GATEWAY_CLASS_ID)
                 return ZwirType.GatewayUSB;
 
-            if (cid == 12)
+            if (cid == Consts.ZWIR_ETH_GATEWAY_CLASS_ID)
                 return ZwirType.GatewayETH;
 
             // Class 0 and every other id up to 100 except 11 and 12 are undefined.

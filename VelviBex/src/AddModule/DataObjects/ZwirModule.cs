@@ -3,6 +3,7 @@ using System.Text;
 using VelviBex.Model;
 using VelviBex.AddModule.View;
 using VelviBex.AddModule.DataObjects;
+using VelviBex.Utils;
 using WELLERO.Model;
 
 namespace VelviBex.AddModule.DataObjects
@@ -60,7 +61,7 @@ namespace VelviBex.AddModule.DataObjects
 		/// class sends nothing, and Include then waits for the event anyway.
 		/// </summary>
 		private void SendInclusion() {
-			if (this.gateway.ClassID==11) { //usb
+			if (this.gateway.ClassID==Consts.ZWIR_USB_GATEWAY_CLASS_ID) { //usb
 				byte[] ba_network_interface = ASCIIEncoding.ASCII.GetBytes(this.gateway.NetworkInterface);
 				byte[] ba_ipv6url = ASCIIEncoding.ASCII.GetBytes(this.IPv6Address);
 				byte[] ba_passphrase = ASCIIEncoding.ASCII.GetBytes(this.FactoryPSK);
@@ -86,7 +87,7 @@ namespace VelviBex.AddModule.DataObjects
 				data[i] = maxhopcount;
 
 				ConToPcb.Singleton.SendZwirModuleInclusion(true, data);
-			} else if (this.gateway.ClassID==12) { //ethernet
+			} else if (this.gateway.ClassID==Consts.ZWIR_ETH_GATEWAY_CLASS_ID) { //ethernet
 				byte[] ba_gwnetwork_interface = ASCIIEncoding.ASCII.GetBytes(this.gateway.NetworkInterface);
 				byte[] ba_gwipv6url = ASCIIEncoding.ASCII.GetBytes(this.gateway.IPv6Address);
 				byte[] ba_ipv6url = ASCIIEncoding.ASCII.GetBytes(this.IPv6Address);
