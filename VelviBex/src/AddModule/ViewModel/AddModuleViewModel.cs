@@ -24,12 +24,12 @@ namespace VelviBex.AddModule.ViewModel
         internal virtual void SelectDevice(List<D> list, int id) {
             addModuleView.modulesForProtocol.ItemsSource = list;
             addModuleView.modulesForProtocol.SelectedIndex = id;
-            addModuleView.tab.SelectedIndex = 1;
+            addModuleView.tab.SelectedIndex = (int)tabs.modulesForProtocol;
         }
         internal virtual void SelectAction() { }
         internal virtual void SelectGW(List<ZwirGateway> list, int id) { }
         internal virtual void Wait(NameValuePair c) {
-            addModuleView.tab.SelectedIndex = 4;
+            addModuleView.tab.SelectedIndex = (int)tabs.scanning;
             // Prev stays hidden while waiting and is shown again by WaitStop.
             addModuleView.prev.Visibility = Visibility.Hidden;
             addModuleView.scanning.Start(c);
@@ -43,7 +43,7 @@ namespace VelviBex.AddModule.ViewModel
             // An error reported before the view is loaded is dropped, with no tab change or sound.
             if (addModuleView.IsLoaded) {
                 addModuleView.errorText.Text = message;
-                addModuleView.tab.SelectedIndex = 5;
+                addModuleView.tab.SelectedIndex = (int)tabs.error;
                 Media.PlayErrorSound();
             }
         }
@@ -76,11 +76,11 @@ namespace VelviBex.AddModule.ViewModel
             addModuleView.add.Width = 65;
             addModuleView.next.Width = 65;
             switch (tab) {
-                case 2:
+                case (int)tabs.gatewaysInProject:
                     addModuleView.next.IsEnabled = (addModuleView.gateways.SelectedIndex >= 0);
                     addModuleView.prev.Visibility = Visibility.Collapsed;
                     break;
-                case 1: // selectDevice
+                case (int)tabs.modulesForProtocol: // selectDevice
                     // SelectedItem is null when nothing is picked, so SelectedDevice becomes null
                     // and next is disabled.
                     Model.SelectedDevice = (D) addModuleView.modulesForProtocol.SelectedItem;
@@ -90,7 +90,7 @@ namespace VelviBex.AddModule.ViewModel
                     if (!ConToPcb.Singleton.IsOpened)
                         addModuleView.prev.Visibility = Visibility.Collapsed;
                     break;
-                case 4: // wait
+                case (int)tabs.scanning: // wait
                     addModuleView.next.Visibility = Visibility.Collapsed;
                     addModuleView.prev.Visibility = Visibility.Collapsed;
                     // Adding offline is only offered when adding; a replace keeps the add button
@@ -101,7 +101,7 @@ namespace VelviBex.AddModule.ViewModel
                     }
                     addModuleView.add.IsEnabled = true;
                     break;
-                case 5: // error
+                case (int)tabs.error: // error
                     addModuleView.next.Visibility = Visibility.Collapsed;
                     break;
             }

@@ -38,13 +38,13 @@ namespace VelviBex.AddModule.ViewModel
             addModuleView.next.Width = 65;
             switch (iTabSelected)
             {
-                case 1:
+                case (int)tabs.modulesForProtocol:
                     ((LanModel)Model).SelectedDevice = (Device)addModuleView.modulesForProtocol.SelectedItem;
                     addModuleView.next.IsEnabled = (addModuleView.modulesForProtocol.SelectedIndex) >= 0;
                     break;
                 // Tab 5 and every tab not listed keep the default buttons set above, with only
                 // Next visible.
-                case 5:
+                case (int)tabs.error:
                     break;
             }
         }
