@@ -218,16 +218,16 @@ namespace VelviBex.AddModule.Model
         private bool WaitForGetProtocols(out List<ProtocolData> retData, TimeSpan timeout)
         {
             retData = null;
-            byte[] missing;
-            // The event payload comes back in missing; on timeout, retData stays null.
-            bool success = ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.GetProtocolsInfo, timeout, out missing);
+            byte[] reply;
+            // The event payload comes back in reply; on timeout, retData stays null.
+            bool success = ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.GetProtocolsInfo, timeout, out reply);
             if (!success)
             {
                 return false;
             }
 
             // Concert bytes returned by getProtocolsInfo command to strings and add empty string at the end
-            string[] protocolsData = System.Text.Encoding.ASCII.GetString(missing).Split('\n');
+            string[] protocolsData = System.Text.Encoding.ASCII.GetString(reply).Split('\n');
             retData = new List<ProtocolData>();
             // for each protocol split resulting string into two strings by the '\t' character
             foreach (string x in protocolsData)
@@ -287,13 +287,13 @@ namespace VelviBex.AddModule.Model
         {
             ExecutionStatus status = new ExecutionStatus();
             retData = null;
-            byte[] missing;
-            status.Success = ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.GetGatewaysInfo, timeout, out missing);
+            byte[] reply;
+            status.Success = ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.GetGatewaysInfo, timeout, out reply);
             if (!status.Success)
             {
                 status.ErrorMessage = AddModule_Res.ErrorTimeoutDuringWaitingForPCBConfirmation;
             }
-            else if (missing == null || missing.Length == 0)
+            else if (reply == null || reply.Length == 0)
             {
                 status.ErrorMessage = AddModule_Res.ErrorNoUSBGW;
                 status.Success = false;
@@ -301,7 +301,7 @@ namespace VelviBex.AddModule.Model
             else
             {
                 // Concert bytes returned by getGatewaysInfo command to strings and add empty string at the end
-                string[] gatewaysData = System.Text.Encoding.ASCII.GetString(missing).Split('\n');
+                string[] gatewaysData = System.Text.Encoding.ASCII.GetString(reply).Split('\n');
                 retData = new List<GatewayData>();
                 // for each gateway split resulting string into substrings by the '\t' character
                 foreach (string x in gatewaysData)
