@@ -557,7 +557,7 @@ namespace VelviBex.UsersManagement.ViewModel
 						ve.VE.StructuralCategory != VEStructuralCategory.RemoteControl) continue;
 
 					var desc = string.Empty;
-					var md2 = string.Empty;
+					var displayDesc = string.Empty;
 
 					if (md.ContainsKey(ve.StandardROMObjectProperties.ParentId))
 					{
@@ -569,7 +569,7 @@ namespace VelviBex.UsersManagement.ViewModel
 							if (mD.IsCellEmpty(i)) continue;
 							if (mD.AttachedVeProperties[i].ID != ve.ID) continue;
 							desc = mD.GetCellDescription(i);
-							md2 = " " + mD.Description;
+							displayDesc = " " + mD.Description;
 							break;
 						}
 					}
@@ -580,7 +580,7 @@ namespace VelviBex.UsersManagement.ViewModel
 					// For example, ID 12 in display "Kitchen" with cell text "Light" gives "(12)
 					// Kitchen: Light". With no display it gives "(12): " followed by the icon
 					// name.
-					result.Add(ve, "(" + ve.ID + ")" + md2 + ": " + desc);
+					result.Add(ve, "(" + ve.ID + ")" + displayDesc + ": " + desc);
 				}
 			}
 			return result;
