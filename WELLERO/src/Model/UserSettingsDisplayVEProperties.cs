@@ -68,10 +68,10 @@ namespace WELLERO.Model
             x = this.BoundingRect.Left;
             y = this.BoundingRect.Top;
 
-            foreach (VSEInVEProperties aa in this.Graphics.VectorSubElements)
+            foreach (VSEInVEProperties vseInVE in this.Graphics.VectorSubElements)
             {
 
-                foreach (PropertiesOfVisual propertiesOfVisual in aa.VSE.Properties)
+                foreach (PropertiesOfVisual propertiesOfVisual in vseInVE.VSE.Properties)
                 {
                     // Each property is cloned so scale and translation set here leave the
                     // sub-element's own properties unchanged.
@@ -81,7 +81,7 @@ namespace WELLERO.Model
                     clonedPoV.TranslateVector = new Vector(x, y);
                     clonedPoV.Visible = true;
                     var visual = clonedPoV.CreateVisual<DisplayOnlyVisual>();
-                    visual.Tag = aa.Name;
+                    visual.Tag = vseInVE.Name;
                     visual.DisplayZOrderPriority = this.DisplayZOrderPriority;
                     visual.VisualRole = VisualRole.SpecialVE;
                     res.Add(visual);                 
@@ -116,9 +116,7 @@ namespace WELLERO.Model
                 var x = this.StandardROMObjectProperties.PosX;
                 var y = this.StandardROMObjectProperties.PosY;
 
-                var vpRect = new Rect(x, y, w, h);
-
-                return vpRect;
+                return new Rect(x, y, w, h);
             }
         }
     }
