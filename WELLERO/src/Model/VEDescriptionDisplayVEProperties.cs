@@ -41,12 +41,12 @@ namespace WELLERO.Model
             // taken relative to the parent's translation.
             if (!this.Parent.Visible && !move)
                 return ret;
-            Point FormulaMiddle = new Point(Parent.FixedBoundingRect.Left + Parent.FixedBoundingRect.Width / 2, Parent.FixedBoundingRect.Top + Parent.FixedBoundingRect.Height / 2);
+            Point ParentMiddle = new Point(Parent.FixedBoundingRect.Left + Parent.FixedBoundingRect.Width / 2, Parent.FixedBoundingRect.Top + Parent.FixedBoundingRect.Height / 2);
             Point Middle = new Point(BoundingRect.Left + BoundingRect.Width / 2, BoundingRect.Top + BoundingRect.Height / 2);
             if (move)
             {
-                FormulaMiddle.X -= Parent.TranslateX;
-                FormulaMiddle.Y -= Parent.TranslateY;
+                ParentMiddle.X -= Parent.TranslateX;
+                ParentMiddle.Y -= Parent.TranslateY;
                 Middle.X -= Parent.TranslateX;
                 Middle.Y -= Parent.TranslateY;
             }
@@ -67,7 +67,7 @@ namespace WELLERO.Model
             if (Parent.VE.FilterCategory == VEFilterCategory.RFUnits)
                 role |= VisualRole.VectorElementRFUnit;
 
-            PropertiesOfLine lineProp = new PropertiesOfLine(pen, Middle, FormulaMiddle, 0);
+            PropertiesOfLine lineProp = new PropertiesOfLine(pen, Middle, ParentMiddle, 0);
             lineProp.Scale = scale;
             DisplayOnlyVisual line = lineProp.CreateVisual<DisplayOnlyVisual>();
             line.DisplayZOrderPriority = this.DisplayZOrderPriority;
@@ -89,11 +89,11 @@ namespace WELLERO.Model
                     prop_clone.Scale = scale;
                     prop_clone.TranslateVector = new Vector(DX, DY);
                     prop_clone.Visible = true;
-                    DisplayOnlyVisual vvv = prop_clone.CreateVisual<DisplayOnlyVisual>();
-                    vvv.Tag = vsI.Name;
-                    vvv.DisplayZOrderPriority = DisplayZOrderPriority;
-                    vvv.VisualRole = role;
-                    ret.Add(vvv);
+                    DisplayOnlyVisual visual = prop_clone.CreateVisual<DisplayOnlyVisual>();
+                    visual.Tag = vsI.Name;
+                    visual.DisplayZOrderPriority = DisplayZOrderPriority;
+                    visual.VisualRole = role;
+                    ret.Add(visual);
                 }
             }
 
