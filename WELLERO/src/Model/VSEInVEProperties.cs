@@ -121,9 +121,9 @@ namespace WELLERO.Model
 
                     if (fVSE == null)
                     {
-                        string databaseData = "VSEInVEProperties.VSE: invalid xml data file - '" +
-                                              VisualsInVSELibRelativePath + "'";
-                        throw new Exception(databaseData);
+                        string errMsg = "VSEInVEProperties.VSE: invalid xml data file - '" +
+                                        VisualsInVSELibRelativePath + "'";
+                        throw new Exception(errMsg);
                     }
 
                     foreach (var property in fVSE.Properties)
@@ -371,8 +371,7 @@ namespace WELLERO.Model
                     if (visRect.Right >= maxX) maxX = visRect.Right;
                     if (visRect.Bottom >= maxY) maxY = visRect.Bottom;
                 }
-                var bounds = new Rect(minX, minY, maxX - minX, maxY - minY);
-                return bounds;
+                return new Rect(minX, minY, maxX - minX, maxY - minY);
             }
         }
 
@@ -382,8 +381,7 @@ namespace WELLERO.Model
         /// <param name="visualName">Name of looking for visual</param>
         public PropertiesOfVisual GetNamedVisual(string visualName)
         {
-            PropertiesOfVisual visual = (from PropertiesOfVisual visualRV in Properties where visualName.Equals(visualRV.ShapeName) select visualRV).Single();
-            return visual;
+            return (from PropertiesOfVisual visualRV in Properties where visualName.Equals(visualRV.ShapeName) select visualRV).Single();
         }
 
         /// <summary>
