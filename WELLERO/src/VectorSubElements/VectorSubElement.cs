@@ -251,10 +251,9 @@ namespace WELLERO.VectorSubElements
         /// </summary>
         public T GetNamedVisual(string visualName)
         {
-            var visual = (from visRV in iVisualCollection.Cast<T>()
-                          where visualName.Equals(visRV.Properties.ShapeName)
-                          select visRV).Single();
-            return visual;
+            return (from visRV in iVisualCollection.Cast<T>()
+                    where visualName.Equals(visRV.Properties.ShapeName)
+                    select visRV).Single();
         }
         List<Visual> IVectorSubElement.GetVisualsInGroup(string groupName)
         {
