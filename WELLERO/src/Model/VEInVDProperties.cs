@@ -278,8 +278,7 @@ namespace WELLERO.Model
 
 			// The returned size is the aligned DesiredRAMSize, which can exceed the bytes written,
 			// so callers should advance by the return value.
-			var x = DesiredRAMSize;
-			return x;
+			return DesiredRAMSize;
 		}
 
 		private int SerializeDynamicMemoryCell(MEMCellData realMemCell, int offset, bool unicode, List<DynamicRomEntry> dynamicRom, MemoryVectorCellDescriptor[] memory)
@@ -395,8 +394,7 @@ namespace WELLERO.Model
 			// helper centers on it.
 			if (Rotate != 0)
 				FixBoundingRect();
-			var retValue = CreateVisualHelper(scale, preset, true);
-			return retValue;
+			return CreateVisualHelper(scale, preset, true);
 		}
 
 		public event EventHandler<AdornerPaintEventArgs> AdornerPaint;
