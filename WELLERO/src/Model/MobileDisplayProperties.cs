@@ -255,7 +255,7 @@ namespace WELLERO.Model
             this.CellDescriptions[cellIndex] = cellDescription;
             if (this.AttachedVeProperties.ContainsKey(cellIndex))
             {
-                this.AttachedVeProperties[cellIndex].VE.ROMCells[15].Value = Encoding.Unicode.GetBytes(this.GetCellDescription(cellIndex));
+                this.AttachedVeProperties[cellIndex].VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value = Encoding.Unicode.GetBytes(this.GetCellDescription(cellIndex));
             }
         }
 
@@ -276,7 +276,7 @@ namespace WELLERO.Model
             }
             if (AttachedVeProperties.ContainsKey(cellIndex))
             {
-                this.AttachedVeProperties[cellIndex].VE.ROMCells[15].Value = Encoding.Unicode.GetBytes(this.GetCellDescription(cellIndex));
+                this.AttachedVeProperties[cellIndex].VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value = Encoding.Unicode.GetBytes(this.GetCellDescription(cellIndex));
             }
         }
 
@@ -406,14 +406,14 @@ namespace WELLERO.Model
         {
             // Cells 15, 14, 13 and 5 hold the caption, row, column and panel id. Convert.ToByte
             // throws above 255, and Convert.ToInt16 throws for ids above 32767.
-            ve.VE.ROMCells[15].Value = Encoding.Unicode.GetBytes(((!String.IsNullOrEmpty(this.GetCellDescription(cellIndex)))) ? this.GetCellDescription(cellIndex) : String.Empty);
+            ve.VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value = Encoding.Unicode.GetBytes(((!String.IsNullOrEmpty(this.GetCellDescription(cellIndex)))) ? this.GetCellDescription(cellIndex) : String.Empty);
             Int32 cellRow = cellIndex / this.ColumnCount;
             Int32 cellColumn = cellIndex - cellRow * this.ColumnCount;
-            MEMCellData mem = ve.VE.ROMCells[14];
+            MEMCellData mem = ve.VE.ROMCells[VEProperties.ROWCELLINDEX];
             mem.Value = BitConverter.GetBytes((Int16)Convert.ToByte(cellRow));
-            mem = ve.VE.ROMCells[13];
+            mem = ve.VE.ROMCells[VEProperties.COLCELLINDEX];
             mem.Value = BitConverter.GetBytes((Int16)Convert.ToByte(cellColumn));
-            ve.VE.ROMCells[5].Value = BitConverter.GetBytes(Convert.ToInt16(this.StandardROMObjectProperties.ObjectId));
+            ve.VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value = BitConverter.GetBytes(Convert.ToInt16(this.StandardROMObjectProperties.ObjectId));
             this.AttachedVeProperties[cellIndex] = ve;
             // Attached elements are pinned until detached.
             ve.IsMovable = false;
@@ -426,8 +426,8 @@ namespace WELLERO.Model
         {
             // Clears the first two bytes of the panel-id cell. The cell value must be at least 2
             // bytes long.
-            ve.VE.ROMCells[5].Value[0] = 0;
-            ve.VE.ROMCells[5].Value[1] = 0;
+            ve.VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[0] = 0;
+            ve.VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[1] = 0;
             // Matches by ObjectId, not by reference. Only the first matching cell is detached.
             var keys = this.AttachedVeProperties.Where(pair => pair.Value.StandardROMObjectProperties.ObjectId == ve.StandardROMObjectProperties.ObjectId).Select(pair => pair.Key).ToList();
             if (keys.Count > 0)

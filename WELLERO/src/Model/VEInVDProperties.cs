@@ -651,14 +651,14 @@ namespace WELLERO.Model
             // Add Description of VE
             //
 
-			if ((Visible || !addVETranslation) && VE.FilterCategory == VEFilterCategory.Displays && VE.Protocol == VEProtocol.Rest && VE.ROMCells.Count > 15 && //turn off autoGlyph if ROM is too small                  
-				!Values.CompatibilityMode && VE.ROMCells[5].Value[0] == 0x00 && VE.ROMCells[5].Value[1] == 0x00)
+			if ((Visible || !addVETranslation) && VE.FilterCategory == VEFilterCategory.Displays && VE.Protocol == VEProtocol.Rest && VE.ROMCells.Count > VEProperties.DESCRIPTIONCELLINDEX && //turn off autoGlyph if ROM is too small                  
+				!Values.CompatibilityMode && VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[0] == 0x00 && VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[1] == 0x00)
 			{//enable the autoGlifing in all Displays
 				// Drawing this caption also marks ROM cell 15 as displayable with a Unicode text
 				// editor, changing the definition.
-				VE.ROMCells[15].IsDisplayable = true;
-				VE.ROMCells[15].MemCellValueEditor = MemCellValueEditorTypes.TextUnicode;
-				string autoGlyph = MemCellHelper.GetUnicodeCharacters(VE.ROMCells[15].Value);
+				VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].IsDisplayable = true;
+				VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].MemCellValueEditor = MemCellValueEditorTypes.TextUnicode;
+				string autoGlyph = MemCellHelper.GetUnicodeCharacters(VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value);
 				const int hackVeShape = -64;
 				// These captions are placed above the element's top edge, while the name caption
 				// below goes under its bottom edge.
@@ -684,10 +684,10 @@ namespace WELLERO.Model
 		{
 			// This uses the same test as the display caption in the visual builder, so the icon
 			// name and caption stay in step.
-			if (VE.FilterCategory == VEFilterCategory.Displays && VE.Protocol == VEProtocol.Rest && VE.ROMCells.Count > 15 && //turn off autoGlifing if ROM is too small 
-				!Values.CompatibilityMode && VE.ROMCells[5].Value[0] == 0x00 && VE.ROMCells[5].Value[1] == 0x00)
+			if (VE.FilterCategory == VEFilterCategory.Displays && VE.Protocol == VEProtocol.Rest && VE.ROMCells.Count > VEProperties.DESCRIPTIONCELLINDEX && //turn off autoGlifing if ROM is too small 
+				!Values.CompatibilityMode && VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[0] == 0x00 && VE.ROMCells[VEProperties.PARENTIDCELLINDEX].Value[1] == 0x00)
 			{
-				return MemCellHelper.GetUnicodeCharacters(VE.ROMCells[15].Value);
+				return MemCellHelper.GetUnicodeCharacters(VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value);
 			}
 			return null;
 		}
