@@ -63,7 +63,7 @@ namespace WELLERO.Model
 
         private void CreateAndAddBackgroundCanvas(double scale, List<DisplayOnlyVisual> ret)
         {
-            PropertiesOfRectangle canvasProp = new PropertiesOfRectangle(this.BackgroundPen, this.BackgroundBrush, (Double)this.BoundingRect.Left, (Double)this.BoundingRect.Top, (Double)this.BoundingRect.Left + (Double)this.BoundingRect.Width, (Double)this.BoundingRect.Top + (Double)this.BoundingRect.Height, 50, 50, 0);
+            PropertiesOfRectangle canvasProp = new PropertiesOfRectangle(this.BackgroundPen, this.BackgroundBrush, this.BoundingRect.Left, this.BoundingRect.Top, this.BoundingRect.Left + this.BoundingRect.Width, this.BoundingRect.Top + this.BoundingRect.Height, 50, 50, 0);
             canvasProp.Scale = scale;
             DisplayOnlyVisual visual = canvasProp.CreateVisual<DisplayOnlyVisual>();
             visual.DisplayZOrderPriority = this.DisplayZOrderPriority;
@@ -124,7 +124,7 @@ namespace WELLERO.Model
 
                 if (specialCellElements == null)
                 {
-                    PropertiesOfRectangle cellProp = new PropertiesOfRectangle(pen, background, (Double)cellRect.Left, (Double)cellRect.Top, (Double)cellRect.Left + (Double)cellRect.Width, (Double)cellRect.Top + (Double)cellRect.Height, 25, 25, 0);
+                    PropertiesOfRectangle cellProp = new PropertiesOfRectangle(pen, background, cellRect.Left, cellRect.Top, cellRect.Left + cellRect.Width, cellRect.Top + cellRect.Height, 25, 25, 0);
                     cellProp.Scale = scale;
                     DisplayOnlyVisual visual = cellProp.CreateVisual<DisplayOnlyVisual>();
                     visual.DisplayZOrderPriority = this.DisplayZOrderPriority;
