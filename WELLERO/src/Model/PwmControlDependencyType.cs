@@ -38,7 +38,7 @@ namespace WELLERO.Model
             // ComboBox value is used as it is.
             var myValue = sender.GetType() == typeof(ComboBox)
                 ? (double)NumericConverter.Convert(sendingMemCell.Value)
-                : (double)(NumericConverter.Convert(sendingMemCell.Value) / 1000d);
+                : NumericConverter.Convert(sendingMemCell.Value) / 1000d;
 
 
 
