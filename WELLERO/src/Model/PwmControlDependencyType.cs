@@ -45,12 +45,12 @@ namespace WELLERO.Model
             // A rule whose MyValue is -1 matches any value. Only the first match is used, so the
             // order of the list decides which rule wins.
             var sResult = from p in _configParams where Math.Abs(p.MyValue - myValue) < 1e-10 || p.MyValue == -1 select p;
-            var params1 = sResult as ValueParams<int, int>[] ?? sResult.ToArray();
+            var matchingParams = sResult as ValueParams<int, int>[] ?? sResult.ToArray();
 
-            if (!params1.Any())
+            if (!matchingParams.Any())
                 return TargetType.None;
 
-            var configParam = params1.First();
+            var configParam = matchingParams.First();
 
             TargetType targetType;
             // With only the slider given, the direction comes from the rule's Config and is stored
