@@ -222,87 +222,87 @@ namespace WELLERO.Model
 
         public VEProperties CloneAsVEProperties()
         {
-            VEProperties tmp = new VEProperties();
+            VEProperties clone = new VEProperties();
 
             //clone bindings
             foreach (Setter setter in this.Bindings)
             {
-                tmp.Bindings.Add((Setter)setter.Clone());
+                clone.Bindings.Add((Setter)setter.Clone());
             }
 
             //clone romcells
             foreach (MEMCellData romCell in this.ROMCells)
             {
-                tmp.ROMCells.Add((MEMCellData)romCell.Clone());
+                clone.ROMCells.Add((MEMCellData)romCell.Clone());
             }
             //clone ramsize
-            tmp.RAMSize = this.RAMSize;
+            clone.RAMSize = this.RAMSize;
             //clone ramcells
             foreach (MEMCellData ramCell in this.RAMCells)
             {
-                tmp.RAMCells.Add((MEMCellData)ramCell.Clone());
+                clone.RAMCells.Add((MEMCellData)ramCell.Clone());
             }
             //clone presets
             for (int i = 0; i < 97; ++i)
             {
                 if (this.Presets.Length > i)
                 {
-                    if (this.Presets[i] == null) tmp.Presets[i] = null;
-                    else tmp.Presets[i] = (Preset)this.Presets[i].Clone();
+                    if (this.Presets[i] == null) clone.Presets[i] = null;
+                    else clone.Presets[i] = (Preset)this.Presets[i].Clone();
                 }
                 else
                 {
-                    tmp.Presets[i] = null;
+                    clone.Presets[i] = null;
                 }
             }
             //clone vses
-            tmp.VectorSubElements = new VSEInVEProperties[VectorSubElements.Length];
+            clone.VectorSubElements = new VSEInVEProperties[VectorSubElements.Length];
             for (int i = 0; i < VectorSubElements.Length; ++i)
             {
-                tmp.VectorSubElements[i] = this.VectorSubElements[i].CloneAsVSEInVEProperties();
+                clone.VectorSubElements[i] = this.VectorSubElements[i].CloneAsVSEInVEProperties();
             }
             //end _vse clone
 
-            tmp.Class = this.Class;
-            tmp.Protocol = this.Protocol;
-            tmp.ToolTip = this.ToolTip;
-            tmp.VectorElementName = this.VectorElementName;
-            tmp.StructuralCategory = this.StructuralCategory;
-            tmp.FilterCategory = this.FilterCategory;
-            tmp.VectorElementFileName = this.VectorElementFileName;
-            tmp.CompatMode = this.CompatMode;
+            clone.Class = this.Class;
+            clone.Protocol = this.Protocol;
+            clone.ToolTip = this.ToolTip;
+            clone.VectorElementName = this.VectorElementName;
+            clone.StructuralCategory = this.StructuralCategory;
+            clone.FilterCategory = this.FilterCategory;
+            clone.VectorElementFileName = this.VectorElementFileName;
+            clone.CompatMode = this.CompatMode;
 
-            return tmp;
+            return clone;
         }
 
-        public void Assign(VEProperties tmp)
+        public void Assign(VEProperties source)
         {
-            foreach (MEMCellData romCell in tmp.ROMCells)
+            foreach (MEMCellData romCell in source.ROMCells)
                 this.ROMCells.Add((MEMCellData)romCell.Clone());
 
-            foreach (MEMCellData ramCell in tmp.RAMCells)
+            foreach (MEMCellData ramCell in source.RAMCells)
                 this.RAMCells.Add((MEMCellData)ramCell.Clone());
 
-            foreach (Setter setter in tmp.Bindings)
+            foreach (Setter setter in source.Bindings)
                 this.Bindings.Add((Setter)setter.Clone());
 
-            this.Class = tmp.Class;
-            this.Protocol = tmp.Protocol;
-            this.ToolTip = tmp.ToolTip;
-            this.RAMSize = tmp.RAMSize;
-            this.VectorElementName = tmp.VectorElementName;
-            this.VectorSubElements = new VSEInVEProperties[tmp.VectorSubElements.Length];
-            for (int i = 0; i < tmp.VectorSubElements.Length; ++i)
-                this.VectorSubElements[i] = tmp.VectorSubElements[i].CloneAsVSEInVEProperties();
-            this.StructuralCategory = tmp.StructuralCategory;
-            this.FilterCategory = tmp.FilterCategory;
-            this.VectorElementFileName = tmp.VectorElementFileName;
-            this.CompatMode = tmp.CompatMode;
+            this.Class = source.Class;
+            this.Protocol = source.Protocol;
+            this.ToolTip = source.ToolTip;
+            this.RAMSize = source.RAMSize;
+            this.VectorElementName = source.VectorElementName;
+            this.VectorSubElements = new VSEInVEProperties[source.VectorSubElements.Length];
+            for (int i = 0; i < source.VectorSubElements.Length; ++i)
+                this.VectorSubElements[i] = source.VectorSubElements[i].CloneAsVSEInVEProperties();
+            this.StructuralCategory = source.StructuralCategory;
+            this.FilterCategory = source.FilterCategory;
+            this.VectorElementFileName = source.VectorElementFileName;
+            this.CompatMode = source.CompatMode;
 
             for (int i = 0; i < 97; ++i)
             {
-                if (tmp.Presets.Length <= i || tmp.Presets[i] == null) this.Presets[i] = null;
-                else this.Presets[i] = (Preset)tmp.Presets[i].Clone();
+                if (source.Presets.Length <= i || source.Presets[i] == null) this.Presets[i] = null;
+                else this.Presets[i] = (Preset)source.Presets[i].Clone();
             }
         }
 
