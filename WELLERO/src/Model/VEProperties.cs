@@ -1060,7 +1060,7 @@ namespace WELLERO.Model
             return str.ToString();
         }
 
-        public void Rotate(int rotate, Point getCenterPoint, bool b, double translateX, double translateY, double d)
+        public void Rotate(int rotate, Point globalCenter, bool addVETranslation, double translateX, double translateY, double scale)
         {
             mRotate = rotate;
         }
