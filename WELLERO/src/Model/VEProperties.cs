@@ -602,7 +602,7 @@ namespace WELLERO.Model
             for (Int32 i = 0; i < ROMCells.Count; ++i)
             {
                 if (i == romCellId) return retVal;
-                if (ROMCells[i].Id == 100 || ROMCells[i].Id == 101) continue; // skip id = 100 / 101 memcells - name / description
+                if (ROMCells[i].Id == NameRomId || ROMCells[i].Id == 101) continue; // skip id = 100 / 101 memcells - name / description
 
                 if (dma)
                 {
