@@ -45,11 +45,11 @@ namespace WELLERO.Model
             // A type field that is not a number throws FormatException here.
             if (int.Parse(type) != 1) return;
 
-            var countS = splitted[1];
+            var cellNo = splitted[1];
             // With exactly two parts, this line or the splitted[3] read below throws
             // IndexOutOfRangeException.
             var action = splitted[2];
-            CellNo = int.Parse(countS);
+            CellNo = int.Parse(cellNo);
 
             var fullConfig = splitted[3];
 
@@ -62,7 +62,7 @@ namespace WELLERO.Model
                     // Each bracket entry is "my:target:config". For example
                     // "[5:10:a][current:0:b]" gives (5,10,"a") and (-1,-1,"b"). The word "current"
                     // in the first field maps both numbers to -1.
-                    var temp1 = sarr
+                    var configParams = sarr
                         .Select(config => config.Replace("[", ""))
                         .Select(gconf => gconf.Replace("]", ""))
                         .Select(gconf => gconf.Split(':'))
@@ -70,7 +70,7 @@ namespace WELLERO.Model
                         .Select(a => new { a, targetVal = a.vals[0].Equals("current") ? -1 : int.Parse(a.vals[1]) })
                         .Select(a => new ValueParams<int, int>(a.a.myVal, a.targetVal, a.a.vals[2]))
                         .ToList();
-                    Action = new PwmControlDependencyType(temp1, this);
+                    Action = new PwmControlDependencyType(configParams, this);
                     Type = DependencyType.PWMControl;
                     break;
                 case "ModbusConst":
@@ -100,8 +100,8 @@ namespace WELLERO.Model
 
             var dep = splitted[4];
             // Each group looks like "[max,12:100,13:0]": a kind word, then cellId:value pairs.
-            var temp = dep.Split(new[] { "][" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var item in temp)
+            var groups = dep.Split(new[] { "][" }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var item in groups)
             {
                 var gr = item.Replace("[", "");
                 gr = gr.Replace("]", "");
