@@ -130,11 +130,11 @@ namespace WELLERO.Helpers
                 case MemCellValueType.Temp:
                     // Temperature is tenths: the low 12 bits / 10, with bit 12 as the sign, e.g.
                     // 0x100F5 → 245 → "24.5", 0x10F5 → "-24.5".
-                    var a = (float)(value & 0x0FFF) / 10.0f;
-                    var lowerHalfByte = value >> 12;
-                    if (lowerHalfByte > 0)
-                        return "-" + a.ToString("F1");
-                    return a.ToString("F1");
+                    var temperature = (float)(value & 0x0FFF) / 10.0f;
+                    var signBit = value >> 12;
+                    if (signBit > 0)
+                        return "-" + temperature.ToString("F1");
+                    return temperature.ToString("F1");
                 case MemCellValueType.Lux:
                     return value + "lux";
                 case MemCellValueType.Time:
@@ -216,11 +216,11 @@ namespace WELLERO.Helpers
                 case MemCellValueType.Light:
                     return value1 + "% - " + value2 + "s";
                 case MemCellValueType.Temp:
-                    var a = (float) (value & 0x0FFF)/10.0f;
-                    var lowerHalfByte = value >> 12;
-                    if (lowerHalfByte > 0)
-                        return "-" + a.ToString("F1");
-                    return a.ToString("F1");
+                    var temperature = (float) (value & 0x0FFF)/10.0f;
+                    var signBit = value >> 12;
+                    if (signBit > 0)
+                        return "-" + temperature.ToString("F1");
+                    return temperature.ToString("F1");
                 case MemCellValueType.Lux:
                     return value + "lux";
                 case MemCellValueType.Time:
