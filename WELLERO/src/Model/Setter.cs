@@ -80,8 +80,7 @@ namespace WELLERO.Model
         {
             // Shallow copy: the PropertyChanged delegate and iCopy are copied too, so handlers
             // attached to this instance are also attached to the clone.
-            Setter clone = (Setter)this.MemberwiseClone();
-            return clone;
+            return this.MemberwiseClone();
         }
         #endregion
 
@@ -239,8 +238,7 @@ namespace WELLERO.Model
             // Null members appear as empty text, and SetterTarget and PropertyType are left out.
             // For example, TargetVSEName "Pump", RAMCellId 12, PropertyName "Speed" and the rest
             // null give "Pump; 12; ; Speed; ; ".
-            string retVal = TargetVSEName + "; " + RAMCellId + "; " + TargetName + "; " + PropertyName +"; " + Converter + "; " + ConverterParameter;
-            return retVal;
+            return TargetVSEName + "; " + RAMCellId + "; " + TargetName + "; " + PropertyName +"; " + Converter + "; " + ConverterParameter;
         }
     }
 }
