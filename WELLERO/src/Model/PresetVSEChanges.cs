@@ -21,7 +21,7 @@ namespace WELLERO.Model
 		{
 			// Copies every preset property into a new object; all values are value types or
 			// strings, so the copy shares no changeable state.
-			PresetVSEChanges presetVSEChanges = new PresetVSEChanges()
+			return new PresetVSEChanges()
 			{
 				VSEName = VSEName,
 				TranslateX = TranslateX,
@@ -31,8 +31,6 @@ namespace WELLERO.Model
 				IsVisible = IsVisible,
 				IsHiddenOnUserView = IsHiddenOnUserView
 			};
-
-			return presetVSEChanges;
 		}
 
 		/// <summary>VE-Name (Eindeutige Identität)</summary>
