@@ -499,8 +499,7 @@ namespace WELLERO.Helpers
 
         public static string BuildStringFromBytes(byte[] bytes)
         {
-            string str = string.Join(",", bytes);
-            return str;
+            return string.Join(",", bytes);
         }
 
         /// <summary>
