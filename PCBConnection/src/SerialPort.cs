@@ -71,7 +71,7 @@ namespace PCBConnection
 
             // On failure CreateFile returns -1, not zero. iOpened stays false, so Close will do
             // nothing afterwards.
-            if (iCommHandle == new IntPtr(-1))
+            if (iCommHandle == new IntPtr(WinAPISerialPort.INVALID_HANDLE_VALUE))
             {
                 int errorCode = Marshal.GetLastWin32Error();
                 switch ((uint)errorCode)
@@ -250,7 +250,7 @@ namespace PCBConnection
                     int errorCode = Marshal.GetLastWin32Error();
                     // Any error code other than 997 is raised as a ConnectionException; with 997
                     // the send returns as if it completed.
-                    if (errorCode != 997)
+                    if (errorCode != WinAPISerialPort.ERROR_IO_PENDING)
                         throw new ConnectionException("SerialPort.SendBuf() Failed. System Returned Error Code " + errorCode);
                 }
             }
@@ -293,7 +293,7 @@ namespace PCBConnection
                         {
                             // Receive Error
                             int errorCode = Marshal.GetLastWin32Error();
-                            if (errorCode != 997)
+                            if (errorCode != WinAPISerialPort.ERROR_IO_PENDING)
                                 throw new ConnectionException("SerialPort.ReceiveThread() Failed. System Returned Error Code " + errorCode);
                         }
 
