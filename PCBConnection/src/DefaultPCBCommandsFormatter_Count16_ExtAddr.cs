@@ -230,12 +230,12 @@ namespace PCBConnection
                         else
                         {
                             for (int i = 0; i < dataCount; i++)
-                                dummyData[i] = iRecBuf[6 + i];
+                                dummyData[i] = iRecBuf[DataStartIndex + i];
                         }
 
-                        checksum = iRecBuf[6 + dataCount];
+                        checksum = iRecBuf[DataStartIndex + dataCount];
 
-                        if (GetCRC(iRecBuf, dataCount + 6) != checksum)
+                        if (GetCRC(iRecBuf, dataCount + DataStartIndex) != checksum)
                         {
                             command = 0xff;
                             dummyData = null;
@@ -295,14 +295,14 @@ namespace PCBConnection
             {
                 for (int i = 0; i < count && data != null; i++)
                 {
-                    buf[6 + i] = data[i + startIndex];
+                    buf[DataStartIndex + i] = data[i + startIndex];
                     dataForCommandSentEvent[i] = data[i + startIndex];
                 }
             }
-            buf[6 + count] = GetCRC(buf, 6 + count);
+            buf[DataStartIndex + count] = GetCRC(buf, DataStartIndex + count);
 
             // final form of the buffer
-            int packetLength = count + 6 + 1;
+            int packetLength = count + DataStartIndex + 1;
             byte[] dummyHolder = new byte[packetLength];
             for (int i = 0; i < packetLength; i++)
             {
@@ -344,13 +344,13 @@ namespace PCBConnection
             {
                 for (int i = 0; i < count && data != null; i++)
                 {
-                    buf[6 + i] = data[i];
+                    buf[DataStartIndex + i] = data[i];
                 }
             }
-            buf[6 + count] = GetCRC(buf, 6 + count);
+            buf[DataStartIndex + count] = GetCRC(buf, DataStartIndex + count);
 
             // final form of the buffer
-            int packetLength = count + 6 + 1;
+            int packetLength = count + DataStartIndex + 1;
             byte[] dummyHolder = new byte[packetLength];
             for (int i = 0; i < packetLength; i++)
             {
