@@ -118,12 +118,12 @@ namespace PCBConnection
                         else
                         {
                             for (int i = 0; i < dataCount; i++)
-                                data[i] = iRecBuf[5+i];
+                                data[i] = iRecBuf[DataStartIndex+i];
                         }
 
-                        crc = iRecBuf[5+dataCount];
+                        crc = iRecBuf[DataStartIndex+dataCount];
 
-                        if (GetCRC(iRecBuf, dataCount+5) != crc)
+                        if (GetCRC(iRecBuf, dataCount+DataStartIndex) != crc)
                         {
                             cmd = 0xFF;
                             data = null;
@@ -159,14 +159,14 @@ namespace PCBConnection
 
             if (count > 0) {
                 for (int i = 0; i < count && data != null; i++) {
-                    sbuf[5 + i] = data[i + startIndex];
+                    sbuf[DataStartIndex + i] = data[i + startIndex];
                     dataForCommandSentEvent[i] = data[i + startIndex];
                 }
             }
 
-            sbuf[5 + count] = GetCRC(sbuf, 5 + count);
+            sbuf[DataStartIndex + count] = GetCRC(sbuf, DataStartIndex + count);
 
-            int buffLen = count + 5 + 1;
+            int buffLen = count + DataStartIndex + 1;
             byte[] buffAssigned = new byte[ buffLen ];
             for (int i = 0; i < buffLen; i++) {
                 buffAssigned[i] = sbuf[i];
@@ -191,13 +191,13 @@ namespace PCBConnection
 
             if (count > 0) {
                 for (int i = 0; i < count && data != null; i++) {
-                    sbuf[5 + i] = data[i];
+                    sbuf[DataStartIndex + i] = data[i];
                 }
             }
 
-            sbuf[5 + count] = GetCRC(sbuf, 5 + count);
+            sbuf[DataStartIndex + count] = GetCRC(sbuf, DataStartIndex + count);
 
-            int buffLen = count + 5 + 1;
+            int buffLen = count + DataStartIndex + 1;
             byte[] buffAssigned = new byte[buffLen];
             for (int i = 0; i < buffLen; i++) {
                 buffAssigned[i] = sbuf[i];
