@@ -128,12 +128,12 @@ namespace PCBConnection {
                             data = null;
                         else {
                             for (int i = 0; i < dataCount; i++)
-                                data[i] = iRecBuf[6 + i];
+                                data[i] = iRecBuf[DataStartIndex + i];
                         }
 
-                        crc = iRecBuf[6 + dataCount];
+                        crc = iRecBuf[DataStartIndex + dataCount];
 
-                        if (GetCRC(iRecBuf, dataCount + 6) != crc) {
+                        if (GetCRC(iRecBuf, dataCount + DataStartIndex) != crc) {
                             cmd = 0xFF;
                             data = null;
                             dataCount = 0;
@@ -171,14 +171,14 @@ namespace PCBConnection {
 
             if (count > 0) {
                 for (int i = 0; i < count && data != null; i++) {
-                    sbuf[6 + i] = data[i + startIndex];
+                    sbuf[DataStartIndex + i] = data[i + startIndex];
                     dataForCommandSentEvent[i] = data[i + startIndex];
                 }
             }
 
-            sbuf[6 + count] = GetCRC(sbuf, 6 + count);
+            sbuf[DataStartIndex + count] = GetCRC(sbuf, DataStartIndex + count);
 
-            int buffLen = count + 6 + 1;
+            int buffLen = count + DataStartIndex + 1;
             byte[] buffAssigned = new byte[buffLen];
             for (int i = 0; i < buffLen; i++) {
                 buffAssigned[i] = sbuf[i];
@@ -204,13 +204,13 @@ namespace PCBConnection {
 
             if (count > 0) {
                 for (int i = 0; i < count && data != null; i++) {
-                    sbuf[6 + i] = data[i];
+                    sbuf[DataStartIndex + i] = data[i];
                 }
             }
 
-            sbuf[6 + count] = GetCRC(sbuf, 6 + count);
+            sbuf[DataStartIndex + count] = GetCRC(sbuf, DataStartIndex + count);
 
-            int buffLen = count + 6 + 1;
+            int buffLen = count + DataStartIndex + 1;
             byte[] buffAssigned = new byte[buffLen];
             for (int i = 0; i < buffLen; i++) {
                 buffAssigned[i] = sbuf[i];
