@@ -222,15 +222,15 @@ namespace PCBConnection
                     {
                         byte checksum;
 
-                        int dummyLength = Math.Max(iRecBuf.Length, pktLength);
-                        byte[] dummyData = new byte[dummyLength];
+                        int dataBufLength = Math.Max(iRecBuf.Length, pktLength);
+                        byte[] data = new byte[dataBufLength];
 
                         if (dataCount == 0)
-                            dummyData = null;
+                            data = null;
                         else
                         {
                             for (int i = 0; i < dataCount; i++)
-                                dummyData[i] = iRecBuf[DataStartIndex + i];
+                                data[i] = iRecBuf[DataStartIndex + i];
                         }
 
                         checksum = iRecBuf[DataStartIndex + dataCount];
@@ -238,13 +238,13 @@ namespace PCBConnection
                         if (GetCRC(iRecBuf, dataCount + DataStartIndex) != checksum)
                         {
                             command = 0xff;
-                            dummyData = null;
+                            data = null;
                             dataCount = 0;
                         }
 
                         iRecIndex = 0;
                         // event notification for later processing whether the main client in interested in any of these things
-                        OnCommandReceived(sender, command, dummyData, dataCount);
+                        OnCommandReceived(sender, command, data, dataCount);
                     }
                 }
                 --count;
@@ -303,13 +303,13 @@ namespace PCBConnection
 
             // final form of the buffer
             int packetLength = count + DataStartIndex + 1;
-            byte[] dummyHolder = new byte[packetLength];
+            byte[] packet = new byte[packetLength];
             for (int i = 0; i < packetLength; i++)
             {
-                dummyHolder[i] = buf[i];
+                packet[i] = buf[i];
             }
 
-            return dummyHolder;
+            return packet;
         }
 
         /// <summary>
@@ -351,13 +351,13 @@ namespace PCBConnection
 
             // final form of the buffer
             int packetLength = count + DataStartIndex + 1;
-            byte[] dummyHolder = new byte[packetLength];
+            byte[] packet = new byte[packetLength];
             for (int i = 0; i < packetLength; i++)
             {
-                dummyHolder[i] = buf[i];
+                packet[i] = buf[i];
             }
 
-            return dummyHolder;
+            return packet;
         }
         #endregion
     }
