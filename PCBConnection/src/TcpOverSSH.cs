@@ -102,9 +102,9 @@ namespace PCBConnection
       {
         // The data is copied because it is written later, so the caller may reuse buf as soon as
         // this returns.
-        var csrBuf = new Byte[count];
-        Array.Copy(buf, csrBuf, count);
-        iSendQueue.Enqueue(csrBuf);
+        var bufCopy = new Byte[count];
+        Array.Copy(buf, bufCopy, count);
+        iSendQueue.Enqueue(bufCopy);
       }
     }
 
