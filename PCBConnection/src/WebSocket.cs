@@ -87,8 +87,8 @@ namespace PCBConnection
 	    private void PingTimerOnElapsed(object sender, ElapsedEventArgs e)
 	    {
 		    _log.Info("Sending WebSocket ping");
-		    var connCfg = String.Format("{{\"action_name\":\"{0}\", \"login\": \"{1}\", \"password\": \"{2}\"}}", WsServerPingRequest, AdminLogin, _connConf[Password]);
-		    _ws.Send(connCfg);
+		    var pingRequest = String.Format("{{\"action_name\":\"{0}\", \"login\": \"{1}\", \"password\": \"{2}\"}}", WsServerPingRequest, AdminLogin, _connConf[Password]);
+		    _ws.Send(pingRequest);
 	    }
 
 	    /// <summary>
