@@ -99,9 +99,8 @@ namespace Utils.IO
             string a = AssemblyWithResources == null ? "null" : AssemblyWithResources.ToString();
             string f = FilesBeforeResources ? "true" : "false";
             string l = LookupType.ToString();
-            string str = string.Format("ResourceDescriptor: Path = '{0}'; RootDir = '{1}'; ResourcePrefix = '{2}'; LookupType = '{3}'; AssemblyWithResources = '{4}';FilesBeforeResources = '{5}';",
+            return string.Format("ResourceDescriptor: Path = '{0}'; RootDir = '{1}'; ResourcePrefix = '{2}'; LookupType = '{3}'; AssemblyWithResources = '{4}';FilesBeforeResources = '{5}';",
                 p, r, rp, l, a, f);
-            return str;
         }
 
         // Returns stream depending on lookup type
@@ -156,8 +155,7 @@ namespace Utils.IO
                 throw new Exception(m);
             }
             // FileShare.Read lets other readers open the file while this stream is open.
-            var fs = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            return fs;
+            return new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         // Return stream
@@ -172,8 +170,7 @@ namespace Utils.IO
                 string m = string.Format("ResourceDescriptor.GetStreamForRelativeFileOnly: Unable to find '{0}' file!", fullPath);
                 throw new Exception(m);
             }
-            var fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            return fs;
+            return new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         // Return stream
