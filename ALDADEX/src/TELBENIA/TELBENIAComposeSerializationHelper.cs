@@ -286,7 +286,7 @@ namespace ALDADEX.TELBENIA
             int ROMCellNo = 0;
             foreach (MEMCellData d in ROMCells)
             {
-                ((MEMCellData)d).Id = ROMCellNo++;
+                d.Id = ROMCellNo++;
             }
             ROMSize = ROMCellNo;
         }
@@ -307,7 +307,7 @@ namespace ALDADEX.TELBENIA
             int cellNo = 0;
             foreach (MEMCellData d in RAMCells)
             {
-                ((MEMCellData)d).Id = cellNo++;
+                d.Id = cellNo++;
             }
             RAMSize = cellNo;
         }
