@@ -494,8 +494,7 @@ namespace ALDADEX.TELBENIA
         /// <returns>default preset</returns>
         public Preset GetDefaultPreset()
         {
-            Preset p = Presets[0];
-            return p;
+            return Presets[0];
         }
 
         /// <summary>
@@ -507,8 +506,7 @@ namespace ALDADEX.TELBENIA
         {
             // An unset Preset holds the enum's default value 0, so until it is set this returns
             // the same slot as GetDefaultPreset. The slot may be null.
-            Preset p = Presets[(int)Preset];
-            return p;
+            return Presets[(int)Preset];
         }
 
         /// <summary>
@@ -518,8 +516,7 @@ namespace ALDADEX.TELBENIA
         /// <returns>specified preset</returns>
         public Preset GetSpecifiedPreset(ComposePreset specifiedPreset)
         {
-            Preset p = Presets[(int)specifiedPreset];
-            return p;
+            return Presets[(int)specifiedPreset];
         }
         #endregion
 
