@@ -525,35 +525,35 @@ namespace ALDADEX.TELBENIA
         /// the current count. ToolTip, VectorElementName and VectorSubElements are shared with the
         /// source by reference, while cells, bindings and presets are cloned.
         /// </summary>
-        public void Assign(TELBENIAComposeSerializationHelper tmp)
+        public void Assign(TELBENIAComposeSerializationHelper source)
         {
 
-            foreach (MEMCellData m in tmp.ROMCells)
+            foreach (MEMCellData m in source.ROMCells)
                 ROMCells.Add((MEMCellData)m.Clone());
-            foreach (MEMCellData m in tmp.RAMCells)
+            foreach (MEMCellData m in source.RAMCells)
                 RAMCells.Add((MEMCellData)m.Clone());
-            foreach (Setter m in tmp.Bindings)
+            foreach (Setter m in source.Bindings)
                 Bindings.Add((Setter)m.Clone());
 
-            Class = tmp.Class;
-            Protocol = tmp.Protocol;
-            ToolTip = tmp.ToolTip;
+            Class = source.Class;
+            Protocol = source.Protocol;
+            ToolTip = source.ToolTip;
             // Set after the adds, so both sizes take the source's values.
-            ROMSize = tmp.ROMSize;
-            RAMSize = tmp.RAMSize;
-            VectorElementName = tmp.VectorElementName;
-            VectorSubElements = tmp.VectorSubElements;
-            StructuralCategory = tmp.StructuralCategory;
-            FilterCategory = tmp.FilterCategory;
+            ROMSize = source.ROMSize;
+            RAMSize = source.RAMSize;
+            VectorElementName = source.VectorElementName;
+            VectorSubElements = source.VectorSubElements;
+            StructuralCategory = source.StructuralCategory;
+            FilterCategory = source.FilterCategory;
 
             // Presets
             for (int i = 0; i < 97; i++)
             {
                 // A source array shorter than 97 is accepted, and the missing slots are cleared.
-                if (i >= tmp.Presets.Length || tmp.Presets[i] == null)
+                if (i >= source.Presets.Length || source.Presets[i] == null)
                     Presets[i] = null;
                 else
-                    Presets[i] = (Preset)tmp.Presets[i].Clone();
+                    Presets[i] = (Preset)source.Presets[i].Clone();
             }
         }
 
