@@ -146,8 +146,7 @@ namespace ALDADEX.MyEditors
                 default: throw new NotImplementedException("Unknown cell type " + cellName);
             }
 
-            MEMCellData cell = ConstructMemCell(cellId, cellName, cellDescription, cellSize);
-            return cell;
+            return ConstructMemCell(cellId, cellName, cellDescription, cellSize);
         }
 
         /// <summary>
@@ -179,9 +178,7 @@ namespace ALDADEX.MyEditors
                 default: throw new NotImplementedException("Unknown cell type " + name);
             }
 
-            MEMCellData cell = ConstructMemCell(cellId, cellName, cellDescription, cellSize);
-
-            return cell;
+            return ConstructMemCell(cellId, cellName, cellDescription, cellSize);
         }
 
         protected void anyBtnAddPreset_Click(object sender, RoutedEventArgs e)
@@ -225,8 +222,7 @@ namespace ALDADEX.MyEditors
         /// </summary>
         private MEMCellData ConstructMemCell(string cellId, string cellName, string cellDescription, MEMCellSize cellSize)
         {
-            MEMCellData cell = 
-                new MEMCellData(cellSize)
+            return new MEMCellData(cellSize)
                 {
                     Name = new XmlLocalString()
                     {
@@ -240,8 +236,6 @@ namespace ALDADEX.MyEditors
                     },
                     CellSize = cellSize
                 };
-
-            return cell;
         }
 
         protected void btnDelete_Click(object sender, RoutedEventArgs e)
