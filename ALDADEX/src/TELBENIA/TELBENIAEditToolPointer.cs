@@ -57,10 +57,10 @@ namespace ALDADEX.TELBENIA
                 {
                     TELBENIAComposeVSE comEntity;
                     comEntity = telbeniaComposeCanvas.VectorSubElements[index];
-                    var a = preset.CreateOrGetPresetVSEChanges(comEntity.Name);
+                    var vseChanges = preset.CreateOrGetPresetVSEChanges(comEntity.Name);
                     // An element hidden in the current preset cannot be picked, even when its
                     // bounds contain the point.
-                    if (comEntity.ActualBoundingRect.Contains(myPoint) && a.IsVisible)
+                    if (comEntity.ActualBoundingRect.Contains(myPoint) && vseChanges.IsVisible)
                     {
                         ec = telbeniaComposeCanvas.VectorSubElements[index];                        
                         break;
@@ -134,10 +134,10 @@ namespace ALDADEX.TELBENIA
                     //
                     if (iSelectMode == SelectionMode.Move)
                     {
-                        var k = telbeniaComposeCanvas.TELBENIAComposeXML.GetCurrentPreset();
+                        var currentPreset = telbeniaComposeCanvas.TELBENIAComposeXML.GetCurrentPreset();
                         // Dragging needs an existing current preset. Clearing the mode makes the
                         // rest of this drag do nothing, so the message appears once.
-                        if (k == null)
+                        if (currentPreset == null)
                         {
                             iSelectMode = SelectionMode.None;
                             MessageBox.Show("Selected preset is not created. Please use 'Add Preset' and select newly created preset.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -154,9 +154,9 @@ namespace ALDADEX.TELBENIA
                             if (!string.IsNullOrEmpty(comEntity.Name))
                             {
                                 var p = telbeniaComposeCanvas.TELBENIAComposeXML.CreateOrGetPreset(telbeniaComposeCanvas.TELBENIAComposeXML.Preset);
-                                var a = p.CreateOrGetPresetVSEChanges(comEntity.Name);
-                                a.TranslateX = comEntity.TranslateX;
-                                a.TranslateY = comEntity.TranslateY;
+                                var vseChanges = p.CreateOrGetPresetVSEChanges(comEntity.Name);
+                                vseChanges.TranslateX = comEntity.TranslateX;
+                                vseChanges.TranslateY = comEntity.TranslateY;
                             }
                             comEntity.Refresh(true);
                         }
@@ -183,9 +183,9 @@ namespace ALDADEX.TELBENIA
                         if (!string.IsNullOrEmpty(comEntity.Name))
                         {
                             var p = telbeniaComposeCanvas.TELBENIAComposeXML.CreateOrGetPreset(telbeniaComposeCanvas.TELBENIAComposeXML.Preset);
-                            var a = p.CreateOrGetPresetVSEChanges(comEntity.Name);
-                            a.TranslateX = comEntity.TranslateX;
-                            a.TranslateY = comEntity.TranslateY;
+                            var vseChanges = p.CreateOrGetPresetVSEChanges(comEntity.Name);
+                            vseChanges.TranslateX = comEntity.TranslateX;
+                            vseChanges.TranslateY = comEntity.TranslateY;
                         }
                         comEntity.Refresh(true);
                 }
