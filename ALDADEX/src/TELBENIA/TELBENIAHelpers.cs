@@ -43,12 +43,12 @@ namespace ALDADEX.TELBENIA
             {
                 if (telbeniaComposeCanvas.VectorSubElements[myIndex].IsSelected)
                 {
-                    var h = telbeniaComposeCanvas.VectorSubElements[myIndex];
+                    var vse = telbeniaComposeCanvas.VectorSubElements[myIndex];
                     // Saved positions are keyed by element name and are dropped from each active
                     // preset.
                     foreach (Preset p in telbeniaComposeCanvas.TELBENIAComposeXML.ActivePresets)
                     {
-                        var c = p.GetChangeFor(h.Name);
+                        var c = p.GetChangeFor(vse.Name);
                         if (c != null)
                             p.Changes.Remove(c);
                     }
