@@ -461,13 +461,13 @@ namespace ALDADEX.HVG
 			{
 				Vector v1 = new Vector(curPoint.X - startPoint.X, curPoint.Y - startPoint.Y);
 				double d = v1.Length;
-				double angle = (startPoint.Y - curPoint.Y) / d;
-				double angle2 = Math.Asin(angle) * 180 / Math.PI;
+				double sinAngle = (startPoint.Y - curPoint.Y) / d;
+				double angle = Math.Asin(sinAngle) * 180 / Math.PI;
 				// Start (0,0), current (10,-4): asin(4/10.77) ≈ 21.8°, so Y snaps to 0. Current
 				// (10,-8): ≈ 38.7°, so Y becomes -10.
-				if (angle2 <= 30)
+				if (angle <= 30)
 					newPoint.Y = startPoint.Y;
-				else if (angle2 >= 60)
+				else if (angle >= 60)
 					newPoint.X = startPoint.X;
 				else
 					newPoint.Y = startPoint.Y - (curPoint.X - startPoint.X);
@@ -476,11 +476,11 @@ namespace ALDADEX.HVG
 			{
 				Vector v1 = new Vector(curPoint.X - startPoint.X, startPoint.Y - curPoint.Y);
 				double d = v1.Length;
-				double angle = (curPoint.Y - startPoint.Y) / d;
-				double angle2 = Math.Asin(angle) * 180 / Math.PI;
-				if (angle2 <= 30)
+				double sinAngle = (curPoint.Y - startPoint.Y) / d;
+				double angle = Math.Asin(sinAngle) * 180 / Math.PI;
+				if (angle <= 30)
 					newPoint.Y = startPoint.Y;
-				else if (angle2 >= 60)
+				else if (angle >= 60)
 					newPoint.X = startPoint.X;
 				else
 					newPoint.Y = startPoint.Y + (curPoint.X - startPoint.X);
@@ -489,11 +489,11 @@ namespace ALDADEX.HVG
 			{
 				Vector v1 = new Vector(startPoint.X - curPoint.X, startPoint.Y - curPoint.Y);
 				double d = v1.Length;
-				double angle = (startPoint.Y - curPoint.Y) / d;
-				double angle2 = Math.Asin(angle) * 180 / Math.PI;
-				if (angle2 <= 30)
+				double sinAngle = (startPoint.Y - curPoint.Y) / d;
+				double angle = Math.Asin(sinAngle) * 180 / Math.PI;
+				if (angle <= 30)
 					newPoint.Y = startPoint.Y;
-				else if (angle2 >= 60)
+				else if (angle >= 60)
 					newPoint.X = startPoint.X;
 				else
 					newPoint.Y = startPoint.Y + (curPoint.X - startPoint.X);
@@ -502,11 +502,11 @@ namespace ALDADEX.HVG
 			{
 				Vector v1 = new Vector(startPoint.X - curPoint.X, startPoint.Y - curPoint.Y);
 				double d = v1.Length;
-				double angle = (curPoint.Y - startPoint.Y) / d;
-				double angle2 = Math.Asin(angle) * 180 / Math.PI;
-				if (angle2 <= 30)
+				double sinAngle = (curPoint.Y - startPoint.Y) / d;
+				double angle = Math.Asin(sinAngle) * 180 / Math.PI;
+				if (angle <= 30)
 					newPoint.Y = startPoint.Y;
-				else if (angle2 >= 60)
+				else if (angle >= 60)
 					newPoint.X = startPoint.X;
 				else
 					newPoint.Y = startPoint.Y - (curPoint.X - startPoint.X);
