@@ -57,28 +57,28 @@ namespace ALDADEX.HVG
                 {
                     // Half the side, signed, so the apex sits over the side's midpoint whichever
                     // way the side runs.
-                    double heightPoint = (endPoint.X - startPoint.X)/2;
+                    double halfSide = (endPoint.X - startPoint.X)/2;
                     // sqrt((2h)² − h²) = h·√3, the equilateral height; a 20-unit side gives h = 10
                     // and a height of about 17.32.
-                    double pointHeight = Math.Sqrt(Math.Pow((heightPoint*2), 2) - Math.Pow((heightPoint), 2));
+                    double pointHeight = Math.Sqrt(Math.Pow((halfSide*2), 2) - Math.Pow((halfSide), 2));
                     // A cursor above or level with the side puts the apex above it, otherwise
                     // below.
                     if (curPoint.Y <= startPoint.Y)
-                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + heightPoint, endPoint.Y - pointHeight), 3);
+                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + halfSide, endPoint.Y - pointHeight), 3);
                     else
-                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + heightPoint, endPoint.Y + pointHeight), 3);
+                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + halfSide, endPoint.Y + pointHeight), 3);
                 }
                     //else if turns to clockwise rotation
                 else if (endPoint.X == startPoint.X)
                 {
-                    double heightPoint = (endPoint.Y - startPoint.Y)/2;
-                    double pointHeight = Math.Sqrt(Math.Pow((heightPoint*2), 2) - Math.Pow((heightPoint), 2));
+                    double halfSide = (endPoint.Y - startPoint.Y)/2;
+                    double pointHeight = Math.Sqrt(Math.Pow((halfSide*2), 2) - Math.Pow((halfSide), 2));
                     // A cursor left of or level with the vertical side puts the apex to the left,
                     // otherwise to the right.
                     if (curPoint.X <= startPoint.X)
-                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X - pointHeight, endPoint.Y - heightPoint), 3);
+                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X - pointHeight, endPoint.Y - halfSide), 3);
                     else
-                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + pointHeight, endPoint.Y - heightPoint), 3);
+                        hvgEditCanvas.NewestVisual.MoveHandleTo(new Point(startPoint.X + pointHeight, endPoint.Y - halfSide), 3);
                 }
 
                 hvgEditCanvas.NewestVisual.MoveHandleTo(endPoint, 2);
