@@ -1329,7 +1329,8 @@ namespace VelviBex.Model
 
         public void SendNetworkInterfacesQuery()
         {
-            this.SendRequestWithWaitVariableReset("SendNetworkInterfacesQuery", ref this.iNetworkInterfacesReportReceived, ref this.iNetworkInterfacesReportData, OTHERS, COM_CMD_NETWORK_IPv6_INTERFACE_QUERY & 0xFF, null);
+            // 0x01 is the low byte of COM_CMD_NETWORK_IPv6_INTERFACE_QUERY.
+            this.SendRequestWithWaitVariableReset("SendNetworkInterfacesQuery", ref this.iNetworkInterfacesReportReceived, ref this.iNetworkInterfacesReportData, OTHERS, 0x01, null);
         }
 
         public void SendZwirGatewayInclusion(byte[] bytes)
