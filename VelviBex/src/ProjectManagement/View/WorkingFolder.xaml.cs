@@ -1,72 +1,123 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using System.Windows.Interop;
-using VelviBex.ProjectManagement.Model;
+using VelviBex.ProjectManagement.ViewModel;
+using System.ComponentModel;
+using System.Windows.Forms;
 
 namespace VelviBex.ProjectManagement.View
 {
-  /// <summary>
-  /// Interaction logic for WorkingFolder.xaml
-  /// </summary>
-  public partial class WorkingFolder : Window
-  {
-    #region Data Members
     /// <summary>
-    /// Singleton shared with the rest of the program; this window keeps only a reference.
+    /// Interaction logic for WorkingFolder.xaml
     /// </summary>
-    ProjectLocation workspace = ProjectLocation.Instance;//data source
-    ProjectModel _projectModel;
-
-    #endregion//Private Data Members
-    #region Constructor
-
-    public WorkingFolder(ProjectModel p)
+    public partial class WorkingFolder
     {
-      _projectModel = p;
-      InitializeComponent();
-      Loaded += LoadedWindow;
-    }
+        public WorkingFolder()
+        {
+            InitializeComponent();
+            Loaded += WorkingFolder_Loaded;
+        }
 
-    /// <summary>
-    /// All captions come from the localized resources here and not from the XAML, so they follow
-    /// the culture active when the window loads.
-    /// </summary>
-    private void LoadedWindow(Object sender, EventArgs e)
-    {
-      Title = WorkingFolder_Res.title;
-      label.Text = WorkingFolder_Res.label;
-      copySamples.Text = WorkingFolder_Res.copySamples;
-      infoLabel.Text = WorkingFolder_Res.infoLabel;
-      directoryLabel.Text = WorkingFolder_Res.directoryLabel;
-      okButton.Content = WorkingFolder_Res.okButton;
-      closeButton.Content = WorkingFolder_Res.closeButton;
-    }
-    #endregion//Constructor
+        void WorkingFolder_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Captions follow the culture active when the window loads.
+            Title = WorkingFolder_Res.title;
+            label.Text = WorkingFolder_Res.label;
+            copySamples.Content = WorkingFolder_Res.copySamples;
+            infoLabel.Text = WorkingFolder_Res.infoLabel;
+            okBtn.Content = WorkingFolder_Res.okButton;
+            closeBtn.Content = WorkingFolder_Res.closeButton;
+            // With no working folder set yet, suggest a fixed subfolder of the user's Personal
+            // (Documents) folder.
+            if (string.IsNullOrWhiteSpace(ProjectLoader.Instance.WorkingFolder))
+                path.Text = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + System.IO.Path.DirectorySeparatorChar + "VallaLio";
+            else
+                path.Text = ProjectLoader.Instance.WorkingFolder;
+        }
 
-    #region Event Handlers
-    private void RibbonWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
-    {
-    }
+        private void RibbonWindow_Closing(object sender, CancelEventArgs e)
+        {
+            // Closing from the title bar leaves DialogResult unset, so it is recorded as false
+            // here and only the OK path reports true.
+            if (DialogResult.HasValue == false)
+                DialogResult = false;
+        }
 
-    private void RibbonWindow_StateChanged(object sender, EventArgs e)
-    {
-      // A modal dialog cannot be minimized on its own, so the owner is minimized with it.
-      if (this.WindowState == WindowState.Minimized) Owner.WindowState = WindowState.Minimized;
-    }
+        private void RibbonWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
 
-    #endregion
-    private void okBtn_Click(object sender, RoutedEventArgs e)
-    {
-      DialogResult = true;
-      this.Close();
+        private void RibbonWindow_StateChanged(object sender, EventArgs e)
+        {
+            if(WindowState == System.Windows.WindowState.Minimized)
+            {
+                // Minimizing this dialog also minimizes its owner window.
+                Owner.WindowState = System.Windows.WindowState.Minimized;
+            }
+        }
+
+        private void directoryBtn_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.Forms.FolderBrowserDialog folderDlg = new System.Windows.Forms.FolderBrowserDialog();
+
+            folderDlg.ShowNewFolderButton = true;
+            // Set initial directory
+            folderDlg.RootFolder = System.Environment.SpecialFolder.MyComputer;
+            folderDlg.Description = WorkingFolder_Res.label;
+            folderDlg.ShowNewFolderButton = true;
+            // Open the browser at the typed path, or at the Personal folder when the box is empty.
+            folderDlg.SelectedPath = String.IsNullOrEmpty(path.Text) ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) : path.Text;
+
+            // Show open folder dialog box
+            System.Windows.Forms.DialogResult result = folderDlg.ShowDialog();
+
+            // Process open folder dialog box results 
+            if (result == System.Windows.Forms.DialogResult.OK)
+            {
+                // Folder selected
+                string folderName = folderDlg.SelectedPath;
+                path.Text = folderName;
+                path.ToolTip = folderName;
+            }
+        }
+
+        private void okBtn_Click(object sender, RoutedEventArgs e)
+        {
+            // Trim first so that the existence check, the folder creation and the saved setting
+            // all use the same path.
+            path.Text = path.Text.Trim();   // remove trailing and leading whitespaces
+            
+            bool pathValid = System.IO.Directory.Exists(path.Text);
+            
+            if (!pathValid)
+            {
+                // A missing folder is created here. Any failure leaves pathValid false and shows
+                // the error message below instead.
+                try
+                {
+                    System.IO.Directory.CreateDirectory(path.Text);
+                    pathValid = true;
+                }
+                catch
+                {
+
+                }
+            }
+
+            if (pathValid)
+            {
+                // An unset checkbox state counts as copying the samples.
+                ProjectLoader.Instance.ChangeWorkingFolder(path.Text, copySamples.IsChecked.GetValueOrDefault(true));
+                DialogResult = true;
+                Close();
+            }
+            else
+                System.Windows.MessageBox.Show(WorkingFolder_Res.missingFolder, WorkingFolder_Res.missingFolderTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+        }
+
+        private void closeBtn_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            Close();
+        }
     }
-    private void cancelBtn_Click(object sender, RoutedEventArgs e)
-    {
-      DialogResult = false;
-      this.Close();
-    }
-  }
 }
