@@ -388,12 +388,12 @@ namespace VelviBex.AddModule
 
         private void RibbonWindow_KeyDown(object sender, KeyEventArgs e)
         {
-            // F1 opens the main window's context menu only on the second tab; amw is null when the
+            // F1 opens the main window's context help only on the second tab; amw is null when the
             // main window is of another type.
             if (tab.SelectedIndex == 1 && e.Key == Key.F1)
             {
                 var amw = Application.Current.MainWindow as VelviBex.View.ApplicationMainView;
-                amw.ShowContextMenu();
+                amw.ShowContextHelp();
             }
         }
         /// Return the first ScrollViewer child from a dependency object's visual tree.

@@ -134,7 +134,7 @@ namespace VelviBex.View
                 return;
             if (e.Key == Key.F1)
             {
-                ShowContextMenu();
+                ShowContextHelp();
                 e.Handled = true;
                 return;
             }
@@ -153,7 +153,7 @@ namespace VelviBex.View
         /// <summary>
         /// Opens the help window on the page of the last context, or a message when it is missing.
         /// </summary>
-        public void ShowContextMenu()
+        public void ShowContextHelp()
         {
             string fullPath = Path.GetFullPath(Path.Combine(HEL.LibraryDirectories.AppRootDir, helpRoot, helpRelativePath));
             HelpPathValidationResult result = !Directory.Exists(Path.GetDirectoryName(fullPath))

@@ -590,7 +590,7 @@ namespace VelviBex.ViewModel
                        (showHelpCommand = new RelayCommand(() =>
                        {
                            ApplicationMainView aMainView = (Application.Current.MainWindow as ApplicationMainView);
-                           aMainView.ShowContextMenu();
+                           aMainView.ShowContextHelp();
                        }));
             }
         }

@@ -52,7 +52,7 @@ namespace VelviBex.View.Dialogs
             else if (e.Key == Key.F1)
             {
                 ApplicationMainView appMainWindow = Application.Current.MainWindow as ApplicationMainView;
-                appMainWindow.ShowContextMenu();
+                appMainWindow.ShowContextHelp();
             }
         }
 
