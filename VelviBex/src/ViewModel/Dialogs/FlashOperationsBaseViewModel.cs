@@ -99,28 +99,28 @@ namespace VelviBex.ViewModel.Dialogs
                     var tuple = (Tuple<bool, byte[]>)q;
                     if (tuple.Item1)
                     {
-                        var packetDataRobe = tuple.Item2;
-                        if (packetDataRobe != null)
+                        var packetData = tuple.Item2;
+                        if (packetData != null)
                         {
                             var retData = new GetFlashInfoData
                             {
-                                FirmwareMajorVersion = BitConverter.ToUInt16(packetDataRobe, 0),
-                                FirmwareMinorVersion = BitConverter.ToUInt16(packetDataRobe, 2),
-                                FirmwareBuildVersion = BitConverter.ToUInt16(packetDataRobe, 4),
+                                FirmwareMajorVersion = BitConverter.ToUInt16(packetData, 0),
+                                FirmwareMinorVersion = BitConverter.ToUInt16(packetData, 2),
+                                FirmwareBuildVersion = BitConverter.ToUInt16(packetData, 4),
 
-                                ROMVectorTableSize = BitConverter.ToUInt16(packetDataRobe, 6),
-                                RAMVectorTableSize = BitConverter.ToUInt16(packetDataRobe, 8),
+                                ROMVectorTableSize = BitConverter.ToUInt16(packetData, 6),
+                                RAMVectorTableSize = BitConverter.ToUInt16(packetData, 8),
 
-                                ObjectCount = BitConverter.ToUInt16(packetDataRobe, 10),
-                                ROMBytesUsed = BitConverter.ToUInt16(packetDataRobe, 12),
-                                RAMBytesUsed = BitConverter.ToUInt16(packetDataRobe, 14),
+                                ObjectCount = BitConverter.ToUInt16(packetData, 10),
+                                ROMBytesUsed = BitConverter.ToUInt16(packetData, 12),
+                                RAMBytesUsed = BitConverter.ToUInt16(packetData, 14),
 
-                                ObjectUsage = BitConverter.ToUInt16(packetDataRobe, 16),
-                                FileSystemCapacity = BitConverter.ToInt32(packetDataRobe, 18),
+                                ObjectUsage = BitConverter.ToUInt16(packetData, 16),
+                                FileSystemCapacity = BitConverter.ToInt32(packetData, 18),
 
-                                FileSize = BitConverter.ToInt32(packetDataRobe, 22),
-                                URAMSize = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5)) ? 0 : BitConverter.ToInt32(packetDataRobe, 26),
-                                ServerType = ((BitConverter.ToUInt16(packetDataRobe, 0) < 2) || (BitConverter.ToUInt16(packetDataRobe, 2) < 5) || (BitConverter.ToUInt16(packetDataRobe, 4) < 2)) ? (Byte)0 : packetDataRobe[30]
+                                FileSize = BitConverter.ToInt32(packetData, 22),
+                                URAMSize = ((BitConverter.ToUInt16(packetData, 0) < 2) || (BitConverter.ToUInt16(packetData, 2) < 5)) ? 0 : BitConverter.ToInt32(packetData, 26),
+                                ServerType = ((BitConverter.ToUInt16(packetData, 0) < 2) || (BitConverter.ToUInt16(packetData, 2) < 5) || (BitConverter.ToUInt16(packetData, 4) < 2)) ? (Byte)0 : packetData[30]
                             };
                             // Reported through nextAction: this callback runs on the dispatcher,
                             // where a throw reaches no caller.
