@@ -461,12 +461,12 @@ namespace VelviBex.ViewModel.Dialogs
       {
         // The writer must be disposed before il.ToArray(), so the XML is flushed into the stream
         // before compression.
-        using (StreamWriter llaw = new StreamWriter(il))
+        using (StreamWriter writer = new StreamWriter(il))
         {
           BrinotiaProjectXmlSerializer p = new BrinotiaProjectXmlSerializer();
           brinotiaProjectIL.UserSettingsDto = us;
           System.Xml.Linq.XDocument xDocument = p.SerializeBrinotiaProject(brinotiaProjectIL);
-          xDocument.Save(llaw);
+          xDocument.Save(writer);
         }
         return SevenZip.Compression.LZMA.SevenZipHelper.Compress(il.ToArray());
       }
