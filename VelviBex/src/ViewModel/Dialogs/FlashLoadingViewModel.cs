@@ -65,7 +65,7 @@ namespace VelviBex.ViewModel.Dialogs
         public void ProcessAndVerifyFlashInfo()
         {
             if (FlashInfo?.FileSize == 0) { throw new Exception(FlashLoadingViewModel_Res.ErrorMessage_PCBDoesNotContainProjectData); }
-            if (FlashInfo?.ROMBytesUsed >= 65536) { throw new Exception(FlashLoadingViewModel_Res.ErrorMessage_PCBProgramIsTooLargeForCurrentConfiguration); }
+            if (FlashInfo?.ROMBytesUsed >= Consts.ROMVectorSize) { throw new Exception(FlashLoadingViewModel_Res.ErrorMessage_PCBProgramIsTooLargeForCurrentConfiguration); }
 
 
         }

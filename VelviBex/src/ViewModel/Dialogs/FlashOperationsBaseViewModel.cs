@@ -119,12 +119,12 @@ namespace VelviBex.ViewModel.Dialogs
                                 FileSystemCapacity = BitConverter.ToInt32(packetData, 18),
 
                                 FileSize = BitConverter.ToInt32(packetData, 22),
-                                URAMSize = ((BitConverter.ToUInt16(packetData, 0) < 2) || (BitConverter.ToUInt16(packetData, 2) < 5)) ? 0 : BitConverter.ToInt32(packetData, 26),
-                                ServerType = ((BitConverter.ToUInt16(packetData, 0) < 2) || (BitConverter.ToUInt16(packetData, 2) < 5) || (BitConverter.ToUInt16(packetData, 4) < 2)) ? (Byte)0 : packetData[30]
+                                URAMSize = ((BitConverter.ToUInt16(packetData, 0) < Consts.MinVersionMajorUram) || (BitConverter.ToUInt16(packetData, 2) < Consts.MinVersionMinorUram)) ? 0 : BitConverter.ToInt32(packetData, 26),
+                                ServerType = ((BitConverter.ToUInt16(packetData, 0) < Consts.MinVersionMajorModbus) || (BitConverter.ToUInt16(packetData, 2) < Consts.MinVersionMinorModbus) || (BitConverter.ToUInt16(packetData, 4) < Consts.MinVersionBuildModbus)) ? (Byte)0 : packetData[30]
                             };
                             // Reported through nextAction: this callback runs on the dispatcher,
                             // where a throw reaches no caller.
-                            if (retData.ObjectCount != 2048)
+                            if (retData.ObjectCount != Consts.MaxObjectsCount)
                             {
                                 flashInfoErrorMessage = FlashOperationsBaseViewModel_Res.ErrorMessage_PCBAndVelviBexAreNotConfiguredCorrectly;
                                 nextAction(false);
@@ -276,7 +276,7 @@ namespace VelviBex.ViewModel.Dialogs
 
         public byte[] ReadCloud(Action<int> progressCallback)
         {
-            if (FlashInfo.FirmwareMajorVersion != 2 || FlashInfo.FirmwareMinorVersion < 5)
+            if (FlashInfo.FirmwareMajorVersion != Consts.MinVersionMajorUram || FlashInfo.FirmwareMinorVersion < Consts.MinVersionMinorUram)
                 return null;
 
             byte[] cloudBuf = new byte[FlashInfo.URAMSize];
