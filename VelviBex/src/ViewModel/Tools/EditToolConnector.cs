@@ -124,8 +124,8 @@ namespace VelviBex.ViewModel.Tools
             // Several sub-elements of one element share a single list under that element's id.
             if (!ea.Visuals.ContainsKey(ve.VisualRepresentationId))
                 ea.Visuals[ve.VisualRepresentationId] = new List<string>();
-            List<String> voidList = ea.Visuals[ve.VisualRepresentationId];
-            voidList.Add(vse.Name);
+            List<String> vseNames = ea.Visuals[ve.VisualRepresentationId];
+            vseNames.Add(vse.Name);
         }
 
         /// <summary>
