@@ -186,7 +186,7 @@ namespace VelviBex.ViewModel.Tools
             if (fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point) == null || iFirstClickTime == 0) return false;
             else if ((Environment.TickCount - iFirstClickTime) > LongClickDelay)
             {
-                VelviBex.Model.ConToPcb.Singleton.SendWriteRam(iRamVectorIndex, new byte[] {3});
+                VelviBex.Model.ConToPcb.Singleton.SendWriteRam(iRamVectorIndex, new byte[] {LongClick});
 
                 return true;
             }
@@ -203,7 +203,7 @@ namespace VelviBex.ViewModel.Tools
                 else
                 {
                     iClickableClickedOnce = false;
-                    VelviBex.Model.ConToPcb.Singleton.SendWriteRam(iRamVectorIndex, new byte[] {4});
+                    VelviBex.Model.ConToPcb.Singleton.SendWriteRam(iRamVectorIndex, new byte[] {doubleClick});
                 }
             }
 
@@ -225,7 +225,7 @@ namespace VelviBex.ViewModel.Tools
                 if (iClickableClickedOnce == false) return;
 
                 iClickableClickedOnce = false;
-                VelviBex.Model.ConToPcb.Singleton.SendWriteRam((Int32) data, new byte[] {2});
+                VelviBex.Model.ConToPcb.Singleton.SendWriteRam((Int32) data, new byte[] {ShortClick});
             }
         }
         #endregion
