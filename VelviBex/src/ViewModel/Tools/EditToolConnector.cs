@@ -514,7 +514,7 @@ namespace VelviBex.ViewModel.Tools
                 {
                     // A fixed id shared by every instance, so only one temporary line is expected
                     // to be shown at a time.
-                    return 65282;
+                    return Consts.ConnectionCreationLineVisualId;
                 }
             }
             public bool Visible { get; set; }
@@ -522,7 +522,7 @@ namespace VelviBex.ViewModel.Tools
             public VisualRepresentationState VisualRepresentationState { get; set; }
             public int DisplayZOrderPriority
             {
-                get { return 25; }
+                get { return Consts.ConnectionCreationLineDisplayZOrderPriority; }
                 // The priority is fixed at 25; setting it always throws.
                 set { throw new Exception("InternalException: The method or operation is not implemented."); }
             }

@@ -121,7 +121,7 @@ namespace VelviBex.ViewModel.Tools
 
         public int VisualRepresentationId
         {
-            get { return 65283; }
+            get { return Consts.SchematicSelectorRoundingBoxVisualId; }
         }
 
         public bool Visible
