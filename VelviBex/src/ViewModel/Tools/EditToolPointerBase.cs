@@ -611,7 +611,7 @@ namespace VelviBex.ViewModel.Tools
             if (button != PointerButtonsEnum.None || vm.SelectedFloorViewModel.FloorModel == null) return;
 
             FloorViewModel fvm = vm.SelectedFloorViewModel;
-            WELLERO.Model.VDProperties vdp = (WELLERO.Model.VDProperties)fvm.FloorModel.VectorDrawing;
+            WELLERO.Model.VDProperties vdp = fvm.FloorModel.VectorDrawing;
             foreach (VEInVDProperties veInVD in vdp.VectorElements)
             {
                 // Only the first visible element under the pointer sends help.

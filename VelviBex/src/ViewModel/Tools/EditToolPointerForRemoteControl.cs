@@ -148,11 +148,11 @@ namespace VelviBex.ViewModel.Tools
                 // from a short one.
                 iFirstClickTime = Environment.TickCount;
 
-                VEInVDProperties vEInVDProperties = vm.Correlations.IdsToReferences[((VDProperties.SelectorHelper) fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point)).VE.ID] as VEInVDProperties;
-                if(vEInVDProperties==null) throw new Exception(String.Format(EditToolPointerForRemoteControl_Res.Exception_VeMustBeAVEInVDProperties, ((VDProperties.SelectorHelper) fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point)).VE));
+                VEInVDProperties vEInVDProperties = vm.Correlations.IdsToReferences[fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point).VE.ID] as VEInVDProperties;
+                if(vEInVDProperties==null) throw new Exception(String.Format(EditToolPointerForRemoteControl_Res.Exception_VeMustBeAVEInVDProperties, fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point).VE));
 
                 if (!fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point).VSE.MemCellId.HasValue)
-                    throw new Exception(String.Format(EditToolPointerForRemoteControl_Res.Exception_VSEWithClickedTypeHasToHasAssignedMemoryCell, ((VDProperties.SelectorHelper) fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point)).VE));
+                    throw new Exception(String.Format(EditToolPointerForRemoteControl_Res.Exception_VSEWithClickedTypeHasToHasAssignedMemoryCell, fvm.FloorModel.VectorDrawing.SelectClickableUnderPoint(point).VE));
                 // The RAM index is resolved at press time under the lock, because the delayed
                 // single-click thread reads it later.
                 Int32[] ramIndexTable = vm.Correlations.GenerateRAMIndexTable();

@@ -199,7 +199,7 @@ namespace VelviBex.ViewModel.Tools
             Vector v = new Vector(alignedPoint.X - previousPoint.X, alignedPoint.Y - previousPoint.Y);
             // The segment length is divided by the scale to give the real length; for example 50
             // units at scale 2 reports 25.
-            vm.Events.SuggestProjection(VelviBex.Utils.Projection.LogicalToRealAsString(v.Length * (1 / (double)vm.DTP.Scale)));
+            vm.Events.SuggestProjection(VelviBex.Utils.Projection.LogicalToRealAsString(v.Length * (1 / vm.DTP.Scale)));
         }
 
         /// <summary>
