@@ -55,13 +55,13 @@ namespace VelviBex.ViewModel.Tools
                 // rectangles after the grid moved, so they follow it instead of being offset by
                 // the delta.
                 var boundingRects = selectedGrid.CellRectangles;
-                foreach (var connectionId in selectedGrid.AttachedVeProperties.Keys)
+                foreach (var cellIndex in selectedGrid.AttachedVeProperties.Keys)
                 {
                     // Every attached key must have a matching cell rectangle, otherwise the
                     // indexer throws.
-                    double attachedVeX = boundingRects[connectionId].Left;
-                    double attachedVeY = boundingRects[connectionId].Top;
-                    VEInVDProperties attachedVE = selectedGrid.AttachedVeProperties[connectionId];
+                    double attachedVeX = boundingRects[cellIndex].Left;
+                    double attachedVeY = boundingRects[cellIndex].Top;
+                    VEInVDProperties attachedVE = selectedGrid.AttachedVeProperties[cellIndex];
                     attachedVE.TranslateX = attachedVeX;
                     attachedVE.TranslateY = attachedVeY;
                     attachedVE.FixBoundingRect(true);
