@@ -370,17 +370,17 @@ namespace VelviBex.ViewModel.Tools {
 								VSEInVEProperties srcTemp = cc.Object.VE.GetVSEByName(conn.SourceVSEName);
 								VSEInVEProperties destTemp = con.Object.VE.GetVSEByName(conn.TargetVSEName);
 
-								var arpp = new List<Point>();
+								var copiedPoints = new List<Point>();
 
 								foreach (Point p in conn.MemPointsPosition) {
 									var newPoint = new Point(p.X, p.Y);
-									arpp.Add(newPoint);
+									copiedPoints.Add(newPoint);
 								}
 
 								try {
 									MemCellsConnection mc = vm.Correlations.EstablishConnection(cc.Object.VisualRepresentationId, con.Object.VisualRepresentationId,
 																								srcTemp.Type, destTemp.Type, conn.SourceMemCellId, conn.TargetMemCellId,
-																								conn.SourceVSEName, conn.TargetVSEName, arpp,
+																								conn.SourceVSEName, conn.TargetVSEName, copiedPoints,
 																								false, conn.LineColor, conn.BrushSize,
 																								conn.LineDescription, conn.DescriptionAlwaysVisible, false);
 
