@@ -940,10 +940,10 @@ namespace VelviBex.ViewModel.Tools
                     // An existing GUID for this ID is reused, so several commands for the same
                     // element share one entry in vm.Objects.
                     IEnumerable<Guid> ids = from p in this._vm.Objects where p.Value == ve.ID select p.Key;
-                    Guid[] veInVDPropertieses = ids as Guid[] ?? ids.ToArray();
-                    if (veInVDPropertieses.Any())
+                    Guid[] guids = ids as Guid[] ?? ids.ToArray();
+                    if (guids.Any())
                     {
-                        this._guids.Add(veInVDPropertieses.First());
+                        this._guids.Add(guids.First());
                     }
                     else
                     {
@@ -1177,10 +1177,10 @@ namespace VelviBex.ViewModel.Tools
                 // An existing GUID for the element's ID is reused. Otherwise a new one is
                 // registered in vm.Objects.
                 IEnumerable<Guid> ids = from p in this._vm.Objects where p.Value == this._iSelectedVe.ID select p.Key;
-                Guid[] veInVDPropertieses = ids as Guid[] ?? ids.ToArray();
-                if (veInVDPropertieses.Any())
+                Guid[] guids = ids as Guid[] ?? ids.ToArray();
+                if (guids.Any())
                 {
-                    this._guid = veInVDPropertieses.First();
+                    this._guid = guids.First();
                 }
                 else
                 {
