@@ -674,7 +674,7 @@ namespace VelviBex.ViewModel.Tools
 
                             // The text is read before the element is moved and attached, so it can
                             // seed an empty cell description.
-                            string initialDescription = MemCellHelper.GetUnicodeCharacters(iSelectedVe.VE.ROMCells[15].Value);
+                            string initialDescription = MemCellHelper.GetUnicodeCharacters(iSelectedVe.VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value);
                             Rect cellRect = parentDisplay.CellRectangles[indexOfParentCell];
                             double diffX = cellRect.X - floor.SelectedVe.SelectedVe.TranslateX;
                             double diffY = cellRect.Y - floor.SelectedVe.SelectedVe.TranslateY;
@@ -693,7 +693,7 @@ namespace VelviBex.ViewModel.Tools
                             {
                                 parentDisplay.SetCellDescription(indexOfParentCell, initialDescription);
                                 parentDisplay.UpdateCellDescription(indexOfParentCell, initialDescription);
-                                iSelectedVe.VE.ROMCells[15].Value = Encoding.Unicode.GetBytes(initialDescription);
+                                iSelectedVe.VE.ROMCells[VEProperties.DESCRIPTIONCELLINDEX].Value = Encoding.Unicode.GetBytes(initialDescription);
                             }
 
                             vm.Events.SuggestInvalidateForRefresh(parentDisplay);
