@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using log4net;
+using VelviBex.Utils;
 
 
 namespace VelviBex.ViewModel.Tools.UndoRedo
@@ -20,7 +21,7 @@ namespace VelviBex.ViewModel.Tools.UndoRedo
         public static UndoRedoManager Singleton
         {
             // Created lazily on first access with a capacity of 10 commands.
-            get { return _manager ?? (_manager = new UndoRedoManager(0, 10)); }
+            get { return _manager ?? (_manager = new UndoRedoManager(0, Consts.UndoRedoMaxLength)); }
         }
 
         private UndoRedoManager(int currentCommand, int maxSize)
