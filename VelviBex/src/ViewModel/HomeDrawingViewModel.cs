@@ -233,7 +233,7 @@ namespace VelviBex.ViewModel
                 // they were.
                 try
                 {
-                    var a = Correlations.IdsToReferences.Values.Where(p => p.StandardROMObjectProperties.Class == 512);
+                    var a = Correlations.IdsToReferences.Values.Where(p => p.StandardROMObjectProperties.Class == Consts.SYSTEM_ELEMENT_CLASS_ID);
                     if (a.Any())
                     {
                         var first = a.First() as VEInVDProperties;
@@ -590,21 +590,21 @@ namespace VelviBex.ViewModel
         {
             Log.Debug("Creating IRomObject from Class " + element.Class);
             IRomObject romObject = null;
-            if (element.Class == 256)
+            if (element.Class == Consts.FloorTypeNumber)
             {
                 Floor floor = new Floor(HomeDrawing);
                 Log.Debug("Created Floor.");
                 FloorMapper.ToRealObject(floor, (BrinotiaFloorDTO)brinotiaElementDTO);
                 romObject = floor;
             }
-            else if (element.Class == 257)
+            else if (element.Class == Consts.RoomTypeNumber)
             {
                 Room room = new Room();
                 Log.Debug("Created Room.");
                 RoomMapper.ToRealObject(room, (BrinotiaRoomDTO)brinotiaElementDTO, DTP);
                 romObject = room;
             }
-            else if (element.Class == 258)
+            else if (element.Class == Consts.MemCellInVEPropertiesTypeNumber)
             {
                 // The mapper fills in the real values afterwards. The constructor arguments only
                 // give a valid starting object.
@@ -617,7 +617,7 @@ namespace VelviBex.ViewModel
                 // instance does not change the others.
                 memCellInVEProperties.Graphics = DisplayRamCellValueSpecialVE.CloneAsVEProperties();
             }
-            else if (element.Class == 259)
+            else if (element.Class == Consts.UserSettingsDisplayVEPropertiesTypeNumber)
             {
                 UserSettingsDisplayVEProperties usdVeProperties = new UserSettingsDisplayVEProperties();
                 Log.Debug("Created UserSettingsDisplayVEProperties.");
@@ -626,7 +626,7 @@ namespace VelviBex.ViewModel
                 usdVeProperties.Graphics = UserSettingsSpecialVE.CloneAsVEProperties();
                 romObject = usdVeProperties;
             }
-            else if (element.Class == 260)
+            else if (element.Class == Consts.VEDescriptionDisplayVEPropertiesTypeNumber)
             {
                 VEDescriptionDisplayVEProperties veDescProps = new VEDescriptionDisplayVEProperties();
                 Log.Debug("Created VEDescriptionDisplayVEProperties.");
@@ -635,7 +635,7 @@ namespace VelviBex.ViewModel
                 veDescProps.Graphics = VEDescriptionSpecialVE.CloneAsVEProperties();
                 romObject = veDescProps;
             }
-            else if (element.Class == 261)
+            else if (element.Class == Consts.MobileDisplayPropertiesTypeNumber)
             {
                 WELLERO.Model.MobileDisplayProperties mobileDisplayProperties = new WELLERO.Model.MobileDisplayProperties();
                 Log.Debug("Created MobileDisplayProperties.");
@@ -2308,7 +2308,7 @@ namespace VelviBex.ViewModel
 
             MemCellInVEProperties memCellInVEProperties = new MemCellInVEProperties(veInVDProperties, cellData, memCellType, 12, 8, 24)
             {
-                StandardROMObjectProperties = { Class = 258 }
+                StandardROMObjectProperties = { Class = Consts.MemCellInVEPropertiesTypeNumber }
             };
 
             try
@@ -2557,7 +2557,7 @@ namespace VelviBex.ViewModel
             var x = (Int16)(ve.FixedBoundingRect.Left - 300);
             UserSettingsDisplayVEProperties usdVeProperties = new UserSettingsDisplayVEProperties(ve)
             {
-                StandardROMObjectProperties = { Class = 259 }
+                StandardROMObjectProperties = { Class = Consts.UserSettingsDisplayVEPropertiesTypeNumber }
             };
 
             try
@@ -2606,7 +2606,7 @@ namespace VelviBex.ViewModel
             {
                 veDescProps = new VEDescriptionDisplayVEProperties(ve)
                 {
-                    StandardROMObjectProperties = { Class = 260 }
+                    StandardROMObjectProperties = { Class = Consts.VEDescriptionDisplayVEPropertiesTypeNumber }
                 };
             }
 
@@ -2653,7 +2653,7 @@ namespace VelviBex.ViewModel
             {
                 StandardROMObjectProperties =
                 {
-                    Class = 261,
+                    Class = Consts.MobileDisplayPropertiesTypeNumber,
                     Protocol = VEProtocol.BidirectionalUart.ToString()
                 },
                 RowCount = mobileGridConfigViewModel.RowCount,

@@ -1117,7 +1117,7 @@ namespace VelviBex.ViewModel
                         // For this class, ROM cells 13 to 17 are also copied into the matching
                         // fields of the drawing's ROM header. Array.Copy throws if the target
                         // array is shorter than the value.
-                        if (param.VE.StandardROMObjectProperties.Class == 512)
+                        if (param.VE.StandardROMObjectProperties.Class == Consts.SYSTEM_ELEMENT_CLASS_ID)
                         {
                             if (changedCell.Id == 13)
                                 Array.Copy(changedCell.Value, ParentVM.HomeDrawing.HomeDrawingRomHeader.BaudRate,
