@@ -608,11 +608,11 @@ namespace VelviBex.ViewModel
             {
                 // The mapper fills in the real values afterwards. The constructor arguments only
                 // give a valid starting object.
-                MemCellInVEProperties memCellInVEProperties = new MemCellInVEProperties(12, 8, 24);
+                MemCellInVEProperties memCellInVEProperties = new MemCellInVEProperties(Consts.DisplayDefaultFontSize, Consts.DisplayMinFontSize, Consts.DisplayMaxFontSize);
                 romObject = memCellInVEProperties;
                 Log.Debug("Created MemCellInVEProperties.");
                 MemCellInVEPropertiesMapper.ToRealObject(memCellInVEProperties, brinotiaElementDTO as BrinotiaMemCellInVEPropertiesDTO);
-                memCellInVEProperties.DisplayZOrderPriority = 10;
+                memCellInVEProperties.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 // Each special object gets its own clone of the shared template, so styling one
                 // instance does not change the others.
                 memCellInVEProperties.Graphics = DisplayRamCellValueSpecialVE.CloneAsVEProperties();
@@ -622,7 +622,7 @@ namespace VelviBex.ViewModel
                 UserSettingsDisplayVEProperties usdVeProperties = new UserSettingsDisplayVEProperties();
                 Log.Debug("Created UserSettingsDisplayVEProperties.");
                 UserSettingsDisplayMapper.ToRealObject(usdVeProperties, brinotiaElementDTO as BrinotiaUserSettingsDisplayDTO);
-                usdVeProperties.DisplayZOrderPriority = 10;
+                usdVeProperties.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 usdVeProperties.Graphics = UserSettingsSpecialVE.CloneAsVEProperties();
                 romObject = usdVeProperties;
             }
@@ -631,7 +631,7 @@ namespace VelviBex.ViewModel
                 VEDescriptionDisplayVEProperties veDescProps = new VEDescriptionDisplayVEProperties();
                 Log.Debug("Created VEDescriptionDisplayVEProperties.");
                 VEDescriptionDisplayMapper.ToRealObject(veDescProps, brinotiaElementDTO as BrinotiaVEDescriptionDisplayDTO);
-                veDescProps.DisplayZOrderPriority = 10;
+                veDescProps.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 veDescProps.Graphics = VEDescriptionSpecialVE.CloneAsVEProperties();
                 romObject = veDescProps;
             }
@@ -653,7 +653,7 @@ namespace VelviBex.ViewModel
                 }
                 // Mobile displays get priority 8 and VEs get 10. This ordering only matters
                 // relative to the values used elsewhere for painting.
-                mobileDisplayProperties.DisplayZOrderPriority = 8;
+                mobileDisplayProperties.DisplayZOrderPriority = Consts.MobileDisplayPropertiesDisplayZOrderPriority;
                 romObject = mobileDisplayProperties;
             }
             else if (RomHelper.VEIsFromStandardRange(element))
@@ -672,7 +672,7 @@ namespace VelviBex.ViewModel
                 // This is called after mapping, so the bounding rectangle reflects the loaded
                 // rotation and size.
                 veinvd.FixBoundingRect(true);
-                veinvd.DisplayZOrderPriority = 10;
+                veinvd.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 AttachAdornerPaintEvent(veinvd);
             }
 
@@ -2306,7 +2306,7 @@ namespace VelviBex.ViewModel
                     break;
             }
 
-            MemCellInVEProperties memCellInVEProperties = new MemCellInVEProperties(veInVDProperties, cellData, memCellType, 12, 8, 24)
+            MemCellInVEProperties memCellInVEProperties = new MemCellInVEProperties(veInVDProperties, cellData, memCellType, Consts.DisplayDefaultFontSize, Consts.DisplayMinFontSize, Consts.DisplayMaxFontSize)
             {
                 StandardROMObjectProperties = { Class = Consts.MemCellInVEPropertiesTypeNumber }
             };
@@ -2316,7 +2316,7 @@ namespace VelviBex.ViewModel
                 Correlations.RegisterAndAssignObjectId(memCellInVEProperties);
                 veInVDProperties.AddMemCellInVEProperties(memCellInVEProperties);
 
-                memCellInVEProperties.DisplayZOrderPriority = 10;
+                memCellInVEProperties.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 memCellInVEProperties.StandardROMObjectProperties.PosY = y;
                 memCellInVEProperties.StandardROMObjectProperties.PosX = x;
 
@@ -2567,7 +2567,7 @@ namespace VelviBex.ViewModel
                 if (ve.UserSettingsDisplayVEProperties != null) throw new Exception("UserSettingsDisplayVEProperties is already set!");
                 ve.UserSettingsDisplayVEProperties = usdVeProperties;
 
-                usdVeProperties.DisplayZOrderPriority = 10;
+                usdVeProperties.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 usdVeProperties.StandardROMObjectProperties.PosY = y;
                 usdVeProperties.StandardROMObjectProperties.PosX = x;
 
@@ -2617,7 +2617,7 @@ namespace VelviBex.ViewModel
                 if (ve.VEDescriptionDisplayVEProperties != null) throw new Exception("VEDescriptionDisplayVEProperties is already set!");
                 ve.VEDescriptionDisplayVEProperties = veDescProps;
 
-                veDescProps.DisplayZOrderPriority = 10;
+                veDescProps.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;
                 veDescProps.StandardROMObjectProperties.PosY = y;
                 veDescProps.StandardROMObjectProperties.PosX = x;
 
@@ -2665,7 +2665,7 @@ namespace VelviBex.ViewModel
             {
                 Correlations.RegisterAndAssignObjectId(mobileDisplayProperties);
                 Correlations.CreateParentChildRelationship(SelectedFloorViewModel.FloorModel, mobileDisplayProperties);
-                mobileDisplayProperties.DisplayZOrderPriority = 8;
+                mobileDisplayProperties.DisplayZOrderPriority = Consts.MobileDisplayPropertiesDisplayZOrderPriority;
                 mobileDisplayProperties.StandardROMObjectProperties.PosX = x;
                 mobileDisplayProperties.StandardROMObjectProperties.PosY = y;
                 mobileDisplayProperties.Visible = true;

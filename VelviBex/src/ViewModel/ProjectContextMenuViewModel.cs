@@ -721,7 +721,7 @@ namespace VelviBex.ViewModel
 
                 // Offers font sizes 8 through 24 inclusive, 17 choices.
                 List<int> textFontSizes = new List<int>();
-                for (int i = 8; i <= 24; i++)
+                for (int i = Consts.DisplayMinFontSize; i <= Consts.DisplayMaxFontSize; i++)
                 {
                     textFontSizes.Add(i);
                 }

@@ -1,4 +1,5 @@
 using VelviBex.Model;
+using VelviBex.Utils;
 using WELLERO.Model;
 using WELLERO.VectorSubElements;
 using System.Windows;
@@ -103,7 +104,7 @@ namespace VelviBex.ViewModel
             ParentHomeDrawingViewModel.Correlations.RegisterAndAssignObjectId(veInVD);
 
             floor.VectorDrawing.AddVEInVDProperties(veInVD);
-            veInVD.DisplayZOrderPriority = 10;//Bugfix, moving VE on childs layer.
+            veInVD.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;//Bugfix, moving VE on childs layer.
 
             // Called after the position is set so that the bounding box follows the new position.
             veInVD.FixBoundingRect(true);
