@@ -104,7 +104,7 @@ namespace VelviBex.ViewModel
             ParentHomeDrawingViewModel.Correlations.RegisterAndAssignObjectId(veInVD);
 
             floor.VectorDrawing.AddVEInVDProperties(veInVD);
-            veInVD.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority;//Bugfix, moving VE on childs layer.
+            veInVD.DisplayZOrderPriority = Consts.VEDisplayZOrderPriority; // Keeps a moving VE on the children's layer.
 
             // Called after the position is set so that the bounding box follows the new position.
             veInVD.FixBoundingRect(true);
