@@ -24,7 +24,7 @@ namespace VelviBex.ViewModel
             ParentHomeDrawingViewModel = parentVM;
 
             // All temporary visuals copy this priority when they are attached.
-            DisplayZOrderPriority = 7;
+            DisplayZOrderPriority = Consts.EditableRoomDisplayZOrderPriority;
             Visible = true;
         }
 
@@ -44,7 +44,7 @@ namespace VelviBex.ViewModel
 
         public int VisualRepresentationId
         {
-            get { return 65281; }
+            get { return Consts.EditableRoomVisualId; }
         }
 
         public bool Visible
@@ -124,7 +124,7 @@ namespace VelviBex.ViewModel
             // The second point sits one unit off the first so the new outline never starts with
             // zero length; pen width grows with the drawing scale.
             TemporaryEditablePolyline = new EditablePolyline(new System.Windows.Media.Pen(Consts.RoomWallsColor,
-                                                                                          15d * ParentHomeDrawingViewModel.DTP.Scale),
+                                                                                          Consts.RoomWallsThickness * ParentHomeDrawingViewModel.DTP.Scale),
                 System.Windows.Media.Brushes.Beige,
                 new Point[] { p, new Point(p.X + 1, p.Y + 1) },
                 true); //closed = true

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using WELLERO.Model;
 using WELLERO.Visuals.DisplayOnly;
 using WELLERO.Visuals;
+using VelviBex.Utils;
 
 namespace VelviBex.ViewModel
 {
@@ -66,7 +67,7 @@ namespace VelviBex.ViewModel
         /// The base plus place gives each selection marker its own id, for example place 2 gives
         /// 0xCC0002.
         /// </summary>
-        public int VisualRepresentationId => 0xCC0000+_place;
+        public int VisualRepresentationId => Consts.SelectedVEVisualId+_place;
 
         public bool Visible { get; set; }
 
@@ -76,7 +77,7 @@ namespace VelviBex.ViewModel
         {
             get {
                 // The priority is fixed; setting it always throws.
-                return 9; //Above (at least) EditableVisuals, which procide a hit-area
+                return Consts.SelectedVEDisplayZOrderPriority; //Above (at least) EditableVisuals, which procide a hit-area
             }
             set {
                 throw new Exception("InternalException: The method or operation is not implemented.");
