@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using VelviBex.Model;
 using System.ComponentModel;
+using VelviBex.Utils;
 
 namespace VelviBex.ViewModel
 {
@@ -179,7 +180,7 @@ namespace VelviBex.ViewModel
                     // Class 11 is what WhichType maps to GatewayUSB. A module behind such a
                     // gateway gets the gateway's stored radio settings. Any other gateway is
                     // identified by its stored address instead.
-                    if (GatewayData.ClassId == 11) //usb
+                    if (GatewayData.ClassId == Consts.ZWIR_USB_GATEWAY_CLASS_ID) //usb
                     {
                         byte[] network_m = System.Text.Encoding.ASCII.GetBytes(GatewayData.Interface);
                         byte[] ip6_m = System.Text.Encoding.ASCII.GetBytes(this.ip6Address);
@@ -457,11 +458,11 @@ namespace VelviBex.ViewModel
         /// </summary>
         private ZwirType WhichType(VEInVDProperties ve)
         {
-            if (ve.StandardROMObjectProperties.Class == 11)
+            if (ve.StandardROMObjectProperties.Class == Consts.ZWIR_USB_GATEWAY_CLASS_ID)
             {
                 return ZwirType.GatewayUSB;
             }
-            else if (ve.StandardROMObjectProperties.Class == 12)
+            else if (ve.StandardROMObjectProperties.Class == Consts.ZWIR_ETH_GATEWAY_CLASS_ID)
             {
                 return ZwirType.GatewayETH;
             }

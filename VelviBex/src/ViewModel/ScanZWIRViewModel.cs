@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 
 using VelviBex.Model;
+using VelviBex.Utils;
 
 #endregion
 
@@ -88,7 +89,7 @@ namespace VelviBex.ViewModel
                     ConToPcb.Singleton.SendScanGateways(BitConverter.GetBytes((short)(byte)time));
                     break;
                 case InclusionZWIRViewModel.ZwirType.Module:
-                    if (inclusioVM.GatewayData.ClassId == 11)
+                    if (inclusioVM.GatewayData.ClassId == Consts.ZWIR_USB_GATEWAY_CLASS_ID)
                     { //pytamy o moduły to pytamy jak w przypadku bramki Eth
                         byte[] bIF = Encoding.ASCII.GetBytes(inclusioVM.GatewayData.Interface);
                         // Payload is time byte, interface bytes, then one zero byte left by the
