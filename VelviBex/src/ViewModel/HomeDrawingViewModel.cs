@@ -233,10 +233,10 @@ namespace VelviBex.ViewModel
                 // they were.
                 try
                 {
-                    var a = Correlations.IdsToReferences.Values.Where(p => p.StandardROMObjectProperties.Class == Consts.SYSTEM_ELEMENT_CLASS_ID);
-                    if (a.Any())
+                    var systemElements = Correlations.IdsToReferences.Values.Where(p => p.StandardROMObjectProperties.Class == Consts.SYSTEM_ELEMENT_CLASS_ID);
+                    if (systemElements.Any())
                     {
-                        var first = a.First() as VEInVDProperties;
+                        var first = systemElements.First() as VEInVDProperties;
                         HomeDrawing.HomeDrawingRomHeader.BaudRate = first.VE.ROMCells.Single(p => p.Id == 13).Value;
                         HomeDrawing.HomeDrawingRomHeader.Parity = first.VE.ROMCells.Single(p => p.Id == 14).Value;
                         HomeDrawing.HomeDrawingRomHeader.StopBits = first.VE.ROMCells.Single(p => p.Id == 15).Value;
@@ -779,20 +779,20 @@ namespace VelviBex.ViewModel
             if (ParentViewModel is ProjectViewModel)
             {
                 var vemodel = (ParentViewModel as ProjectViewModel).VEPickerViewModel;
-                var v1 = Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().Cast<VEInVDProperties>().Where(v => v != null && RomHelper.VEIsSystemObject(v)).FirstOrDefault();
-                if (v1 == null)
+                var existingSystemObject = Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().Cast<VEInVDProperties>().Where(v => v != null && RomHelper.VEIsSystemObject(v)).FirstOrDefault();
+                if (existingSystemObject == null)
                 {
-                    var v3 = vemodel.AddModuleVEs.SelectMany(a => a.Value, (a, b) => new { a, b }).Where(a => RomHelper.VEIsSystemObject(a.b.VEProperties)).Select(a => a.b).FirstOrDefault();
+                    var systemModule = vemodel.AddModuleVEs.SelectMany(a => a.Value, (a, b) => new { a, b }).Where(a => RomHelper.VEIsSystemObject(a.b.VEProperties)).Select(a => a.b).FirstOrDefault();
 
-                    if (v3 != null)
+                    if (systemModule != null)
                     {
                         var oldSelectedFloorVM = SelectedFloorViewModel;
                         // AddGateway acts on the selected floor, so the system floor is selected
                         // briefly and the previous selection is then restored.
                         this.SelectedFloorViewModel = systemFloor;
-                        VEInVDProperties v5 = new VEInVDProperties();
-                        v5.AttachVEProperties(v3.VEProperties.CloneAsVEProperties());
-                        systemFloor.AddGateway(v5);
+                        VEInVDProperties systemObject = new VEInVDProperties();
+                        systemObject.AttachVEProperties(systemModule.VEProperties.CloneAsVEProperties());
+                        systemFloor.AddGateway(systemObject);
                         this.SelectedFloorViewModel = oldSelectedFloorVM;
                     }
                 }
@@ -3822,10 +3822,10 @@ namespace VelviBex.ViewModel
                 {
                     mobileDisplay = mobile;
 
-                    var rr = mobile.CellRectangles;
-                    for (int r = 0; r < rr.Count; r++)
+                    var cellRects = mobile.CellRectangles;
+                    for (int r = 0; r < cellRects.Count; r++)
                     {
-                        var iRect = rr[r];
+                        var iRect = cellRects[r];
                         if (iRect.Contains(point))
                         {
                             cellId = r;
@@ -3879,11 +3879,11 @@ namespace VelviBex.ViewModel
             private HomeDrawingViewModel vm;
             private Guid _guid;
 
-            public RotateCommand(HomeDrawingViewModel veSelectedVe, WELLERO.Model.VEInVDProperties selectedVeSelectedVe, int i)
+            public RotateCommand(HomeDrawingViewModel homeDrawingViewModel, WELLERO.Model.VEInVDProperties selectedVeSelectedVe, int rotation)
             {
                 this.ve = selectedVeSelectedVe;
-                this.rotation = i;
-                this.vm = veSelectedVe;
+                this.rotation = rotation;
+                this.vm = homeDrawingViewModel;
                 // jak do tej pory nie ma Guid'a (ret == Guid.Empty), to go dodajemy do tablicy
                 _guid = Guid.Empty;
                 // An existing Guid for this VE is reused, so every rotation of one VE shares the
