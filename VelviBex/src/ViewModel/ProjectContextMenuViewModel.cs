@@ -787,13 +787,13 @@ namespace VelviBex.ViewModel
                 // The compatibility mode is set on the element before the preset dialog reads it.
                 ve.VE.CompatMode = Consts.CompatibilityMode;
 
-                PresetSelectorViewModel cl = new PresetSelectorViewModel(this.ParentVM, ve);
-                PresetSelectorView asd = new PresetSelectorView(cl) { Owner = Application.Current.MainWindow };
+                PresetSelectorViewModel presetSelectorViewModel = new PresetSelectorViewModel(this.ParentVM, ve);
+                PresetSelectorView presetSelectorView = new PresetSelectorView(presetSelectorViewModel) { Owner = Application.Current.MainWindow };
                 
                 // ShowDialog blocks until the dialog closes. Preset is read and applied only after
                 // that.
-                asd.ShowDialog();
-                cl.ApplyPreset(asd.Preset);
+                presetSelectorView.ShowDialog();
+                presetSelectorViewModel.ApplyPreset(presetSelectorView.Preset);
             }
             else if (param is UserSettingsDisplayViewModel)
             {
