@@ -128,9 +128,9 @@ namespace VelviBex.ViewModel
 			get
 			{
 				var i = 0; 
-				foreach (var defLib in (ParentHomeDrawingViewModel).Floors)
+				foreach (var floorViewModel in (ParentHomeDrawingViewModel).Floors)
 				{
-					if (ReferenceEquals( defLib, this ))
+					if (ReferenceEquals( floorViewModel, this ))
 						return i;
 					i++;
 				}
@@ -339,9 +339,9 @@ namespace VelviBex.ViewModel
 				selectedPreset = presetSelector.Preset;
 			}
 
-			var succe = PositionVectorElement( veInVd, point );
+			var placed = PositionVectorElement( veInVd, point );
 
-			if( succe )
+			if( placed )
 			{
                 // Null when no chooser was shown, in which case nothing is applied.
                 presetSelectorViewModel?.ApplyPreset(selectedPreset);
@@ -409,7 +409,7 @@ namespace VelviBex.ViewModel
 			}
 
 			// notifies about finished attempt at drag and drop.
-			Mediator.Mediator.NotifyColleagues( "DragAndDropFinished", succe);
+			Mediator.Mediator.NotifyColleagues( "DragAndDropFinished", placed);
 		}
 
 		/// <summary>
