@@ -82,7 +82,7 @@ namespace VelviBex.ViewModel
             var floorModels = new List<Model.Floor>();
             var floorViewModels = new List<FloorViewModel>();
 
-            int oldIndex = 0, selectedIndex;
+            int floorCount = 0, index;
 
             // The selection is captured first because clearing the floor lists below may reset it.
             var selectedFloor = HomeDrawingViewModel.SelectedFloorViewModel;
@@ -97,13 +97,13 @@ namespace VelviBex.ViewModel
 
                     // ParentId stores the floor's position; with three floors the values are 0, 1
                     // and 2.
-                    newFvm.FloorModel.StandardROMObjectProperties.ParentId = oldIndex++;
+                    newFvm.FloorModel.StandardROMObjectProperties.ParentId = floorCount++;
                     floorModels.Add(newFvm.FloorModel);
                     floorViewModels.Add(newFvm);
                 }
                 else
                 {
-                    fvm.FloorModel.StandardROMObjectProperties.ParentId = oldIndex++;
+                    fvm.FloorModel.StandardROMObjectProperties.ParentId = floorCount++;
                     floorModels.Add(fvm.FloorModel);
                     floorViewModels.Add(fvm);
                 }
@@ -115,10 +115,10 @@ namespace VelviBex.ViewModel
             HomeDrawingViewModel.Floors.Clear();
 
 
-            for (selectedIndex = 0; selectedIndex < oldIndex; selectedIndex++)
+            for (index = 0; index < floorCount; index++)
             {
-                HomeDrawingViewModel.HomeDrawing.Floors.Add(floorModels[selectedIndex]);
-                HomeDrawingViewModel.Floors.Add(floorViewModels[selectedIndex]);
+                HomeDrawingViewModel.HomeDrawing.Floors.Add(floorModels[index]);
+                HomeDrawingViewModel.Floors.Add(floorViewModels[index]);
             }
 
             // The earlier selection is restored, even if that floor is no longer in the list.
