@@ -620,7 +620,7 @@ namespace VelviBex.ViewModel
 
         public bool IsFirmwarePresent { get { return FlashInfo != null; } }
 
-        public bool IsFirmwareInPCBNewer
+        public bool IsFirmwareInPCBOlder
         {
             get
             {
