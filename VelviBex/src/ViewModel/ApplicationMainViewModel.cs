@@ -631,9 +631,7 @@ namespace VelviBex.ViewModel
                 // True when the running application's version is greater than the firmware version
                 // reported by the board, comparing major, minor and build. With no firmware info
                 // it is always false.
-                var result = currentAppVersion.CompareTo(new Version(FlashInfo.FirmwareMajorVersion, FlashInfo.FirmwareMinorVersion, FlashInfo.FirmwareBuildVersion)) > 0;
-                
-                return result;
+                return currentAppVersion.CompareTo(new Version(FlashInfo.FirmwareMajorVersion, FlashInfo.FirmwareMinorVersion, FlashInfo.FirmwareBuildVersion)) > 0;
             }
         }
 

@@ -99,10 +99,8 @@ namespace VelviBex.ViewModel
 		{
 			// Mobiles take priority over rooms; a room matches only when its Visible flag equals
 			// the requested one, so passing false searches hidden rooms only.
-			var e = ParentHomeDrawingViewModel.GetMobileFromPoint( point ) ??(IRomObject)
+			return ParentHomeDrawingViewModel.GetMobileFromPoint( point ) ??(IRomObject)
 			        (from room in FloorModel.Rooms where visible == room.Visible && ((PropertiesOfVisual)room.Walls).Contains( point ) select room).FirstOrDefault();
-
-			return e;
 		}
 
 		public void UpdateName( string name )

@@ -486,8 +486,7 @@ namespace VelviBex.ViewModel
                 // Truncates toward zero, so -12.51 gives -12 degrees, matching how
                 // FormLongitudeOrLatitude reads the sign. A value between -1 and 0 gives 0 degrees;
                 // the minute and second setters keep its sign.
-                int point = (int)value;
-                return point;
+                return (int)value;
             }
             set
             {
@@ -503,8 +502,7 @@ namespace VelviBex.ViewModel
             {
                 // Example: 12.51 gives a fraction of 0.51, times 60 is 30.6, so 30 minutes.
                 float value = Math.Abs(HomeDrawingRomHeaderClone.Longitude - (int)HomeDrawingRomHeaderClone.Longitude)*60;
-                int point = (int)value;
-                return point;
+                return (int)value;
             }
             set
             {
@@ -519,8 +517,7 @@ namespace VelviBex.ViewModel
                 // Seconds are cut off, not rounded; float error can show 35 where 36 was entered.
                 float value = Math.Abs(HomeDrawingRomHeaderClone.Longitude - (int)HomeDrawingRomHeaderClone.Longitude) * 60;
                 float rest = (value - (int)value) * 60;
-                int point = (int)rest;
-                return point;
+                return (int)rest;
             }
             set
             {
@@ -533,8 +530,7 @@ namespace VelviBex.ViewModel
             get
             {
                 float value = HomeDrawingRomHeaderClone.Latitude;
-                int point = (int)value;
-                return point;
+                return (int)value;
             }
             set
             {
@@ -547,8 +543,7 @@ namespace VelviBex.ViewModel
             get
             {
                 float value = Math.Abs(HomeDrawingRomHeaderClone.Latitude - (int)HomeDrawingRomHeaderClone.Latitude) * 60;
-                int point = (int)value;
-                return point;
+                return (int)value;
             }
             set
             {
@@ -562,8 +557,7 @@ namespace VelviBex.ViewModel
             {
                 float value = Math.Abs(HomeDrawingRomHeaderClone.Latitude - (int)HomeDrawingRomHeaderClone.Latitude) * 60;
                 float rest = (value - (int)value) * 60;
-                int point = (int)rest;
-                return point;
+                return (int)rest;
             }
             set
             {

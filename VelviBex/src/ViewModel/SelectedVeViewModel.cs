@@ -16,8 +16,7 @@ namespace VelviBex.ViewModel
         public IList<DisplayOnlyVisual> CreateVisualsForUntransformedVe(double scale)
         {
             // Uses the element's own bounds, not its placed bounds on the floor plan.
-            var visuals = CreateVisualsHelper(scale, forUntransformedVe:true);
-            return visuals;
+            return CreateVisualsHelper(scale, forUntransformedVe:true);
         }
 
 
@@ -92,8 +91,7 @@ namespace VelviBex.ViewModel
 
         public IList<DisplayOnlyVisual> CreateVisuals(double scale)
         {
-            var visuals = CreateVisualsHelper(scale,forUntransformedVe:false);
-            return visuals;
+            return CreateVisualsHelper(scale,forUntransformedVe:false);
         }
 
 

@@ -133,8 +133,7 @@ namespace VelviBex.ViewModel
             double x = (50 + (vals.Item2 * gwSize)) * ParentHomeDrawingViewModel.DTP.Scale;
             double y = (50 + (vals.Item1 * gwSize)) * ParentHomeDrawingViewModel.DTP.Scale;
 
-            Point p = new Point(x, y);
-            return p;
+            return new Point(x, y);
         }
     }
 }

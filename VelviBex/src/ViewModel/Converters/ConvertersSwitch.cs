@@ -35,16 +35,14 @@ namespace VelviBex.ViewModel.Converters
                 int retValue = checked((int)(val*1000));
                 // GetBytes returns four bytes in machine byte order, so the cell is always written
                 // as a 32-bit integer.
-                byte[] bytes = BitConverter.GetBytes(retValue);
-                return bytes;
+                return BitConverter.GetBytes(retValue);
             }
             else
             {
                 double val = (double)value;
                 // Fractions are truncated toward zero, so 2.9 is stored as 2.
                 int retValue = checked((int)val);
-                byte[] bytes = BitConverter.GetBytes(retValue);
-                return bytes;
+                return BitConverter.GetBytes(retValue);
             }
         }
         #endregion
@@ -207,8 +205,7 @@ namespace VelviBex.ViewModel.Converters
         {
             bool val = (bool) value;
             // The result is always a single byte, whatever the cell's length.
-            byte[] ret = { (byte)(val ? 1 : 0) };
-            return ret;
+            return new byte[] { (byte)(val ? 1 : 0) };
 
         }
         #endregion

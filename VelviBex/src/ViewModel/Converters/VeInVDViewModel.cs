@@ -150,8 +150,7 @@ namespace VelviBex.ViewModel.Converters
                     int val = int.Parse(strValue);
                     // Always four bytes in machine byte order, little-endian on Windows, e.g.
                     // "258" gives {2,1,0,0}, whatever the cell length was.
-                    byte[] byteValArr = BitConverter.GetBytes(val);
-                    return byteValArr;
+                    return BitConverter.GetBytes(val);
                 }
                 catch (Exception)
                 {

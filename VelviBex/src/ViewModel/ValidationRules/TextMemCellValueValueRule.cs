@@ -53,17 +53,15 @@ namespace VelviBex.ViewModel.ValidationRules
             catch (EncoderFallbackException)
             {
                 //if there's a character that is not allowed.
-                ValidationResult res = new ValidationResult(false,
+                return new ValidationResult(false,
                     TextMemCellValueValidationRule_Res.OnlyASCIICharactersAreAllowed);
-                return res;
             }
 
             //Empty Lead Name return, should not be empty - WA configurator does not validate lead name
             if ((this.CellId == 15 || this.CellId == 9) && strCandidate.Equals(string.Empty))
             {
-                ValidationResult res = new ValidationResult(false,
+                return new ValidationResult(false,
                     TextMemCellValueValidationRule_Res.OnlyASCIICharactersAreAllowed);
-                return res;
             }
 
             //Else we need to check if the candidate string size exceeds the allowed limit for the memory cell.
