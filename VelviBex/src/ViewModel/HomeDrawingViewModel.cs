@@ -779,7 +779,7 @@ namespace VelviBex.ViewModel
             if (ParentViewModel is ProjectViewModel)
             {
                 var vemodel = (ParentViewModel as ProjectViewModel).VEPickerViewModel;
-                var existingSystemObject = Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().Cast<VEInVDProperties>().Where(v => v != null && RomHelper.VEIsSystemObject(v)).FirstOrDefault();
+                var existingSystemObject = Correlations.IdsToReferences.Values.OfType<VEInVDProperties>().Where(v => v != null && RomHelper.VEIsSystemObject(v)).FirstOrDefault();
                 if (existingSystemObject == null)
                 {
                     var systemModule = vemodel.AddModuleVEs.SelectMany(a => a.Value, (a, b) => new { a, b }).Where(a => RomHelper.VEIsSystemObject(a.b.VEProperties)).Select(a => a.b).FirstOrDefault();
