@@ -297,6 +297,7 @@ namespace VelviBex.ProjectManagement.ViewModel
                 pm.Users.user4Name = romHeader.User4Phone.Name;
                 pm.Users.user4Number = romHeader.User4Phone.Number;
 
+                pm.NotesCollection.Clear();
                 foreach (var note in romHeader.Notes)
                 {
                     pm.NotesCollection.Add(new NoteModel { Date = note.Date, Text = note.Text });
