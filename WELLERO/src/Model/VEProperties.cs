@@ -46,6 +46,17 @@ namespace WELLERO.Model
 
         private static readonly XmlSerializer iVEPropertiesXMLSerializer = new XmlSerializer(typeof(VEProperties));
 
+        /// <summary>
+        /// The types a binary element or shape file holds: those of the element model and of its
+        /// localised strings, and the points, line caps and collections of their fields.
+        /// </summary>
+        internal static SerializationBinder CreateBinaryFileBinder()
+        {
+            return new KnownTypesBinder(
+                new[] { typeof(VEProperties).Assembly, typeof(XmlLocalString).Assembly },
+                typeof(Point), typeof(PenLineCap), typeof(List<>), typeof(ObservableCollection<>), typeof(Nullable<>));
+        }
+
         [XmlIgnore]
         public bool CompatMode;
 
@@ -379,7 +390,7 @@ namespace WELLERO.Model
             VEProperties retVal;
             using (Stream str = rd.GetStream())
             {
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = CreateBinaryFileBinder() };
                 retVal = (VEProperties)formatter.Deserialize(str);
 
                 #region Inject ResourceDescriptor into every contained VSE

@@ -108,7 +108,7 @@ namespace WELLERO.Model
                     {
                         if (IsBinarySerialized)
                         {
-                            IFormatter formatter = new BinaryFormatter();
+                            IFormatter formatter = new BinaryFormatter { Binder = VEProperties.CreateBinaryFileBinder() };
                             fVSE = (VSEProperties) formatter.Deserialize(
                                 stream);
                         }
