@@ -49,6 +49,30 @@ public class ProjectManagementTests
         Assert.Equal("Saved", XDocument.Load(path).Root.Name);
     }
 
+    // The board a server project was saved with comes back when the projects on disk are listed.
+    [Fact]
+    public void ServerProjectIsListedAgainWithItsBoard()
+    {
+        string working = Path.Combine(Path.GetTempPath(), "velvibex-board");
+        string path = Path.Combine(working, "Home.pcbsolution", "00042_Flat.hcp");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, "<Project />");
+        Settings.Default.WorkingDirectory = working;
+        ProjectLoader loader = ProjectLoader.CreateInstance(null);
+        try
+        {
+            ProjectModel pm = loader.ProjectsOnDiskList().Single().ProjectsList.Single();
+            pm.PcbModel.ConnectionData = new PcbConnectionData("board.local") { Name = "Home" };
+            loader.SaveStatusBin(pm);
+
+            Assert.Equal("board.local", loader.ProjectsOnDiskList().Single().ProjectsList.Single().PcbModel.ConnectionData.IP);
+        }
+        finally
+        {
+            ProjectLoader.FinishInstance();
+        }
+    }
+
     [Theory]
     [InlineData("00003", "00003", ProjectModel.EVersion.same)]
     [InlineData("00003", "00004", ProjectModel.EVersion.different)]

@@ -952,7 +952,9 @@ namespace VelviBex.ProjectManagement.ViewModel
                 fileStream.CopyTo(memoryStream);
                 fileStream.Close();
                 bool previousVersion = PreviousVersion(memoryStream);
-                var formatter = new BinaryFormatter(); // DEPRECATED! Binary serialization handling untrusted input.
+                // The status file may come with a project folder from elsewhere, so the formatter
+                // builds connection data and nothing else.
+                var formatter = new BinaryFormatter { Binder = new WELLERO.Helpers.KnownTypesBinder(new Assembly[0], typeof(PcbConnectionData)) };
                 if (!previousVersion)
                 {
                     memoryStream.Seek(0, SeekOrigin.Begin);
@@ -1011,7 +1013,9 @@ namespace VelviBex.ProjectManagement.ViewModel
             var deviceName = reader.ReadBytes(nameSize);
             var encoding = System.Text.Encoding.ASCII;
             asemblyName = encoding.GetString(deviceName);
-            return asemblyName.Contains("VelviBex");
+            // The earlier layout is one written by another assembly than the one that now holds
+            // the connection data.
+            return !asemblyName.StartsWith(typeof(PcbConnectionData).Assembly.GetName().Name + ",");
         }
 
         private void RestoreTmpFile(ProjectModel pm)
