@@ -817,7 +817,7 @@ namespace VelviBex.ViewModel
             if (result != null && (bool)result)
             {
                 // Create new HomeDrawing
-                CreateNewHomeDrawing("aaa");
+                CreateNewHomeDrawing(projectModel.PcbModel.ConnectionData?.MyHashedPassword);
                 projectModel.Status = ProjectModel.EStatus.create;
                 ProjectLoader.Instance.SaveProject(projectModel);
             }
