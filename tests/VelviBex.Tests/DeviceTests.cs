@@ -65,6 +65,7 @@ public class DeviceTests : IDisposable
         Assert.Equal(new byte[] { 3, 0x41, 0x42, 0x43 }, data);
         Assert.True(ConToPcb.Singleton.CommandQueue.IsEmpty);
         Assert.False(ConToPcb.Singleton.WaitForEvent(RecCommandsEvents.MainInfo, TimeSpan.FromMilliseconds(100), out data));
+        Assert.Null(data);
     }
 
     [Theory]

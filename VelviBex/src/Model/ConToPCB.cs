@@ -287,6 +287,7 @@ namespace VelviBex.Model
 
 
             this.CreateFormatter(ConnectionTypes.CP210x_USB, config);
+            this.RamReadManager = new RamReadSubscriptionManager();
             Log.Info("Opening connection by USB");
             Open(ConnectedByType.USB);
         }
@@ -318,8 +319,7 @@ namespace VelviBex.Model
             };
 
             this.CreateFormatter(ConnectionTypes.Tcp, config);
-            // The subscription manager is created only on the LAN and WebSocket paths.
-            // SendReadRamForId depends on it.
+            // Each open creates the subscription manager that SendReadRamForId depends on.
             this.RamReadManager = new RamReadSubscriptionManager();
             Log.Info("Opening connection by IP");
             this.Open(ConnectedByType.LAN);
@@ -769,9 +769,9 @@ namespace VelviBex.Model
         {
             dataReceived = null;
             bool result = WaitProc(ref waitVariable, timeout, ref doBreak);
-            // The reply array is read whether or not the wait succeeded. After a timeout this
-            // returns whatever bytes were stored earlier.
-            if (responseArray != null && responseArray.Length != 0)
+            // The reply array is read only when a reply came, so a failed wait hands back null
+            // and never the bytes of an earlier reply.
+            if (result && responseArray != null && responseArray.Length != 0)
             {
                 dataReceived = new byte[responseArray.Length];
                 Array.Copy(responseArray, dataReceived, dataReceived.Length);
@@ -902,9 +902,12 @@ namespace VelviBex.Model
         public void SendCommand(CommandHandler Callback)
         {
             Callback.Id = taskId++;
-            // The key is the current tick count. ProcessCommandQueue and the timeout pass treat a
-            // key of 0 as empty.
-            this.CommandQueue.TryAdd(DateTime.Now.Ticks, Callback);
+            // The key is the current tick count, or the next free one when a command queued in
+            // the same tick holds it. ProcessCommandQueue and the timeout pass treat a key of 0
+            // as empty.
+            long key = DateTime.Now.Ticks;
+            while (!this.CommandQueue.TryAdd(key, Callback))
+                key++;
         }
         /// <summary>
         /// Requests main info from the device
