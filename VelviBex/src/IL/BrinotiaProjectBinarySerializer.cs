@@ -1269,8 +1269,8 @@ namespace VelviBex.IL
             {
                 try
                 {
-                	// Any exception while handling one cell is only written to debug output. That
-                	// cell's slots stay null and become zero bytes in the image.
+                	// An exception while handling one cell is written to debug output and ends the
+                	// serialization, so no image with that cell left as zero bytes is returned.
                 	MEMCellData realMemCell = veProps.VE.GetROMCell(memCellDto.CellName);
                 	// don't write RAM/Connections for soft button
                     if ((memCellDto.CellName.Equals("elementName") && veProps.VE.Class != 907 ||
@@ -1352,7 +1352,7 @@ namespace VelviBex.IL
                 catch (Exception e)
                 {
                     Debug.WriteLine(e.Message);
-
+                    throw;
                 }
 
             }
