@@ -40,5 +40,15 @@ public class ViewModelTests
         manager.ExecuteCommands(1);
 
         Assert.Equal(new[] { "undo d", "undo c", "undo e", "do e" }, log);
+
+        // The steps before an undone one stay in the history when a new step replaces it.
+        log.Clear();
+        manager.RegisterCommand(new RecordedCommand(log, "f"));
+        manager.RollbackCommand();
+        manager.RegisterCommand(new RecordedCommand(log, "g"));
+        manager.RollbackCommand();
+        manager.RollbackCommand();
+
+        Assert.Equal(new[] { "undo f", "undo g", "undo e" }, log);
     }
 }

@@ -44,11 +44,11 @@ namespace VelviBex.ViewModel.Tools.UndoRedo
                 }
                 else
                 {
-                    // Registering after an undo discards the whole list, including commands before
-                    // the current position.
+                    // Registering after an undo discards the undone commands from the current
+                    // position on; the commands before it stay and can still be undone.
                     if (_rolledBack)
                     {
-                        _commands.Clear();
+                        _commands.RemoveRange(_currentCommand, _commands.Count - _currentCommand);
                         _rolledBack = false;
                         _currentCommand = _commands.Count;
                     }
