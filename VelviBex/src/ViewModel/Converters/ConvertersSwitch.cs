@@ -50,20 +50,21 @@ namespace VelviBex.ViewModel.Converters
     [ValueConversion(typeof(MEMCellData), typeof(String))]
     public class ModbusConstMemCellValueConverter : IMultiValueConverter
     {
-        private static MemCellSubType _lastType;
+        private MemCellSubType? _lastType;
         #region IValueConverter Members
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)        
         {
             Byte[] val = values[0] as Byte[] ;
             MemCellSubType mct = (MemCellSubType) values[1];
-            // The previous subtype is static, so it is shared by every binding that uses this
-            // converter; a type change re-reads the old bytes under the old type and re-encodes
-            // that text under the new one, so the shown number survives the switch.
-            if (_lastType != mct)
+            // Each binding has its own converter, which keeps the subtype of its cell's last
+            // conversion; a type change re-reads the old bytes under the old type and re-encodes
+            // that text under the new one, so the shown number survives the switch. The first
+            // conversion reads the bytes under the cell's own subtype.
+            if (_lastType.HasValue && _lastType != mct)
             {
                 try
                 {
-                    string newVal = GetValueFromByteArray(_lastType, val);
+                    string newVal = GetValueFromByteArray(_lastType.Value, val);
                     val = GetValueFromString(mct, newVal);
                 }
                 catch(Exception )
@@ -181,7 +182,7 @@ namespace VelviBex.ViewModel.Converters
             // as spaces still reach Parse and throw.
             if (val.Any(Char.IsLetter)) 
                 val=new String(val.Where(p => !Char.IsLetter(p)).ToArray());
-            res[0] = GetValueFromString(_lastType, val);
+            res[0] = GetValueFromString(_lastType.GetValueOrDefault(), val);
             return res;
         }
 
