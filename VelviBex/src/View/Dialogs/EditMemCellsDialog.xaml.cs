@@ -711,8 +711,8 @@ namespace VelviBex.View.Dialogs
 
         /// <summary>
         /// Text bindings are flushed first so the latest typed values get validated before the
-        /// error count is checked. Cancelling a newly created element removes it from the floor
-        /// instead of keeping it.
+        /// error count is checked. Cancelling closes with the false result whatever the errors,
+        /// and removes a newly created element from the floor instead of keeping it.
         /// </summary>
         private void EditMemCellsDialog_Closing(Object sender, CancelEventArgs e)
         {
@@ -724,9 +724,10 @@ namespace VelviBex.View.Dialogs
                 if (b == null) continue;
                 b.UpdateSource();
             }
-            if (EditorParams.NewVe && _cancelled)
+            if (_cancelled)
             {
-                ParentViewModel.RemoveVectorElementFromCurrentlySelectedFloor(EditorParams.VE);
+                if (EditorParams.NewVe)
+                    ParentViewModel.RemoveVectorElementFromCurrentlySelectedFloor(EditorParams.VE);
             }
             else if (this.iErrorsCount > 0)
             {
