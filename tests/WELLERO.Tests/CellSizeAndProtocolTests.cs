@@ -20,6 +20,7 @@ namespace WELLERO.Tests
             Assert.Equal(25, MemCellHelper.GetProtocolValue("AHLcoP"));
             Assert.Equal(1, MemCellHelper.GetProtocolValue(""));
             Assert.Throws<NotImplementedException>(() => MemCellHelper.GetProtocol(25 + VEProtocol.Klf200 - VEProtocol.AHLcoP + 1));
+            Assert.Throws<NotImplementedException>(() => MemCellHelper.ParseProtocol("Bluetooth"));
         }
 
         [Fact]

@@ -635,8 +635,10 @@ namespace WELLERO.Helpers
                     throw new NotImplementedException("Not supported Protocol type " + protocolName);
                 }
             }
-            // A name Enum.TryParse cannot match does not throw; protocol is then
-            // default(VEProtocol).
+            else
+            {
+                throw new NotImplementedException("Not supported Protocol type " + protocolName);
+            }
             return protocol;
         }
 
