@@ -186,10 +186,12 @@ namespace VelviBex.ProjectManagement.ViewModel
             try
             {
 
-                // GetPcbProjectModelStatus always gets the initial success status; the real result
-                // only reaches the caller through callback.
+                // GetPcbProjectModelStatus gets the board's result with this step's message, and
+                // the caller gets it through callback.
                 PcbProjectModel(pcbProjectModel, p =>
                 {
+                    ret.Success = p.Success;
+                    ret.Status = p.Status;
                     if (GetPcbProjectModelStatus != null)
                         GetPcbProjectModelStatus(ret);
 
