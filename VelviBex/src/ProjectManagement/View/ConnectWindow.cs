@@ -287,17 +287,18 @@ namespace VelviBex.ProjectManagement.View
                 // Socket events arrive on other threads; this captures the UI dispatcher so later
                 // handlers can post work back to it.
                 _wsDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+                // The socket is reused on later clicks, so its handlers are attached once, when it
+                // is created, and each message is handled once.
                 if (_tempWebSocket == null)
+                {
                     _tempWebSocket = new WebSocket("wss://cloud.example/webapp-interface/");
+                    _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
+                    _tempWebSocket.Closed += TempWebSocketOnOnClose;
+                    _tempWebSocket.Error += TempWebSocketOnOnError;
+                    _tempWebSocket.Opened += TempWebSocketOnOpened;
+                }
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 _tempWebSocket.Security.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
-                // Handlers are added on every call while the socket object is reused, so repeated
-                // clicks attach duplicate handlers and each message is handled once per attached
-                // copy.
-                _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
-                _tempWebSocket.Closed += TempWebSocketOnOnClose;
-                _tempWebSocket.Error += TempWebSocketOnOnError;
-                _tempWebSocket.Opened += TempWebSocketOnOpened;
                 _tempWebSocket.Open();
             }
             catch (Exception ex)
@@ -332,8 +333,9 @@ namespace VelviBex.ProjectManagement.View
                 Debug.WriteLine(e.Message);
                 Debug.WriteLine($"dataAsJson==null? {dataAsJson == null}");
                 if (dataAsJson == null) return;
-                // Any message other than a successful resource list or a status update, including
-                // the first one after connecting, triggers a resource request.
+                // Any message other than a resource list or a status update, including the first
+                // one after connecting, triggers a resource request; a refused resource request
+                // is not sent again.
                 if (dataAsJson.action_name.Equals("get_client_resources") && dataAsJson.status.Equals("ok"))
                     _wsDispatcher.BeginInvoke(new Action(() => RunProjectFromWs(e.Message)));
                 else if (dataAsJson.action_name.Equals("check_resource_status"))
@@ -343,7 +345,7 @@ namespace VelviBex.ProjectManagement.View
                     clientResourceOnline.Online = dataDict["resource_session_status"] == "online";
                     _statusLock.Set();
                 }
-                else _wsDispatcher.BeginInvoke(new Action(SendWsMessage));
+                else if (!dataAsJson.action_name.Equals("get_client_resources")) _wsDispatcher.BeginInvoke(new Action(SendWsMessage));
             }
             catch (Exception ex)
             {
@@ -389,9 +391,9 @@ namespace VelviBex.ProjectManagement.View
                 ServerNameWS = _myServer.FriendlyName
             };
             var password = new Password(projectModel){Owner = this};
-            password.ShowDialog();
-            // Set whatever the password dialog returned; DialogResult = true already closes a
-            // modal window.
+            // A cancelled password dialog leaves this dialog open; DialogResult = true already
+            // closes a modal window.
+            if (password.ShowDialog() != true) return;
             DialogResult = true;
             Close();
         }

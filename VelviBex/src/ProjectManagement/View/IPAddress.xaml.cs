@@ -234,16 +234,19 @@ namespace VelviBex.ProjectManagement.View
         // Captured on the UI thread so socket callbacks, which run on other threads, can post UI
         // work back to it.
         _wsDispatcher = Dispatcher.CurrentDispatcher;
-        // Reused across clicks, so each click adds another set of the handlers below to the same
-        // socket.
-        _tempWebSocket = _tempWebSocket ?? new WebSocket("wss://cloud-service.example/webapp-interface/", "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None);
+        // Reused across clicks, so the handlers below are attached once, when the socket is
+        // created.
+        if (_tempWebSocket == null)
+        {
+          _tempWebSocket = new WebSocket("wss://cloud-service.example/webapp-interface/", "", null, null, "", "", WebSocketVersion.None, null, SslProtocols.None);
+          _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
+          _tempWebSocket.Closed += TempWebSocketOnOnClose;
+          _tempWebSocket.Error += TempWebSocketOnOnError;
+          _tempWebSocket.Opened += TempWebSocketOnOpened;
+        }
         // Forces TLS 1.2 for the process and for this socket.
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
         _tempWebSocket.Security.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
-        _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
-        _tempWebSocket.Closed += TempWebSocketOnOnClose;
-        _tempWebSocket.Error += TempWebSocketOnOnError;
-        _tempWebSocket.Opened += TempWebSocketOnOpened;
         _tempWebSocket.Open();
       }
       catch (Exception e)
@@ -281,7 +284,7 @@ namespace VelviBex.ProjectManagement.View
         if (dataAsJson == null) return;
 
         // Only a successful resource list is handled; it is posted to the UI thread because it
-        // opens dialogs.
+        // opens dialogs. A refused resource request is not sent again.
         if (dataAsJson.action_name.Equals("get_client_resources") && dataAsJson.status.Equals("ok"))
           _wsDispatcher.BeginInvoke((Action)(() => RunProjectFromWs(e.Message)));
         else if (dataAsJson.action_name.Equals("check_resource_status"))
@@ -294,7 +297,7 @@ namespace VelviBex.ProjectManagement.View
           resource.Online = dataDict["resource_session_status"] == "online";
           _statusLock.Set();
         }
-        else
+        else if (!dataAsJson.action_name.Equals("get_client_resources"))
           _wsDispatcher.BeginInvoke((Action)(SendWsMessage));
       }
       catch (Exception exception)
@@ -330,8 +333,10 @@ namespace VelviBex.ProjectManagement.View
 
       _tempWebSocket.Close();
 
-      // Blocks until the selection window is closed; the chosen item becomes _myServer.
+      // Blocks until the selection window is closed; the chosen item becomes _myServer. With
+      // nothing chosen the dialog stays open.
       SelectResource(_clientResources);
+      if (_myServer == null) return;
 
       // Replaces the whole connection object, so the name and any earlier fields are not carried
       // over.
@@ -346,7 +351,8 @@ namespace VelviBex.ProjectManagement.View
       {
         Owner = this
       };
-      passwordDialog.ShowDialog();
+      // A cancelled password dialog leaves this dialog open.
+      if (passwordDialog.ShowDialog() != true) return;
       DialogResult = true;
       Close();
     }

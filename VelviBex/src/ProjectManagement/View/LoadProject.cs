@@ -439,21 +439,21 @@ namespace VelviBex.ProjectManagement.View
                 _wsDispatcher = Dispatcher.CurrentDispatcher;
                 if (_tempWebSocket == null)
                 {
-                    // The socket is created once and reused. Handlers are attached again on every
-                    // connect, so repeated clicks register duplicate handlers.
+                    // The socket is created once and reused, so its handlers are attached here,
+                    // once.
                     _tempWebSocket =
                         new WebSocket4Net.WebSocket("wss://cloud.example/webapp-interface/", "", null, null, "", "",
                             WebSocket4Net.WebSocketVersion.None, null, SslProtocols.None);
+                    _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
+                    _tempWebSocket.Closed += TempWebSocketOnOnClose;
+                    _tempWebSocket.Error += TempWebSocketOnOnError;
+                    _tempWebSocket.Opened += TempWebSocketOnOpened;
                 }
 
                 // Both the process-wide .NET setting and the socket's own setting are set to TLS
                 // 1.2.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 _tempWebSocket.Security.EnabledSslProtocols = SslProtocols.Tls12;
-                _tempWebSocket.MessageReceived += TempWebSocketOnOnMessage;
-                _tempWebSocket.Closed += TempWebSocketOnOnClose;
-                _tempWebSocket.Error += TempWebSocketOnOnError;
-                _tempWebSocket.Opened += TempWebSocketOnOpened;
 
                 _tempWebSocket.Open();
             }
@@ -498,8 +498,8 @@ namespace VelviBex.ProjectManagement.View
                 }
 
                 // Only a successful get_client_resources reply leads on to selection. Every other
-                // action name, including an error reply, triggers a new get_client_resources
-                // request.
+                // action name triggers a get_client_resources request; an error reply to that
+                // request is not answered with another one.
                 if (dataAsJson.action_name.Equals("get_client_resources") && dataAsJson.status.Equals("ok"))
                 {
                     // Handlers run on the socket's thread, so UI work is sent back to the
@@ -517,7 +517,7 @@ namespace VelviBex.ProjectManagement.View
                     client.Online = dataDict["resource_session_status"] == "online";
                     _statusLock.Set();
                 }
-                else
+                else if (!dataAsJson.action_name.Equals("get_client_resources"))
                 {
                     _wsDispatcher.BeginInvoke((Action)SendWsMessage);
                 }
