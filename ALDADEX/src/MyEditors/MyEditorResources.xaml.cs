@@ -245,23 +245,21 @@ namespace ALDADEX.MyEditors
             PropertyItemValue pair = (PropertyItemValue)btn.DataContext;
             ObservableCollection<MEMCellData> data = pair.Value as ObservableCollection<MEMCellData>;
             int idx = 0;
+            TELBENIAComposeSerializationHelper helper = pair.ParentProperty.Component as TELBENIAComposeSerializationHelper;
 
             // The selection is copied to an array first because removing items from the bound
             // collection changes SelectedItems while it is being enumerated.
             foreach (var item in dgrid.SelectedItems.OfType<MEMCellData>().ToArray())
             {
-                // Only the index of the last removed item survives the loop, so the helper is
-                // notified once with that index even when several rows are deleted. With an empty
-                // selection it gets 0.
+                // The helper is notified of each removed row with its index at the moment of its
+                // removal; with an empty selection it is not notified.
                 idx = data.IndexOf(item);
 
                 data.Remove(item);
+                // The list is identified as ROM or RAM by reference comparison with
+                // helper.ROMCells; any other collection is reported as RAM.
+                helper.OnMemCellDeleted(idx, (data == helper.ROMCells)? MemCellType.ROMCell : MemCellType.RAMCell);
             }
-
-            TELBENIAComposeSerializationHelper helper = pair.ParentProperty.Component as TELBENIAComposeSerializationHelper;
-            // The list is identified as ROM or RAM by reference comparison with helper.ROMCells;
-            // any other collection is reported as RAM.
-            helper.OnMemCellDeleted(idx, (data == helper.ROMCells)? MemCellType.ROMCell : MemCellType.RAMCell);
 
             //hack to refresh background color
             Style stl = dgrid.RowStyle;
@@ -290,13 +288,13 @@ namespace ALDADEX.MyEditors
                 {
                     data.Insert(idx - 1, item);
                     data.RemoveAt(idx + 1);
+                    helper.OnMemCellMoved(idx, 
+                        (data == helper.ROMCells) ? MemCellType.ROMCell : MemCellType.RAMCell, true);
                 }
 
-                // For the first row idx is 0, so selection stays at 0 and the helper is still
-                // notified with idx 0.
+                // For the first row idx is 0, so selection stays at 0 and the helper, as nothing
+                // moved, is not notified.
                 dgrid.SelectedIndex = (idx - 1 >= 0) ? (idx - 1) : 0;
-                helper.OnMemCellMoved(idx, 
-                    (data == helper.ROMCells) ? MemCellType.ROMCell : MemCellType.RAMCell, true);
             }
 
             //hack to refresh background color
@@ -320,19 +318,18 @@ namespace ALDADEX.MyEditors
             {
                 int idx = data.IndexOf(item);
 
-                // For the last row, nothing moves, but the helper is still told about a move at
-                // idx.
+                // For the last row nothing moves, and the helper is told of no move.
                 if (idx < data.Count - 1)
                 {
                     data.Insert(idx + 2, item);
                     data.RemoveAt(idx);
+                    helper.OnMemCellMoved(idx, 
+                        (data == helper.ROMCells) ? MemCellType.ROMCell : MemCellType.RAMCell, false);
                 }
 
                 // The selection is clamped to the last row. With four cells and idx 2, 3 is not
                 // below 3, so the last index, 3, is chosen, which is the same row.
                 dgrid.SelectedIndex = (idx + 1 < data.Count - 1) ? (idx + 1) : (data.Count - 1);
-                helper.OnMemCellMoved(idx, 
-                    (data == helper.ROMCells) ? MemCellType.ROMCell : MemCellType.RAMCell, false);
             }
 
             //hack to refresh background color
