@@ -97,6 +97,7 @@ namespace VelviBex.ProjectManagement.View
 
     private void ok_Click(object sender, RoutedEventArgs e)
     {
+      projectModel.PcbModel.ConnectionData.IP = viewModel.IP;
       DialogResult = true;
       Close();
     }
@@ -184,10 +185,6 @@ namespace VelviBex.ProjectManagement.View
           leadingSeparators = edit.Text.IndexOf(".");
           // Everything from the first "." on is dropped, e.g. "12.5" becomes "12".
           if (leadingSeparators > 0) edit.Text = edit.Text.Remove(leadingSeparators);
-
-          // The model is updated on every keystroke, so the value is stored even if the dialog is
-          // later cancelled.
-          projectModel.PcbModel.ConnectionData.IP = viewModel.IP;
         }
       }
     }
