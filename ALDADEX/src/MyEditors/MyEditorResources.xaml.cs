@@ -541,8 +541,11 @@ namespace ALDADEX.MyEditors
                 var cmbConverters = (ComboBox)LogicalTreeHelper.FindLogicalNode(grid, "cmbConverters");
                 var txtParameter = (TextBox)LogicalTreeHelper.FindLogicalNode(grid, "textBoxConvParam");
 
-                // A RAM cell and a property must already be selected. Otherwise the null
-                // SelectedValue or SelectedItem throws here or at the property lookup.
+                // Nothing is added until a RAM cell, a target and a property are selected.
+                if (cmbCellNames.SelectedValue == null || cmbTargetName.SelectedItem == null || cmbProperties.SelectedItem == null)
+                {
+                    return;
+                }
                 int cellId = int.Parse(cmbCellNames.SelectedValue.ToString());
                 string vseName = txtVSEName.Text;
                 string targetName = cmbTargetName.Text;
