@@ -803,7 +803,7 @@ namespace VelviBex.ProjectManagement.View
             else
             {
                 // If the cloud connect fails, the resource is marked offline and the user picks
-                // again. Choosing nothing ends the load with no error shown.
+                // again. Choosing nothing ends step 1 with the cancellation message.
                 if (UseWebSocket)
                 {
                     _myServer.Online = false;
@@ -812,6 +812,10 @@ namespace VelviBex.ProjectManagement.View
                     if (_myServer != null)
                     {
                         Load();
+                    }
+                    else
+                    {
+                        Step1Status(new StepExecutionStatus { Success = false, Message = ResourceReader.GetLocalizedString("cancelOnUserRequest", ResourceReader.Type.LoadProject) });
                     }
                 }
                 else
@@ -1173,10 +1177,10 @@ namespace VelviBex.ProjectManagement.View
             var generatedFolderOutput = generatedFolder;
             var i = 0;
 
-            // A numeric suffix is added until the name is free. If "Home" exists, the result is
-            // "Home-1", then "Home-2", and so on. The suffix is always added to the sanitised
+            // A numeric suffix is added until the name is free. If "Home.pcbsolution" exists, the
+            // result is "Home-1", then "Home-2", and so on. The suffix is always added to the sanitised
             // base, never to an earlier attempt.
-            while (ProjectLoader.Instance.DirectoryExist(generatedFolderOutput))
+            while (ProjectLoader.Instance.DirectoryExist(generatedFolderOutput + ProjectModel.SolutionExtenstion))
             {
                 i++;
                 generatedFolderOutput = $"{generatedFolder}-{i}";
@@ -1436,13 +1440,11 @@ namespace VelviBex.ProjectManagement.View
                     s = _pcbProjectLoader.LoadProject(false);
                     if (s.Success)
                     {
-                        // This branch loads the controller's model, but reports errors from
-                        // _projectModel's status.
                         ProjectLoader.Instance.LoadProject(_pcbProjectModel);
-                        if (_projectModel.Status == ProjectModel.EStatus.error)
+                        if (_pcbProjectModel.Status == ProjectModel.EStatus.error)
                         {
                             s.Success = false;
-                            s.Message = _projectModel.ErrorMessage;
+                            s.Message = _pcbProjectModel.ErrorMessage;
                         }
                         else
                         {
